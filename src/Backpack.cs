@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Required so purchased backpacks can take shop colors.
+/// </summary>
+[RequireComponent(typeof(CustomColors))]
+public class Backpack : WearableProduct
+{
+}

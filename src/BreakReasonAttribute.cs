@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker attribute with no members.
+/// </summary>
+public class BreakReasonAttribute : PropertyAttribute {
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A marker attribute that carries no data of its own.
+/// </summary>
+public class BuildableObjectCategoryTagProperty : PropertyAttribute
+{
+}

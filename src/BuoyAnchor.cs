@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class BuoyAnchor : MonoBehaviour
+{
+    /// <summary>
+    /// Point where the anchor string attaches.
+    /// </summary>
+    public Transform hookPosition;
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Track piece that rises a half loop: forward and up, then up and back, ending reversed and
+/// inverted with an optional sideways shift.
+/// </summary>
+public class HalfLoopUp : TrackSegment4, ITrackSegmentLoop
+{
+	[NonSerialized]
+	[Serialized]
+	protected int offset;
+
+	public HalfLoopSettingsUI segmentSettingsUIGO;
+
+	protected override void initiate(TrackSegment4 previousSegment)
+	{
+		int num = 1 + size;
+		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
+		Vector3 horizontalDirection = previousSegment.getHorizontalDirection(0f);
+		Vector3 a = (Vector3.Cross(Vector3.up, horizontalDirection).normalized * offset) * track.TrackedRide.halfLoopHorizontalSize;
+		// Unlike the down version, the first quarter uses the full radius and the second the
+		// ceil(num/2) one.
+		float num2 = (float)num * lengthMultiplicatorHorizontal;
+		float num3 = (float)Mathf.RoundToInt(num2 * 4f) / 4f;
+		float num4 = Mathf.CeilToInt((float)num / 2f) * lengthMultiplicatorHorizontal;
+		float num5 = (float)Mathf.RoundToInt(num4 * 4f) / 4f;
+		// Sum of both snapped radii; each quarter's shift is its radius divided by this.
+		float num6 = num3 + num5;
+		CubicBezier quarterCircle = getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * num2, Vector3.up * num3);
+		// Snap the start so the piece joins the grid exactly at the previous endpoint.
+		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
+		quarterCircle.p3 += (a * lengthMultiplicatorHorizontal) * (num3 / num6);
+		quarterCircle.p2 += ((a * lengthMultiplicatorHorizontal) * (num3 / num6)) * 0.5f;
+		CubicBezier quarterCircle2 = getQuarterCircle(quarterCircle.p3, Vector3.up * num5, -horizontalDirection * num4);
+		quarterCircle2.p1 += ((a * lengthMultiplicatorHorizontal) * (num5 / num6)) * 0.5f;
+		quarterCircle2.p3 += (a * lengthMultiplicatorHorizontal) * (num5 / num6);
+		quarterCircle2.p2 += (a * lengthMultiplicatorHorizontal) * (num5 / num6);
+		// Keep the end tangent unchanged when snapping the endpoint by moving p2 by the same
+		// delta.
+		Vector3 p = quarterCircle2.p3;
+		quarterCircle2.p3 = quarterCircle2.p3.RoundToValidTracksegmentEndpointPosition();
+		quarterCircle2.p2 += quarterCircle2.p3 - p;
+		addCurve(quarterCircle);
+		addCurve(quarterCircle2);
+	}
+
+	public override float getAdditionalStartRotationForUI()
+	{
+		return 180f;
+	}
+
+	public override float getAdditionalTotalRotation()
+	{
+		return 180f;
+	}
+
+	public override bool canControlBanking()
+	{
+		return false;
+	}
+
+	public override bool allowMultipleSupports()
+	{
+		return false;
+	}
+
+	private CubicBezier getQuarterCircle(Vector3 start, Vector3 firstDirection, Vector3 secondDirection)
+	{
+		CubicBezier cubicBezier = new CubicBezier();
+		cubicBezier.p0 = start;
+		Vector3 p = cubicBezier.p0 + firstDirection;
+		// 0.55191505 is the handle ratio that makes a cubic Bezier closely follow a quarter
+		// circle.
+		cubicBezier.p1 = cubicBezier.p0 + (p - cubicBezier.p0) * 0.55191505f;
+		cubicBezier.p3 = p + secondDirection;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - p) * 0.55191505f;
+		return cubicBezier;
+	}
+
+	public override Vector3 getNormalPoint(float t)
+	{
+		Vector3 normalPoint = base.getNormalPoint(0f);
+		// Normal snapped to up or down based on the start, then kept perpendicular to the tangent
+		// along the loop.
+		normalPoint = ((Vector3.Dot(normalPoint, Vector3.down) <= 0f) ? Vector3.up : Vector3.down);
+		Vector3 tangentPoint = getTangentPoint(t);
+		Vector3 normalized = Vector3.Cross(getHorizontalDirection(0f), normalPoint).normalized;
+		return Vector3.Cross(tangentPoint, normalized).normalized;
+	}
+
+	public override TrackOptionAvailability checkValidBuildOption(TrackSegment4 previousSegment)
+	{
+		TrackOptionAvailability a = default(TrackOptionAvailability);
+		if (Mathf.Abs(previousSegment.getDeltaHeight()) > 0.05f)
+		{
+			a.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES);
+		}
+		float num = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
+		// Upright entry is always allowed; an inverted entry only on rides that can pretzel loop.
+		if (Mathf.Abs(Mathf.DeltaAngle(num, 0f)) > 1f && (!previousSegment.track.TrackedRide.canPretzelLoop || Mathf.Abs(Mathf.DeltaAngle(num, 180f)) > 1f))
+		{
+			a.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
+		}
+		return base.checkValidBuildOption(previousSegment).merge(a);
+	}
+
+	public override IEnumerable<SegmentSettingsUI> instantiateSettingsUI()
+	{
+		foreach (SegmentSettingsUI item in base.instantiateSettingsUI())
+			yield return item;
+		yield return UnityEngine.Object.Instantiate(segmentSettingsUIGO);
+	}
+
+	public override void applySpecialSegmentSettings(TrackSegment4.TrackSpecialSegmentSettings trackSpecialSegmentSettings)
+	{
+		base.applySpecialSegmentSettings(trackSpecialSegmentSettings);
+		offset = trackSpecialSegmentSettings.offset;
+	}
+
+	public int getOffset()
+	{
+		return offset;
+	}
+}

@@ -1,0 +1,6 @@
+public interface IBuildingMaintenance
+{
+	float getMaintenanceCost();
+
+	void onMaintenancePaid(float amount);
+}

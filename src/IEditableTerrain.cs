@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IEditableTerrain
+{
+    TerrainCollection terrain { get; }
+
+    Color color { get; }
+}

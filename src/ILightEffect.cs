@@ -1,0 +1,4 @@
+public interface ILightEffect
+{
+	void setEnabled(bool value);
+}

@@ -1,0 +1,6 @@
+public interface ITrackSegmentWithSideDirection
+{
+	void setSideDirection(int sideDirection);
+
+	int getSideDirection();
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds nothing to TrackedRide.
+/// </summary>
+public class JeepRide : TrackedRide {
+
+}

@@ -1,0 +1,12 @@
+public interface IItemJob
+{
+	SerializedMonoBehaviour item { get; }
+}
+public interface ILongDurationOperation
+{
+	bool isFinished();
+}
+public interface ISubjectJob
+{
+	BuildableObject subject { get; }
+}

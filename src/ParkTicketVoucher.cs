@@ -1,0 +1,6 @@
+/// <summary>
+/// A voucher item with no behaviour of its own.
+/// </summary>
+public class ParkTicketVoucher : Item
+{
+}

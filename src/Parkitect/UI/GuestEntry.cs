@@ -1,0 +1,9 @@
+namespace Parkitect.UI
+{
+    /// <summary>
+    /// Visitor list row; all behaviour comes from PersonEntry.
+    /// </summary>
+    public class GuestEntry : PersonEntry<Guest>
+    {
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+
+namespace Parkitect.UI
+{
+	/// <summary>
+	/// Lists the research items of one category, each with toggles for unlocked and researchable.
+	/// </summary>
+	public class ResearchItemCategoryEntry : UIEntry<ResearchCategory>
+	{
+		[SerializeField]
+		private ResearchRuleEntry entryGO;
+
+		[SerializeField]
+		private RectTransform content;
+
+		[SerializeField]
+		private TextMeshProUGUI categoryLabel;
+
+		public override void setObject(ResearchCategory category)
+		{
+			List<ResearchItem> researchItems = new List<ResearchItem>();
+			// Collects every item whose category equals this category's type, then sorts them by
+			// name ignoring case.
+			foreach (ResearchItem current in GameController.Instance.park.scenario.research.getItems().Values)
+			{
+				if (current.category == category.categoryType)
+				{
+					researchItems.Add(current);
+				}
+			}
+			researchItems.Sort((ResearchItem l, ResearchItem r) => string.Compare(l.name, r.name, StringComparison.OrdinalIgnoreCase));
+			foreach (ResearchItem current2 in researchItems)
+			{
+				ResearchRuleEntry researchRuleEntry = UnityEngine.Object.Instantiate<ResearchRuleEntry>(this.entryGO);
+				researchRuleEntry.setObject(current2);
+				researchRuleEntry.transform.SetParent(this.content, false);
+			}
+			this.categoryLabel.text = category.name;
+			// Passes along the stored entryObject instead of the category argument, so the base
+			// class receives whatever entryObject already held.
+			base.setObject(this.entryObject);
+		}
+
+		/// <summary>
+		/// Reads the first entry's state and sets every entry in this category to its opposite.
+		/// Indexing [0] throws if the category has no items.
+		/// </summary>
+		public void markAllUnlocked()
+		{
+			bool flag = true;
+			bool isOn = this.content.GetComponentsInChildren<ResearchRuleEntry>()[0].unlockedToggle.isOn;
+			ResearchRuleEntry[] componentsInChildren = this.content.GetComponentsInChildren<ResearchRuleEntry>();
+			for (int i = 0; i < componentsInChildren.Length; i++)
+			{
+				ResearchRuleEntry researchRuleEntry = componentsInChildren[i];
+				// Once flag goes false it flips on each later step, so its final value depends on
+				// how many entries follow the first mismatch.
+				flag = (researchRuleEntry.unlockedToggle.isOn == isOn || !flag);
+			}
+			ResearchRuleEntry[] componentsInChildren2 = this.content.GetComponentsInChildren<ResearchRuleEntry>();
+			for (int j = 0; j < componentsInChildren2.Length; j++)
+			{
+				ResearchRuleEntry researchRuleEntry2 = componentsInChildren2[j];
+				researchRuleEntry2.unlockedToggle.isOn = !(flag && isOn);
+			}
+		}
+
+		/// <summary>
+		/// Same pattern as markAllUnlocked, applied to the researchable toggles.
+		/// </summary>
+		public void markAllResearchable()
+		{
+			bool flag = true;
+			bool isOn = this.content.GetComponentsInChildren<ResearchRuleEntry>()[0].researchableToggle.isOn;
+			ResearchRuleEntry[] componentsInChildren = this.content.GetComponentsInChildren<ResearchRuleEntry>();
+			for (int i = 0; i < componentsInChildren.Length; i++)
+			{
+				ResearchRuleEntry researchRuleEntry = componentsInChildren[i];
+				flag = (researchRuleEntry.researchableToggle.isOn == isOn || !flag);
+			}
+			ResearchRuleEntry[] componentsInChildren2 = this.content.GetComponentsInChildren<ResearchRuleEntry>();
+			for (int j = 0; j < componentsInChildren2.Length; j++)
+			{
+				ResearchRuleEntry researchRuleEntry2 = componentsInChildren2[j];
+				researchRuleEntry2.researchableToggle.isOn = !(flag && isOn);
+			}
+		}
+	}
+}

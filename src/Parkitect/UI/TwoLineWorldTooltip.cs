@@ -1,0 +1,10 @@
+using TMPro;
+using UnityEngine;
+
+namespace Parkitect.UI    {
+public class TwoLineWorldTooltip : WorldTooltip
+{
+	public TextMeshProUGUI secondaryTooltipText;
+}
+
+}

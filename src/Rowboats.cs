@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Paddleboats with nothing changed.
+/// </summary>
+public class Rowboats : Paddleboats
+{
+}

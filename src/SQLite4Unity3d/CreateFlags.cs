@@ -1,0 +1,16 @@
+using System;
+
+namespace SQLite4Unity3d;
+
+[Flags]
+public enum CreateFlags
+{
+  None = 0,
+  ImplicitPK = 1,
+  ImplicitIndex = 2,
+  /// <summary>
+  /// AllImplicit is ImplicitPK | ImplicitIndex, 1 | 2 = 3; AutoIncPK is 4.
+  /// </summary>
+  AllImplicit = 3,
+  AutoIncPK = 4,
+}

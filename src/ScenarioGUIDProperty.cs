@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker attribute for scenario GUID fields; it carries no data.
+/// </summary>
+public class ScenarioGUIDProperty : PropertyAttribute {
+}

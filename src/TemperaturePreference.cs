@@ -1,0 +1,9 @@
+public enum TemperaturePreference
+{
+  /// <summary>
+  /// NONE is zero, so an unset value reads as NONE.
+  /// </summary>
+  NONE,
+  COLD,
+  HOT,
+}

@@ -1,0 +1,12 @@
+namespace UnityEngine.Recorder;
+
+public enum DurationMode
+{
+  /// <summary>
+  /// Manual is zero and therefore the default duration mode.
+  /// </summary>
+  Manual,
+  SingleFrame,
+  FrameInterval,
+  TimeInterval,
+}

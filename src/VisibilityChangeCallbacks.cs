@@ -1,0 +1,30 @@
+using UnityEngine;
+
+/// <summary>
+/// Turns Unity's visibility messages into one event; true on becoming visible, false on becoming
+/// invisible.
+/// </summary>
+public class VisibilityChangeCallbacks : MonoBehaviour
+{
+	public event VisibilityChangeCallbacks.OnVisibilityChangedHandler OnVisibilityChanged;
+
+	private void OnBecameVisible()
+	{
+		bool flag = this.OnVisibilityChanged != null;
+		if (flag)
+		{
+			this.OnVisibilityChanged(true);
+		}
+	}
+
+	private void OnBecameInvisible()
+	{
+		bool flag = this.OnVisibilityChanged != null;
+		if (flag)
+		{
+			this.OnVisibilityChanged(false);
+		}
+	}
+
+	public delegate void OnVisibilityChangedHandler(bool isVisible);
+}
