@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Jukebox;
+using static Jukebox;
 using Parkitect.UI;
 using UnityEngine;
 using UnityEngine.Serialization;

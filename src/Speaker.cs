@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Jukebox;
+using static Jukebox;
 using Parkitect.UI;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Jukebox;
+using static Jukebox;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;

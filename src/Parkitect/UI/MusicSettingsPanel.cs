@@ -1,7 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Jukebox;
+using static Jukebox;
 
 namespace Parkitect.UI
 {
