@@ -120,7 +120,7 @@ public abstract class AbstractGameContent
 					// as well; directories are not.
 					if (SteamManager.Initialized)
 					{
-						SteamRemoteStorage.FileDelete(Path.GetFileName(path));
+						SteamRemoteStorage.FileDelete(System.IO.Path.GetFileName(path));
 					}
 				}
 				onDeleteResultHandler(successful: true, string.Empty);

@@ -61,7 +61,7 @@ public abstract class AbstractPipetteTool : AbstractMouseTool
 			BuildableObject buildableObjectBelowMouse2 = getBuildableObjectBelowMouse();
 			if (isPickableObject(buildableObjectBelowMouse2))
 			{
-				UITooltipController.Instance.showTooltip(getTooltipText(buildableObjectBelowMouse2), free: true, updateTooltipTimeout * 1.1f);
+				UITooltipController.Instance.showTooltip(getTooltipText(buildableObjectBelowMouse2), instantly: true, updateTooltipTimeout * 1.1f);
 				// The highlight is rebuilt only when the hovered object changes, and the kill
 				// handler moves with it.
 				if (lastTooltipObject != buildableObjectBelowMouse2)
@@ -125,7 +125,7 @@ public abstract class AbstractPipetteTool : AbstractMouseTool
 		Utility.ObjectBelowMouseInfo objectBelowMouse = Utility.getObjectBelowMouse<BuildableObject>();
 		if (objectBelowMouse.hitSomething)
 		{
-			return objectBelowMouse.hitObject;
+			return objectBelowMouse.hitObject as BuildableObject;
 		}
 		return null;
 	}

@@ -170,20 +170,20 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 			leftWalkwayExtruder = new PlaneExtruder(0.27287f);
 			// Walkway and handrail share one texture split across U, with 0 to 0.775 for the
 			// walkway and 0.779 to 1 for the handrail, scaled by the segment length.
-			leftWalkwayExtruder.setUVRange(0f, 0.7753906f, trackSegment.getLength(0));
+			leftWalkwayExtruder.setUVRange(0f, 0.7753906f, trackSegment.getLength(0), 1f);
 			leftHandrailExtruder = new PlaneExtruder(0.21692f);
-			leftHandrailExtruder.setUVRange(0.7792969f, 1f, trackSegment.getLength(0));
+			leftHandrailExtruder.setUVRange(0.7792969f, 1f, trackSegment.getLength(0), 1f);
 			rightWalkwayExtruder = new PlaneExtruder(0.27287f);
-			rightWalkwayExtruder.setUVRange(0f, 0.7753906f, trackSegment.getLength(0));
+			rightWalkwayExtruder.setUVRange(0f, 0.7753906f, trackSegment.getLength(0), 1f);
 			rightHandrailExtruder = new PlaneExtruder(0.21692f);
-			rightHandrailExtruder.setUVRange(0.7792969f, 1f, trackSegment.getLength(0));
+			rightHandrailExtruder.setUVRange(0.7792969f, 1f, trackSegment.getLength(0), 1f);
 			// The walkway planes and handrails are left out of the model extruders and the main
 			// mesh; afterExtrusion gives them their own object with walkwayMaterial.
 			setModelExtruders(launchTopLeftTubeExtruder, launchTopRightTubeExtruder, launchBottomLeftTubeExtruder, launchBottomRightTubeExtruder, launchCatchCarTrenchExtruder, launchBottomBoxExtruder, launchWalkwayLeftTopExtruder, launchWalkwayRightTopExtruder, launchWalkwayLeftBottomBorderExtruder, launchWalkwayRightBottomBorderExtruder);
 		}
 		// The collision plane and build volume are made for both track types and are always the
 		// same size.
-		collisionMeshExtruder = new PlaneExtruder(trackWidth, clockwise: false);
+		collisionMeshExtruder = new PlaneExtruder(trackWidth);
 		buildVolumeMeshExtruder = new BoxExtruder(0.92f, 0.8f);
 		buildVolumeMeshExtruder.closeEnds = true;
 	}

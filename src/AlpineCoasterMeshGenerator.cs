@@ -70,7 +70,7 @@ public class AlpineCoasterMeshGenerator : MeshGenerator
 		leftBottomTubeExtruder.setUV(15, 14);
 		rightBottomTubeExtruder = new TubeExtruder(0.00494f, 5);
 		rightBottomTubeExtruder.setUV(15, 14);
-		collisionMeshExtruder = new PlaneExtruder(trackWidth, clockwise: false);
+		collisionMeshExtruder = new PlaneExtruder(trackWidth);
 		buildVolumeMeshExtruder = new BoxExtruder(0.25f, 0.6f);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(leftOuterTubeExtruder, rightOuterTubeExtruder, leftInnerTubeExtruder, rightInnerTubeExtruder, leftBottomTubeExtruder, rightBottomTubeExtruder);

@@ -597,7 +597,7 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString {
         }
 
         // Only one candidate directory is listed; the loop takes the first that exists.
-        string basePath = Path.GetFullPath(Path.Combine(Application.dataPath + "/..", "DLC"));
+        string basePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Application.dataPath + "/..", "DLC"));
         var possibleDLCPaths = new List<string>();
         possibleDLCPaths.Add(basePath);
         string foundPath = null;
@@ -669,7 +669,7 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString {
 
     /// <summary>
     /// Removes buildable objects and referenceable behaviours whose DLC is not installed. Objects
-    /// with DLC_ID.Invalid always count as installed and stay.
+    /// with DLC_ID.NONE always count as installed and stay.
     /// </summary>
     public void unregisterReferencedOrSerializedMonoBehavioursWithoutDLCInstalled() {
         // Walks backwards because unregistering removes entries from buildableObjects during the
@@ -803,7 +803,7 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString {
 
             // Built-in objects tagged with a DLC are tied to that DLC here, since no dlcContext
             // was set for them.
-            if (dlcContext == null && buildable.dlcID != DLC_ID.Invalid) {
+            if (dlcContext == null && buildable.dlcID != DLC_ID.NONE) {
                 serializeableMonoBehaviourDLCAssoc.Add(referenceName, getDLC(buildable.dlcID));
             }
         }
@@ -1028,7 +1028,7 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString {
 
         // Uses Add, so registering a DLC-tagged behaviour twice under one name throws before the
         // replacement step below.
-        if (dlcContext == null && referenceableMonoBehaviour.dlcID != DLC_ID.Invalid) {
+        if (dlcContext == null && referenceableMonoBehaviour.dlcID != DLC_ID.NONE) {
             referenceableMonoBehaviourDLCAssoc.Add(referenceName,
                 getDLC(referenceableMonoBehaviour.dlcID));
         }
@@ -1317,10 +1317,10 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString {
     }
 
     /// <summary>
-    /// DLC_ID.Invalid means the object belongs to no DLC, so it always counts as installed.
+    /// DLC_ID.NONE means the object belongs to no DLC, so it always counts as installed.
     /// </summary>
     internal bool isDLCInstalled(DLC_ID dlcID) {
-        if (dlcID == DLC_ID.Invalid)
+        if (dlcID == DLC_ID.NONE)
             return true;
 
         var dlc = getDLC(dlcID);

@@ -379,6 +379,26 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	[Serialized] [DontInstantiateNewWhenDeserializing]
 	protected List<StationController> stationControllers = new List<StationController>();
 
+	public virtual StationController getStationControllerForEntrance(Entrance entrance)
+	{
+		for (int index = 0; index < this.stationControllers.Count; ++index)
+		{
+			if ((Object) this.stationControllers[index].getEntrance() == (Object) entrance)
+				return this.stationControllers[index];
+		}
+		return null;
+	}
+
+	public virtual StationController getStationControllerForExit(Exit exit)
+	{
+		for (int index = 0; index < this.stationControllers.Count; ++index)
+		{
+			if ((Object) this.stationControllers[index].getExit() == (Object) exit)
+				return this.stationControllers[index];
+		}
+		return null;
+	}
+
 	[Serialized] [DontSerializeIn(SerializationContext.Context.Blueprint)]
 	private float satisfactionRate = 0.5f;
 
@@ -1326,12 +1346,12 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public MaintainAttractionJob getMaintainAttractionJob()
 	{
-		return this.gameController.park.jobAgency.findJob<MaintainAttractionJob>((object) this);
+		return this.gameController.park.jobAgency.findJob<MaintainAttractionJob>(this);
 	}
 
 	public RepairAttractionJob getRepairAttractionJob()
 	{
-		return this.gameController.park.jobAgency.findJob<RepairAttractionJob>((object) this);
+		return this.gameController.park.jobAgency.findJob<RepairAttractionJob>(this);
 	}
 
 	private void updateRepairAttractionJob()
@@ -1369,7 +1389,7 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			}
 		}
 		else
-			this.gameController.park.jobAgency.cancelJobs<RepairAttractionJob>((object) this);
+			this.gameController.park.jobAgency.cancelJobs<RepairAttractionJob>(this);
 	}
 
 	public void setRideMusic(string rideMusicReferenceName)
@@ -1792,7 +1812,7 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	public void addStationController(StationController stationController)
 	{
 		this.stationControllers.Add(stationController);
-		stationController.initialize(this, false, (object) null);
+		stationController.initialize(this, false, null);
 		this.updateStationControllerNumbers();
 	}
 

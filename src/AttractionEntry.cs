@@ -29,7 +29,7 @@ public class AttractionEntry : MonoBehaviour
 
 	public void onFocusAttraction()
 	{
-		GameController.Instance.cameraController.panTo(attraction.getCameraFocusPoint(), panDownwardsAndZoom: false);
+		GameController.Instance.cameraController.panTo(attraction.getCameraFocusPoint());
 	}
 
 	/// <summary>

@@ -21,7 +21,7 @@ public class AudioTrigger : MonoBehaviour
 		var serializedObject = GetComponent<SerializedMonoBehaviour>();
 		if (serializedObject != null && serializedObject.isPreview) return;
 
-		audioEvent.playFlat(this.transform,loop: true);
+		audioEvent.playFlat(this.transform);
 
 		if (volume != 1f)
 			audioEvent.setVolume(volume);

@@ -56,7 +56,7 @@ public class AxisCoasterMeshGenerator : MeshGenerator
 		rightTubeExtruder = new TubeExtruder(0.02666f, 6);
 		rightTubeExtruder.setUV(15, 14);
 		rightTubeExtruder.closeEnds = true;
-		collisionMeshExtruder = new PlaneExtruder(trackWidth, clockwise: false);
+		collisionMeshExtruder = new PlaneExtruder(trackWidth);
 		buildVolumeMeshExtruder = new BoxExtruder(0.8f, -1f);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(centerTubeExtruder, leftTubeExtruder, rightTubeExtruder);

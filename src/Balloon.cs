@@ -153,7 +153,7 @@ public class Balloon : OngoingEffectProduct, IFixedUpdateEvent, IEventedObject
 		{
 			ParticleSystem particleSystem = UnityEngine.Object.Instantiate(popParticlesGO);
 			particleSystem.transform.position = base.transform.position;
-			popSound.playFlat(particleSystem.transform, affectedByVariance: true);
+			popSound.playFlat(particleSystem.transform);
 			CustomColorsAbstract component = GetComponent<CustomColorsAbstract>();
 			if (component != null)
 			{
@@ -274,7 +274,7 @@ public class Balloon : OngoingEffectProduct, IFixedUpdateEvent, IEventedObject
 		vector.y = 0f;
 		velocity += vector.normalized * 2f;
 		clicks++;
-		pokeSound.playFlat(base.transform, affectedByVariance: true);
+		pokeSound.playFlat(base.transform);
 		// Restarts the squash animation so overlapping clicks do not fight over localScale.
 		if (animateClickSquashStretchCoroutine != null)
 		{

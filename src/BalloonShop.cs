@@ -147,7 +147,7 @@ public class BalloonShop : ProductShop
 			CustomColors component = balloon.GetComponent<CustomColors>();
 			component.slot0Initialization = CustomColors.InitializationOption.IGNORE;
 			// Colours are cloned so balloons do not share the settings array.
-			component.setColors((Color[])productSettings.colors.Clone(), useStakedColorChannels: false);
+			component.setColors((Color[])productSettings.colors.Clone());
 		}
 		balloonSpawn.spawnBalloon(balloon, locationIndex);
 	}
@@ -164,14 +164,14 @@ public class BalloonShop : ProductShop
 					{
 						Utility.RandomSaturatedColor()
 					};
-					balloon.GetComponent<CustomColors>().setColors(colors, useStakedColorChannels: false);
+					balloon.GetComponent<CustomColors>().setColors(colors);
 					// Reset so each balloon of this product gets its own random colour.
 					colors = null;
 				}
 				else
 				{
 					Color[] colors2 = (Color[])colors.Clone();
-					balloon.GetComponent<CustomColors>().setColors(colors2, useStakedColorChannels: false);
+					balloon.GetComponent<CustomColors>().setColors(colors2);
 				}
 			}
 		}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Parkitect.UI;
-using Parkitect.UI.Debug;
 using UnityEngine;
 
 [SerializedPosition, SerializedRotation]
@@ -1096,7 +1095,7 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		// plus a diagonal block with sides 2 and 4 set adds 0x10, giving 0x19.
 		if ((num & 8) != 0 && (num & 1) != 0)
 		{
-			Block block = blockData.getBlock(centerPosition, -1, 0f);
+			Block block = blockData.getBlock(centerPosition, -1, 0f, -1);
 			if (block != null && (block.getConnectedSidesBitmask(blockData, cached) & 2) != 0 && (block.getConnectedSidesBitmask(blockData, cached) & 4) != 0)
 			{
 				num |= 0x10;
@@ -1104,7 +1103,7 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		}
 		if ((num & 2) != 0 && (num & 1) != 0)
 		{
-			Block block2 = blockData.getBlock(centerPosition, 1, 0f);
+			Block block2 = blockData.getBlock(centerPosition, 1, 0f, -1);
 			if (block2 != null && (block2.getConnectedSidesBitmask(blockData, cached) & 8) != 0 && (block2.getConnectedSidesBitmask(blockData, cached) & 4) != 0)
 			{
 				num |= 0x20;

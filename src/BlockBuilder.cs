@@ -140,7 +140,7 @@ public class BlockBuilder : Builder
 		Vector3 position = ghost.transform.position;
 		ghost.transform.position = ghostPos;
 		componentInChildren.onPositionedForPreview();
-		foreach (BlockNeighbour item in componentInChildren.findAdjacent(ghostPos, gameController.park.blockData, forSameHeight: true))
+		foreach (BlockNeighbour item in componentInChildren.findAdjacent(ghostPos, gameController.park.blockData))
 		{
 			if (item.block is Path)
 			{

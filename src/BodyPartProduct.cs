@@ -37,7 +37,7 @@ public class BodyPartProduct : Product
 	public UnityEngine.GameObject getBodyPart(Person person)
 	{
 		// Falls back to the male model when no female model is set.
-		if (person.gender == Person.Gender.Male || bodyPartFemaleGO == null)
+		if (person.gender == Person.Gender.MALE || bodyPartFemaleGO == null)
 		{
 			return bodyPartMaleGO;
 		}

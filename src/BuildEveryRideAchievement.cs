@@ -22,7 +22,7 @@ public class BuildEveryRideAchievement : AbstractAchievement
             foreach (Attraction attraction in ScriptableSingleton<AssetManager>.Instance.getAttractionObjects())
             {
                 // Attractions from a DLC or a mod are skipped, so they are never required.
-                if (attraction.dlcID != DLC.None || ScriptableSingleton<AssetManager>.Instance.getModForSerializedMonoBehaviour(attraction) != null) continue;
+                if (attraction.dlcID != DLC_ID.NONE || ScriptableSingleton<AssetManager>.Instance.getModForSerializedMonoBehaviour(attraction) != null) continue;
                 availableAttractions.Add(attraction.getReferenceName());
             }
         }

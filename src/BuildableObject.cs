@@ -322,6 +322,11 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 		__canBeDestroyedByPlayer = canBeDestructedByPlayer;
 	}
 
+	public virtual Builder instantiateBuilder()
+	{
+		return null;
+	}
+
 	public virtual bool canBeDestroyedByPlayer()
 	{
 		// With limited build tiles, objects on any other registered land patch can't be removed.

@@ -301,7 +301,7 @@ public class BumperCar : MonoBehaviour
 	{
 		// Uses the first station; an idle station halts the car at once, otherwise speed decays by
 		// the 1.5 drag.
-		if (bumperCars.getStationControllers()[0].getState() == StationController.StationState.Idle)
+		if (bumperCars.getStationControllers()[0].getState() == StationController.State.WAITING_FOR_ENTERING_GUESTS)
 		{
 			capsule.velocity = 0f;
 			capsule.angularVelocity = 0f;

@@ -72,7 +72,7 @@ public class BumperCars : FlatRide
 
     [Serialized]
     [DontInstantiateNewWhenDeserializing]
-    private AttractionSettingToggle footballModeSettings = new AttractionSettingToggle(toggled: false, I18N.GetString("Football Mode"));
+    private AttractionSettingToggle footballModeSettings = new AttractionSettingToggle(defaultValue: false, I18N.GetString("Football Mode"));
 
     [Serialized]
     private List<BumperCar.BumperCarCapsule> bumperCarCapsules = new List<BumperCar.BumperCarCapsule>(12);
@@ -177,7 +177,7 @@ public class BumperCars : FlatRide
         {
             if (car.initialized)
             {
-                car.updateRigidbody(forceUpdate: true);
+                car.updateRigidbody(hard: true);
             }
         }
     }

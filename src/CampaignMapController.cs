@@ -46,7 +46,7 @@ public class CampaignMapController : MonoBehaviour
 		// Set before anything else so map scenes loaded later can call back into this controller.
 		Instance = this;
 			
-		Parkitect.Localization.I18N.GetInstance();
+		I18N.GetInstance();
 		SteamSynchronizer.onBoot();
 		
 		menuCanvas.gameObject.SetActive(true);
@@ -434,7 +434,7 @@ public class CampaignMapController : MonoBehaviour
 			GUILayout.BeginHorizontal();
 			if (GUILayout.Button(file.getName(), GUILayout.Width(150)))
 			{
-				Loader.Instance.loadSavegame(file.path, GameController.GameMode.NO_OVERRIDE);
+				Loader.Instance.loadSavegame(file.path, GameController.GameMode.NO_OVERRIDE, null, false, true);
 			}
 
 			string guid = file.savegameHeader.scenario.guid;

@@ -32,7 +32,7 @@ public class CommandRecorder
         // Format marker byte that is written in front of the header.
         fileWriter.addBytes(new byte[] { 2 });
         
-        Serializer.Serialize(serializedDataStream, header);
+        ProtoBuf.Serializer.Serialize(serializedDataStream, header);
         // Each record is prefixed with a four-byte length in the machine's byte order, followed by
         // the serialized body.
         fileWriter.addBytes(BitConverter.GetBytes((int)serializedDataStream.Length));
@@ -50,7 +50,7 @@ public class CommandRecorder
             connectionId = connectionId, message = data, unscaledTime = unscaledTime
         };
 
-        Serializer.Serialize(serializedDataStream, networkMessage);
+        ProtoBuf.Serializer.Serialize(serializedDataStream, networkMessage);
         fileWriter.addBytes(BitConverter.GetBytes((int)serializedDataStream.Length));
         fileWriter.addBytes(serializedDataStream.ToArray());
         serializedDataStream.SetLength(0);

@@ -135,7 +135,7 @@ public class ConsumableProduct : Product, CarriedItem
 		person.FoodConsumed++;
 		// Removal and kill run on the main thread because this tick may run elsewhere.
 		ExecuteOnMainThread.add<ActionItemAnimatedKill>().set(this, 1f);
-		ExecuteOnMainThread.add<ActionRemoveInventoryItem>().set(person, this, callRemovedEvent: false);
+		ExecuteOnMainThread.add<ActionRemoveInventoryItem>().set(person, this, unparent: false);
 		ExecuteOnMainThread.add<ActionResetAnimatorTrigger>().set(person.animator, Person.animationTriggerConsumeWithHands);
 	}
 

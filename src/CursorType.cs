@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Gradient = Parkitect.Utility.Gradient;
 
 /// <summary>
 /// Unity saves enum fields by their number, and members are numbered by position, so inserting or

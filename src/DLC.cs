@@ -32,7 +32,7 @@ internal class DLC
     /// </summary>
     public static bool isOwnedAndEnabledInCurrentPark( DLC_ID dlcID )
     {
-        if (dlcID  == DLC_ID.BaseGame)
+        if (dlcID  == DLC_ID.NONE)
         {
             return true;
         }

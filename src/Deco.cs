@@ -5,13 +5,18 @@ using UnityEngine;
 /// surfaces, height steps); a built deco adds its scenery score to the visibility grid and, unless
 /// told otherwise, follows the ground when the tile it stands on is terraformed.
 /// </summary>
-public class Deco : BuildableObject, IVisibilityGridEntry, ITileListenerTerraformingChange
+public class Deco : BuildableObject, IVisibilityGridEntry, ITileListenerTerraformingChange, IResearchable
 {
 	public enum OrientationAlongNormal
 	{
 		UP,
 		FORWARD
 	}
+
+	/// <summary>
+	/// The research package that unlocks this deco in scenarios.
+	/// </summary>
+	public string researchPackage = "uncategorized";
 
 	public bool buildOnGrid;
 	public bool defaultSnapToGridCenter = true;
@@ -150,5 +155,38 @@ public class Deco : BuildableObject, IVisibilityGridEntry, ITileListenerTerrafor
 	public BuildableObject getBuildableObject()
 	{
 		return this;
+	}
+
+	public ResearchCategoryType getResearchCategory()
+	{
+		return ResearchCategoryType.DECO;
+	}
+
+	public string getResearchReferenceName()
+	{
+		return researchPackage;
+	}
+
+	public string getResearchName()
+	{
+		return I18N.GetString(researchPackage);
+	}
+
+	public bool isResearchableInPark()
+	{
+		return DLC.isOwnedAndEnabledInCurrentPark(dlcID);
+	}
+
+	/// <summary>
+	/// In a scenario only once its research package is unlocked; always in sandbox parks and the
+	/// scenario editor.
+	/// </summary>
+	public override bool isAvailable()
+	{
+		if (!base.isAvailable())
+		{
+			return false;
+		}
+		return GameController.Instance?.park?.scenario == null || GameController.Instance.park.scenario.research.isUnlocked(getResearchReferenceName()) || GameController.Instance.isInScenarioEditor;
 	}
 }

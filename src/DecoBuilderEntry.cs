@@ -54,8 +54,8 @@ public class DecoBuilderEntry : UIItemEntry
 		{
 			themeIcon.gameObject.SetActive(false);
 		}
-		dlcIcon.gameObject.SetActive(buildableObject.dlcID != DLC.None);
-		if (buildableObject.dlcID != DLC.None)
+		dlcIcon.gameObject.SetActive(buildableObject.dlcID != DLC_ID.NONE);
+		if (buildableObject.dlcID != DLC_ID.NONE)
 		{
 			dlcIcon.sprite = ScriptableSingleton<AssetManager>.Instance.getDLC(buildableObject.dlcID).objectIcon;
 		}

@@ -111,7 +111,7 @@ public class DecorationStatVisualizer : StatVisualizer
   private void Update()
   {
     legend.showUpdatingIndicator(GameController.Instance.park.visibilityGrid.state !=
-                                 VisibilityGrid.UpdateState.IDLE);
+                                 VisibilityGrid.UpdateState.UpdatingGrid);
 
     var buildableObject = Utility.getObjectBelowMouse<BuildableObject>().hitObject as IVisibilityTrackingObject;
     if (buildableObject != null)

@@ -241,7 +241,7 @@ public class DeliveriesPad : Path, IEmployeeOnlyBlock, IVisibilityGridEntry
         // terrain.
         if (!result.result || canBuildInPark) return result;
 
-        if (gameController.park.getTerrain(transform.position).Ownership != EnumCollections.TerrainOwnership.Unobtainable)
+        if (gameController.park.getTerrain(transform.position).Ownership != OwnershipState.NONE)
         {
             result.result = false;
             result.message = I18N.GetString("This must be placed on unobtainable terrain.");

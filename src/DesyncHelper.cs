@@ -228,7 +228,7 @@ public class DesyncHelper {
 		
 		// Move existing savegame to savegame_prev.park
 		if (File.Exists(path)) {
-			var newPath = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + "_prev" + Path.GetExtension(path));
+			var newPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), System.IO.Path.GetFileNameWithoutExtension(path) + "_prev" + System.IO.Path.GetExtension(path));
 			if (File.Exists(newPath)) {
 				File.Delete(newPath);
 			}
@@ -768,7 +768,7 @@ public class DesyncHelper {
 			CommandController.Instance.multiplayerController.networkClient.getCurrentRoom().getName()?.GetStableHashCode(),
 			joinMode == JoinMode.JOIN ? "J" : (joinMode == JoinMode.NEW_GAME ? "N" : "U"));
 	
-		char[] invalids = Path.GetInvalidFileNameChars();
+		char[] invalids = System.IO.Path.GetInvalidFileNameChars();
 		// Every run of invalid filename characters becomes a single underscore, because empty
 		// pieces are dropped before joining. Trailing dots are trimmed. For example "a/b" becomes
 		// "a_b".

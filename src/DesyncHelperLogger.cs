@@ -27,7 +27,7 @@ public class DesyncHelperLogger {
     // desync_prev.log, and any older _prev file is replaced.
     if (File.Exists(logFilePath))
     {
-      string prevFilePath = Path.Combine(Path.GetDirectoryName(logFilePath), Path.GetFileNameWithoutExtension(logFilePath) + "_prev" + Path.GetExtension(logFilePath));
+      string prevFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(logFilePath), System.IO.Path.GetFileNameWithoutExtension(logFilePath) + "_prev" + System.IO.Path.GetExtension(logFilePath));
       if (File.Exists(prevFilePath))
       {
         File.Delete(prevFilePath);
@@ -40,7 +40,7 @@ public class DesyncHelperLogger {
     for (int i = 1; i <= 100; i++)
     {
       string extraFilePath = getIterationFilePath(i);
-      string extraPrevFilePath = Path.Combine(Path.GetDirectoryName(logFilePath), Path.GetFileNameWithoutExtension(extraFilePath) + "_prev" + Path.GetExtension(extraFilePath));
+      string extraPrevFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(logFilePath), System.IO.Path.GetFileNameWithoutExtension(extraFilePath) + "_prev" + System.IO.Path.GetExtension(extraFilePath));
       if (File.Exists(extraPrevFilePath))
       {
         File.Delete(extraPrevFilePath);
@@ -70,7 +70,7 @@ public class DesyncHelperLogger {
 
   private string getIterationFilePath(int iteration)
   {
-    return Path.Combine(Path.GetDirectoryName(this.logFilePath), Path.GetFileNameWithoutExtension(this.logFilePath) + "." + iteration.ToString() + Path.GetExtension(this.logFilePath));
+    return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(this.logFilePath), System.IO.Path.GetFileNameWithoutExtension(this.logFilePath) + "." + iteration.ToString() + System.IO.Path.GetExtension(this.logFilePath));
   }
 
   private void checkStreamSize()

@@ -199,7 +199,7 @@ public class EffectSettingsTabPanel : MonoBehaviour
             return;
         }
         
-        triggerConditionOptions.Add((int) EffectBoxSettings.TriggerCondition.ALWAYS, I18N.GetString("Always"));
+        triggerConditionOptions.Add((int) EffectBoxSettings.TriggerCondition.NONE, I18N.GetString("Always"));
         triggerConditionOptions.Add((int) EffectBoxSettings.TriggerCondition.ONLY_BY_DAY, I18N.GetString("Only by day"));
         triggerConditionOptions.Add((int) EffectBoxSettings.TriggerCondition.ONLY_AT_NIGHT, I18N.GetString("Only at night"));
 

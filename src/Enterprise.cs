@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Parkitect.Cameras;
 using UnityEngine.Timeline;
 
 /// <summary>

@@ -130,7 +130,7 @@ public abstract class EntranceExit : Block, ITileSolidCoverChange, IVisibilityGr
             return;
         }
         connection = path;
-        informNeighboursAboutChange();
+        informNeighboursAboutChange(false);
         onConnectivityChanged();
         // Decorators are spawned once per load so repeated connections while loading do not
         // rebuild the tile each time.
@@ -254,7 +254,7 @@ public abstract class EntranceExit : Block, ITileSolidCoverChange, IVisibilityGr
     }
 
     public override bool TryKill() {
-        if (attraction != null && attraction.state != Attraction.State.Closed) {
+        if (attraction != null && attraction.state != Attraction.State.CLOSED) {
             ErrorMessageController.showErrorMessage(I18N.GetString("You need to close \"{0}\" first before you can remove this.", attraction.getCustomizedName()));
             return false;
         }
@@ -283,7 +283,7 @@ public abstract class EntranceExit : Block, ITileSolidCoverChange, IVisibilityGr
         }
         connectedAttractionPlatform = attractionPlatform;
         onConnectedToAttractionPlatform();
-        informNeighboursAboutChange();
+        informNeighboursAboutChange(false);
         onConnectivityChanged();
         ExecuteOnceWhileLoading.add(gameObject, spawnDecorators);
     }
@@ -385,7 +385,7 @@ public abstract class EntranceExit : Block, ITileSolidCoverChange, IVisibilityGr
     }
 
     public VisualScoreInfo getVisualScore() {
-        return new VisualScoreInfo(0, "entranceExit");
+        return new VisualScoreInfo(0, "entranceExit", 1);
     }
 
     public uint getVisibilityGridOctreeID() {

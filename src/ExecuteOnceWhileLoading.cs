@@ -1,4 +1,3 @@
-using API.Misc;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Parkitect.Cameras;
 using Unity.Mathematics;
 using UnityEngine.Serialization;
 

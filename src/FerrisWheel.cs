@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Parkitect.Cameras;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using AssetManagement;
-using Parkitect.UI.Helpers;
 
 public class FileHeader : SerializedRawObject
 {

@@ -14,10 +14,10 @@ public static class FilePaths
         {
                 if (overrideBasePath != null)
                 {
-                        return Path.GetFullPath(Path.Combine(overrideBasePath, relativePath));
+                        return System.IO.Path.GetFullPath(System.IO.Path.Combine(overrideBasePath, relativePath));
                 }
             
-                return Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Parkitect/",
+                return System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Parkitect/",
                         relativePath));
         }
 }

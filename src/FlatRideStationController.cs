@@ -30,7 +30,7 @@ public class FlatRideStationController : StationController
         base.tick();
 
         // Skips ticking the ride when both station and ride are idle, or the ride is gone.
-        if (!SerializedMonoBehaviour.exists(flatRide) || (state == StationController.StationState.Idle && flatRide.state == AttractionState.Idle))
+        if (!SerializedMonoBehaviour.exists(flatRide) || (state == State.WAITING_FOR_ENTERING_GUESTS && flatRide.state == Attraction.State.CLOSED))
         {
             return;
         }

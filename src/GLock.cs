@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Parkitect.Cameras;
 using UnityEngine.Serialization;
 
 /// <summary>

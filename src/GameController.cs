@@ -52,11 +52,11 @@ public class GameController : MonoBehaviour
     public static string modsPathRelative => "Mods/";
     public static string modsPath => FilePaths.getFolderPath(modsPathRelative);
 
-    public static string builtInSavegamesPath => Path.Combine(Application.streamingAssetsPath, "Savegames");
-    public static string builtInScenariosPath => Path.Combine(Application.streamingAssetsPath, "Scenarios");
-    public static string builtInBuildChallengesPath => Path.Combine(Application.streamingAssetsPath, "BuildChallenges");
-    public static string builtInCampaignPath => Path.Combine(Application.streamingAssetsPath, "Campaign");
-    public static string builtInBlueprintsPath => Path.Combine(Application.streamingAssetsPath, "Blueprints");
+    public static string builtInSavegamesPath => System.IO.Path.Combine(Application.streamingAssetsPath, "Savegames");
+    public static string builtInScenariosPath => System.IO.Path.Combine(Application.streamingAssetsPath, "Scenarios");
+    public static string builtInBuildChallengesPath => System.IO.Path.Combine(Application.streamingAssetsPath, "BuildChallenges");
+    public static string builtInCampaignPath => System.IO.Path.Combine(Application.streamingAssetsPath, "Campaign");
+    public static string builtInBlueprintsPath => System.IO.Path.Combine(Application.streamingAssetsPath, "Blueprints");
 
     public static string[] allBlueprintsPaths => new[] {blueprintsPath, builtInBlueprintsPath};
     
@@ -75,7 +75,7 @@ public class GameController : MonoBehaviour
 
     public Parkitect.UI.TimeSpeedControlButton[] timeSpeedControlButtons;
 
-    public Lutify rainImageEffect;
+    public Lutify.Lutify rainImageEffect;
 
     public string loadedSavegamePath { get; private set; }
     public bool isLoadedFromFile { get; private set; }
@@ -422,7 +422,7 @@ public class GameController : MonoBehaviour
     {
         foreach (UICanvas uiCanvas in uiCanvasObjects)
         {
-            if ((uiCanvas.uiCanvasTag & canvasTag) != UICanvas.UICanvasTag.None)
+            if ((uiCanvas.uiCanvasTag & canvasTag) != 0)
             {
                 uiCanvas.setIsVisible(visibility);
             }
@@ -436,7 +436,7 @@ public class GameController : MonoBehaviour
         bool allCanvasesHidden = true;
         foreach (UICanvas uiCanvas in uiCanvasObjects)
         {
-            if ((uiCanvas.uiCanvasTag & canvasTag) != UICanvas.UICanvasTag.None)
+            if ((uiCanvas.uiCanvasTag & canvasTag) != 0)
             {
                 uiCanvas.setIsVisible(!uiCanvas.isVisible);
                 allCanvasesHidden &= !uiCanvas.isVisible;
@@ -814,7 +814,7 @@ public class GameController : MonoBehaviour
         timePlayed += Time.realtimeSinceStartup - lastSaveTime;
 
         isSavingGame = true;
-        string extension = Path.GetExtension(filePath);
+        string extension = System.IO.Path.GetExtension(filePath);
         // Only .park and .scenario files are gzip compressed; any other extension, such as the
         // default savegame.txt, is written as plain JSON lines.
         bool compressed = extension.Equals(".park") || extension.Equals(".scenario");
@@ -910,7 +910,7 @@ public class GameController : MonoBehaviour
             {
                 lastSaveTime = Time.realtimeSinceStartup;
                 NotificationBar.Instance.addNotification(new Notification(I18N.GetString("Game saved"),
-                    I18N.GetString("Saved as {0}", Path.GetFileName(filePath)), Notification.Type.SAVE));
+                    I18N.GetString("Saved as {0}", System.IO.Path.GetFileName(filePath)), Notification.Type.SAVE));
             }
 
             EventManager.Instance.RaiseOnGameSaved();
@@ -978,7 +978,7 @@ public class GameController : MonoBehaviour
             if (!isTemporaryFile && SteamManager.Initialized)
             {
                 byte[] fileBytes = File.ReadAllBytes(filePath);
-                SteamRemoteStorage.FileWriteAsync(Path.GetFileName(filePath), fileBytes, (uint)fileBytes.Length);
+                SteamRemoteStorage.FileWriteAsync(System.IO.Path.GetFileName(filePath), fileBytes, (uint)fileBytes.Length);
             }
         }
     }
@@ -1102,8 +1102,8 @@ public class GameController : MonoBehaviour
                         // only use savegame setting if there's no other settings (used in Trailer mod)
                         if (settings == null)
                         {
-                            var savegameHeader = obj as SavegameHeader;
-                            settings = savegameHeader.parkSettings;
+                            var header = obj as SavegameHeader;
+                            settings = header.parkSettings;
                         }
                     }
                     else if (obj is Park)
@@ -1345,7 +1345,7 @@ public class GameController : MonoBehaviour
                 // concatenation; the second call argument is rememberPath (false) and the
                 // third-from-last boolean slot receives showNewParkUI as newPark (true) and false
                 // as showNewParkUI.
-                string path = Path.Combine(builtInScenariosPath + "/Flat Terrain (Small).scenario");
+                string path = System.IO.Path.Combine(builtInScenariosPath + "/Flat Terrain (Small).scenario");
                 bool rememberPath = false;
                 bool showNewParkUI = true;
 
@@ -1594,7 +1594,7 @@ public class GameController : MonoBehaviour
         // Folders from the old location next to the game data are moved into the new folder path.
         foreach (var relativePath in GameController.allRelativePaths)
         {
-            var oldPath = Path.GetFullPath(Path.Combine(UnityEngine.Application.dataPath + "/..", relativePath));
+            var oldPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(UnityEngine.Application.dataPath + "/..", relativePath));
             if (Directory.Exists(oldPath))
             {
                 Utility.MoveDirectory(oldPath, FilePaths.getFolderPath(relativePath));
@@ -1602,7 +1602,7 @@ public class GameController : MonoBehaviour
         }
 
         // settings upgrade
-        var oldSettingsPath = Path.GetFullPath(Path.Combine(UnityEngine.Application.dataPath + "/..", "settings.txt"));
+        var oldSettingsPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(UnityEngine.Application.dataPath + "/..", "settings.txt"));
         var newSettingsPath = FilePaths.getFolderPath("settings.txt");
         // The old settings file is moved only if no settings exist at the new path, so current
         // settings are never overwritten.

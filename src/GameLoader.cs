@@ -417,7 +417,7 @@ public class GameLoader : MonoBehaviour
             if (!Directory.Exists(path)) 
                 Directory.CreateDirectory(path);
 
-            string tempFile = Path.Combine(path, "tempfile.tmp");
+            string tempFile = System.IO.Path.Combine(path, "tempfile.tmp");
             File.WriteAllBytes(
                 tempFile,
                 new byte[1]

@@ -69,7 +69,7 @@ public class GentleMonorailRideMeshGenerator : MeshGenerator
 			new Vector3(-0.019685f, -0.025795f, 0f),
 			new Vector3(-0.019685f, -0.003937f, 0f),
 			new Vector3(-0.015748f, 0f, 0f)
-		}, closedShape: true);
+		});
 		topBeamExtruder.setUV(15, 14);
 		bottomBeamExtruder = new BoxExtruder(bottomBeamWidth, bottomBeamHeight);
 		bottomBeamExtruder.setUV(15, 14);

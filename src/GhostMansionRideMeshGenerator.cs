@@ -46,7 +46,7 @@ public class GhostMansionRideMeshGenerator : MeshGenerator
 			new Vector3(0.4024f, 0.02028f, 0f),
 			new Vector3(0.4024f, -0.02586f, 0f),
 			new Vector3(-0.4024f, -0.02586f, 0f)
-		}, closedShape: false);
+		});
 		topPlatformExtruder.setUV(15, 14);
 		guideRailExtruder = new TubeExtruder(0.01272f, 4);
 		guideRailExtruder.setUV(14, 15);

@@ -64,7 +64,7 @@ public class GigaCoasterMeshGenerator : MeshGenerator
 		rightTubeExtruder.setUV(15, 14);
 		rightTubeExtruder.closeEnds = true;
 		// buildColliderBelowTrack is false, so the collider is only the flat plane at rail level.
-		collisionMeshExtruder = new PlaneExtruder(trackWidth, buildColliderBelowTrack: false);
+		collisionMeshExtruder = new PlaneExtruder(trackWidth);
 		buildVolumeMeshExtruder = new BoxExtruder(trackWidth, 1f);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(new Extruder[4] { centerTubeExtruder, bottomTubeExtruder, leftTubeExtruder, rightTubeExtruder });

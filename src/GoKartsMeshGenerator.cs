@@ -36,7 +36,7 @@ public class GoKartsMeshGenerator : MeshGenerator
 		putMeshOnGO.GetComponent<Renderer>().sharedMaterial = material;
 		// The road is 1 wide, though trackWidth is 0.95; the bumpers sit at ±0.475, which is
 		// trackWidth/2.
-		roadExtruder = new PlaneExtruder(1f, generateEdgeVertices: true);
+		roadExtruder = new PlaneExtruder(1f);
 		roadExtruder.setUVRange(0.01f, 0.865f, 1f, 1f);
 		rightBumperExtruder = new BoxExtruder(0.05f, 0.1f);
 		rightBumperExtruder.setUVRange(0.9f, 0.95f, 1f, 1f);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Parkitect.Cameras;
 using UnityEngine.Assertions;
 using UnityEngine.Serialization;
 

@@ -1,4 +1,3 @@
-using Events;
 using UnityEngine;
 using ScriptableObjectArchitecture;
 using UnityEngine.Serialization;

@@ -48,7 +48,7 @@ public class HyperCoasterMeshGenerator : MeshGenerator
 			new Vector3(0.08746f, -0.09385f, 0f),
 			new Vector3(-0.08746f, -0.09385f, 0f),
 			new Vector3(-0.09385f, -0.08746f, 0f)
-		}, closedShape: true);
+		});
 		centerTubeExtruder.setUV(15, 14);
 		centerTubeExtruder.closeEnds = true;
 		leftTubeExtruder = new TubeExtruder(0.02665f, 6);
@@ -57,7 +57,7 @@ public class HyperCoasterMeshGenerator : MeshGenerator
 		rightTubeExtruder = new TubeExtruder(0.02665f, 6);
 		rightTubeExtruder.setUV(15, 14);
 		rightTubeExtruder.closeEnds = true;
-		collisionMeshExtruder = new PlaneExtruder(trackWidth, buildColliderBelowTrack: false);
+		collisionMeshExtruder = new PlaneExtruder(trackWidth);
 		setModelExtruders(new Extruder[3] { centerTubeExtruder, leftTubeExtruder, rightTubeExtruder });
 		// The build volume is 0.9 by 0.9, independent of trackWidth.
 		buildVolumeMeshExtruder = new BoxExtruder(0.9f, 0.9f);

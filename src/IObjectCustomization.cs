@@ -1,4 +1,3 @@
-using Parkitect.Customization;
 using UnityEngine;
 
 public interface IObjectCustomization

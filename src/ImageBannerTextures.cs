@@ -48,8 +48,8 @@ public class ImageBannerTextures : SerializedRawObject
 
 		for (var i = 0; i < filePaths.Length; i++)
 		{
-			string fileName = Path.GetFileName(filePaths[i]);
-			string extension = Path.GetExtension(filePaths[i]);
+			string fileName = System.IO.Path.GetFileName(filePaths[i]);
+			string extension = System.IO.Path.GetExtension(filePaths[i]);
 
 			if(allowedFileExtensions.Contains(extension.ToLower()))
 			{

@@ -45,6 +45,14 @@ public struct IntVector3 : IEquatable<IntVector3>
 		return new IntVector3(a.x + b.x, a.y + b.y, a.z + b.z);
 	}
 
+	/// <summary>
+	/// A world offset from the cell's corner.
+	/// </summary>
+	public static Vector3 operator +(IntVector3 a, Vector3 b)
+	{
+		return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+	}
+
 	public static IntVector3 operator -(IntVector3 a, IntVector3 b)
 	{
 		return new IntVector3(a.x - b.x, a.y - b.y, a.z - b.z);

@@ -49,7 +49,7 @@ public class InvertedCoasterMeshGenerator : MeshGenerator
 			new Vector3(0.09064f, -0.09845f, 0f),
 			new Vector3(-0.08429f, -0.09845f, 0f),
 			new Vector3(-0.09067f, -0.09207f, 0f)
-		}, closedShape: true);
+		});
 		centerTubeExtruder.setUV(15, 14);
 		centerTubeExtruder.closeEnds = true;
 		leftTubeExtruder = new TubeExtruder(0.02665f, 6);
@@ -58,7 +58,7 @@ public class InvertedCoasterMeshGenerator : MeshGenerator
 		rightTubeExtruder = new TubeExtruder(0.02665f, 6);
 		rightTubeExtruder.setUV(15, 14);
 		rightTubeExtruder.closeEnds = true;
-		collisionMeshExtruder = new PlaneExtruder(trackWidth, buildColliderBelowTrack: false);
+		collisionMeshExtruder = new PlaneExtruder(trackWidth);
 		// The height of -1.2 is negative, so the box reaches out the opposite way from the normal,
 		// taking in the cars that hang below.
 		buildVolumeMeshExtruder = new BoxExtruder(0.95f, -1.2f);

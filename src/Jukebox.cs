@@ -191,7 +191,7 @@ public class Jukebox : ScriptableObject
         Debug.Log("Loading "+musicPaths.Length+" custom songs from "+ GameController.customMusicPath);
         
         // Load metadata cache, or create if it doesn't exist
-        string cachePath = Path.Combine(GameController.customMusicPath, "cache.json");
+        string cachePath = System.IO.Path.Combine(GameController.customMusicPath, "cache.json");
         if (File.Exists(cachePath)) {
             var data = File.ReadAllText(cachePath);
             var cacheData = Json.Deserialize(data) as Dictionary<string,object>;

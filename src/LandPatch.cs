@@ -1071,7 +1071,7 @@ public class LandPatch : ISurface
 			foreach (GameObject obj in LandPatch.collisionList)
 			{
 				BuildableObject component = obj.gameObject.GetComponent<BuildableObject>();
-				if (component != null && (component.collidesWith & BuildableObject.Layers.Terrain) > BuildableObject.Layers.Nothing)
+				if (component != null && (component.collidesWith & BoundingVolume.Layers.Terrain) > 0)
 				{
 					flag = true;
 					break;

@@ -9,7 +9,7 @@ public class LoadMenu : DebugWindow
 
             // The mode is chosen before multiplayer stops so it still reflects the current editor
             // state.
-            GameController.GameMode mode = gameController.isInScenarioEditor ? GameController.GameMode.SCENARIO_EDITOR : GameController.GameMode.PLAY;
+            GameController.GameMode mode = gameController.isInScenarioEditor ? GameController.GameMode.SCENARIO_EDITOR : GameController.GameMode.NORMAL;
             if (CommandController.Instance.isInMultiplayerMode())
             {
                 CommandController.Instance.stopMultiplayer();
@@ -17,7 +17,7 @@ public class LoadMenu : DebugWindow
 
             // Reloads a fixed file name, the scenario file in the editor and the plain savegame
             // otherwise.
-            Loader.Instance.loadSavegame(gameController.isInScenarioEditor ? "savegame.scenario" : "savegame.txt", mode);
+            Loader.Instance.loadSavegame(gameController.isInScenarioEditor ? "savegame.scenario" : "savegame.txt", mode, null, false, false);
         }
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using ScenarioEditor;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

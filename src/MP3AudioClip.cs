@@ -22,7 +22,7 @@ public class MP3AudioClip
 	{
 		this.path = path;
 		this.data = data;
-		name = Path.GetFileNameWithoutExtension(path);
+		name = System.IO.Path.GetFileNameWithoutExtension(path);
 	}
 
 	/// <summary>

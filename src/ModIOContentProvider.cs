@@ -33,7 +33,7 @@ public class ModIOContentProvider : IContentProvider
 
 	private void downloadAndUpdateMods(bool triggerNotifications)
 	{
-		ContentProviderManager.Instance.StartCoroutine(ModManager.DownloadAndUpdateMods_Coroutine(LocalUser.SubscribedModIds, delegate
+		ContentProviderManager.Instance.StartCoroutine(ModIO.ModManager.DownloadAndUpdateMods_Coroutine(LocalUser.SubscribedModIds, delegate
 		{
 			this.updateInstalledMods(triggerNotifications);
 		}));
@@ -44,7 +44,7 @@ public class ModIOContentProvider : IContentProvider
 		// Starts from every id known so far. Any id not reported as installed below is treated as
 		// uninstalled and its content is removed.
 		HashSet<int> uninstalledModIds = new HashSet<int>(this.knownModIDs);
-		ModManager.QueryInstalledMods(null, delegate(IList<KeyValuePair<ModfileIdPair, string>> list)
+		ModIO.ModManager.QueryInstalledMods(null, delegate(IList<KeyValuePair<ModfileIdPair, string>> list)
 		{
 			foreach (KeyValuePair<ModfileIdPair, string> keyValuePair in list)
 			{
@@ -118,7 +118,7 @@ public class ModIOContentProvider : IContentProvider
 		// The unsubscribe and the uninstall both use the id this provider stored on the content.
 		// Only the uninstall result is reported to the handler.
 		UserAccountManagement.UnsubscribeFromMod((int)gameContent.getId(this));
-		ModManager.UninstallMod((int)gameContent.getId(this), delegate(bool success)
+		ModIO.ModManager.UninstallMod((int)gameContent.getId(this), delegate(bool success)
 		{
 			if (success)
 			{
@@ -355,7 +355,7 @@ public class ModIOContentProvider : IContentProvider
 			}
 			if (isUpdate)
 			{
-				ModManager.SubmitModChanges((int)this.contentProviderItem.gameContent.getId(this.contentProvider), editableModProfile, delegate(ModProfile profile)
+				ModIO.ModManager.SubmitModChanges((int)this.contentProviderItem.gameContent.getId(this.contentProvider), editableModProfile, delegate(ModProfile profile)
 				{
 					try
 					{
@@ -419,7 +419,7 @@ public class ModIOContentProvider : IContentProvider
 					requestRunner.addRequest(delegate
 					{
 						EditableModfile editableModfile = new EditableModfile();
-						ModManager.UploadModBinaryDirectory(profile.id, editableModfile, tempFolderContentPath, true, delegate(Modfile modfile)
+						ModIO.ModManager.UploadModBinaryDirectory(profile.id, editableModfile, tempFolderContentPath, true, delegate(Modfile modfile)
 						{
 							requestRunner.onRequestSuccess();
 						}, delegate(WebRequestError error)
@@ -451,7 +451,7 @@ public class ModIOContentProvider : IContentProvider
 				});
 				return;
 			}
-			ModManager.SubmitNewMod(editableModProfile, delegate(ModProfile profile)
+			ModIO.ModManager.SubmitNewMod(editableModProfile, delegate(ModProfile profile)
 			{
 				// The new id is recorded before the file copy and binary upload. A later store of
 				// the same content then takes the update path even if this upload fails
@@ -487,7 +487,7 @@ public class ModIOContentProvider : IContentProvider
 				requestRunner.addRequest(delegate
 				{
 					EditableModfile editableModfile = new EditableModfile();
-					ModManager.UploadModBinaryDirectory(profile.id, editableModfile, tempFolderContentPath, true, delegate(Modfile modfile)
+					ModIO.ModManager.UploadModBinaryDirectory(profile.id, editableModfile, tempFolderContentPath, true, delegate(Modfile modfile)
 					{
 						requestRunner.onRequestSuccess();
 					}, delegate(WebRequestError error)

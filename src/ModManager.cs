@@ -153,22 +153,22 @@ public class ModManager
 		{
 			// The provider's id is stored as a "<provider>-id" text file in the mod folder; hasId
 			// checks for it and getId parses it as ulong.
-			File.WriteAllText(Path.Combine(this.path, contentProvider.getProviderIdentifier()+"-id"), id.ToString());
+			File.WriteAllText(System.IO.Path.Combine(this.path, contentProvider.getProviderIdentifier()+"-id"), id.ToString());
 		}
 
 		public override ulong getId(IContentProvider contentProvider)
 		{
-			return Convert.ToUInt64(File.ReadAllText(Path.Combine(this.path, contentProvider.getProviderIdentifier()+"-id")));
+			return Convert.ToUInt64(File.ReadAllText(System.IO.Path.Combine(this.path, contentProvider.getProviderIdentifier()+"-id")));
 		}
 
 		public override bool hasId(IContentProvider contentProvider)
 		{
-			return File.Exists(Path.Combine(this.path, contentProvider.getProviderIdentifier()+"-id"));
+			return File.Exists(System.IO.Path.Combine(this.path, contentProvider.getProviderIdentifier()+"-id"));
 		}
 
 		public override Texture2D getPreviewImage()
 		{
-			var previewPath = Path.Combine(this.path, "preview.png");
+			var previewPath = System.IO.Path.Combine(this.path, "preview.png");
 
 			// Loaded once and cached; a missing file yields null and is checked again on the next
 			// call.
@@ -261,7 +261,7 @@ public class ModManager
 
 				foreach (string dllPath in dllPaths)
 				{
-					if (string.Equals(withPreference, Path.GetFileNameWithoutExtension(dllPath), StringComparison.OrdinalIgnoreCase))
+					if (string.Equals(withPreference, System.IO.Path.GetFileNameWithoutExtension(dllPath), StringComparison.OrdinalIgnoreCase))
 					{
 						path2 = dllPath;
 						break;
@@ -270,7 +270,7 @@ public class ModManager
 
 				AbstractGameContent.ContentSource contentSource = AbstractGameContent.ContentSource.USER_CREATED;
 
-				if (externalDllFileNames.Contains(Path.GetFileName(path2)))
+				if (externalDllFileNames.Contains(System.IO.Path.GetFileName(path2)))
 				{
 					contentSource = AbstractGameContent.ContentSource.EXTERNAL;
 				}
@@ -292,7 +292,7 @@ public class ModManager
 	{
 		ModEntry modEntry = null;
 
-		string directoryPath = Path.GetDirectoryName(filePath);
+		string directoryPath = System.IO.Path.GetDirectoryName(filePath);
 		// Keyed by folder, so a second mod file in an already-registered folder is ignored.
 		if (fileAssoc.ContainsKey(directoryPath))
 		{
@@ -357,7 +357,7 @@ public class ModManager
 			try
 			{
 				var mod = new Parkitect.Mods.AssetPacks.AssetPackMod(filePath);
-				modEntry = this.addMod(mod, Path.GetDirectoryName(filePath), contentSource, mod.OrderPriority);
+				modEntry = this.addMod(mod, System.IO.Path.GetDirectoryName(filePath), contentSource, mod.OrderPriority);
 			}
 			catch (Exception exception)
 			{

@@ -45,8 +45,8 @@ public class MonorailCoasterMeshGenerator : MeshGenerator
 			new Vector3(-0.061756f, -0.023208f, 0f),
 			new Vector3(-0.061756f, -0.001221f, 0f),
 			new Vector3(-0.060754f, 0f, 0f)
-		}, normalize: true);
-		beamExtruder.setUV(15f, 14f);
+		});
+		beamExtruder.setUV(15, 14);
 		// The literals here match buildVolumeWidth and buildVolumeHeight, so a change to one must
 		// be made to both.
 		buildVolumeMeshExtruder = new BoxExtruder(0.4f, 0.65f);
@@ -65,7 +65,7 @@ public class MonorailCoasterMeshGenerator : MeshGenerator
 		_ = Vector3.Cross(normal, tangentPoint).normalized;
 		Vector3 vector = trackPivot + normal * getCenterPointOffsetY();
 		beamExtruder.extrude(vector, tangentPoint, normal);
-		Extruder[] array = liftExtruders;
+		var array = liftExtruders;
 		foreach (Extruder obj in array)
 		{
 			// Lift parts sit half a chain-lift height below the beam center, so they line up with

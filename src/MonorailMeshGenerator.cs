@@ -47,12 +47,12 @@ public class MonorailMeshGenerator : MeshGenerator
 			new Vector3(-0.06924f, -0.23399f, 0f),
 			new Vector3(-0.06924f, -0.02006f, 0f),
 			new Vector3(-0.12534f, -0.01815f, 0f)
-		}, normalize: true);
-		beamExtruder.setUV(15f, 14f);
+		});
+		beamExtruder.setUV(15, 14);
 		// The four-sided tube gives a square cross-section. The radius literal must stay equal to
 		// powerRailTubeRadius.
 		powerRailTubeExtruder = new TubeExtruder(0.02666f, 4);
-		powerRailTubeExtruder.setUV(14f, 14f);
+		powerRailTubeExtruder.setUV(14, 14);
 		// The literals must stay equal to buildVolumeWidth and buildVolumeHeight.
 		buildVolumeMeshExtruder = new BoxExtruder(0.95f, 0.8f);
 		buildVolumeMeshExtruder.closeEnds = true;
@@ -74,7 +74,7 @@ public class MonorailMeshGenerator : MeshGenerator
 		// The rail is also raised 0.11156 along the normal, which places it about mid-height on
 		// the beam's side.
 		powerRailTubeExtruder.extrude(point + normal * 0.11156f, tangentPoint, normal);
-		Extruder[] array = liftExtruders;
+		var array = liftExtruders;
 		foreach (Extruder obj in array)
 		{
 			Vector3 point2 = vector - normal * (chainLiftHeight / 2f);

@@ -90,7 +90,7 @@ public class MultiplayerController : MonoBehaviour
     private float sentBytesTimer = 0f;
     private float bytesPerSecond = 0f;
     private float rttSendCountdown = 0f;
-    private CursorType cursorType = CursorType.UP;
+    private CursorType cursorType = CursorType.DEFAULT;
     private bool cursorSendVisible = false;
     private bool cursorSendHide = false;
     private float sendCursorPositionCountdown = -1f;

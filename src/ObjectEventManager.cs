@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Parkitect.UI;
-using Parkitect.UI.NavigationHelpers;
 using UnityEngine;
 
 /// <summary>

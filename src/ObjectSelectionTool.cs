@@ -404,7 +404,7 @@ public class ObjectSelectionTool : AbstractMouseTool, IMouseToolTicked
         return result;
     }
 
-    public void tick()
+    public virtual void tick()
     {
         if (mode == Mode.SELECTION_INDIVIDUAL)
         {

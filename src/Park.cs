@@ -17,17 +17,6 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         CLOSED_SEND_GUESTS_HOME
     }
 
-    /// <summary>
-    /// Ownership names as some callers spell them; they map onto OwnershipState.
-    /// </summary>
-    public static class TerrainCell
-    {
-        public static class TerrainOwnership
-        {
-            public const OwnershipState NONE = OwnershipState.NONE;
-        }
-    }
-
     public interface IPersonBinFilter
     {
         bool filter(Person person);

@@ -682,7 +682,7 @@ public class ParkInfo : SerializedRawObject {
             string transactionsString;
             using (MemoryStream stream = new MemoryStream())
             {
-                Serializer.Serialize(stream, this.monthlyTransactions);
+                ProtoBuf.Serializer.Serialize(stream, this.monthlyTransactions);
                 stream.Flush();
                 stream.Position = 0;
                 transactionsString = Convert.ToBase64String(stream.ToArray());
@@ -712,7 +712,7 @@ public class ParkInfo : SerializedRawObject {
                 new MemoryStream(Convert.FromBase64String((string)values["transactions"])))
             {
                 stream.Seek(0, SeekOrigin.Begin); //seek from the beginning of the stream
-                this.monthlyTransactions = Serializer.Deserialize<List<MonthlyTransactions>>(stream);
+                this.monthlyTransactions = ProtoBuf.Serializer.Deserialize<List<MonthlyTransactions>>(stream);
             }
         }
     }

@@ -176,7 +176,7 @@ public class ParkScreenshotCamera : MonoBehaviour {
         string url = getScreenshotFilePath(width, height);
         // Creates the Screenshots folder on first use. Names use the time to the second, so two
         // shots in the same second overwrite each other.
-        Directory.CreateDirectory(Path.GetDirectoryName(url));
+        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(url));
         File.WriteAllBytes(url, bytes);
 
         NotificationBar.Instance.addNotification(new Notification(I18N.GetString("Screenshot saved"),

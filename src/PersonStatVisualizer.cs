@@ -61,7 +61,7 @@ public abstract class PersonStatVisualizer : StatVisualizer
 	{
 		foreach (Person person in GameController.Instance.park.getPeople())
 		{
-			Utility.destroyMaterialManager(((Component)(object)person).transform, visualizerTag, useResetShaderMaterial: false);
+			Utility.destroyMaterialManager(((Component)(object)person).transform, visualizerTag, true);
 		}
 	}
 

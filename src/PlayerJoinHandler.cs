@@ -60,7 +60,7 @@ public class PlayerJoinHandler {
         this.adaptiveTickLength = CommandController.Instance.multiplayerController.adaptiveLogicTicksPerNetworkTick;
 
         // A random file name in the temp folder means parallel joins never share a file.
-        string savegamePath = Path.GetTempPath() + Guid.NewGuid().ToString() + ".park";
+        string savegamePath = System.IO.Path.GetTempPath() + Guid.NewGuid().ToString() + ".park";
         GameController.Instance.saveGame(savegamePath, true, false, SerializationContext.Context.Multiplayer, true,
             onGameSaved);
 

@@ -60,19 +60,19 @@ public class PoweredCoasterMeshGenerator : MeshGenerator
 		// everything else. The combined mesh is assumed to use the same order.
 		putMeshOnGO.GetComponent<Renderer>().sharedMaterials = new Material[2] { wheelSurfaceMaterial, material };
 		leftTubeExtruder = new TubeExtruder(0.022835f, 8);
-		leftTubeExtruder.setUV(15f, 14f);
+		leftTubeExtruder.setUV(15, 14);
 		rightTubeExtruder = new TubeExtruder(0.022835f, 8);
-		rightTubeExtruder.setUV(15f, 14f);
+		rightTubeExtruder.setUV(15, 14);
 		powerLine1Extruder = new BoxExtruder(0.01251f, 0.01251f);
-		powerLine1Extruder.setUV(0f, 4f);
+		powerLine1Extruder.setUV(0, 4);
 		powerLine2Extruder = new BoxExtruder(0.01251f, 0.01251f);
-		powerLine2Extruder.setUV(0f, 4f);
+		powerLine2Extruder.setUV(0, 4);
 		powerLine3Extruder = new BoxExtruder(0.01251f, 0.01251f);
-		powerLine3Extruder.setUV(0f, 4f);
+		powerLine3Extruder.setUV(0, 4);
 		powerLine4Extruder = new BoxExtruder(0.01251f, 0.01251f);
-		powerLine4Extruder.setUV(0f, 4f);
+		powerLine4Extruder.setUV(0, 4);
 		wheelSurfaceExtruder = new BoxExtruder(0.05816f, 0.01251f);
-		wheelSurfaceExtruder.setUV(0f, 8f);
+		wheelSurfaceExtruder.setUV(0, 8);
 		// The collision plane is as wide as trackWidth, so it must be built after Initialize has
 		// set that value.
 		collisionMeshExtruder = new PlaneExtruder(trackWidth, false);
@@ -104,7 +104,7 @@ public class PoweredCoasterMeshGenerator : MeshGenerator
 		// The wheel surface sits on the positive side, at the same lowered height as the power
 		// lines.
 		wheelSurfaceExtruder.extrude(trackPivot + normalized * 0.043052f - normal * 0.011023f, tangentPoint, normal);
-		Extruder[] array = liftExtruders;
+		var array = liftExtruders;
 		foreach (Extruder obj in array)
 		{
 			// Unlike the other generators, lift parts here sit at the center point with no

@@ -43,7 +43,7 @@ public class RainProtectionVisualizer : StatVisualizer
 
 	private void Update()
 	{
-		this.legend.showUpdatingIndicator(GameController.Instance.park.visibilityGrid.state != VisibilityGrid.VisibilityGridState.Idle);
+		this.legend.showUpdatingIndicator(GameController.Instance.park.visibilityGrid.state != VisibilityGrid.UpdateState.UpdatingGrid);
 	}
 
 	/// <summary>

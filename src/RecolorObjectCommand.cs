@@ -77,7 +77,7 @@ public class RecolorObjectCommand : OrderedCommand
 			}
 			else
 			{
-				componentInParent.setColors(colors, sound: false);
+				componentInParent.setColors(colors);
 			}
 		}
 	}

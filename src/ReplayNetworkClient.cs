@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.Scripts.Runtime.SerializedClasses;
 
 #nullable enable
 
@@ -37,7 +36,7 @@ public class ReplayNetworkClient : AbstractNetworkClient {
     /// report them.
     /// </summary>
     public void start() {
-        this.triggerOnConnectedToRegionEvent();
+        this.triggerOnConnectedToRegionEvent(null);
         triggerOnJoinedRoom(this.replayRoom);
     }
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine.SceneManagement;
 
 using UnityEngine;
-using Utility;
 
 /// <summary>
 /// Debug component that feeds a recorded session back through a replay network client, message by

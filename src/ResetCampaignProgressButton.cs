@@ -26,6 +26,6 @@ public class ResetCampaignProgressButton : MonoBehaviour
 		}
 		Debug.Log("Campaign progress resetted");
 		// Reloads the map after the reset so that it shows the cleared progress.
-		CampaignMapController.Instance.reloadMap();
+		CampaignMapController.Instance.reloadMap(false);
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using ThirdParty;
 using UnityEngine;
 
 /// <summary>

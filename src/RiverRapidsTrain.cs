@@ -241,7 +241,7 @@ public class RiverRapidsTrain : Train {
 
     public bool isQueuingInStation() {
         // A raft held by a static object does not count as queuing, even if it cannot move.
-        return (cantMove || state == State.WAITING_FOR_PASSENGERS || state == State.INITIAL_WAITING || state == State.LEAVING_STATION) && !isBlockedByStaticObject;
+        return (cantMove || state == State.WAITING_FOR_PASSENGERS || state == State.LEAVING_STATION) && !isBlockedByStaticObject;
     }
 
     protected override bool handleTrainCollisionsOnMoved(float deltaTime) {
@@ -546,7 +546,7 @@ public class RiverRapidsTrain : Train {
             Vector3 v2 = (positiveTangent * a.vel.x + positiveSideways * a.vel.y);
             
             float t;
-            Segment positionSegment = track.getCurrentTrackSegment(a.t, out t);
+            TrackSegment4 positionSegment = track.getCurrentTrackSegment(a.t, out t);
             float cross = Vector3.Dot(Vector3.Cross(positionSegment.getNormal(t), v2).normalized, centerDir.normalized);
             // Spin from the hit: 20% of the old spin stays, plus torque from the off-centre
             // impact, minus a quarter of the other circle's spin.
@@ -565,7 +565,7 @@ public class RiverRapidsTrain : Train {
             Vector3 v2 = (positiveTangent * b.vel.x + positiveSideways * b.vel.y);
             
             float t;
-            Segment positionSegment = track.getCurrentTrackSegment(b.t, out t);
+            TrackSegment4 positionSegment = track.getCurrentTrackSegment(b.t, out t);
             float cross = Vector3.Dot(Vector3.Cross(positionSegment.getNormal(t), v2).normalized, centerDir.normalized);
             b.angularVelocity = b.angularVelocity * 0.2f + cross * relativeVelocityMagnitude * -Mathf.Rad2Deg * 0.55f + -a.angularVelocity * 0.25f;
         }

@@ -45,7 +45,7 @@ public class SaveController : MonoBehaviour
 				// in those cases the save window opens instead.
 				if (GameController.Instance.loadedSavegamePath != null && !isAutoSaveFile(GameController.Instance.loadedSavegamePath))
 				{
-					GameController.Instance.saveGame(GameController.Instance.loadedSavegamePath, showText: true, promptText: true, SerializationContext.Context.Save, overwriteMetaData: false, null);
+					GameController.Instance.saveGame(GameController.Instance.loadedSavegamePath, true, true, SerializationContext.Context.Save, false, null);
 				}
 				else
 				{
@@ -126,7 +126,7 @@ public class SaveController : MonoBehaviour
 		}
 		string filePath = buildAutosaveFilePath(path, filename, extension);
 		Debug.Log("Autosaving to: " + filePath);
-		GameController.Instance.saveGame(filePath, showText: true, promptText: false, SerializationContext.Context.Save, overwriteMetaData: false, null);
+		GameController.Instance.saveGame(filePath, true, false, SerializationContext.Context.Save, false, null);
 	}
 
 	private string buildAutosaveFilePath(string path, string filename, string extension, int history = 1)

@@ -209,6 +209,21 @@ public abstract class SerializedMonoBehaviour : Entity, ISerialized, IMouseSelec
 		}
 	}
 
+	/// <summary>
+	/// The T components in this object's children that belong to it, leaving out those under a
+	/// nested SerializedMonoBehaviour such as an attached object.
+	/// </summary>
+	public IEnumerable<T> GetComponentsBySMB<T>() where T : Component
+	{
+		foreach (T component in GetComponentsInChildren<T>(true))
+		{
+			if (component.GetComponentInParent<SerializedMonoBehaviour>(true) == this)
+			{
+				yield return component;
+			}
+		}
+	}
+
 	public void setCanBeDestroyed(bool isDestructible)
 	{
 		this.isDestructible = isDestructible;

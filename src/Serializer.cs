@@ -243,7 +243,7 @@ public abstract class Serializer
             memberValue = fieldInfo.GetValue(serializedObject);
         }
 
-        List<Attribute> attributes = memberInfoCache.attributeReflectionCache
+        IList<Attribute> attributes = memberInfoCache.attributeReflectionCache
             .getCustomAttributes(typeof(SerializationConstraintAttribute));
         for (int i = 0; i < attributes.Count; i++)
         {

@@ -16,6 +16,6 @@ public class ShopVoucher : Item
 		{
 			return base.getDescription();
 		}
-		return I18N.GetString("{0} for {1}", getColorizedName(), prefab.getAdvertisedObjectName(forceShowInaccessible: false));
+		return I18N.GetString("{0} for {1}", getColorizedName(), prefab.getAdvertisedObjectName(customizedName: false));
 	}
 }

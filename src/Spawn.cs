@@ -114,7 +114,7 @@ public class Spawn : BuildableObject
         var blockOnSpot = gameController.park.blockData.getBlock(this.transform.position);
         if (blockOnSpot is Path)
         {
-            if (gameController.park.getTerrain(transform.position).Ownership != LandOwnership.FOR_SALE)
+            if (gameController.park.getTerrain(transform.position).Ownership != OwnershipState.FOR_SALE)
                 return new BuildableObject.CanBuild
                 {
                     message = I18N.GetString("This has to be placed on unobtainable terrain."), result = false

@@ -58,7 +58,7 @@ public class StartBuilderCommand : ImmediateCommand
 			if (CommandController.Instance.multiplayerController.tryGetStateForNetworkID(sender.getID(), out NetworkState state))
 			{
 				state.cursorData.cursor.attachObject(new MultiplayerCursorAttachmentBuilder(referenceName, size, colors, text));
-				state.cursorData.cursor.setCursor(Parkitect.UI.CursorType.CONSTRUCT);
+				state.cursorData.cursor.setCursor(CursorType.CONSTRUCT);
 				state.cursorData.cursor.setRotation(rotation);
 				state.cursorData.show();
 			}

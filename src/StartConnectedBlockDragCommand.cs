@@ -42,7 +42,7 @@ public class StartConnectedBlockDragCommand : ImmediateCommand
 			if (CommandController.Instance.multiplayerController.tryGetStateForNetworkID(sender.getID(), out NetworkState state))
 			{
 				state.cursorData.cursor.attachObject(new MultiplayerCursorAttachmentConnectedBlockBuilder(prefab, startPosition));
-				state.cursorData.cursor.setCursor(Parkitect.UI.CursorType.CONSTRUCT);
+				state.cursorData.cursor.setCursor(CursorType.CONSTRUCT);
 				state.cursorData.show();
 			}
 		}

@@ -49,7 +49,7 @@ public class StartPathDragCommand : ImmediateCommand
 			if (CommandController.Instance.multiplayerController.tryGetStateForNetworkID(sender.getID(), out NetworkState state))
 			{
 				state.cursorData.cursor.attachObject(new MultiplayerCursorAttachmentPathBuilder(prefab, startPosition, colors, pathStyleID));
-				state.cursorData.cursor.setCursor(Parkitect.UI.CursorType.CONSTRUCT);
+				state.cursorData.cursor.setCursor(CursorType.CONSTRUCT);
 				state.cursorData.show();
 			}
 		}

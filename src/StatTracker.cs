@@ -206,7 +206,7 @@ public class StatTracker
         }
 
         if (transactionType == MonthlyTransactions.Transaction.SHOP_ADMISSION ||
-            transactionType == MonthlyTransactions.Transaction.SHOP_PRODUCT_SALE ||
+            transactionType == MonthlyTransactions.Transaction.FOOD ||
             transactionType == MonthlyTransactions.Transaction.SOUVENIR)
         {
             OnShopRevenue(value);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Zip;
-using Parkitect.Modding.Net2Mod;
 using Parkitect.UI;
 using Steamworks;
 using UnityEngine;
@@ -165,7 +164,7 @@ class SteamSynchronizer
         }
         
         Debug.Log("Deleting campaign progress file from steam...");
-        if (deleteFromSteam(Path.GetFileName(CampaignProgress.campaignProgressFilePath)))
+        if (deleteFromSteam(System.IO.Path.GetFileName(CampaignProgress.campaignProgressFilePath)))
         {
             Debug.Log("Campaign progress file deleted from steam");
         }
@@ -189,7 +188,7 @@ class SteamSynchronizer
             toFilePath = fromFilePath;
         }
         
-        string file = Path.GetFileName(fromFilePath);
+        string file = System.IO.Path.GetFileName(fromFilePath);
         
         long steamTimeStamp = 0;
         if (SteamRemoteStorage.FileExists(file))
@@ -276,7 +275,7 @@ class SteamSynchronizer
                 //only user-created files will be synced:
                 kvPairs = from b in BlueprintManager.Instance.getAllBlueprints()
                     where b.contentSource == AbstractGameContent.ContentSource.USER_CREATED
-                    select new KeyValuePair<string, SaveInfo>(Path.GetFileName(b.path), getSaveInfoForFile(b.path));
+                    select new KeyValuePair<string, SaveInfo>(System.IO.Path.GetFileName(b.path), getSaveInfoForFile(b.path));
                 break;
             case SaveType.SCENARIO:
                 //refresh cache:
@@ -284,7 +283,7 @@ class SteamSynchronizer
 
                 kvPairs = from s in SavegameManager.Scenarios.getFiles()
                     where s.contentSource == AbstractGameContent.ContentSource.USER_CREATED
-                    select new KeyValuePair<string, SaveInfo>(Path.GetFileName(s.path),
+                    select new KeyValuePair<string, SaveInfo>(System.IO.Path.GetFileName(s.path),
                         getSaveInfoForFile(s.path));
                 break;
             case SaveType.SAVE:
@@ -293,7 +292,7 @@ class SteamSynchronizer
 
                 kvPairs = from s in SavegameManager.Savegames.getFiles()
                     where s.contentSource == AbstractGameContent.ContentSource.USER_CREATED
-                    select new KeyValuePair<string, SaveInfo>(Path.GetFileName(s.path),
+                    select new KeyValuePair<string, SaveInfo>(System.IO.Path.GetFileName(s.path),
                         getSaveInfoForFile(s.path));
                 break;
             default:
@@ -533,7 +532,7 @@ class SteamSynchronizer
     private static void cleanup()
     {
         //delete all leftover preview image files which stem from partially downloaded steam workshop entries:
-        foreach (string file in Directory.GetFiles(GameController.blueprintsPath).Where(f => Path.GetFileName(f).StartsWith("previewfile_")))
+        foreach (string file in Directory.GetFiles(GameController.blueprintsPath).Where(f => System.IO.Path.GetFileName(f).StartsWith("previewfile_")))
         {
             File.Delete(file);
         }

@@ -187,7 +187,7 @@ public class SteeplechaseMeshGenerator : MeshGenerator
             brakeExtruderLeftSupport.closeTop = false;
             brakeExtruderLeftSupport.closeBottom = false;
 
-            setModelExtruders(new[]
+            setModelExtruders(new Extruder[]
             {
                 topTubeExtruder,
                 bottomTubeExtruder,
@@ -217,7 +217,7 @@ public class SteeplechaseMeshGenerator : MeshGenerator
 
             if (isLifthillSegment)
             {
-                setModelExtruders(new[]
+                setModelExtruders(new Extruder[]
                 {
                     topTubeExtruder,
                     bottomTubeExtruder,
@@ -298,7 +298,7 @@ public class SteeplechaseMeshGenerator : MeshGenerator
         // drawn there would go missing from this mesh.
         if (isBrakeSegment)
         {
-            combiner.add(new[]
+            combiner.add(new Extruder[]
             {
                 topTubeExtruder,
                 bottomTubeExtruder,
@@ -315,7 +315,7 @@ public class SteeplechaseMeshGenerator : MeshGenerator
         }
         else if (isLifthillSegment)
         {
-            combiner.add(new[]
+            combiner.add(new Extruder[]
             {
                 topTubeExtruder,
                 bottomTubeExtruder,

@@ -1,4 +1,3 @@
-using Dravevel.Extensions;
 using UnityEngine;
 
 public class SubmarineRideTrain : Train {

@@ -1,4 +1,3 @@
-using Parkitect.Tracks;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Parkitect.Modding.Net2Mod;
 using UnityEngine;
 using System.Collections.Generic;
 

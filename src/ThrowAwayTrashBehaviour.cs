@@ -38,7 +38,7 @@ public class ThrowAwayTrashBehaviour : PersonBehaviour, OnReachNewBlockListener
 		}
 		if (SerializedMonoBehaviour.exists(this.trashBin))
 		{
-			ExecuteOnMainThread.add<ActionThrowAllTrashIntoBin>().set<Person, TrashBin>(this.person, this.trashBin);
+			ExecuteOnMainThread.add<ActionThrowAllTrashIntoBin>().set(this.person, this.trashBin);
 		}
 		else
 		{

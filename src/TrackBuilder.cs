@@ -300,7 +300,7 @@ public class TrackBuilder : TabbedBuilderBase
 		if (trackedRide != null && isEditing)
 		{
 			trackedRide.triggerOnTrainSettingsMightHaveChanged();
-			if (trackedRide.state == Attraction.State.PLANNING)
+			if (trackedRide.state == Attraction.State.CLOSED)
 			{
 				trackedRide.despawnVehicles();
 			}
@@ -559,9 +559,9 @@ public class TrackBuilder : TabbedBuilderBase
 		trackedRide.Track.OnRemoveTrackSegment += onRemoveSegment;
 		trackedRide.OnStateChanged.mainThreadEvent += onRideStateChanged;
 		trackedRide.OnKilled += onRideKilled;
-		// The preview train is local only (addServerSide false) and never saved. It is removed
+		// The preview train is initialized below, once marked as a preview, and never saved. It is removed
 		// again through despawnVehicles when editing stops in planning.
-		Train train = trackedRide.addTrain(trackedRide.trainGO, addServerSide: false);
+		Train train = trackedRide.addTrain(trackedRide.trainGO, initialize: false);
 		train.isPreview = true;
 		train.dontSerialize = true;
 		ghostTrainControl = train.gameObject.AddComponent<GhostTrainControl>();
@@ -607,7 +607,7 @@ public class TrackBuilder : TabbedBuilderBase
 
 	private void onRideStateChanged(Attraction.State previousState)
 	{
-		if (trackedRide == null || trackedRide.state != Attraction.State.PLANNING)
+		if (trackedRide == null || trackedRide.state != Attraction.State.CLOSED)
 		{
 			GetComponentInParent<UIWindowFrame>().close();
 		}
@@ -2195,7 +2195,7 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			if (specialSegmentSettingsUIs.Count <= 0)
 			{
-				SegmentSettingsUI[] array = trackSegment2.instantiateSettingsUI();
+				var array = trackSegment2.instantiateSettingsUI();
 				foreach (SegmentSettingsUI segmentSettingsUI in array)
 				{
 					if (segmentSettingsUI.GetComponent<RectTransform>() != null)
@@ -2426,7 +2426,7 @@ public class TrackBuilder : TabbedBuilderBase
 		Toggle active3 = specialSegmentToggleGroup.GetActive();
 		// An already set special type takes priority over the list entries, and special settings
 		// are kept only while some special is in use.
-		bool flag = trackSegmentSettings.special != TrackSegment4.Special.NONE;
+		bool flag = trackSegmentSettings.special != 0;
 		if (!flag)
 		{
 			TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;

@@ -213,21 +213,21 @@ public abstract class TrackedRideStatVisualizer : StatVisualizer
 		values[0] = prevValue;
 		for (int i = 0; i < segment.statsDataPoints.Count; i++)
 		{
-			var dataPoint = segment.statsDataPoints[i];
+			var statsDataPoint = segment.statsDataPoints[i];
 			// Keeps only the fractional part of t and scales to slot units, e.g. t = 2.35 gives
 			// 0.35 * 10 = 3.5, slot 3.
-			var tValue = (dataPoint.t - Mathf.FloorToInt(dataPoint.t)) * (values.Length - 1);
+			var tValue = (statsDataPoint.t - Mathf.FloorToInt(statsDataPoint.t)) * (values.Length - 1);
 			var valueIndex = Mathf.FloorToInt(tValue);
 			// Fills each slot passed since the previous data point by linear interpolation between
 			// the two points' values.
 			for (int j = prevIndex + 1; j <= valueIndex; j++)
 			{
-				values[j] = Mathf.Lerp(prevValue, getDataPointValue(segment, dataPoint), Mathf.InverseLerp(prevTValue, tValue, j));
+				values[j] = Mathf.Lerp(prevValue, getDataPointValue(segment, statsDataPoint), Mathf.InverseLerp(prevTValue, tValue, j));
 			}
 
 			prevIndex = valueIndex;
 			prevTValue = tValue;
-			prevValue = getDataPointValue(segment, dataPoint);
+			prevValue = getDataPointValue(segment, statsDataPoint);
 		}
 
 		// Slots after the last data point hold the last value.

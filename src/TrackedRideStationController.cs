@@ -75,7 +75,7 @@ public class TrackedRideStationController : StationController
 			// Reset so the race can count finishers from zero for this run.
 			trackedRide.finishedRacers = 0;
 		}
-		else if (exists(trainInStation))
+		else if (SerializedMonoBehaviour.exists(trainInStation))
 		{
 			trainInStation.leaveStation(this);
 		}
@@ -105,7 +105,7 @@ public class TrackedRideStationController : StationController
 	protected override bool shouldLetGuestsOut()
 	{
 		// all guests walked out?
-		return exists(trainInStation) && trainInStation.isReadyForLettingGuestsInAndOut();
+		return SerializedMonoBehaviour.exists(trainInStation) && trainInStation.isReadyForLettingGuestsInAndOut();
 	}
 
 	protected override void letGuestIn(Guest guest)
@@ -195,7 +195,7 @@ public class TrackedRideStationController : StationController
 
 	protected override bool isReadyToStart()
 	{
-		if (!exists(trainInStation))
+		if (!SerializedMonoBehaviour.exists(trainInStation))
 		{
 			return false;
 		}
@@ -233,7 +233,7 @@ public class TrackedRideStationController : StationController
 			{
 				// All trains standing still and none docked means no train can arrive to end the
 				// wait.
-				if (!TrackedRideStationController.exists(trainInStation))
+				if (!SerializedMonoBehaviour.exists(trainInStation))
 				{
 					// if there is no train in the station, the synchronisation can continue
 					return true;
@@ -248,7 +248,7 @@ public class TrackedRideStationController : StationController
 	{
 		// for races, all guests are already out, there's only one train in the queue where guests exist
 
-		if (exists(trainInStation))
+		if (SerializedMonoBehaviour.exists(trainInStation))
 		{
 			trainInStation.setPositionsOnLetGuestsInOrOut();
 			trainInStation.readSeatPositions();
@@ -274,7 +274,7 @@ public class TrackedRideStationController : StationController
 		}
 		else
 		{
-			if (exists(trainInStation))
+			if (SerializedMonoBehaviour.exists(trainInStation))
 			{
 				return trainInStation.isReadyForLettingGuestsInAndOut();
 			}
@@ -296,7 +296,7 @@ public class TrackedRideStationController : StationController
 		}
 		else
 		{
-			if (!exists(trainInStation))
+			if (!SerializedMonoBehaviour.exists(trainInStation))
 			{
 				return false;
 			}
@@ -317,7 +317,7 @@ public class TrackedRideStationController : StationController
 		}
 		else
 		{
-			if (!exists(trainInStation))
+			if (!SerializedMonoBehaviour.exists(trainInStation))
 			{
 				return false;
 			}
@@ -341,7 +341,7 @@ public class TrackedRideStationController : StationController
 		}
 		else
 		{
-			if (!exists(trainInStation))
+			if (!SerializedMonoBehaviour.exists(trainInStation))
 			{
 				// No docked train means loading cannot finish yet.
 				return true;
@@ -423,14 +423,14 @@ public class TrackedRideStationController : StationController
 			// rebuilt without the removed display.
 			Station st = stationStateDisplay.gameObject.GetComponentInParent<Station>();
 			stationStateDisplay.gameObject.transform.parent = null;
-			Destroy(stationStateDisplay.gameObject);
+			UnityEngine.Object.Destroy(stationStateDisplay.gameObject);
 			stationStateDisplay = null;
 
 			//Need to rebuild the colliders since we changed the frame of reference...
 			MouseCollisions.Instance.addColliders(st);
 		}
 
-		stationStateDisplay = Instantiate(trackedRide.meshGenerator.stationStateDisplayGO);
+		stationStateDisplay = UnityEngine.Object.Instantiate(trackedRide.meshGenerator.stationStateDisplayGO);
 		stationStateDisplay.stationController = this;
 		stationStateDisplay.transform.parent = stationEndSegment.transform;
 		// Faces the display along the track direction at the segment end.
@@ -447,7 +447,7 @@ public class TrackedRideStationController : StationController
 		base.cleanup();
 		if (stationStateDisplay != null)
 		{
-			Destroy(stationStateDisplay.gameObject);
+			UnityEngine.Object.Destroy(stationStateDisplay.gameObject);
 			stationStateDisplay = null;
 		}
 	}

@@ -1,8 +1,5 @@
-using com.spacepuppygames; 
 using I2.Loc;
-using Logic;
 using Parkitect.UI;
-using Sound;
 using System;
 using System.Collections;
 using System.Collections.Generic;

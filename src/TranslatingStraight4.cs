@@ -302,7 +302,7 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 
 	protected virtual void onTranslating(bool initial = false)
 	{
-		runloopSound.playFlat(base.transform, looping: true);
+		runloopSound.playFlat(base.transform);
 	}
 
 	protected virtual void onWaitingForTrainLeave(bool initial = false)
@@ -329,7 +329,7 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 
 	protected virtual void onReturning(bool initial = false)
 	{
-		runloopSound.playFlat(base.transform, looping: true);
+		runloopSound.playFlat(base.transform);
 	}
 
 	public override Vector3 transformPoint(Vector3 point)

@@ -40,7 +40,7 @@ public class TrashDump : Path, ITrashBagReceiver, ISerialized, IEmployeeOnlyBloc
         // Unless canBuildInPark is set, the dump must sit on terrain with ownership NONE, outside
         // any purchasable land.
         if (canBuild.result && !canBuildInPark && gameController.park.getTerrain(transform.position).Ownership !=
-            Park.TerrainCell.TerrainOwnership.NONE)
+            OwnershipState.NONE)
         {
             canBuild.result = false;
             canBuild.message = I18N.GetString("This must be placed on unobtainable terrain!");

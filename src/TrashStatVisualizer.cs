@@ -73,7 +73,7 @@ public class TrashStatVisualizer : StatVisualizer {
     protected override void onDestroy() {
         foreach (var smb in GameController.Instance.getSerializedObjects()) {
             if (smb is Path || smb is TrashBin || smb is Toilet) {
-                Utility.destroyMaterialManager(smb.transform, visualizerTag);
+                Utility.destroyMaterialManager(smb.transform, visualizerTag, true);
             }
         }
     }

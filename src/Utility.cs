@@ -452,13 +452,13 @@ public abstract class Utility
     /// </summary>
     public static void MoveDirectory(string source, string target)
     {
-        var sourcePath = source.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-        var targetPath = target.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        var sourcePath = source.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
+        var targetPath = target.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
         if (sourcePath.Equals(targetPath))
             return;
 
         var files = from path in Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories)
-                    group Path.GetFileName(path) by Path.GetDirectoryName(path) into folder
+                    group System.IO.Path.GetFileName(path) by System.IO.Path.GetDirectoryName(path) into folder
                     select new { Source = folder.Key, Files = folder };
         foreach (var folder in files)
         {
@@ -468,8 +468,8 @@ public abstract class Utility
             Directory.CreateDirectory(targetFolder);
             foreach (var file in folder.Files)
             {
-                var sourceFile = Path.Combine(folder.Source, file);
-                var targetFile = Path.Combine(targetFolder, file);
+                var sourceFile = System.IO.Path.Combine(folder.Source, file);
+                var targetFile = System.IO.Path.Combine(targetFolder, file);
                 if (File.Exists(targetFile))
                     File.Delete(targetFile);
                 File.Move(sourceFile, targetFile);

@@ -230,7 +230,7 @@ public class UtilityBuildingBuilderImplementation : BuilderImplementation<Utilit
     private void spawnDustAt(UtilityBuilding utilityBuildingInstance, int x, int z, Vector3 direction)
     {
         var dustPos = utilityBuildingInstance.getTilePos(x, z);
-        var go = Instantiate(getDefaultSpawnParticles());
+        var go = UnityEngine.Object.Instantiate(getDefaultSpawnParticles());
         go.transform.position = dustPos + direction / 2f;
         go.transform.forward = direction;
     }

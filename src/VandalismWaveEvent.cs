@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Parkitect.UI;
-using Parkitect.UI.Rides;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Collections;
-using Parkitect.Utility;
 
 public class VisibilityGrid : SerializedRawObject
 {
@@ -140,7 +139,7 @@ public class VisibilityGrid : SerializedRawObject
             for (int z = 0; z < zSize; z++)
             {
                 var landPatchOwnership = park.getOwnership(x, z);
-                if (landPatchOwnership == LandPatch.Ownership.NotOwned)
+                if (landPatchOwnership == OwnershipState.NONE)
                     continue;
 
                 var landPatchOwnershipNorth = park.getOwnership(x + 1, z);
@@ -149,10 +148,10 @@ public class VisibilityGrid : SerializedRawObject
                 var landPatchOwnershipWest = park.getOwnership(x, z - 1);
                 
                 //only visible if all neigbours are not unowned
-                if (landPatchOwnershipNorth != LandPatch.Ownership.NotOwned
-                    && landPatchOwnershipSouth != LandPatch.Ownership.NotOwned
-                    && landPatchOwnershipEast != LandPatch.Ownership.NotOwned
-                    && landPatchOwnershipWest != LandPatch.Ownership.NotOwned)
+                if (landPatchOwnershipNorth != OwnershipState.NONE
+                    && landPatchOwnershipSouth != OwnershipState.NONE
+                    && landPatchOwnershipEast != OwnershipState.NONE
+                    && landPatchOwnershipWest != OwnershipState.NONE)
                 {
                     parkBoundsVisibilityRange[x, z] = true;
                     continue;

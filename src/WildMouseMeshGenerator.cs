@@ -1,5 +1,4 @@
 using UnityEngine;
-using Parkitect.Rides.CustomRides;
 using Parkitect.UI;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Database;
 
 /// <summary>
 /// Adds the "Ouch!" thought after the burn start logic has run.

@@ -223,7 +223,7 @@ public class Zone : SerializedRawObject, System.IComparable {
 
         string tiles;
         using (MemoryStream ms = new MemoryStream()) {
-            Serializer.Serialize(ms, tileCoords);
+            ProtoBuf.Serializer.Serialize(ms, tileCoords);
             ms.Flush();
             ms.Position = 0;
 
@@ -242,7 +242,7 @@ public class Zone : SerializedRawObject, System.IComparable {
         if (values.ContainsKey("tiles")) {
             using (MemoryStream ms = new MemoryStream(System.Convert.FromBase64String((string) values["tiles"]))) {
                 ms.Seek(0, SeekOrigin.Begin);
-                tileCoordinates = Serializer.Deserialize<List<TileCoordinate>>(ms);
+                tileCoordinates = ProtoBuf.Serializer.Deserialize<List<TileCoordinate>>(ms);
             }
         }
 

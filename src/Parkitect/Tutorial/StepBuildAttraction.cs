@@ -28,7 +28,7 @@ public class StepBuildAttraction<T> : TutorialStep where T : Attraction
 		if (attraction is T && attraction.transform.position.y - y < 0.25f)
 		{
 			hasBuiltAttraction = true;
-			attraction.setCanBeDestroyedByPlayer(canBeDestroyedByPlayer: false);
+			attraction.setCanBeDestroyedByPlayer(canBeDestructedByPlayer: false);
 			// Only the first matching attraction is locked. Later ones are not seen.
 			EventManager.Instance.OnAttractionAdded -= onAttractionAdded;
 		}

@@ -43,7 +43,7 @@ public class StepBuildBlock<T> : TutorialStep where T : Block
 			T block = GameController.Instance.park.blockData.getBlock(x, y, z) as T;
 			if ((UnityEngine.Object)block != null)
 			{
-				block.setCanBeDestroyedByPlayer(canBeDestroyedByPlayer: false);
+				block.setCanBeDestroyedByPlayer(canBeDestructedByPlayer: false);
 			}
 		}
 		GameController.Instance.park.removeLimitedBuildArea(x, z, x, z);

@@ -43,7 +43,7 @@ public class StepBuildCoaster : TutorialStep
 		cubicBezier.p3 = vector + Quaternion.LookRotation(forward) * new Vector3(0.5f, 0f, 0f);
 		CubicBezier curve = cubicBezier;
 		segment.addCurve(curve);
-		track.addSegment(segment);
+		track.addSegment(segment, 0);
 		// The segment is initialized only after it has its curve and belongs to the track.
 		segment.Initialize();
 	}

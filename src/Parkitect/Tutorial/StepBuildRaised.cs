@@ -18,8 +18,8 @@ public class StepBuildRaised : TutorialStep
 		InternalEventManager.Instance.OnObjectBuilt += onBuildableObjectBuilt;
 		cube = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<Deco>(Prefabs.ScenicCube);
 		cube.transform.position = new Vector3(66.5f, 3f, 84.5f);
-		cube.setCanBeDestroyedByPlayer(canBeDestroyedByPlayer: false);
-		cube.GetComponent<CustomColors>().setColor(new Color(0f, 0.56f, 0.78f));
+		cube.setCanBeDestroyedByPlayer(canBeDestructedByPlayer: false);
+		cube.GetComponent<CustomColors>().setColor(new Color(0f, 0.56f, 0.78f), 0);
 		cube.Initialize();
 	}
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Parkitect.UI.Builder;
 using UnityEngine.Assertions;
 
 namespace Parkitect.UI
@@ -397,7 +396,7 @@ namespace Parkitect.UI
 			curve.p3 = basePosition + new Vector3(totalTrackLength/2, 0, 0);
 			
 			straight.addCurve(curve);
-			track.addSegment(straight);
+			track.addSegment(straight, 0);
 
 			straight.canBeRefunded = false;
 			straight.dontSerialize = true;
@@ -412,7 +411,7 @@ namespace Parkitect.UI
 				car.transform.parent = straight.transform;
 				// Cars are placed one after another from the start margin, each stepped back by
 				// the cars ahead of it and its own front offset.
-				car.reposition(0, track.getTForDistance(1f, -(totalTrackLength-trainLength)/2f-distanceToNextCar-car.offsetFront, 0));
+				car.reposition(0, track.getTForDistance(1f, -(totalTrackLength-trainLength)/2f-distanceToNextCar-car.offsetFront, 0), 0, null);
 				// Sets the previous position to the current one so the car does not read its first
 				// frame as movement.
 				car.previousTrackPosition = car.currentTrackPosition;

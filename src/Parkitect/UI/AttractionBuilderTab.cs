@@ -1,4 +1,3 @@
-using Parkitect.UI.Builder;
 using UnityEngine;
 using System;
 using TMPro;

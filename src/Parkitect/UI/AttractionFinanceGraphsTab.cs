@@ -87,9 +87,9 @@ namespace Parkitect.UI
 			for (int i = Mathf.Max(0, transactionHistories.Count-1-rangeMonths); i < transactionHistories.Count-1; i++)
 			{
 				var transaction = transactionHistories[i];
-				incomeValues.Add(new Vector2(valueCount, transaction.totalRevenue));
+				incomeValues.Add(new Vector2(valueCount, (float)transaction.totalRevenue));
 				// Expenses are negated so they are drawn below zero.
-				revenueValues.Add(new Vector2(valueCount, -1 * transaction.totalExpenses));
+				revenueValues.Add(new Vector2(valueCount, (float)(-1 * transaction.totalExpenses)));
 
 				graph.xAxis.axisLabels.Add(TextUtility.formatDateShort(transaction.month, transaction.year));
 				valueCount++;

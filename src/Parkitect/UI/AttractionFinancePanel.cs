@@ -42,7 +42,7 @@ namespace Parkitect.UI
 			
 			text.AppendLine(I18N.GetString("<b>Max revenue per month:</b> {0}", TextUtility.formatMoney(getObject().getMaxRevenuePerMonth())));
 			text.AppendLine(I18N.GetString("<b>Maintenance cost per month:</b> {0}", TextUtility.formatMoney(getObject().getMaintenanceCost())));
-			text.AppendLine(I18N.GetString("<b>Max profit per month:</b> {0}", TextUtility.formatMoney(getObject().getMaxProfitPerMonth())));
+			text.AppendLine(I18N.GetString("<b>Max profit per month:</b> {0}", TextUtility.formatMoney(getObject().getMaxProfitPerMonth(false))));
 			text.AppendLine(I18N.GetString("<b>Revenue last month:</b> {0}", TextUtility.formatMoney(getObject().getRevenueLastMonth())));
 			text.AppendLine(I18N.GetString("<b>Profit last month:</b> {0}", TextUtility.formatMoney(getObject().getProfitLastMonth())));
 			text.AppendLine(I18N.GetString("<b>Total revenue:</b> {0}", TextUtility.formatMoney(getObject().getTotalRevenue())));

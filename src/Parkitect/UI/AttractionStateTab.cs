@@ -120,9 +120,9 @@ namespace Parkitect.UI
 
             setEntranceExitBuilderButtonState();
 
-            // isEditing makes onStartEditing and onStopEditing run once per EDITING period even if
+            // isEditing makes onStartEditing and onStopEditing run once per CLOSED period even if
             // state events repeat.
-            if (getObject().state == Attraction.State.EDITING)
+            if (getObject().state == Attraction.State.CLOSED)
             {
                 if( !isEditing )
                 {

@@ -38,7 +38,7 @@ namespace Parkitect.UI
 			header = file.blueprintHeader;
 			blueprintNameText.text = header.name;
 			approximateCostText.text = "~" + TextUtility.formatMoney(header.approximateCost);
-			fileNameText.text = Path.GetFileName(filePath);
+			fileNameText.text = System.IO.Path.GetFileName(filePath);
 			// The header date is read as DateTime ticks.
 			fileDateText.text = new DateTime(header.date).ToString();
 			descriptionText.text = file.getDescription();

@@ -128,7 +128,7 @@ namespace Parkitect.UI
 			
 			foreach (BlueprintEntry entry in blueprintEntries)
 			{
-				if (String.Equals(Path.GetFullPath(entry.filePath),Path.GetFullPath(filePath),StringComparison.OrdinalIgnoreCase))
+				if (String.Equals(System.IO.Path.GetFullPath(entry.filePath),System.IO.Path.GetFullPath(filePath),StringComparison.OrdinalIgnoreCase))
 				{
 					entry.toggle.isOn = true;
 					return;

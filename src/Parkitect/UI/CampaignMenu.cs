@@ -123,7 +123,7 @@ namespace Parkitect.UI
 			loadGameWindow.savegamePicker.setSavegameManager(SavegameManager.Savegames);
 			loadGameWindow.OnLoad += delegate(SavegameFile savegameFile)
 			{
-				Loader.Instance.loadSavegame(savegameFile.path, GameController.GameMode.NO_OVERRIDE, null, savegameFile.contentSource != contentProvider.ContentSource.STEAM, false, true, null, SerializationContext.Context.NORMAL_LOAD);
+				Loader.Instance.loadSavegame(savegameFile.path, GameController.GameMode.NO_OVERRIDE, null, savegameFile.contentSource != AbstractGameContent.ContentSource.EXTERNAL, false, true, null, SerializationContext.Context.NORMAL_LOAD);
 				this.canvasGroup.interactable = false;
 			};
 		}

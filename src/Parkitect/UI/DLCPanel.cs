@@ -21,7 +21,7 @@ namespace Parkitect.UI
         {
             background.enabled = false;
             
-            List<DLC> dlcs = ScriptableSingleton<AssetManager>.Instance.availableDLCs;
+            var dlcs = ScriptableSingleton<AssetManager>.Instance.availableDLCs;
 
             foreach ( var dlc in dlcs )
             {

@@ -48,8 +48,8 @@ namespace Parkitect.UI
         {
             foreach(KeyValuePair<MonthlyTransactions.Group, MoneyBalanceEntry> kvp in balanceEntries)
             {
-                // Only refreshes values; visibility stays as the toggle state left it.
-                kvp.Value.setValues(kvp.Key, monthlyTransactions, lastMonthlyTransactions, modifyVisibility: false);
+                // Only refreshes the values of the rows already added.
+                kvp.Value.setValues(kvp.Key, monthlyTransactions, lastMonthlyTransactions, add: false);
             }
         }
     }

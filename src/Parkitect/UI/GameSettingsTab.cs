@@ -179,7 +179,7 @@ namespace Parkitect.UI
 			shouldGridLinesBeEnabled = Settings.Instance.showGrid;
 			if (GameController.Instance != null)
 			{
-				GameController.Instance.enableTerrainGrid(enable: true);
+				GameController.Instance.enableTerrainGrid(enabled: true);
 			}
 		}
 

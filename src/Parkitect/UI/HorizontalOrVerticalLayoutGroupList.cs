@@ -146,7 +146,7 @@ namespace Parkitect.UI
             }
             else
             {
-                var pos = (axis == 0 ? this.padding.left : this.padding.top);
+                float pos = (axis == 0 ? this.padding.left : this.padding.top);
                 if (this.GetTotalFlexibleSize(axis) == 0.0 && this.GetTotalPreferredSize(axis) < size)
                     pos = this.GetStartOffset(axis,
                         this.GetTotalPreferredSize(axis) -

@@ -74,7 +74,7 @@ namespace Parkitect.UI
             StopAllCoroutines();
             // Unassigned or new jobs show waiting time, which keeps changing, so it is refreshed
             // in a loop.
-            if (job.state == Job.State.NEW || job.assignedTo == null)
+            if (job.state == Job.State.WAITING || job.assignedTo == null)
             {
                 StartCoroutine(updateCreatedAtTime());
             }

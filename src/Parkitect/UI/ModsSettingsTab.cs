@@ -111,11 +111,10 @@ namespace Parkitect.UI
 						}
 					}
                     
+					bool enabled = false;
+					bool newEnabled = false;
 					GUILayout.BeginHorizontal();
 					{
-						bool enabled = false;
-						bool newEnabled = false;
-
 						// Mods required by all players get no toggle in multiplayer; enabled and
 						// newEnabled stay false so no change is applied.
 						if (!CommandController.Instance.isInMultiplayerMode() || !mod.isRequiredByAllPlayersInMultiplayerMode())

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using Parkitect.Mods;
-using ParkitectModding;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

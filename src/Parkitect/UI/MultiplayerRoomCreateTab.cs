@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Parkitect.Mods;
-using ParkitectModding;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

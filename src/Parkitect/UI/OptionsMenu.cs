@@ -223,10 +223,10 @@ namespace Parkitect.UI
             window.OnLoad += delegate(SavegameFile savegameFile)
             {
                 GameController.GameMode gameMode = GameController.Instance.isInScenarioEditor
-                    ? GameController.GameMode.ScenarioEditor
-                    : GameController.GameMode.Normal;
-                // A nonzero contentSource is passed on as the last load argument.
-                Loader.Instance.loadSavegame(savegameFile.path, gameMode, null, savegameFile.contentSource != 0);
+                    ? GameController.GameMode.SCENARIO_EDITOR
+                    : GameController.GameMode.NORMAL;
+                // A nonzero contentSource is passed on as rememberFilePath.
+                Loader.Instance.loadSavegame(savegameFile.path, gameMode, null, savegameFile.contentSource != 0, false);
             };
 
             window.windowFrame.OnClose += delegate(UIWindowFrame windowFrame)

@@ -68,7 +68,7 @@ namespace Parkitect.UI
 
 		private void onSelectedBlueprintEntry(BlueprintEntry blueprintEntry)
 		{
-			filenameInput.text = Path.GetFileNameWithoutExtension(blueprintEntry.filePath);
+			filenameInput.text = System.IO.Path.GetFileNameWithoutExtension(blueprintEntry.filePath);
 		}
 
 		public void onSave()
@@ -122,7 +122,7 @@ namespace Parkitect.UI
 
 				windowFrame.close();
 				NotificationBar.Instance.addNotification(
-					new Notification(I18N.GetString("Blueprint saved"),I18N.GetString("Saved as {0}",new string[] {Path.GetFileName(filePath)}), Notification.Type.SAVE),
+					new Notification(I18N.GetString("Blueprint saved"),I18N.GetString("Saved as {0}",new string[] {System.IO.Path.GetFileName(filePath)}), Notification.Type.SAVE),
 					false);
 			}
 			catch (UnauthorizedAccessException)

@@ -28,7 +28,7 @@ namespace Parkitect.UI
             SavegameManager manager = GameController.Instance.isInScenarioEditor ? SavegameManager.Scenarios : SavegameManager.Savegames;
             
             //store extension for saving
-            usedFileExtension = Path.GetExtension(GameController.Instance.loadedSavegamePath);
+            usedFileExtension = System.IO.Path.GetExtension(GameController.Instance.loadedSavegamePath);
             if (!manager.acceptedExtensions.Contains(usedFileExtension))
             {
                 //fallback to default extension
@@ -71,7 +71,7 @@ namespace Parkitect.UI
             if ( savegameFile == null)
                 return;
 
-            this.filenameInput.text = Path.GetFileNameWithoutExtension(savegameFile.path);
+            this.filenameInput.text = System.IO.Path.GetFileNameWithoutExtension(savegameFile.path);
         }
 
         public void onSave()
@@ -91,7 +91,7 @@ namespace Parkitect.UI
             // Only a file other than the loaded one asks for confirmation; resaving the same file
             // does not.
             if (string.IsNullOrEmpty(GameController.Instance.loadedSavegamePath) ||
-                !Path.GetFullPath(filePath).Equals(Path.GetFullPath(GameController.Instance.loadedSavegamePath)))
+                !System.IO.Path.GetFullPath(filePath).Equals(System.IO.Path.GetFullPath(GameController.Instance.loadedSavegamePath)))
             {
                 //we are writing into a different file than we loaded -> check if the file exists and ask for confirmation in this case
                 if (File.Exists(filePath))

@@ -37,7 +37,7 @@ namespace Parkitect.UI
             deleteButton.setGameContent(listObject);
             this.parkNameText.text = listObject.savegameHeader.name;
             this.parkDateText.text = TextUtility.formatDate(listObject.savegameHeader.parkDate);
-            this.fileNameText.text = Path.GetFileName(listObject.path);
+            this.fileNameText.text = System.IO.Path.GetFileName(listObject.path);
             // The header date is a tick count, turned into a DateTime.
             this.fileDateText.text = new DateTime(listObject.savegameHeader.date).ToString();
 

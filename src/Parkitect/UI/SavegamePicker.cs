@@ -324,7 +324,7 @@ namespace Parkitect.UI
 
             foreach (SavegameFile sf in savegameManager.getFiles())
             {
-                if (string.Equals(Path.GetFullPath(sf.path), Path.GetFullPath(filePath),
+                if (string.Equals(System.IO.Path.GetFullPath(sf.path), System.IO.Path.GetFullPath(filePath),
                     StringComparison.OrdinalIgnoreCase))
                 {
                     onSelectedSavegameFile(sf);
@@ -404,9 +404,9 @@ namespace Parkitect.UI
             {
                 if (sfx.contentSource != sfy.contentSource)
                 {
-                    if (sfx.contentSource == FileBase.ContentSource.VANILLA) return 1;
+                    if (sfx.contentSource == AbstractGameContent.ContentSource.BUILT_IN) return 1;
 
-                    if (sfy.contentSource == FileBase.ContentSource.VANILLA) return -1;
+                    if (sfy.contentSource == AbstractGameContent.ContentSource.BUILT_IN) return -1;
                 }
 
                 return sfy.savegameHeader.date.CompareTo(sfx.savegameHeader.date);

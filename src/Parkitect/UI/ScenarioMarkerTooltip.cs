@@ -475,7 +475,7 @@ namespace Parkitect.UI
         private void loadSavegame(SavegameFile savegameFile)
         {
             Loader.Instance.loadSavegame(savegameFile.path, GameController.GameMode.NO_OVERRIDE, null,
-                savegameFile.contentSource != SavegameSource.Source.STEAM_WORKSHOP, false, true);
+                savegameFile.contentSource != AbstractGameContent.ContentSource.EXTERNAL, false, true);
         }
     }
 }

@@ -481,7 +481,7 @@ namespace Parkitect.UI
                     savegameFile.path,
                     GameController.GameMode.SCENARIO_EDITOR,
                     null,
-                    savegameFile.contentSource != Savegame.ContentSource.builtin,
+                    savegameFile.contentSource != AbstractGameContent.ContentSource.BUILT_IN,
                     false
                 );
             });
@@ -574,7 +574,7 @@ namespace Parkitect.UI
                     savegameFile.path,
                     GameController.GameMode.NO_OVERRIDE,
                     null,
-                    savegameFile.contentSource != Savegame.ContentSource.builtin,
+                    savegameFile.contentSource != AbstractGameContent.ContentSource.BUILT_IN,
                     false
                 );
             });

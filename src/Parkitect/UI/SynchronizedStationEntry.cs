@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using T2D;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -229,7 +229,7 @@ namespace Parkitect.UI
             this.windowSettings = windowContent.GetComponent<UIWindowSettings>();
             if (this.windowSettings != null)
             {
-                if (this.windowSettings.resizeability == UIWindowSettings.Resizeability.None)
+                if (this.windowSettings.resizeability == 0)
                 {
                     this.resizer.gameObject.SetActive(false);
                 }
@@ -696,7 +696,7 @@ namespace Parkitect.UI
                 this.inactiveWindowFadeout.CrossFadeAlpha(1.0f, 0.125f, true);
                 // An inactive construction window drops the construct cursor unless a Builder tool
                 // still needs it.
-                if ((this.windowSettings.mask & UIWindowSettings.Mask.Construction) != 0 &&
+                if ((this.windowSettings.mask & UIWindowSettings.MASK_BUILDER) != 0 &&
                     ScriptableSingleton<CursorManager>.Instance.cursorType == CursorType.CONSTRUCT &&
                     !(GameController.Instance.getActiveMouseTool() is Builder))
                 {
@@ -706,7 +706,7 @@ namespace Parkitect.UI
             else
             {
                 this.inactiveWindowFadeout.CrossFadeAlpha(0.0f, 0.0625f, true);
-                if ((this.windowSettings.mask & UIWindowSettings.Mask.Construction) != 0 &&
+                if ((this.windowSettings.mask & UIWindowSettings.MASK_BUILDER) != 0 &&
                     ScriptableSingleton<CursorManager>.Instance.cursorType == CursorType.DEFAULT)
                 {
                     ScriptableSingleton<CursorManager>.Instance.setCursorType(CursorType.CONSTRUCT);

@@ -7,6 +7,5 @@ namespace UnityEngine
         public float radius;
 
         public BoundingSphere(Vector3 pos, float rad) { position = pos; radius = rad; }
-        public BoundingSphere(Vector4 packedSphere) { position = packedSphere; radius = packedSphere.w; }
     }
 }

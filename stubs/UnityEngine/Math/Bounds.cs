@@ -1,6 +1,5 @@
 // Stand-in for the engine's Bounds: an axis-aligned box (center and extents) with containment, intersection and growth.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -29,9 +28,6 @@ namespace UnityEngine
             Encapsulate(bounds.min);
             Encapsulate(bounds.max);
         }
-        public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
-        public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
-
         public bool Contains(Vector3 p)
         {
             Vector3 lo = min, hi = max;
@@ -42,13 +38,9 @@ namespace UnityEngine
             Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
             return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
         }
-        public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
-        public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
-
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out float _);
+        // slab test; a ray starting inside the box meets it at distance 0
         public bool IntersectRay(Ray ray, out float distance)
         {
-            // slab test; a ray starting inside reports the exit distance as negative of nothing: 0
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
             Vector3 lo = min, hi = max, o = ray.origin, d = ray.direction;
             for (int i = 0; i < 3; i++)

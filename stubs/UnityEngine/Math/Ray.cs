@@ -1,6 +1,4 @@
 // Stand-in for the engine's Ray: an origin and a normalized direction.
-using System;
-
 namespace UnityEngine
 {
     public struct Ray
@@ -13,6 +11,5 @@ namespace UnityEngine
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
         public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-        public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
     }
 }

@@ -69,7 +69,7 @@ namespace Parkitect.UI.ContentProvider
             {
                 SavegameFile file = contentProviderItem.gameContent as SavegameFile;
                 // Savegame types other than park and scenario add no type tag.
-                if (file.type == SavegameFile.SavegameType.PARK)
+                if (file.type == SavegameFile.SavegameType.SAVEGAME)
                 {
                     tags.Add("Park");
                 }
