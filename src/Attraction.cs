@@ -13,7 +13,8 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	{
 		CLOSED = 0,
 		TESTING = 1,
-		OPENED = 2
+		OPENED = 2,
+		WAITING_TO_DEPART = 3
 	}
 
 	public enum FillAmountWait

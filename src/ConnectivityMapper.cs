@@ -80,6 +80,11 @@ public class ConnectivityMapper
 		return isConnected(employeeAreas, from, to);
 	}
 
+	public bool canReachEmployees(TransportSystemConnector from, TransportSystemConnector to)
+	{
+		return isConnected(employeeAreas, from, to);
+	}
+
 	public void cleanup()
 	{
 		instance = null;
@@ -88,8 +93,11 @@ public class ConnectivityMapper
 	private static bool isConnected(Dictionary<Block, int> areas, Vector3 from, Vector3 to)
 	{
 		BlockData blockData = GameController.Instance.park.blockData;
-		Block fromBlock = blockData.getBlock(from);
-		Block toBlock = blockData.getBlock(to);
+		return isConnected(areas, blockData.getBlock(from), blockData.getBlock(to));
+	}
+
+	private static bool isConnected(Dictionary<Block, int> areas, Block fromBlock, Block toBlock)
+	{
 		if (fromBlock == null || toBlock == null || !areas.TryGetValue(fromBlock, out int fromArea) || !areas.TryGetValue(toBlock, out int toArea))
 			return true;
 		return fromArea == toArea;

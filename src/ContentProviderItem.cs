@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 /// <summary>
 /// What is handed to a content provider to share: the content, the description typed for it and
 /// extra tags (the provider adds the tags the content implies itself).
@@ -8,7 +6,7 @@ public class ContentProviderItem
 {
 	public readonly AbstractGameContent gameContent;
 	public string description;
-	public List<string> tags = new List<string>();
+	public string[] tags;
 
 	public ContentProviderItem(AbstractGameContent gameContent)
 	{

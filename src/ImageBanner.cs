@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -65,11 +64,6 @@ public class ImageBanner : Deco
             GameController.Instance.park.imageBannerTextures.textures.TryGetValue(textureHash, out texture);
         }
         imageRenderer.material.mainTexture = texture;
-    }
-
-    public List<Renderer> getRenderersToHighlight()
-    {
-        return new List<Renderer>(GetComponentsInChildren<Renderer>());
     }
 
     public override bool onOpenInfoWindow()

@@ -39,16 +39,31 @@ public class Mover : Motor
         interpolatedPosition.reset( currentPosition );
     }
 
-    public void startFromTo()
+    /// <summary>
+    /// False when already moving to or resting at to, so a caller asking every tick acts once.
+    /// </summary>
+    public bool startFromTo()
     {
-        running = true;
-        runningFromTo = true;
+        return start( true );
     }
 
-    public void startToFrom()
+    /// <summary>
+    /// False when already moving to or resting at from.
+    /// </summary>
+    public bool startToFrom()
     {
+        return start( false );
+    }
+
+    private bool start( bool fromTo )
+    {
+        if( runningFromTo == fromTo && ( running || currentPosition == ( fromTo ? 1 : 0 ) ) )
+        {
+            return false;
+        }
         running = true;
-        runningFromTo = false;
+        runningFromTo = fromTo;
+        return true;
     }
 
     public override bool isStopped()

@@ -211,7 +211,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     private Dictionary<string, float> synchronizedValues = new Dictionary<string, float>();
 
     [Serialized]
-    private int paymentProcessorIDCount;
+    private uint paymentProcessorIDCount;
 
     public WeatherController weatherController;
     public ReturningGuests returningGuests = new ReturningGuests();
@@ -249,11 +249,12 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     public List<DeliveriesPad> deliveriesPads = new List<DeliveriesPad>();
     public List<ParkEntranceBuilding> parkEntrances = new List<ParkEntranceBuilding>();
     public List<Shop> shops = new List<Shop>();
+    public List<Buoy> buoys = new List<Buoy>();
     public bool ownedLandTilesCountDirty = true;
     public bool lightsAreOn;
 
     public GameObject spawnGO;
-    public GameObject waterChunkGO;
+    public WaterChunk waterChunkGO;
     public GameObject fencesParent;
     public GameObject landChunksParent;
     public GameObject unclassifiedParent;
@@ -402,7 +403,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         }
         for (int i = people.Count - 1; i >= 0; i--)
         {
-            if (people[i] is Guest guest && guest.visitingState == Guest.VisitingState.LEFT_PARK && guest.currentBlock is Spawn && guest.canDespawn())
+            if (people[i] is Guest guest && guest.visitingState == Guest.VisitingState.LEFT_PARK && guest.currentBlock != null && isSpawnTile(guest.currentBlock.tilePosition) && guest.canDespawn())
             {
                 guest.Kill();
             }
@@ -493,6 +494,11 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     public LandPatch getTerrain(Vector3 position)
     {
         return getTerrain(Mathf.FloorToInt(position.x), Mathf.FloorToInt(position.z));
+    }
+
+    public LandPatch getTerrain(Vector3 position, int dx, float dy, int dz)
+    {
+        return getTerrain(Mathf.FloorToInt(position.x) + dx, Mathf.FloorToInt(position.z) + dz);
     }
 
     public Vector3 getTerrainPointAt(Vector3 position)
@@ -623,20 +629,27 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         return texture;
     }
 
-    public void setTerrainTexture(int x, int z, byte terrainType, int triangleIndex)
+    /// <summary>
+    /// x and z may be half-tile positions; the type is kept per tile.
+    /// </summary>
+    public void setTerrainTexture(float x, float z, int terrainType, int triangleIndex)
     {
-        LandPatch landPatch = getTerrain(x, z);
+        LandPatch landPatch = getTerrain(Mathf.FloorToInt(x), Mathf.FloorToInt(z));
         if (landPatch != null)
         {
-            landPatch.TerrainType = terrainType;
+            landPatch.TerrainType = (byte)terrainType;
         }
     }
 
-    public void setTerrainTextureSubRectangle(int fromX, int toX, int fromZ, int toZ, byte terrainType)
+    /// <summary>
+    /// The bounds are on half units; every half-tile cell from the lower bound up to (not including)
+    /// the upper bound gets the type.
+    /// </summary>
+    public void setTerrainTextureSubRectangle(float fromX, float toX, float fromZ, float toZ, int terrainType)
     {
-        for (int x = fromX; x <= toX; x++)
+        for (float x = fromX; x < toX; x += 0.5f)
         {
-            for (int z = fromZ; z <= toZ; z++)
+            for (float z = fromZ; z < toZ; z += 0.5f)
             {
                 setTerrainTexture(x, z, terrainType, 0);
             }
@@ -917,7 +930,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         return objectIDCount;
     }
 
-    public int getNextPaymentProcessorID()
+    public uint getNextPaymentProcessorID()
     {
         return ++paymentProcessorIDCount;
     }
@@ -1337,6 +1350,27 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     public ReadOnlyCollection<TransportSystem> getTransportSystems()
     {
         return transportSystems.AsReadOnly();
+    }
+
+    /// <summary>
+    /// Every marker, the new one included, is told so the rope pairs can be made.
+    /// </summary>
+    public void addBuoy(Buoy buoy)
+    {
+        buoys.Add(buoy);
+        foreach (Buoy otherBuoy in buoys)
+        {
+            otherBuoy.onBuoyAdded(buoy);
+        }
+    }
+
+    public void removeBuoy(Buoy buoy)
+    {
+        buoys.Remove(buoy);
+        foreach (Buoy otherBuoy in buoys)
+        {
+            otherBuoy.onBuoyRemoved(buoy);
+        }
     }
 
     public void addLightController(LightController lightController)

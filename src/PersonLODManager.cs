@@ -182,7 +182,7 @@ public class PersonLODManager
 		{
 			meshAnimationCollection = ScriptableSingleton<AssetManager>.Instance.defaultPersonMeshAnimations;
 		}
-		MeshAnimationClip meshAnimationClip = meshAnimationCollection.standingAnimationMeshes;
+		MeshAnimation meshAnimationClip = meshAnimationCollection.standingAnimationMeshes;
 		bool flag2 = person.animationRightHandUsed;
 		bool flag3 = person.animationLeftHandUsed;
 		bool flag4 = person.animationToolUsed;

@@ -158,7 +158,7 @@ public class RainProtectionVisualizer : StatVisualizer
 			bool result2 = Utility.isMaterialManagerApplied(path.transform, this.visualizerTag);
 			// Paths are either fully covered or not. Rides blend by their fractional protection.
 			this.materialPropertyBlock.SetColor(this.colorID, Color.Lerp(this.unprotectedColor, this.protectedColor, (float)(path.isDirectlyCovered() ? 1 : 0)));
-			Tile tile = path.tile;
+			GameObject tile = path.tile;
 			if (tile != null)
 			{
 				Utility.attachMaterialManager(tile.transform, this.visualizerTag, this.material, new MaterialPropertyBlock[]
@@ -166,7 +166,7 @@ public class RainProtectionVisualizer : StatVisualizer
 					this.materialPropertyBlock
 				}, true);
 			}
-			Platform platform = path.platform;
+			GameObject platform = path.platform;
 			if (platform != null)
 			{
 				Utility.attachMaterialManagerRecursive(platform.transform, this.visualizerTag, this.material, new MaterialPropertyBlock[]

@@ -434,24 +434,35 @@ public class Rotator : Motor
 
     /// <summary>
     /// Speeds up to the maximum speed. The turns are counted from here when starting at rest; a
-    /// paused rotator keeps its count.
+    /// paused rotator keeps its count. False (and nothing changes) while already starting or
+    /// running, so a caller asking every tick acts once.
     /// </summary>
-    public void start()
+    public bool start()
     {
+        if( currentState == State.STARTING || currentState == State.RUNNING )
+        {
+            return false;
+        }
         if( currentState == State.STOPPED )
         {
             currentRotation = 0;
             interpolatedRotationsCount.reset( 0 );
         }
         changeState( State.STARTING );
+        return true;
     }
 
-    public void stop()
+    /// <summary>
+    /// True only when this call requests the stop.
+    /// </summary>
+    public bool stop()
     {
-        if( currentState != State.STOPPING && currentState != State.STOPPED )
+        if( currentState != State.REQUEST_STOP && currentState != State.STOPPING && currentState != State.STOPPED )
         {
             changeState( State.REQUEST_STOP );
+            return true;
         }
+        return false;
     }
 
     public void pause()

@@ -10,7 +10,7 @@ public class SupportAngledSteel : SupportSteel
 	protected override bool build()
 	{
 		var start = origin;
-		if (this.supportOffsetOrientation == SteelSupport.SupportOffsetOrientation.FOLLOWING_DIRVECTOR)
+		if (this.supportOffsetOrientation == SupportPartOrientation.NORMAL)
 		{
 			start += this.normal * this.supportOffset;
 		}

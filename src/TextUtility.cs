@@ -85,7 +85,7 @@ public static class TextUtility
 	/// <summary>
 	/// Seconds as "1:05" or, from an hour on, "1:01:05".
 	/// </summary>
-	public static string formatTime(int seconds)
+	public static string formatTime(float seconds)
 	{
 		TimeSpan span = TimeSpan.FromSeconds(Math.Max(0, seconds));
 		return span.TotalHours >= 1 ? string.Format("{0}:{1:00}:{2:00}", (int)span.TotalHours, span.Minutes, span.Seconds) : string.Format("{0}:{1:00}", span.Minutes, span.Seconds);
@@ -204,7 +204,7 @@ public static class TextUtility
 	/// <summary>
 	/// Replaces "{key:Identifier}" with the name of the key mapped to that input.
 	/// </summary>
-	public static string replaceKeyTokens(string text)
+	public static string replaceKeyTokens(this string text)
 	{
 		return keyTokenRegex.Replace(text, match => InputManager.getKeyCodeName(match.Groups[1].Value));
 	}

@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The whole-number position of a tile of the park: x and z are the tile's corner on the ground,
-/// y its height step. Converts to the world position of that corner.
+/// The position of a tile of the park: x and z are whole numbers, the tile's ground corner,
+/// y its height (a multiple of the tile height). Converts to the world position of that corner.
 /// </summary>
 public struct TileVector3 : IEquatable<TileVector3>
 {
@@ -13,10 +13,10 @@ public struct TileVector3 : IEquatable<TileVector3>
 	public static readonly TileVector3 right = new TileVector3(1, 0, 0);
 
 	public int x;
-	public int y;
+	public float y;
 	public int z;
 
-	public TileVector3(int x, int y, int z)
+	public TileVector3(int x, float y, int z)
 	{
 		this.x = x;
 		this.y = y;
@@ -26,11 +26,11 @@ public struct TileVector3 : IEquatable<TileVector3>
 	public TileVector3(Vector3 position)
 	{
 		x = Mathf.FloorToInt(position.x);
-		y = Mathf.FloorToInt(position.y);
+		y = MathUtility.roundToTileY(position.y);
 		z = Mathf.FloorToInt(position.z);
 	}
 
-	public static int Dot(TileVector3 a, TileVector3 b)
+	public static float Dot(TileVector3 a, TileVector3 b)
 	{
 		return a.x * b.x + a.y * b.y + a.z * b.z;
 	}
@@ -77,7 +77,7 @@ public struct TileVector3 : IEquatable<TileVector3>
 
 	public override int GetHashCode()
 	{
-		return x * 73856093 ^ y * 19349663 ^ z * 83492791;
+		return x * 73856093 ^ y.GetHashCode() * 19349663 ^ z * 83492791;
 	}
 
 	public override string ToString()

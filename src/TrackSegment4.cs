@@ -1087,7 +1087,7 @@ public abstract class TrackSegment4 : BuildableObject, IExtractDebugInfo, ITerra
         applySpecialSegmentSettings(settings.trackSpecialSegmentSettings);
         if (settings.trackSpecialSegmentSettings.specialSegmentIndex >= 0)
         {
-            SpecialTrackSegmentDefinition specialSegmentDefinition = ScriptableSingleton<AssetManager>.Instance.specialSegments[settings.trackSpecialSegmentSettings.specialSegmentIndex];
+            SpecialSegmentSettings specialSegmentDefinition = ScriptableSingleton<AssetManager>.Instance.specialSegments[settings.trackSpecialSegmentSettings.specialSegmentIndex];
             specialSegmentDefinition.applyTo(this);
         }
     }

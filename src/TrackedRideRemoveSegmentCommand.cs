@@ -45,7 +45,7 @@ public class TrackedRideRemoveSegmentCommand : OrderedCommand, IRecycledCommand 
             NetworkState networkState;
             if ((!isOwnCommand || isReplayCommand) && CommandController.Instance.multiplayerController
                 .tryGetStateForNetworkID(this.sender.getID(), out networkState)) {
-                networkState.cursorData.cursor.attachObject((ObjectInfo4) null);
+                networkState.cursorData.cursor.attachObject((MultiplayerCursorAttachment) null);
                 networkState.cursorData.cursor.setCursor(CursorType.CONSTRUCT);
                 networkState.cursorData.cursor.setRotation(Quaternion.identity);
                 networkState.cursorData.show();

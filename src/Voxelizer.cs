@@ -32,6 +32,14 @@ public static class Voxelizer
 			V1 = v1;
 			V2 = v2;
 		}
+
+		public Bounds getBounds()
+		{
+			Bounds bounds = new Bounds(V0, Vector3.zero);
+			bounds.Encapsulate(V1);
+			bounds.Encapsulate(V2);
+			return bounds;
+		}
 	}
 
 	public struct MeshMeta

@@ -1,6 +1,6 @@
 // Stand-in for the Unity.Mathematics library: the vector and quaternion types the game uses, with
 // their conversions to and from the engine's Vector2/3/4 and Quaternion, and the quaternion maths
-// (Euler angles in radians, axis-angle, look rotation, product) the files call.
+// (Euler angles in radians, axis-angle, look rotation, product, turning a vector) the files call.
 using System;
 using UnityEngine;
 
@@ -124,6 +124,17 @@ namespace Unity.Mathematics
                 p.w * q.y - p.x * q.z + p.y * q.w + p.z * q.x,
                 p.w * q.z + p.x * q.y - p.y * q.x + p.z * q.w,
                 p.w * q.w - p.x * q.x - p.y * q.y - p.z * q.z);
+        }
+
+        /// <summary>The vector v turned by the rotation q.</summary>
+        public static float3 mul(quaternion q, float3 v)
+        {
+            float4 p = q.value;
+            float tx = 2f * (p.y * v.z - p.z * v.y), ty = 2f * (p.z * v.x - p.x * v.z), tz = 2f * (p.x * v.y - p.y * v.x);
+            return new float3(
+                v.x + p.w * tx + p.y * tz - p.z * ty,
+                v.y + p.w * ty + p.z * tx - p.x * tz,
+                v.z + p.w * tz + p.x * ty - p.y * tx);
         }
     }
 }

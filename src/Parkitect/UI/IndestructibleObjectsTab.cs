@@ -95,7 +95,7 @@ public class IndestructibleObjectsTab : UIBehaviour {
         selectedObject.retrieveObjectsBelongingToThis(bindedObjects);
 
         foreach (SerializedMonoBehaviour serializedMonoBehaviour in bindedObjects) {
-            Utility.attachMaterialManagerByObject(serializedMonoBehaviour, "IndestructibleObjectsSelectedObject", indestructibleObjectMaterialInstance);
+            Utility.attachMaterialManagerByObject(serializedMonoBehaviour, "IndestructibleObjectsSelectedObject", indestructibleObjectMaterialInstance, null);
 
             if (serializedMonoBehaviour as BuildableObject != null)
                 (serializedMonoBehaviour as BuildableObject).isMarkedIndestructible = true;

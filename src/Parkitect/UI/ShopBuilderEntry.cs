@@ -15,8 +15,8 @@ namespace Parkitect.UI
 
             // The icon shows only for objects whose DLC is not the base game, and the sprite is
             // looked up only in that case.
-            dlcIcon.gameObject.SetActive(buildableObject.dlcID != DLCManager.DLC_Contents.BASEGAME);
-            if (buildableObject.dlcID != DLCManager.DLC_Contents.BASEGAME)
+            dlcIcon.gameObject.SetActive(buildableObject.dlcID != DLC_ID.NONE);
+            if (buildableObject.dlcID != DLC_ID.NONE)
             {
                 dlcIcon.sprite = ScriptableSingleton<AssetManager>.Instance.getDLC(buildableObject.dlcID).objectIcon;
             }

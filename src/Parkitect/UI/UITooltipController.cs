@@ -123,7 +123,7 @@ namespace Parkitect.UI
 			this.setContentType(true);
 			// Text and style update even while a show is in progress, so a later call during
 			// fade-in replaces the text but keeps the current timing.
-			this.tooltipText.text = text.replaceKeyTokens();
+			this.tooltipText.text = TextUtility.replaceKeyTokens(text);
 			this.setStyle(styleDefault);
 
 			if (!isShowing)

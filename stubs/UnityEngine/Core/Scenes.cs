@@ -26,13 +26,19 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() => handleValue;
     }
 
+    public static class SceneUtility
+    {
+        /// <summary>Scenes have no build list here: a scene counts as built once it has been loaded or named.</summary>
+        public static int GetBuildIndexByScenePath(string scenePath) => SceneManager.buildNames.IndexOf(System.IO.Path.GetFileNameWithoutExtension(scenePath));
+    }
+
     public static class SceneManager
     {
         internal sealed class Info { public string name; public int buildIndex, handle; public bool loaded = true; }
 
         internal const int DontDestroyHandle = 1;
         static readonly List<Info> scenes = new List<Info> { new Info { name = "DontDestroyOnLoad", buildIndex = -1, handle = DontDestroyHandle } };
-        static readonly List<string> buildNames = new List<string> { "start" };
+        internal static readonly List<string> buildNames = new List<string> { "start" };
         static int active = Add("start").handle;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;

@@ -15,7 +15,7 @@ namespace UnityEngine
     }
 
     [Flags]
-    public enum DrivenTransformProperties { None = 0, All = -1, AnchoredPosition = 6, AnchorMin = 768, AnchorMax = 3072, SizeDelta = 12288, Pivot = 49152 }
+    public enum DrivenTransformProperties { None = 0, All = -1, AnchoredPosition = 6, AnchorMin = 768, AnchorMax = 3072, Anchors = 3840, SizeDelta = 12288, Pivot = 49152 }
 
     public struct DrivenRectTransformTracker
     {

@@ -10,7 +10,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] shared = new Material[0];
-        MaterialPropertyBlock block;
+        readonly Dictionary<int, MaterialPropertyBlock> blocks = new Dictionary<int, MaterialPropertyBlock>();
         bool instanced;
 
         public bool enabled { get; set; } = true;
@@ -52,15 +52,18 @@ namespace UnityEngine
             set { sharedMaterial = value; instanced = true; }
         }
 
-        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        // Index -1 holds the block for the whole renderer, others the block for one material.
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
-            if (properties == null) { block = null; return; }
-            block ??= new MaterialPropertyBlock();
-            block.CopyFrom(properties);
+            if (properties == null) { blocks.Remove(materialIndex); return; }
+            if (!blocks.TryGetValue(materialIndex, out var b)) blocks[materialIndex] = b = new MaterialPropertyBlock();
+            b.CopyFrom(properties);
         }
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
+        public void GetPropertyBlock(MaterialPropertyBlock dest) => GetPropertyBlock(dest, -1);
+        public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex)
         {
-            if (block == null) dest.Clear(); else dest.CopyFrom(block);
+            if (blocks.TryGetValue(materialIndex, out var b)) dest.CopyFrom(b); else dest.Clear();
         }
 
         internal static Bounds Transformed(Bounds b, Matrix4x4 m)

@@ -110,6 +110,17 @@ namespace UnityEngine
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
     }
 
+    public static class GUIUtility
+    {
+        // There is no system clipboard; the text is kept here.
+        public static string systemCopyBuffer { get; set; } = "";
+    }
+
+    public static class GUILayoutUtility
+    {
+        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => new Rect(0f, 0f, 0f, 0f);
+    }
+
     public static class GUILayout
     {
         static readonly GUILayoutOption option = new GUILayoutOption();

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using Parkitect.Mods.AssetPacks;
+using UnityEngine;
 
 /// <summary>
 /// One object of an asset pack, as the pack's description file lists it: its prefab in the bundle
@@ -12,6 +14,49 @@ public class Asset
 	public string Name;
 	public AssetType Type;
 	public SpawnSound SpawnSound;
+	public float Price;
+	public Color[] CustomColors = new Color[0];
+
+	/// <summary>
+	/// Scenery: the build menu category and the grid the object snaps to.
+	/// </summary>
+	public string Category;
+	public bool BuildOnGrid;
+	public bool SnapCenter = true;
+	public float GridSubdivision = 1f;
+
+	/// <summary>
+	/// Benches: whether guests can lean back.
+	/// </summary>
+	public bool HasBackRest = true;
+
+	/// <summary>
+	/// Fences: the prefabs (by Guid) of the flat piece and of the post.
+	/// </summary>
+	public string FenceFlat;
+	public string FencePost;
+
+	/// <summary>
+	/// Flat rides: footprint in tiles, ratings and the waypoints guests walk along.
+	/// </summary>
+	public int XSize = 1;
+	public int ZSize = 1;
+	public float Excitement;
+	public float Intensity;
+	public float Nausea;
+	public List<Parkitect.Mods.AssetPacks.Waypoint> Waypoints = new List<Parkitect.Mods.AssetPacks.Waypoint>();
+
+	/// <summary>
+	/// Light show: lights, the groups they are switched in and the loops that play the groups.
+	/// </summary>
+	public List<Parkitect.Mods.AssetPacks.LightSequenceLight> LightSequenceLights = new List<Parkitect.Mods.AssetPacks.LightSequenceLight>();
+	public List<Parkitect.Mods.AssetPacks.LightSequenceGroup> LightSequenceGroups = new List<Parkitect.Mods.AssetPacks.LightSequenceGroup>();
+	public List<Parkitect.Mods.AssetPacks.LightSequenceLoop> LightSequenceLoops = new List<Parkitect.Mods.AssetPacks.LightSequenceLoop>();
+
+	/// <summary>
+	/// Custom assets: the type a registered ICustomAssetLoader loads.
+	/// </summary>
+	public string CustomType;
 
 	/// <summary>
 	/// Walls: the blocked sides as Wall.BlockedSide flags, and the wall height.
