@@ -74,7 +74,7 @@ public class CollectPerformanceDataButton : MonoBehaviour
 
         string entryName = ZipEntry.CleanName("performanceData.raw");
         // Entry names are written as UTF-8.
-        ZipStrings.CodePage = Encoding.UTF8.CodePage;
+        ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
 
         ZipEntry fileEntry = new ZipEntry(entryName);
         fileEntry.DateTime = fileInfo.LastWriteTime;

@@ -816,7 +816,7 @@ public class DesyncHelper {
 		zipOutputStream.SetLevel(3);
 		// Sets the global entry-name code page to UTF-8, so non-ASCII file names survive. This
 		// setting affects every later ZipEntry.
-		ZipStrings.CodePage = Encoding.UTF8.CodePage;
+		ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
 
 		for (int i = 0; i < filePaths.Count; ++i) {
 			var fileInfo = new FileInfo(filePaths[i]);
@@ -1023,7 +1023,7 @@ public class DesyncHelper {
 		// archiveCopy.
 		ZipOutputStream zout = new ZipOutputStream(File.Open(archivePath, FileMode.Truncate));
 		zout.SetLevel(3);
-		ZipStrings.CodePage = Encoding.UTF8.CodePage;
+		ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
 		
 		using (ZipInputStream zipInputStream = new ZipInputStream(archiveCopy))
 		{

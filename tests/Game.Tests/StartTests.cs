@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+    /// <summary>
+    /// Runs the start as example/ does on a fresh folder that holds one savegame written by the game's save code.
+    /// </summary>
+    [Fact]
+    public void StartListsTheSavegame()
+    {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "start-" + System.IO.Path.GetRandomFileName());
+        StandIn.EngineLoop.BaseFolder = System.IO.Path.Combine(folder, "engine");
+        // What -savedatafolder=DIR sets; the test host's own command line can't carry it.
+        FilePaths.overrideBasePath = folder;
+        string savegame = writeSavegame(System.IO.Path.Combine(folder, "Saves", "Savegames", "Start Park.park"));
+
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            FirstScene.run(120);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        Assert.Contains(SavegameManager.Savegames.getFiles(), file => file.path == savegame && file.getName() == "Start Park");
+        // The game's assets are not written, so the blank AssetManager has no shader variant collections and the
+        // start ends at its shader step; with them, the output would go on to "Loading screen: Done!".
+        Assert.Contains("Loading shaders...", output.ToString());
+        Directory.Delete(folder, true);
+    }
+
+    /// <summary>
+    /// Saves a new empty park, the smallest the game makes without its assets, with the game's save code.
+    /// </summary>
+    private static string writeSavegame(string path)
+    {
+        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+        // An inactive object keeps the controller's Awake, which loads the whole game, from running.
+        GameObject controllerGO = new GameObject("GameController");
+        controllerGO.SetActive(false);
+        GameController controller = controllerGO.AddComponent<GameController>();
+        GameController.Instance = controller;
+        controller.lightRig = new GameObject("LightRig").AddComponent<LightRig>();
+        controller.lightRig.keyLight = controller.lightRig.gameObject.AddComponent<Light>();
+        GameObject camera = new GameObject("MainCamera", typeof(Camera));
+        camera.tag = "MainCamera";
+
+        GameObject parkPrefab = new GameObject("Park");
+        Park prefabPark = parkPrefab.AddComponent<Park>();
+        prefabPark.xSize = 16;
+        prefabPark.ySize = 8;
+        prefabPark.zSize = 16;
+        // The scenario editor's new park as startNewPark makes it, short of enabling the mods, which needs the command
+        // controller's prefab, an asset.
+        controller.park = UnityEngine.Object.Instantiate(parkPrefab).GetComponent<Park>();
+        controller.park.Initialize();
+        controller.park.parkName = "Start Park";
+
+        bool saved = false;
+        controller.saveGame(path, false, false, SerializationContext.Context.Savegame, true, (_, success) => saved = success);
+        Assert.True(saved);
+
+        foreach (GameObject go in new[] { controller.park.gameObject, parkPrefab, camera, controller.lightRig.gameObject, controllerGO })
+        {
+            UnityEngine.Object.DestroyImmediate(go);
+        }
+        GameController.Instance = null;
+        return path;
+    }
+}
