@@ -2,7 +2,6 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Runs once CommandController and the command serializers are in the build.
 public class CoreCommandTests
 {
     public class CountCommand : OrderedCommand

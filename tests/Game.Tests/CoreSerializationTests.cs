@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Runs once Serializer, SavegameDeserializer (Parkitect.cs), FileHeader and BlueprintHeader are in the build.
 public class CoreSerializationTests
 {
     [Fact]

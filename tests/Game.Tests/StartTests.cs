@@ -12,6 +12,7 @@ public class StartTests
     public void StartListsTheSavegame()
     {
         string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "start-" + System.IO.Path.GetRandomFileName());
+        string baseFolder = StandIn.EngineLoop.BaseFolder;
         StandIn.EngineLoop.BaseFolder = System.IO.Path.Combine(folder, "engine");
         // What -savedatafolder=DIR sets; the test host's own command line can't carry it.
         FilePaths.overrideBasePath = folder;
@@ -27,6 +28,8 @@ public class StartTests
         finally
         {
             Console.SetOut(console);
+            StandIn.EngineLoop.BaseFolder = baseFolder;
+            FilePaths.overrideBasePath = null;
         }
 
         Assert.Contains(SavegameManager.Savegames.getFiles(), file => file.path == savegame && file.getName() == "Start Park");
