@@ -48,6 +48,10 @@ public static class FirstScene
         loader.eventSystemObject = new GameObject("EventSystem", typeof(EventSystem));
         loader.Config = ScriptableObject.CreateInstance<MConfig>();
         UnityEngine.Object.DontDestroyOnLoad(new GameObject("Quit", typeof(QuitListener)));
+        // The game's assets are not written: blank placeholders stand for the art that the loader warms up and plays.
+        ScriptableSingleton<AssetManager>.Instance.shaderVariants = new ShaderVariantCollection();
+        ScriptableSingleton<AssetManager>.Instance.shaderVariantsExceptMacOS = new ShaderVariantCollection();
+        ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox = ScriptableObject.CreateInstance<Jukebox>();
         loaderObject.SetActive(true);
 
         // The loading screen's status line, printed whenever it changes, stands for the screen the engine would draw.

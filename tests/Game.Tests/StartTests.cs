@@ -33,9 +33,8 @@ public class StartTests
         }
 
         Assert.Contains(SavegameManager.Savegames.getFiles(), file => file.path == savegame && file.getName() == "Start Park");
-        // The game's assets are not written, so the blank AssetManager has no shader variant collections and the
-        // start ends at its shader step; with them, the output would go on to "Loading screen: Done!".
-        Assert.Contains("Loading shaders...", output.ToString());
+        Assert.Contains("Title screen loaded.", output.ToString());
+        Assert.Contains("Loading screen: Done!", output.ToString());
         Directory.Delete(folder, true);
     }
 
