@@ -23,20 +23,6 @@ public class AttractionChangeSettingDropdownCommand : OrderedCommand
 
     public override void run()
     {
-        var attraction = GameController.Instance.getSerializedObject<Attraction>(attractionID);
-        if (attraction == null)
-        {
-            Debug.LogWarning("Could not find object by id: " + attractionID);
-            return;
-        }
-
-        var settings = attraction.getAttractionSettings();
-        AttractionSettingDropdown setting = settingIndex >= 0 && settingIndex < settings.Count ? settings[settingIndex] as AttractionSettingDropdown : null;
-        if (setting == null)
-        {
-            return;
-        }
-
-        setting.setValue(value);
+        AttractionChangeSettingCommand.findSetting<AttractionSettingDropdown>(attractionID, settingIndex)?.setValue(value);
     }
 }

@@ -30,20 +30,6 @@ public class AttractionChangeSettingDurationCommand : OrderedBufferedCommand
 
     public override void run()
     {
-        var attraction = GameController.Instance.getSerializedObject<Attraction>(attractionID);
-        if (attraction == null)
-        {
-            Debug.LogWarning("Could not find object by id: " + attractionID);
-            return;
-        }
-
-        var settings = attraction.getAttractionSettings();
-        AttractionSettingDuration setting = settingIndex >= 0 && settingIndex < settings.Count ? settings[settingIndex] as AttractionSettingDuration : null;
-        if (setting == null)
-        {
-            return;
-        }
-
-        setting.setValue(duration);
+        AttractionChangeSettingCommand.findSetting<AttractionSettingDuration>(attractionID, settingIndex)?.setValue(duration);
     }
 }

@@ -30,20 +30,6 @@ public class AttractionChangeSettingNumberSliderCommand : OrderedBufferedCommand
 
     public override void run()
     {
-        var attraction = GameController.Instance.getSerializedObject<Attraction>(attractionID);
-        if (attraction == null)
-        {
-            Debug.LogWarning("Could not find object by id: " + attractionID);
-            return;
-        }
-
-        var settings = attraction.getAttractionSettings();
-        AttractionSettingNumberSlider setting = settingIndex >= 0 && settingIndex < settings.Count ? settings[settingIndex] as AttractionSettingNumberSlider : null;
-        if (setting == null)
-        {
-            return;
-        }
-
-        setting.setValue(value);
+        AttractionChangeSettingCommand.findSetting<AttractionSettingNumberSlider>(attractionID, settingIndex)?.setValue(value);
     }
 }

@@ -23,20 +23,6 @@ public class AttractionChangeSettingToggleCommand : OrderedCommand
 
     public override void run()
     {
-        var attraction = GameController.Instance.getSerializedObject<Attraction>(attractionID);
-        if (attraction == null)
-        {
-            Debug.LogWarning("Could not find object by id: " + attractionID);
-            return;
-        }
-
-        var settings = attraction.getAttractionSettings();
-        AttractionSettingToggle setting = settingIndex >= 0 && settingIndex < settings.Count ? settings[settingIndex] as AttractionSettingToggle : null;
-        if (setting == null)
-        {
-            return;
-        }
-
-        setting.setValue(value);
+        AttractionChangeSettingCommand.findSetting<AttractionSettingToggle>(attractionID, settingIndex)?.setValue(value);
     }
 }
