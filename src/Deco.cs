@@ -5,6 +5,7 @@ using UnityEngine;
 /// surfaces, height steps); a built deco adds its scenery score to the visibility grid and, unless
 /// told otherwise, follows the ground when the tile it stands on is terraformed.
 /// </summary>
+[SerializedPosition, SerializedRotation]
 public class Deco : BuildableObject, IVisibilityGridEntry, ITileListenerTerraformingChange, IResearchable
 {
 	public enum OrientationAlongNormal

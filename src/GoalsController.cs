@@ -33,6 +33,9 @@ public class GoalsController : SerializedRawObject
 	[Serialized, DontSerializeIfValue(false)]
 	public bool hasWonScenario { get; private set; }
 
+	[Serialized, DontSerializeIfValue(false)]
+	private bool isHolding;
+
 	public int goalCount => goals.Count;
 
 	/// <summary>
@@ -169,10 +172,13 @@ public class GoalsController : SerializedRawObject
 		}
 		if (!allMandatoryCompleted)
 		{
+			isHolding = false;
 			timeLeft = timeRestraint;
 			return;
 		}
-		timeLeft -= elapsed;
+		// The hold starts at the first check that finds every mandatory goal completed.
+		timeLeft = isHolding ? timeLeft - elapsed : timeRestraint;
+		isHolding = true;
 		if (timeRestraint <= 0 || timeLeft <= 0)
 		{
 			timeLeft = 0;

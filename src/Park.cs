@@ -204,7 +204,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     [Serialized]
     public int parkVoucherGuestIncreasement;
 
-    [Serialized]
+    [SerializedObjectDictionary]
     public Dictionary<string, Color[]> employeeCostumeNameColorAssoc = new Dictionary<string, Color[]>();
 
     [Serialized]

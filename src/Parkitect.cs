@@ -97,17 +97,17 @@ public class SavegameDeserializer : IDisposable {
             using(MemoryStream headerMemoryStream = new MemoryStream()) {
                 while(byteEnum.MoveNext()) {
                     headerMemoryStream.WriteByte(byteEnum.Current);
-                    // Header is 29 bytes: 4 + 4 + 1 + 4 + 16, the last 16 being the MD5 digest.
+                    // Header is 23 bytes: 2 + 1 + 4 + 16, the last 16 being the MD5 digest.
                     // Reading stops as soon as that many bytes are buffered, so the enumerator
                     // continues with the data section.
-                    if(headerMemoryStream.Length >= 4 + 4 + 1 + 4 + 16) {
+                    if(headerMemoryStream.Length >= 2 + 1 + 4 + 16) {
                         break;
                     }
                 }
 
-                // Fewer than 29 bytes means the stream ended before a full header, and null tells
+                // Fewer than 23 bytes means the stream ended before a full header, and null tells
                 // the caller there is no blueprint data.
-                if(headerMemoryStream.Length < 4 + 4 + 1 + 4 + 16) {
+                if(headerMemoryStream.Length < 2 + 1 + 4 + 16) {
                     Debug.LogWarning("Couldn't read header, data too short.");
                     return null;
                 }

@@ -466,6 +466,11 @@ public abstract class Person : SerializedMonoBehaviour, IAttractionRider, IPathf
             return;
         }
         tick();
+        // A walk moves the position only; the block under the person follows here.
+        if (exists(this) && currentPosition != binPosition)
+        {
+            onMoved();
+        }
         currentBehaviour?.tickMainThread(deltaTime);
         deltaTime = 0f;
     }

@@ -14,6 +14,7 @@ public static class BlankAssets
         (Prefabs.BackpackHome, typeof(Backpack)),
         (Prefabs.BackpackPark, typeof(Backpack)),
         (Prefabs.BackpackPuglie, typeof(Backpack)),
+        (Prefabs.Path, typeof(Path)),
     };
 
     public static AssetManager give()
@@ -42,6 +43,20 @@ public static class BlankAssets
             }
             ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(assets)).gameObjects = objects;
+            // A path tile mapper maps its tiles as it is enabled, as the engine does once it has read the asset.
+            PathTileMapper tiles = ScriptableObject.CreateInstance<PathTileMapper>();
+            GameObject tile = new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer));
+            foreach (FieldInfo field in typeof(PathTileMapper).GetFields())
+            {
+                if (field.FieldType == typeof(GameObject))
+                {
+                    field.SetValue(tiles, tile);
+                }
+            }
+            assets.pathTileMapper = UnityEngine.Object.Instantiate(tiles);
+            assets.peepBakedDurations = ScriptableObject.CreateInstance<BakedDurations>();
+            assets.runtimeBatcherGO = new GameObject("RuntimeBatcher").AddComponent<RuntimeBatcher>();
+            assets.pathStyles.registerPathStyle(new PathStyle { identifier = "Blank" });
             assets.OnEnable();
         }
         return assets;

@@ -24,6 +24,9 @@ public class StartTests
         try
         {
             FirstScene.run(120);
+            // The start's last steps, the loading scene's unload and the loading screen's fade, end in the next frames;
+            // left pending, they would tear down the next test's world.
+            StandIn.EngineLoop.Run(5);
         }
         finally
         {

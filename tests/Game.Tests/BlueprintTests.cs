@@ -1,0 +1,88 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BlueprintTests
+{
+    /// <summary>
+    /// Builds a deco in a new park, saves it as a blueprint image as the save blueprint window does, finds it listed by
+    /// the blueprint manager with its header, and reads the deco back out of the image.
+    /// </summary>
+    [Fact]
+    public void SavedBlueprintReadsBack()
+    {
+        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "blueprint-" + System.IO.Path.GetRandomFileName());
+        string baseFolder = StandIn.EngineLoop.BaseFolder;
+        StandIn.EngineLoop.BaseFolder = System.IO.Path.Combine(folder, "engine");
+        FilePaths.overrideBasePath = folder;
+        GameController.setupRequiredDirectories();
+        Directory.CreateDirectory(GameController.builtInBlueprintsPath);
+
+        // An inactive object keeps the controller's Awake, which loads the whole game, from running.
+        GameObject controllerGO = new GameObject("GameController");
+        controllerGO.SetActive(false);
+        GameController controller = controllerGO.AddComponent<GameController>();
+        GameController.Instance = controller;
+        controller.isInScenarioEditor = true;
+        GameObject parkPrefab = new GameObject("Park");
+        Park prefabPark = parkPrefab.AddComponent<Park>();
+        prefabPark.xSize = 16;
+        prefabPark.ySize = 8;
+        prefabPark.zSize = 16;
+        // Research and goals need the game's assets, which a test does not load.
+        prefabPark.settings.researchEnabled = false;
+        prefabPark.settings.goalsEnabled = false;
+        controller.parkGO = parkPrefab;
+        AssetManager assets = BlankAssets.give();
+        controller.startNewPark();
+
+        // The game's assets, which are not written: a deco, the blueprint camera and the blueprint frame images.
+        GameObject decoPrefab = new GameObject("Bench");
+        decoPrefab.SetActive(false);
+        decoPrefab.AddComponent<Deco>().price = 12f;
+        assets.registerObject(decoPrefab.GetComponent<Deco>());
+        GameObject cameraPrefab = new GameObject("BlueprintCamera");
+        new GameObject("Camera", typeof(Camera)).transform.SetParent(cameraPrefab.transform);
+        assets.blueprintScreenshotCameraGO = cameraPrefab.AddComponent<BlueprintScreenshotCamera>();
+        foreach (string image in new[] { "designsave_bg.png", "designsave_fg.png" })
+        {
+            File.WriteAllBytes(System.IO.Path.Combine(Application.streamingAssetsPath, image), new Texture2D(512, 512).EncodeToPNG());
+        }
+
+        assets.commandController.addCommand(new DecoBuildCommand("Bench", new Vector3(4.5f, 0f, 6.5f), Vector3.zero, Vector3.zero, 1f, null));
+        Deco deco = Object.FindObjectsOfType<Deco>().Single(d => d.gameObject != decoPrefab);
+        string manufacturer = Settings.Instance.blueprintManufacturerName;
+        Settings.Instance.blueprintManufacturerName = "Test Works";
+        string path = System.IO.Path.Combine(GameController.blueprintsPath, "Bench.png");
+        new BlueprintSerializer(BlueprintCreationUtility.collectBlueprintedObjects(new SerializedMonoBehaviour[] { deco }, true), "My Bench").save(path);
+
+        BlueprintFile file = Assert.Single(BlueprintManager.Instance.getAllBlueprints());
+        Assert.Equal("My Bench", file.getName());
+        Assert.Equal("Test Works", file.blueprintHeader.manufacturerName);
+        Assert.Equal(new[] { "Bench" }, file.blueprintHeader.getDecoTypes());
+        Assert.Equal(12f, file.blueprintHeader.approximateCost);
+        using (SavegameDeserializer deserializer = new SavegameDeserializer(path, new SerializationContext(SerializationContext.Context.Blueprint)))
+        {
+            ISerialized[] read = deserializer.loadNextObject().ToArray();
+            Assert.Equal(2, read.Length);
+            Assert.IsType<BlueprintHeader>(read[0]);
+            Deco readDeco = Assert.IsType<Deco>(read[1]);
+            Assert.Equal(new Vector3(4.5f, 0f, 6.5f), readDeco.transform.position);
+            Object.DestroyImmediate(readDeco.gameObject);
+        }
+
+        BlueprintManager.Instance.unregisterFile(file);
+        Settings.Instance.blueprintManufacturerName = manufacturer;
+        assets.unregisterObject(decoPrefab.GetComponent<Deco>());
+        assets.blueprintScreenshotCameraGO = null;
+        foreach (GameObject go in new[] { deco.gameObject, decoPrefab, cameraPrefab, controller.park.gameObject, parkPrefab, controllerGO })
+        {
+            Object.DestroyImmediate(go);
+        }
+        GameController.Instance = null;
+        FilePaths.overrideBasePath = null;
+        StandIn.EngineLoop.BaseFolder = baseFolder;
+        Directory.Delete(folder, true);
+    }
+}
