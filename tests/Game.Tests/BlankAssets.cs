@@ -61,4 +61,43 @@ public static class BlankAssets
         }
         return assets;
     }
+
+    /// <summary>
+    /// Makes a new park as the scenario editor's new park does it (GameController.startNewPark), with the blank assets.
+    /// The controller sits on an inactive object, so its Awake, which loads the whole game, doesn't run; research and
+    /// goals are off, as they need the game's assets. prefab may add to the park's prefab first.
+    /// </summary>
+    public static GameController newPark(int size = 16, Action<Park> prefab = null)
+    {
+        GameObject controllerGO = new GameObject("GameController");
+        controllerGO.SetActive(false);
+        GameController controller = controllerGO.AddComponent<GameController>();
+        GameController.Instance = controller;
+        controller.isInScenarioEditor = true;
+        Park prefabPark = new GameObject("Park").AddComponent<Park>();
+        prefabPark.xSize = prefabPark.zSize = size;
+        prefabPark.ySize = 8;
+        prefabPark.settings.researchEnabled = false;
+        prefabPark.settings.goalsEnabled = false;
+        prefab?.Invoke(prefabPark);
+        controller.parkGO = prefabPark.gameObject;
+        give();
+        controller.startNewPark();
+        return controller;
+    }
+
+    /// <summary>
+    /// Destroys what newPark made, and the work queued for the park's objects with them.
+    /// </summary>
+    public static void endPark()
+    {
+        ExecuteOnMainThread.mainThreadQueue.Clear();
+        ExecuteOnMainThread.actionQueue.Clear();
+        GameController controller = GameController.Instance;
+        foreach (GameObject go in new[] { controller.park.gameObject, controller.parkGO, controller.gameObject })
+        {
+            UnityEngine.Object.DestroyImmediate(go);
+        }
+        GameController.Instance = null;
+    }
 }

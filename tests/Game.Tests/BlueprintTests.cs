@@ -19,23 +19,8 @@ public class BlueprintTests
         GameController.setupRequiredDirectories();
         Directory.CreateDirectory(GameController.builtInBlueprintsPath);
 
-        // An inactive object keeps the controller's Awake, which loads the whole game, from running.
-        GameObject controllerGO = new GameObject("GameController");
-        controllerGO.SetActive(false);
-        GameController controller = controllerGO.AddComponent<GameController>();
-        GameController.Instance = controller;
-        controller.isInScenarioEditor = true;
-        GameObject parkPrefab = new GameObject("Park");
-        Park prefabPark = parkPrefab.AddComponent<Park>();
-        prefabPark.xSize = 16;
-        prefabPark.ySize = 8;
-        prefabPark.zSize = 16;
-        // Research and goals need the game's assets, which a test does not load.
-        prefabPark.settings.researchEnabled = false;
-        prefabPark.settings.goalsEnabled = false;
-        controller.parkGO = parkPrefab;
-        AssetManager assets = BlankAssets.give();
-        controller.startNewPark();
+        GameController controller = BlankAssets.newPark();
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
 
         // The game's assets, which are not written: a deco, the blueprint camera and the blueprint frame images.
         GameObject decoPrefab = new GameObject("Bench");
@@ -76,11 +61,11 @@ public class BlueprintTests
         Settings.Instance.blueprintManufacturerName = manufacturer;
         assets.unregisterObject(decoPrefab.GetComponent<Deco>());
         assets.blueprintScreenshotCameraGO = null;
-        foreach (GameObject go in new[] { deco.gameObject, decoPrefab, cameraPrefab, controller.park.gameObject, parkPrefab, controllerGO })
+        foreach (GameObject go in new[] { deco.gameObject, decoPrefab, cameraPrefab })
         {
             Object.DestroyImmediate(go);
         }
-        GameController.Instance = null;
+        BlankAssets.endPark();
         FilePaths.overrideBasePath = null;
         StandIn.EngineLoop.BaseFolder = baseFolder;
         Directory.Delete(folder, true);

@@ -10,25 +10,7 @@ public class ParkTests
     [Fact]
     public void GuestSpendsMoneyInNewPark()
     {
-        // An inactive object keeps the controller's Awake, which loads the whole game, from running.
-        GameObject controllerGO = new GameObject("GameController");
-        controllerGO.SetActive(false);
-        GameController controller = controllerGO.AddComponent<GameController>();
-        GameController.Instance = controller;
-        controller.isInScenarioEditor = true;
-
-        GameObject parkPrefab = new GameObject("Park");
-        Park prefabPark = parkPrefab.AddComponent<Park>();
-        prefabPark.xSize = 16;
-        prefabPark.ySize = 8;
-        prefabPark.zSize = 16;
-        // Research and goals need the game's assets, which a test does not load.
-        prefabPark.settings.researchEnabled = false;
-        prefabPark.settings.goalsEnabled = false;
-        controller.parkGO = parkPrefab;
-        BlankAssets.give();
-
-        controller.startNewPark();
+        GameController controller = BlankAssets.newPark();
         Park park = controller.park;
 
         Assert.NotNull(park);
@@ -60,10 +42,6 @@ public class ParkTests
         Assert.Equal(5f, month.getSum(MonthlyTransactions.Transaction.PARK_ADMISSION));
         Assert.Equal(4.5f, month.getSum(MonthlyTransactions.Transaction.FOOD));
 
-        foreach (GameObject go in new[] { park.gameObject, parkPrefab, controllerGO })
-        {
-            Object.DestroyImmediate(go);
-        }
-        GameController.Instance = null;
+        BlankAssets.endPark();
     }
 }

@@ -10,21 +10,9 @@ public class PathTests
 {
     private static Park makePark(params (Vector3 from, Vector3 to)[] paths)
     {
-        GameObject controllerGO = new GameObject("GameController");
-        controllerGO.SetActive(false);
-        GameController controller = controllerGO.AddComponent<GameController>();
-        GameController.Instance = controller;
-        controller.isInScenarioEditor = true;
-        Park prefabPark = new GameObject("Park").AddComponent<Park>();
-        prefabPark.xSize = prefabPark.zSize = 12;
-        prefabPark.ySize = 8;
-        prefabPark.settings.researchEnabled = false;
-        prefabPark.settings.goalsEnabled = false;
         // The park's prefab carries its weather, which guests look at on every tile they reach.
-        new GameObject("Weather", typeof(WeatherController)).transform.parent = prefabPark.transform;
-        controller.parkGO = prefabPark.gameObject;
-        BlankAssets.give();
-        controller.startNewPark();
+        GameController controller = BlankAssets.newPark(12,
+            prefab => new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform);
         Park park = controller.park;
         for (int i = 0; i < 12 * 12; i++)
         {
@@ -42,11 +30,7 @@ public class PathTests
         park.pathfindingScheduler.cleanup();
         Pathfinding.cleanup();
         ConnectivityMapper.Instance.cleanup();
-        foreach (GameObject go in new[] { park.gameObject, GameController.Instance.parkGO, GameController.Instance.gameObject })
-        {
-            Object.DestroyImmediate(go);
-        }
-        GameController.Instance = null;
+        BlankAssets.endPark();
     }
 
     private static TileVector3[] tiles(params (int x, int z)[] xz)

@@ -136,36 +136,9 @@ public class RuleTests
 
     private static Park startPark()
     {
-        // An inactive object keeps the controller's Awake, which loads the whole game, from running.
-        GameObject controllerGO = new GameObject("GameController");
-        controllerGO.SetActive(false);
-        GameController controller = controllerGO.AddComponent<GameController>();
-        GameController.Instance = controller;
-        controller.isInScenarioEditor = true;
-        GameObject parkPrefab = new GameObject("Park");
-        Park prefabPark = parkPrefab.AddComponent<Park>();
-        prefabPark.xSize = 16;
-        prefabPark.ySize = 8;
-        prefabPark.zSize = 16;
-        prefabPark.settings.researchEnabled = false;
-        prefabPark.settings.goalsEnabled = false;
-        controller.parkGO = parkPrefab;
-        BlankAssets.give();
-        controller.startNewPark();
+        GameController controller = BlankAssets.newPark();
         controller.isInScenarioEditor = false;
-        Object.DestroyImmediate(parkPrefab);
         return controller.park;
-    }
-
-    private static void endPark(Park park)
-    {
-        // Work queued for the park's objects goes with them.
-        ExecuteOnMainThread.mainThreadQueue.Clear();
-        ExecuteOnMainThread.actionQueue.Clear();
-        GameObject controllerGO = GameController.Instance.gameObject;
-        Object.DestroyImmediate(park.gameObject);
-        Object.DestroyImmediate(controllerGO);
-        GameController.Instance = null;
     }
 
     /// <summary>
@@ -229,7 +202,7 @@ public class RuleTests
         Assert.False(metAtOnce.hasWonScenario);
 
         EventManager.Instance.OnScenarioWon -= onWon;
-        endPark(park);
+        BlankAssets.endPark();
         ThreadTime.reset(time);
     }
 
@@ -269,7 +242,7 @@ public class RuleTests
         commands.addCommand(new LoanRepayCommand(second, 100f));
         Assert.Equal(second.amount, second.amountLeft);
 
-        endPark(park);
+        BlankAssets.endPark();
     }
 
     /// <summary>
@@ -298,6 +271,6 @@ public class RuleTests
         Assert.Equal("Thought 39", guest.thoughts[^1].text);
         Assert.Equal(41f / 43f, guest.getExperiencesRating(), 4);
 
-        endPark(park);
+        BlankAssets.endPark();
     }
 }
