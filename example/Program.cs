@@ -22,12 +22,7 @@ public static class FirstScene
     /// </summary>
     public static bool run(int maxFrames)
     {
-        // The install's folders of built-in savegames, scenarios, campaign and blueprints: there, and empty.
-        foreach (string folder in new[] { GameController.builtInSavegamesPath, GameController.builtInScenariosPath,
-                     GameController.builtInCampaignPath, GameController.builtInBlueprintsPath })
-        {
-            Directory.CreateDirectory(folder);
-        }
+        makeInstallFolders();
 
         GameObject screen = new GameObject("LoadingScreen", typeof(RectTransform));
         screen.SetActive(false);
@@ -67,6 +62,18 @@ public static class FirstScene
         }
 
         return loader == null;
+    }
+
+    /// <summary>
+    /// The install's folders of built-in savegames, scenarios, campaign and blueprints: there, and empty.
+    /// </summary>
+    public static void makeInstallFolders()
+    {
+        foreach (string folder in new[] { GameController.builtInSavegamesPath, GameController.builtInScenariosPath,
+                     GameController.builtInCampaignPath, GameController.builtInBlueprintsPath })
+        {
+            Directory.CreateDirectory(folder);
+        }
     }
 
     private static T child<T>(GameObject parent, string name) where T : Component

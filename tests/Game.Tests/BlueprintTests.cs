@@ -12,12 +12,8 @@ public class BlueprintTests
     [Fact]
     public void SavedBlueprintReadsBack()
     {
-        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "blueprint-" + System.IO.Path.GetRandomFileName());
-        string baseFolder = StandIn.EngineLoop.BaseFolder;
-        StandIn.EngineLoop.BaseFolder = System.IO.Path.Combine(folder, "engine");
-        FilePaths.overrideBasePath = folder;
+        using InstallFolder install = new InstallFolder("blueprint");
         GameController.setupRequiredDirectories();
-        Directory.CreateDirectory(GameController.builtInBlueprintsPath);
 
         GameController controller = BlankAssets.newPark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
@@ -66,8 +62,5 @@ public class BlueprintTests
             Object.DestroyImmediate(go);
         }
         BlankAssets.endPark();
-        FilePaths.overrideBasePath = null;
-        StandIn.EngineLoop.BaseFolder = baseFolder;
-        Directory.Delete(folder, true);
     }
 }

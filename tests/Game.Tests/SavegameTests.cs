@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -13,9 +12,7 @@ public class SavegameTests
     [Fact]
     public void SavedParkLoadsBack()
     {
-        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "savegame-" + System.IO.Path.GetRandomFileName());
-        FilePaths.overrideBasePath = folder;
-        forgetFileLists();
+        using InstallFolder install = new InstallFolder("savegame");
         GameObject parkPrefab = new GameObject("Park");
         Park prefabPark = parkPrefab.AddComponent<Park>();
         prefabPark.xSize = 16;
@@ -82,23 +79,6 @@ public class SavegameTests
             Object.DestroyImmediate(go);
         }
         GameController.Instance = null;
-        forgetFileLists();
-        FilePaths.overrideBasePath = null;
-        Directory.Delete(folder, true);
-    }
-
-    /// <summary>
-    /// The campaign progress and the savegame and blueprint lists are made once a run, for the folder of the time; the
-    /// load and the controller's end use them. Forgotten, the next use makes them for the folder set, as a new start.
-    /// </summary>
-    private static void forgetFileLists()
-    {
-        CampaignProgress.Instance = null;
-        foreach (FieldInfo list in typeof(SavegameManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic)
-                     .Concat(typeof(BlueprintManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic)))
-        {
-            list.SetValue(null, null);
-        }
     }
 
     /// <summary>
@@ -113,21 +93,25 @@ public class SavegameTests
         FieldInfo instance = typeof(Settings).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
         object kept = instance.GetValue(null);
         instance.SetValue(null, null);
+        try
+        {
+            Settings.Instance.changeTutorialEnabled(false);
+            Settings.Instance.changeCameraRotationSnapAngle(26.57f);
+            Settings.Instance.changeAntiAliasing(Settings.AntiAliasing.TAA);
+            Settings.Instance.setKeyMapping("RunSpeed1", KeyCode.F1);
+            Settings.Instance.save();
+            instance.SetValue(null, null);
 
-        Settings.Instance.changeTutorialEnabled(false);
-        Settings.Instance.changeCameraRotationSnapAngle(26.57f);
-        Settings.Instance.changeAntiAliasing(Settings.AntiAliasing.TAA);
-        Settings.Instance.setKeyMapping("RunSpeed1", KeyCode.F1);
-        Settings.Instance.save();
-        instance.SetValue(null, null);
-
-        Assert.False(Settings.Instance.tutorialEnabled);
-        Assert.Equal(26.57f, Settings.Instance.cameraRotationSnapAngle);
-        Assert.Equal(Settings.AntiAliasing.TAA, Settings.Instance.antiAliasing);
-        Assert.Equal(KeyCode.F1, Settings.Instance.getKeyMapping("RunSpeed1"));
-
-        instance.SetValue(null, kept);
-        FilePaths.overrideBasePath = null;
-        Directory.Delete(folder, true);
+            Assert.False(Settings.Instance.tutorialEnabled);
+            Assert.Equal(26.57f, Settings.Instance.cameraRotationSnapAngle);
+            Assert.Equal(Settings.AntiAliasing.TAA, Settings.Instance.antiAliasing);
+            Assert.Equal(KeyCode.F1, Settings.Instance.getKeyMapping("RunSpeed1"));
+        }
+        finally
+        {
+            instance.SetValue(null, kept);
+            FilePaths.overrideBasePath = null;
+            Directory.Delete(folder, true);
+        }
     }
 }

@@ -11,12 +11,8 @@ public class StartTests
     [Fact]
     public void StartListsTheSavegame()
     {
-        string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "start-" + System.IO.Path.GetRandomFileName());
-        string baseFolder = StandIn.EngineLoop.BaseFolder;
-        StandIn.EngineLoop.BaseFolder = System.IO.Path.Combine(folder, "engine");
-        // What -savedatafolder=DIR sets; the test host's own command line can't carry it.
-        FilePaths.overrideBasePath = folder;
-        string savegame = writeSavegame(System.IO.Path.Combine(folder, "Saves", "Savegames", "Start Park.park"));
+        using InstallFolder install = new InstallFolder("start");
+        string savegame = writeSavegame(System.IO.Path.Combine(install.path, "Saves", "Savegames", "Start Park.park"));
 
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();
@@ -31,14 +27,11 @@ public class StartTests
         finally
         {
             Console.SetOut(console);
-            StandIn.EngineLoop.BaseFolder = baseFolder;
-            FilePaths.overrideBasePath = null;
         }
 
         Assert.Contains(SavegameManager.Savegames.getFiles(), file => file.path == savegame && file.getName() == "Start Park");
         Assert.Contains("Title screen loaded.", output.ToString());
         Assert.Contains("Loading screen: Done!", output.ToString());
-        Directory.Delete(folder, true);
     }
 
     /// <summary>
