@@ -4,9 +4,10 @@
 //   StandIn.EngineLoop.BaseFolder = "/some/dir";   // optional: Application's data/persistent/cache paths and PlayerPrefs live here
 //   var go = new GameObject("x"); go.AddComponent<Foo>();   // Awake and OnEnable run at once
 //   int frames = StandIn.EngineLoop.Run(600);        // runs up to 600 frames, fewer if Application.Quit() is called
-// Each frame: Time advances by frameSeconds (simulated; realtimeSinceStartup is the wall clock), async operations
-// finish, Start runs for new behaviours, FixedUpdate as fixed steps fall due, Update, coroutines, LateUpdate,
-// end-of-frame coroutines, then pending Destroy calls take effect. Pass paced: true to sleep so frames keep wall time.
+// Each frame: Time advances by frameSeconds (simulated; realtimeSinceStartup is the wall clock), what was pressed
+// or moved through StandIn.Devices since shows in Input, async operations finish, Start runs for new behaviours,
+// FixedUpdate as fixed steps fall due, Update, coroutines, LateUpdate, end-of-frame coroutines, then pending Destroy
+// calls take effect. Pass paced: true to sleep so frames keep wall time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,6 +80,7 @@ namespace StandIn
             Time.deltaTime = Math.Min(dt, Time.maximumDeltaTime) * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.smoothDeltaTime = Time.deltaTime;
+            Input.NextFrame();
 
             foreach (AsyncOperation op in operations.ToArray()) op.Tick();
 

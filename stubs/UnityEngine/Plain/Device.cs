@@ -1,6 +1,9 @@
 // Stand-in for the engine's screen, displays, input devices, cursor and system information: there is no window
-// and no device, so the screen keeps the plain values it is given, nothing is pressed and the mouse stays at zero.
+// and no device, so the screen keeps the plain values it is given. Keys and mouse buttons are pressed and released,
+// and the pointer moved, by the caller through StandIn.Devices; with no such call nothing is pressed and the pointer
+// rests at the screen's centre.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -56,16 +59,48 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
-        public static bool anyKeyDown => false;
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
+        static readonly List<(KeyCode key, bool press)> pending = new List<(KeyCode, bool)>();
+        static Vector3? pointer, pendingPointer;
+
+        internal static void Press(KeyCode key, bool press) => pending.Add((key, press));
+        internal static void MovePointer(Vector2 position) => pendingPointer = position;
+
+        // Called by the frame loop as a frame begins: what was pressed, released or moved since shows in this frame.
+        internal static void NextFrame()
+        {
+            down.Clear();
+            up.Clear();
+            foreach ((KeyCode key, bool press) in pending)
+            {
+                if (press && held.Add(key)) down.Add(key);
+                else if (!press && held.Remove(key)) up.Add(key);
+            }
+            pending.Clear();
+            if (pendingPointer != null) pointer = pendingPointer;
+            pendingPointer = null;
+        }
+
+        // The names the engine gives keys: "a", "1", "[1]" for the keypad's, "space" and so on.
+        static KeyCode Named(string name)
+        {
+            if (name.Length == 3 && name[0] == '[' && char.IsDigit(name[1])) return KeyCode.Keypad0 + (name[1] - '0');
+            if (name.Length == 1 && char.IsDigit(name[0])) return KeyCode.Alpha0 + (name[0] - '0');
+            return Enum.TryParse(name.Replace(" ", ""), true, out KeyCode key) ? key : KeyCode.None;
+        }
+
+        public static Vector3 mousePosition => pointer ?? new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        public static bool anyKeyDown => down.Count > 0;
         public static int touchCount => 0;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyDown(string name) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+        public static bool GetKeyDown(string name) => down.Contains(Named(name));
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+        public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
         public static bool GetButtonDown(string name) => false;
         public static float GetAxis(string name) => 0f;
         public static float GetAxisRaw(string name) => 0f;
@@ -120,5 +155,21 @@ namespace UnityEngine
         RightCommand = 309, LeftCommand = 310, LeftWindows = 311, RightWindows = 312, AltGr = 313,
         Help = 315, Print = 316, SysReq = 317, Break = 318, Menu = 319,
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+    }
+}
+
+namespace StandIn
+{
+    /// <summary>
+    /// The player's keyboard and mouse: a key or mouse button (KeyCode.Mouse0 is the left one) pressed or released,
+    /// or the pointer moved, shows in the game's Input calls from the next frame on: down in that frame, held until
+    /// released, up in the frame after the release.
+    /// </summary>
+    public static class Devices
+    {
+        public static void Press(UnityEngine.KeyCode key) => UnityEngine.Input.Press(key, true);
+        public static void Release(UnityEngine.KeyCode key) => UnityEngine.Input.Press(key, false);
+        /// <summary>Moves the pointer to a point on the screen, in pixels from its bottom left corner.</summary>
+        public static void MovePointer(UnityEngine.Vector2 position) => UnityEngine.Input.MovePointer(position);
     }
 }

@@ -1,7 +1,10 @@
-// Stand-in for the engine's web requests: there is no network, so every request finishes (one frame later)
-// with a network error and no data.
+// Stand-in for the engine's web requests: a file:// address reads that file from the disk, and the game's savegame
+// server has its in-process stand-in (stubs/SavegameServer); there is no network, so every other request finishes
+// (one frame later) with a network error and no data.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 
 namespace UnityEngine.Networking
 {
@@ -13,18 +16,37 @@ namespace UnityEngine.Networking
 
     public class DownloadHandler : IDisposable
     {
-        public byte[] data => null;
-        public string text => null;
+        byte[] received;
+
+        public byte[] data => received;
+        public string text => received == null ? null : Encoding.UTF8.GetString(received);
         public bool isDone { get; internal set; }
         public void Dispose() { }
+
+        // What a request received; path is the local file it was read from, if it was.
+        internal virtual void Receive(byte[] bytes, string path) => received = bytes;
     }
 
     public class DownloadHandlerBuffer : DownloadHandler { }
 
     public class DownloadHandlerAudioClip : DownloadHandler
     {
+        AudioClip clip;
+
         public DownloadHandlerAudioClip(string url, AudioType audioType) { }
-        public static AudioClip GetContent(UnityWebRequest www) => null;
+        public static AudioClip GetContent(UnityWebRequest www) => ((DownloadHandlerAudioClip)www.downloadHandler).clip;
+
+        // The clip takes the file's sample rate, channels and length from its own headers; it plays silently.
+        internal override void Receive(byte[] bytes, string path)
+        {
+            base.Receive(bytes, path);
+            if (path == null) return;
+            using (TagLib.File file = TagLib.File.Create(path))
+            {
+                clip = new AudioClip { frequency = file.Properties.AudioSampleRate, channels = file.Properties.AudioChannels };
+                clip.samples = (int)(file.Properties.Duration.TotalSeconds * clip.frequency);
+            }
+        }
     }
 
     public class UploadHandler : IDisposable
@@ -53,9 +75,9 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError => false;
+        public bool isHttpError => responseCode >= 400;
         public bool isDone { get; private set; }
-        public long responseCode => 0;
+        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -68,8 +90,22 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            error = "Cannot connect to destination host";
-            isNetworkError = true;
+            Uri.TryCreate(url, UriKind.Absolute, out Uri uri);
+            if (uri != null && uri.IsFile && File.Exists(uri.LocalPath))
+            {
+                downloadHandler?.Receive(File.ReadAllBytes(uri.LocalPath), uri.LocalPath);
+            }
+            else if (uri != null && StandIn.SavegameServer.Serves(uri))
+            {
+                responseCode = StandIn.SavegameServer.Answer(method, uri, uploadHandler?.data, out byte[] body);
+                if (isHttpError) error = "HTTP/1.1 404 Not Found";
+                else downloadHandler?.Receive(body, null);
+            }
+            else
+            {
+                error = "Cannot connect to destination host";
+                isNetworkError = true;
+            }
             isDone = true;
             if (downloadHandler != null) downloadHandler.isDone = true;
             return new UnityWebRequestAsyncOperation { webRequest = this };
