@@ -91,7 +91,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             Uri.TryCreate(url, UriKind.Absolute, out Uri uri);
-            if (uri != null && uri.IsFile && File.Exists(uri.LocalPath))
+            if (uri != null && url.StartsWith("file:", StringComparison.OrdinalIgnoreCase) && File.Exists(uri.LocalPath))
             {
                 downloadHandler?.Receive(File.ReadAllBytes(uri.LocalPath), uri.LocalPath);
             }
