@@ -601,10 +601,12 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Synchronizes the cloud saves, stops multiplayer and disables mods
+    /// Leaves the achievement tracking (saving its progress), synchronizes the cloud saves, stops multiplayer and disables mods
     /// </summary>
     public void quitGame()
     {
+        AchievementsTracker.Instance.deInitialize();
+
         if (SteamManager.Initialized)
         {
             SteamSynchronizer.synchronize();

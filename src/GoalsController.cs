@@ -149,6 +149,7 @@ public class GoalsController : SerializedRawObject
 		lastCheckParkTime = parkTime;
 
 		bool allMandatoryCompleted = true;
+		bool allCompleted = true;
 		foreach (IScenarioGoal goal in goals)
 		{
 			bool completed = goal.isCompleted;
@@ -164,6 +165,7 @@ public class GoalsController : SerializedRawObject
 			{
 				allMandatoryCompleted = false;
 			}
+			allCompleted &= completed || goal.hasBeenWon;
 		}
 
 		if (hasWonScenario || !hasGoals)
@@ -183,6 +185,13 @@ public class GoalsController : SerializedRawObject
 		{
 			timeLeft = 0;
 			hasWonScenario = true;
+			// A campaign scenario won out of sandbox mode counts towards the campaign, fully completed with
+			// every goal met, optional ones included.
+			if (GameController.Instance.isCampaignScenario)
+			{
+				CampaignProgress.Instance.setScenarioCompleted(GameController.Instance.park.scenario.guid, parkTime, allCompleted);
+				InternalEventManager.Instance.RaiseOnCampaignProgressChanged();
+			}
 			EventManager.Instance.RaiseOnScenarioWon();
 		}
 	}

@@ -188,6 +188,7 @@ public class Loader : MonoBehaviour
         
         EventManager.Instance.RaiseOnStartPlayingPark();
         GameController.Instance.isPlayingPark = true;
+        AchievementsTracker.Instance.initialize();
 
         // Updates resume only after all queued objects have started.
         ObjectEventManager.Instance.updatesEnabled = true;

@@ -919,6 +919,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
 
     public void convertToSandbox()
     {
+        scenario.convertToSandbox();
         settings.isSandboxMode = true;
         OnConvertedToSandbox?.Invoke();
     }

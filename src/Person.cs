@@ -327,6 +327,7 @@ public abstract class Person : SerializedMonoBehaviour, IAttractionRider, IPathf
             changeToRoamingBehaviour();
         }
         longTermPlan?.Initialize(this);
+        experienceLog.OnNewExperience.immediateEvent += onNewExperience;
         gameController.park.addPerson(this);
         onMoved();
     }
@@ -1491,6 +1492,18 @@ public abstract class Person : SerializedMonoBehaviour, IAttractionRider, IPathf
     public void setTriggerExperienceNotifications(bool trigger)
     {
         triggerExperienceNotifications = trigger;
+    }
+
+    /// <summary>
+    /// With experience notifications on, each new experience is shown in the notification bar; it may be logged on a
+    /// logic thread, so the notification is added on the main thread.
+    /// </summary>
+    private void onNewExperience(Experience experience)
+    {
+        if (triggerExperienceNotifications)
+        {
+            ExecuteOnMainThread.add<ActionTriggerNotification>().set(new Parkitect.UI.Notification(getNameForUI(), experience.getDescription(), Parkitect.UI.Notification.Type.PERSON_EXPERIENCE, experience.position));
+        }
     }
 
     public void setIsVandal(bool vandal)
