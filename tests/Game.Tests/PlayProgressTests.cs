@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,7 +18,8 @@ public class PlayProgressTests
     [Fact]
     public void WonCampaignScenarioIsRecorded()
     {
-        string folder = useNewFolders("campaign");
+        using InstallFolder install = new InstallFolder("campaign");
+        GameController.setupRequiredDirectories();
         double time = ThreadTime.time;
         try
         {
@@ -51,43 +51,6 @@ public class PlayProgressTests
         finally
         {
             ThreadTime.reset(time);
-            putBackFolders(folder);
-        }
-    }
-
-    private static string engineFolder;
-
-    /// <summary>
-    /// New player and install folders, the install's campaign and savegame folders there and empty; the campaign
-    /// progress and the savegame lists, made once a run for the folders of the time, are made anew for them.
-    /// </summary>
-    private static string useNewFolders(string name)
-    {
-        string folder = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), name + "-" + System.IO.Path.GetRandomFileName())).FullName;
-        engineFolder = StandIn.EngineLoop.BaseFolder;
-        StandIn.EngineLoop.BaseFolder = System.IO.Path.Combine(folder, "engine");
-        FilePaths.overrideBasePath = folder;
-        forgetFileLists();
-        Directory.CreateDirectory(GameController.builtInCampaignPath);
-        Directory.CreateDirectory(GameController.builtInSavegamesPath);
-        GameController.setupRequiredDirectories();
-        return folder;
-    }
-
-    private static void putBackFolders(string folder)
-    {
-        forgetFileLists();
-        StandIn.EngineLoop.BaseFolder = engineFolder;
-        FilePaths.overrideBasePath = null;
-        Directory.Delete(folder, true);
-    }
-
-    private static void forgetFileLists()
-    {
-        CampaignProgress.Instance = null;
-        foreach (FieldInfo list in typeof(SavegameManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-        {
-            list.SetValue(null, null);
         }
     }
 
@@ -159,7 +122,8 @@ public class PlayProgressTests
     [Fact]
     public void AchievementProgressIsSavedAsTheParkIsLeft()
     {
-        string folder = useNewFolders("achievements");
+        using InstallFolder install = new InstallFolder("achievements");
+        GameController.setupRequiredDirectories();
         IUnlockableAchievement haveMoney = AchievementsTracker.Instance.getAchievement("HAVE_X_MONEY");
         try
         {
@@ -180,7 +144,6 @@ public class PlayProgressTests
             // The achievements are kept for the whole run: unhooked from the events and not completed, as before.
             AchievementsTracker.Instance.deInitialize();
             haveMoney.deserialize(new SerializationContext(SerializationContext.Context.Savegame), new Dictionary<string, object> { { "completed", false } });
-            putBackFolders(folder);
         }
     }
 }
