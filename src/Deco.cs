@@ -126,10 +126,21 @@ public class Deco : BuildableObject, IVisibilityGridEntry, ITileListenerTerrafor
 	}
 
 	/// <summary>
-	/// Called once a built deco has started, with the velocity its ghost had when placed.
+	/// Called once a built deco has started, with the velocity its ghost had when placed; drops it
+	/// in, carrying the ghost's swing on into its wobble.
 	/// </summary>
 	public virtual void startAnimateSpawn(Vector3 ghostVelocity)
 	{
+		WiggleDropAnimator wiggleDropAnimator = gameObject.AddComponent<WiggleDropAnimator>();
+		wiggleDropAnimator.ghostVelocity = ghostVelocity;
+		wiggleDropAnimator.plopParticlesGO = ScriptableSingleton<AssetManager>.Instance.plopParticlesSmallGO;
+	}
+
+	public override Builder instantiateBuilder()
+	{
+		Builder builder = Instantiate(ScriptableSingleton<AssetManager>.Instance.decoBuilderGO);
+		builder.setBuiltObject(this);
+		return builder;
 	}
 
 	public VoxelizeInstruction getVoxelizeInstruction()

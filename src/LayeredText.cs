@@ -63,6 +63,13 @@ public class LayeredText : Deco
         return window;
     }
 
+    public override Builder instantiateBuilder()
+    {
+        Builder builder = Instantiate(ScriptableSingleton<AssetManager>.Instance.layeredTextBuilder);
+        builder.setBuiltObject(this);
+        return builder;
+    }
+
     public override bool onOpenInfoWindow()
     {
         openInfoWindow();

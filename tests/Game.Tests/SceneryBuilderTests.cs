@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class SceneryBuilderTests
+{
+    /// <summary>
+    /// Picks a scenery prefab in the deco build tab as the player does, points the mouse at a tile at the builder's
+    /// fixed height, and places it as the click does: the build command builds the object, which drops in, and takes
+    /// its price. Deco, walls and image banners share the deco builder; layered text has its own.
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(Deco))]
+    [InlineData(typeof(LayeredText))]
+    public void PickedSceneryIsPlacedThroughItsBuilder(Type type)
+    {
+        GameController controller = BlankAssets.newPark();
+        GameObject[] roots = SceneManager.GetActiveScene().GetRootGameObjects();
+        (object owner, FieldInfo field, object value)[] assets = new object[] { AssetManager.Instance, UIAssetManager.Instance }
+            .SelectMany(owner => owner.GetType().GetFields().Select(field => (owner, field, field.GetValue(owner)))).ToArray();
+        Deco prefab = null;
+        try
+        {
+            Transform prefabs = blankScene(controller);
+            prefab = (Deco)blank(type, prefabs, 0, typeof(CustomSize), typeof(CustomColors));
+            prefab.price = 10f;
+            AssetManager.Instance.registerObject(prefab);
+            // Out of the scenario editor, so that building costs money.
+            controller.isInScenarioEditor = false;
+            Builder builder = blank<DecoBuilderTab>(prefabs).startBuilderFor(prefab);
+            builder.setFixedGhostHeight(0f);
+            StandIn.EngineLoop.Run(2);
+            double money = controller.park.parkInfo.money;
+            typeof(Builder).GetMethod("buildObjects", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(builder, null);
+            StandIn.EngineLoop.Run(3);
+
+            Deco built = Object.FindObjectsOfType<Deco>().Single(deco => !deco.isPreview);
+            Assert.IsType(type, built);
+            Assert.True(built.transform.position.y > 0.1f);
+            StandIn.EngineLoop.Run(60);
+            Assert.True(Vector3.Distance(new Vector3(5.5f, 0f, 5.5f), built.transform.position) < 0.001f);
+            Assert.Equal(money - 10, controller.park.parkInfo.money, 3);
+        }
+        finally
+        {
+            if (prefab != null)
+            {
+                AssetManager.Instance.unregisterObject(prefab);
+            }
+            foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects().Except(roots).Reverse())
+            {
+                Object.DestroyImmediate(root);
+            }
+            foreach ((object owner, FieldInfo field, object value) in assets)
+            {
+                field.SetValue(owner, value);
+            }
+            typeof(Builder).GetField("hasFixedGhostHeight", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            UIWorldSpaceController.Instance = null;
+            CameraControllerWorldSpaceUI.Instance = null;
+            UIWorldOverlayController.Instance = null;
+            BlankAssets.endPark();
+        }
+    }
+
+    /// <summary>
+    /// The scene's parts a builder touches, with a main camera looking straight down at the middle of tile (5, 5), and
+    /// the prefabs it makes, under the inactive object returned, as the engine keeps its assets out of the scene.
+    /// </summary>
+    private static Transform blankScene(GameController controller)
+    {
+        Camera camera = blank<Camera>(null);
+        camera.tag = "MainCamera";
+        camera.orthographic = true;
+        camera.orthographicSize = 0f;
+        camera.transform.SetPositionAndRotation(new Vector3(5.5f, 10f, 5.5f), Quaternion.Euler(90f, 0f, 0f));
+        blank<CameraControllerWorldSpaceUI>(null, typeof(Camera));
+        blank<UIWorldSpaceController>(null);
+        blank<UIWorldOverlayController>(null);
+        blank<HintMessages>(null, typeof(CanvasGroup));
+        // As GameController.Awake makes them.
+        foreach (string projector in new[] { "terrainGridProjector", "terrainGridBuilderProjector" })
+        {
+            typeof(GameController).GetProperty(projector).SetValue(controller, blank<TerrainGridProjector>(null, typeof(Light)));
+        }
+        Transform prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        AssetManager assets = AssetManager.Instance;
+        UIAssetManager uiAssets = UIAssetManager.Instance;
+        assets.decoBuilderGO = blank<DecoBuilder>(prefabs);
+        assets.layeredTextBuilder = blank<LayeredTextBuilder>(prefabs);
+        assets.builderHeightMarkerGO = blank<BuilderHeightMarker>(prefabs, typeof(Projector));
+        uiAssets.uiWorldSpaceTextGO = blank<UIWorldSpaceText>(prefabs);
+        uiAssets.heightLineDrawerGO = blank<HeightLineDrawer>(prefabs, typeof(MeshFilter), typeof(MeshRenderer));
+        uiAssets.moneyLabelGO = blank<MoneyLabel>(prefabs, typeof(CanvasGroup));
+        uiAssets.uiWindowsControllerGO = blank<UIWindowsController>(prefabs);
+        uiAssets.uiWindowFrameGO = blank<UIWindowFrame>(prefabs, typeof(CanvasGroup));
+        blank<UIWindowTitlebar>(uiAssets.uiWindowFrameGO.transform);
+        uiAssets.layeredTextInfoWindow = blank<LayeredTextInfoWindow>(prefabs);
+        uiAssets.layeredTextInfoWindow.GetComponentInChildren<UISizeChangerButton>(true).gameObject.AddComponent<Toggle>();
+        return prefabs;
+    }
+
+    private static T blank<T>(Transform parent, params Type[] with) where T : Component
+    {
+        return (T)blank(typeof(T), parent, 3, with);
+    }
+
+    /// <summary>
+    /// A blank object carrying the component and the others given, whose serialized object fields point at blank
+    /// children (depth levels down); it wakes once they are set, as one loaded from a scene or prefab does.
+    /// </summary>
+    private static Component blank(Type type, Transform parent, int depth, params Type[] with)
+    {
+        GameObject go = new GameObject(type.Name, typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        foreach (Type other in with)
+        {
+            go.AddComponent(other);
+        }
+        Component component = go.GetComponent(type) ?? go.AddComponent(type);
+        for (Type t = type; depth > 0 && t != typeof(MonoBehaviour) && typeof(MonoBehaviour).IsAssignableFrom(t); t = t.BaseType)
+        {
+            foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && !field.IsNotSerialized && field.GetValue(component) == null)
+                {
+                    if (field.FieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, blank(typeof(Transform), go.transform, 0).gameObject);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                    {
+                        field.SetValue(component, blank(field.FieldType, go.transform, depth - 1));
+                    }
+                }
+            }
+        }
+        go.SetActive(true);
+        return component;
+    }
+}
