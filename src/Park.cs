@@ -213,6 +213,12 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     [Serialized]
     private uint paymentProcessorIDCount;
 
+    /// <summary>
+    /// When the park's money went below zero, in park time; -1 while it is not.
+    /// </summary>
+    [Serialized]
+    private int bankruptStartTime = -1;
+
     public WeatherController weatherController;
     public ReturningGuests returningGuests = new ReturningGuests();
     public CrowdNoiseController crowdNoiseController = new CrowdNoiseController(8);
@@ -305,6 +311,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     private readonly List<LightController> lightControllers = new List<LightController>();
 
     private float guestsToSpawn;
+    private int lastAbsoluteWeek = -1;
 
     public PooledLinkedListNode<IFixedUpdateEvent> fixedUpdateListNode { get; set; }
 
@@ -371,6 +378,12 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         {
             weatherController = GetComponentInChildren<WeatherController>();
         }
+        // A loaded park's weather is read from the savegame, and the loader initializes it.
+        if (weatherController != null && !isDeserialized)
+        {
+            weatherController.Initialize();
+        }
+        parkInfo.Park = this;
         jobAgency.park = this;
         visibilityGrid.Initialize(this);
         loanController.initialize(this);
@@ -380,11 +393,13 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     }
 
     /// <summary>
-    /// One logic step of the park: its managers, new guests at the spawn rate while it is open,
-    /// and guests who left and reached a spawn go home.
+    /// One logic step of the park: the calendar and bankruptcy, its managers, new guests at the
+    /// spawn rate while it is open, and guests who left and reached a spawn go home.
     /// </summary>
     public void eventFixedUpdate()
     {
+        updateCalendar();
+        updateBankruptcy();
         lockManager.tick();
         accessManager.tick();
         randomEventManager.tick();
@@ -408,6 +423,60 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
                 guest.Kill();
             }
         }
+    }
+
+    /// <summary>
+    /// Raises the week change when the calendar's week moves on, and on the first week of a month
+    /// closes the month's transactions and raises the month change.
+    /// </summary>
+    private void updateCalendar()
+    {
+        int absoluteWeek = Calendar.getAbsoluteWeek();
+        if (absoluteWeek != lastAbsoluteWeek && lastAbsoluteWeek >= 0)
+        {
+            EventManager.Instance.RaiseOnWeekChanged(Calendar.getWeek());
+            if (Calendar.getWeek() % 4 == 0)
+            {
+                parkInfo.finishMonthlyTransactions();
+                EventManager.Instance.RaiseOnMonthChanged();
+            }
+        }
+        lastAbsoluteWeek = absoluteWeek;
+    }
+
+    /// <summary>
+    /// While the park's money is below zero the bankruptcy warning counts down from when it went
+    /// below; money back at zero or above ends the warning, and once the countdown has run out
+    /// the game is over.
+    /// </summary>
+    private void updateBankruptcy()
+    {
+        if (isGameOver || !settings.moneyEnabled || gameController.isInScenarioEditor)
+        {
+            return;
+        }
+        Parkitect.UI.BankruptcyWarning bankruptcyWarning = Parkitect.UI.UIMenuController.Instance?.bankruptcyWarning;
+        if (parkInfo.money >= 0)
+        {
+            if (bankruptStartTime >= 0)
+            {
+                bankruptStartTime = -1;
+                bankruptcyWarning?.gameObject.SetActive(false);
+            }
+            return;
+        }
+        if (bankruptStartTime < 0)
+        {
+            bankruptStartTime = ParkInfo.ParkTime;
+        }
+        if (ParkInfo.ParkTime - bankruptStartTime < Global.BANKRUPTCY_COUNTDOWN_DURATION)
+        {
+            bankruptcyWarning?.update(bankruptStartTime);
+            return;
+        }
+        isGameOver = true;
+        bankruptcyWarning?.gameObject.SetActive(false);
+        Instantiate(ScriptableSingleton<UIAssetManager>.Instance.gameOverMenuGO);
     }
 
     public void onNewPark(bool showNewParkUI)
@@ -450,13 +519,19 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     }
 
     /// <summary>
-    /// Inside the park's bounds, one tile away from the map edge, and inside any build area limit.
+    /// Inside the park's bounds, one tile away from the map edge, inside any build area limit, and
+    /// on land the park owns or has building rights for (anywhere in the scenario editor).
     /// </summary>
     public bool isValidBuildPosition(Vector3 position)
     {
         int x = Mathf.FloorToInt(position.x);
         int z = Mathf.FloorToInt(position.z);
         if (x < 1 || z < 1 || x >= xSize - 1 || z >= zSize - 1 || position.y < 0f || position.y >= ySize)
+        {
+            return false;
+        }
+        LandPatch landPatch = getTerrain(x, z);
+        if (!gameController.isInScenarioEditor && !Global.CAN_BUILD_OUTSIDE_PARKBOUNDS && !landPatch.BelongsToPark && !landPatch.HasBuildRights)
         {
             return false;
         }

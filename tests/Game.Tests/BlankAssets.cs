@@ -56,6 +56,7 @@ public static class BlankAssets
             assets.pathTileMapper = UnityEngine.Object.Instantiate(tiles);
             assets.peepBakedDurations = ScriptableObject.CreateInstance<BakedDurations>();
             assets.runtimeBatcherGO = new GameObject("RuntimeBatcher").AddComponent<RuntimeBatcher>();
+            assets.rainControllerGO = new GameObject("RainController").AddComponent<RainController>();
             assets.pathStyles.registerPathStyle(new PathStyle { identifier = "Blank" });
             assets.OnEnable();
         }
@@ -93,6 +94,11 @@ public static class BlankAssets
     {
         ExecuteOnMainThread.mainThreadQueue.Clear();
         ExecuteOnMainThread.actionQueue.Clear();
+        // The payment processors' manager, made as the park's first processor registers, goes with the park's scene.
+        foreach (PaymentProcessorManager manager in UnityEngine.Object.FindObjectsOfType<PaymentProcessorManager>())
+        {
+            UnityEngine.Object.DestroyImmediate(manager.gameObject);
+        }
         GameController controller = GameController.Instance;
         foreach (GameObject go in new[] { controller.park.gameObject, controller.parkGO, controller.gameObject })
         {
