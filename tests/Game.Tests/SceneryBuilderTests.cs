@@ -31,8 +31,9 @@ public class SceneryBuilderTests
             prefab = (Deco)blank(type, prefabs, 0, typeof(CustomSize), typeof(CustomColors));
             prefab.price = 10f;
             AssetManager.Instance.registerObject(prefab);
-            // Out of the scenario editor, so that building costs money.
+            // Out of the scenario editor, so that building costs money, on land the park owns.
             controller.isInScenarioEditor = false;
+            controller.park.getTerrain(5, 5).Ownership = OwnershipState.OWNED;
             Builder builder = blank<DecoBuilderTab>(prefabs).startBuilderFor(prefab);
             builder.setFixedGhostHeight(0f);
             StandIn.EngineLoop.Run(2);
