@@ -377,6 +377,26 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         randomEventManager.start();
         scenario.initialize(isDeserialized, deserializedFromContext);
         ownedLandTilesCountDirty = true;
+        EventManager.Instance.OnStartPlayingPark += onStartPlayingPark;
+    }
+
+    /// <summary>
+    /// Play begins on this park, new or loaded: the park info starts counting and paying, and the
+    /// job agency takes the park's employees.
+    /// </summary>
+    private void onStartPlayingPark()
+    {
+        parkInfo.onStartPlayingPark();
+        jobAgency.onStartGame();
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        if (EventManager.Exists)
+        {
+            EventManager.Instance.OnStartPlayingPark -= onStartPlayingPark;
+        }
     }
 
     /// <summary>
@@ -388,6 +408,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         lockManager.tick();
         accessManager.tick();
         randomEventManager.tick();
+        jobAgency.work();
         campaignRunner.tick();
         scenario.update();
         crowdNoiseController.update(Time.fixedDeltaTime);
@@ -413,7 +434,6 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     public void onNewPark(bool showNewParkUI)
     {
         weatherController?.onNewPark();
-        parkInfo.onStartPlayingPark();
     }
 
     public void cleanup()
@@ -1474,8 +1494,8 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     // ----------------------
 
     /// <summary>
-    /// Gives the shop a waiting crate of the resource if one has no shop, or else has a new crate
-    /// arrive on the first deliveries pad.
+    /// Gives the shop a waiting crate of the resource if one has no shop, or else buys a new crate,
+    /// booked as supplies, that arrives on the first deliveries pad.
     /// </summary>
     public void orderResources(ProductShop shop, Resource resource, int amount)
     {
@@ -1495,6 +1515,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
         delivery.resource = resource;
         delivery.amount = amount;
         delivery.Initialize();
+        parkInfo.moneyTransaction(-amount * resource.getCosts(), MonthlyTransactions.Transaction.SUPPLIES);
         deliveriesPads[0].receiveDelivery(delivery);
         delivery.setDeliverTo(shop);
     }

@@ -350,12 +350,19 @@ public abstract class Person : SerializedMonoBehaviour, IAttractionRider, IPathf
         Happiness = Mathf.Lerp(0.5f, 0.9f, (float)randomGenerator.NextDouble());
         // Guests bring between 30 and 150 money, set by the park's money range.
         Money = Mathf.Round(Mathf.Lerp(30f, 150f, Mathf.Lerp(settings.moneyRangeMin, settings.moneyRangeMax, (float)randomGenerator.NextDouble())));
-        string[] forenames = gender == Gender.MALE ? new[] { "Adam", "Ben", "Carl", "Dan", "Emil" } : new[] { "Anna", "Beth", "Cara", "Dana", "Emma" };
-        string[] surnames = { "Miller", "Baker", "Smith", "Stone", "Wood" };
         if (string.IsNullOrEmpty(forename))
         {
-            forename = forenames[randomGenerator.Next(forenames.Length)];
-            surname = surnames[randomGenerator.Next(surnames.Length)];
+            // Names come from the current language's name lists, or the game's where it has none.
+            AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+            TranslationFileManager.TranslationFile language = ScriptableSingleton<TranslationFileManager>.Instance.getTranslationFile(Settings.Instance.localeIsoCode);
+            NameList forenames = gender == Gender.MALE ? language.forenamesMale : language.forenamesFemale;
+            if (forenames == null)
+            {
+                forenames = gender == Gender.MALE ? assets.forenamesMale : assets.forenamesFemale;
+            }
+            NameList surnames = language.surnames != null ? language.surnames : assets.surnames;
+            forename = forenames.getName((float)randomGenerator.NextDouble() * forenames.getMaxProbabilityValue());
+            surname = surnames.getName((float)randomGenerator.NextDouble() * surnames.getMaxProbabilityValue());
         }
     }
 
@@ -633,10 +640,28 @@ public abstract class Person : SerializedMonoBehaviour, IAttractionRider, IPathf
         return interpolatedPosition;
     }
 
+    /// <summary>
+    /// Walks one step of this tick toward the point on the current block, at the person's walking
+    /// speed and facing the way; true once the person is within maxDistance of it.
+    /// </summary>
     public bool walkedToOnCurrentBlock(Vector3 position, float maxDistance = 0.1f)
     {
         Vector3 delta = position - currentPosition;
         delta.y = 0f;
+        if (delta.sqrMagnitude > maxDistance * maxDistance)
+        {
+            float speed = calculateWalkingSpeed();
+            Vector3 newPosition = currentPosition + Vector3.ClampMagnitude(delta, speed * deltaTime);
+            if (exists(currentBlock) && currentBlock.enforceGuestYPosition())
+            {
+                newPosition.y = currentBlock.getTopSideY(newPosition);
+            }
+            ownForward = delta;
+            setAnimationSpeedFromWalkingSpeed(speed);
+            currentPosition = newPosition;
+            delta = position - newPosition;
+            delta.y = 0f;
+        }
         return delta.sqrMagnitude <= maxDistance * maxDistance;
     }
 

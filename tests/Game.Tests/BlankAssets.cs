@@ -17,6 +17,14 @@ public static class BlankAssets
         (Prefabs.Path, typeof(Path)),
     };
 
+    private static readonly (Prefabs prefab, Type type)[] staff =
+    {
+        (Prefabs.Janitor, typeof(Janitor)),
+        (Prefabs.Handyman, typeof(Handyman)),
+        (Prefabs.Mechanic, typeof(Mechanic)),
+        (Prefabs.Security, typeof(Security)),
+    };
+
     public static AssetManager give()
     {
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
@@ -41,6 +49,16 @@ public static class BlankAssets
             {
                 objects[(int)prefab] = new GameObject(prefab.ToString(), type);
             }
+            // Staff wear their first costume as they wake, so it is given before the prefab is made active.
+            foreach ((Prefabs prefab, Type type) in staff)
+            {
+                GameObject employee = new GameObject(prefab.ToString());
+                employee.SetActive(false);
+                employee.AddComponent<Animator>();
+                ((Employee)employee.AddComponent(type)).costumes = new[] { ScriptableObject.CreateInstance<EmployeeCostume>() };
+                employee.SetActive(true);
+                objects[(int)prefab] = employee;
+            }
             ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(assets)).gameObjects = objects;
             // A path tile mapper maps its tiles as it is enabled, as the engine does once it has read the asset.
@@ -57,9 +75,27 @@ public static class BlankAssets
             assets.peepBakedDurations = ScriptableObject.CreateInstance<BakedDurations>();
             assets.runtimeBatcherGO = new GameObject("RuntimeBatcher").AddComponent<RuntimeBatcher>();
             assets.pathStyles.registerPathStyle(new PathStyle { identifier = "Blank" });
+            // The game's name lists, one name each, and a language that has none of its own.
+            assets.forenamesFemale = nameList("Anna");
+            assets.forenamesMale = nameList("Adam");
+            assets.surnames = nameList("Blank");
+            ScriptableSingleton<TranslationFileManager>.Instance.registerTranslationFile("English", "en", null, null, null, "");
+            assets.broomGO = new GameObject("Broom", typeof(ToolItem)).GetComponent<ToolItem>();
+            // The tool that holds a new hire under the mouse; inactive, as no mouse moves here, so the tests drop staff
+            // with the game's drop command.
+            GameObject pickUpTool = new GameObject("PersonPickUpTool");
+            pickUpTool.SetActive(false);
+            assets.personPickUpToolGO = pickUpTool.AddComponent<PersonPickUpTool>();
             assets.OnEnable();
         }
         return assets;
+    }
+
+    private static NameList nameList(string name)
+    {
+        NameList names = ScriptableObject.CreateInstance<NameList>();
+        names.setValues(new[] { name }, new[] { 1f });
+        return names;
     }
 
     /// <summary>
