@@ -59,6 +59,15 @@ public static class BlankAssets
                 employee.SetActive(true);
                 objects[(int)prefab] = employee;
             }
+            // Deliveries: a pad with one pallet place, and a crate with its sticker.
+            GameObject pad = new GameObject(Prefabs.DeliveriesPadStandalone.ToString());
+            new GameObject("pallete").transform.parent = pad.transform;
+            pad.AddComponent<DeliveriesPad>().canAcceptDeliveries = true;
+            objects[(int)Prefabs.DeliveriesPadStandalone] = pad;
+            GameObject crate = new GameObject(Prefabs.ResourceDelivery.ToString(), typeof(ResourceDelivery));
+            crate.GetComponent<ResourceDelivery>().sticker = new GameObject("Sticker");
+            crate.GetComponent<ResourceDelivery>().sticker.transform.parent = crate.transform;
+            objects[(int)Prefabs.ResourceDelivery] = crate;
             ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(assets)).gameObjects = objects;
             // A path tile mapper maps its tiles as it is enabled, as the engine does once it has read the asset.
@@ -80,6 +89,12 @@ public static class BlankAssets
             assets.forenamesMale = nameList("Adam");
             assets.surnames = nameList("Blank");
             ScriptableSingleton<TranslationFileManager>.Instance.registerTranslationFile("English", "en", null, null, null, "");
+            GameObject pallet = new GameObject("Pallet");
+            for (int i = 0; i < 4; i++)
+            {
+                new GameObject("stack" + i).transform.parent = pallet.transform;
+            }
+            assets.deliveryPaletteGO = pallet.AddComponent<DeliveryPalette>();
             assets.broomGO = new GameObject("Broom", typeof(ToolItem)).GetComponent<ToolItem>();
             // The tool that holds a new hire under the mouse; inactive, as no mouse moves here, so the tests drop staff
             // with the game's drop command.

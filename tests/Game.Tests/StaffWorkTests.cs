@@ -12,6 +12,7 @@ public class StaffWorkTests
         GameController controller = BlankAssets.newPark(12,
             prefab => new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform);
         Park park = controller.park;
+        controller.isInScenarioEditor = false;
         for (int i = 0; i < 12 * 12; i++)
         {
             park.getTerrain(new Vector3(i % 12, 0f, i / 12)).Ownership = OwnershipState.OWNED;
@@ -44,6 +45,58 @@ public class StaffWorkTests
         CommandController.Instance.addCommand(new PersonDropCommand(employee, position));
         StandIn.EngineLoop.Run(1);
         return employee;
+    }
+
+    [Fact]
+    public void HaulerCarriesTheCratesTheShopsOrderedFromThePad()
+    {
+        // A shop selling one product of one resource, built as the player builds it, at each side of a path that
+        // starts at a deliveries pad.
+        Resource flour = ScriptableObject.CreateInstance<Resource>();
+        flour.name = "Flour";
+        flour.setCosts(0.5f);
+        ConsumableProduct bun = new GameObject("Bun", typeof(ConsumableProduct)).GetComponent<ConsumableProduct>();
+        bun.ingredients = new[] { new Ingredient { resource = flour } };
+        ProductShop shopPrefab = new GameObject("BlankShop", typeof(ProductShop)).GetComponent<ProductShop>();
+        shopPrefab.products = new Product[] { bun };
+        shopPrefab.requiresShopkeeper = false;
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        Park park = makePark((new Vector3(2.5f, 0f, 2.5f), new Vector3(6.5f, 0f, 2.5f)));
+        assets.registerObject(shopPrefab);
+        try
+        {
+            double money = park.parkInfo.money;
+            CommandController.Instance.addCommand(new BlockBuildCommand(Prefabs.DeliveriesPadStandalone.ToString(), new Vector3(1.5f, 0f, 2.5f), Vector3.right));
+            CommandController.Instance.addCommand(new BlockBuildCommand("BlankShop", new Vector3(5.5f, 0f, 3.5f), Vector3.back));
+            CommandController.Instance.addCommand(new BlockBuildCommand("BlankShop", new Vector3(5.5f, 0f, 1.5f), Vector3.forward));
+            StandIn.EngineLoop.Run(2);
+            Assert.Equal(2, park.shops.Count);
+            Assert.Single(park.deliveriesPads);
+            // Each shop has ordered its crate as it opened, and can't sell before it comes.
+            Assert.False(park.shops[0].canBeUsed());
+            Handyman hauler = hire<Handyman>(park, Prefabs.Handyman, new Vector3(3.5f, 0f, 2.5f));
+
+            for (int frame = 0; frame < 60 * 180 && park.shops.Exists(shop => ((ProductShop)shop).stock.getAmount(flour) == 0f); frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+            }
+
+            foreach (Shop shop in park.shops)
+            {
+                Assert.True(((ProductShop)shop).stock.getAmount(flour) > 0f);
+                Assert.True(shop.canBeUsed());
+            }
+            Assert.Equal(2, hauler.cratesDelivered);
+            // The crates were bought as supplies.
+            float supplies = park.parkInfo.getMonthlyTransactions()[^1].getSum(MonthlyTransactions.Transaction.SUPPLIES);
+            Assert.True(supplies < 0f);
+            Assert.Equal(money + supplies, park.parkInfo.money, 3);
+        }
+        finally
+        {
+            assets.unregisterObject(shopPrefab);
+            cleanup(park);
+        }
     }
 
     [Fact]
