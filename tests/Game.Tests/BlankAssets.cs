@@ -84,11 +84,10 @@ public static class BlankAssets
             assets.peepBakedDurations = ScriptableObject.CreateInstance<BakedDurations>();
             assets.runtimeBatcherGO = new GameObject("RuntimeBatcher").AddComponent<RuntimeBatcher>();
             assets.pathStyles.registerPathStyle(new PathStyle { identifier = "Blank" });
-            // The game's name lists, one name each, and a language that has none of its own.
+            // The game's name lists, one name each.
             assets.forenamesFemale = nameList("Anna");
             assets.forenamesMale = nameList("Adam");
             assets.surnames = nameList("Blank");
-            ScriptableSingleton<TranslationFileManager>.Instance.registerTranslationFile("English", "en", null, null, null, "");
             GameObject pallet = new GameObject("Pallet");
             for (int i = 0; i < 4; i++)
             {
@@ -102,6 +101,11 @@ public static class BlankAssets
             pickUpTool.SetActive(false);
             assets.personPickUpToolGO = pickUpTool.AddComponent<PersonPickUpTool>();
             assets.OnEnable();
+        }
+        // A language that has no name lists of its own, given again if a test has destroyed the languages' asset.
+        if (ScriptableSingleton<TranslationFileManager>.Instance.getTranslationFiles().Count == 0)
+        {
+            ScriptableSingleton<TranslationFileManager>.Instance.registerTranslationFile("English", "en", null, null, null, "");
         }
         return assets;
     }

@@ -9,6 +9,8 @@ public class StaffWorkTests
 {
     private static Park makePark(params (Vector3 from, Vector3 to)[] paths)
     {
+        // The park's scene comes with its own manager of payment processors, without those of parks before.
+        Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
         GameController controller = BlankAssets.newPark(12,
             prefab => new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform);
         Park park = controller.park;
@@ -33,7 +35,9 @@ public class StaffWorkTests
         Pathfinding.cleanup();
         ConnectivityMapper.Instance.cleanup();
         BlankAssets.endPark();
-        // The event manager goes with the park's scene, and the handlers play's start gave it with it.
+        // The payment processors' manager and the event manager go with the park's scene, and what play's start gave
+        // them with them.
+        Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
         Object.DestroyImmediate(EventManager.Instance.gameObject);
     }
 
