@@ -130,4 +130,35 @@ public class StaffWorkTests
             cleanup(park);
         }
     }
+
+    [Fact]
+    public void NamesComeFromTheLanguagesNameListsOrElseTheGames()
+    {
+        GameController controller = BlankAssets.newPark();
+        controller.isInScenarioEditor = false;
+        string locale = Settings.Instance.localeIsoCode;
+        TranslationFileManager languages = ScriptableSingleton<TranslationFileManager>.Instance;
+        try
+        {
+            // The game's lists, for a language without its own.
+            Guest guest = controller.park.spawnGuest();
+            Assert.Equal(guest.gender == Person.Gender.MALE ? "Adam" : "Anna", guest.forename);
+            Assert.Equal("Blank", guest.surname);
+
+            // A language with forenames of its own but no surnames.
+            NameList forenames = ScriptableObject.CreateInstance<NameList>();
+            forenames.setValues(new[] { "Ida", "Ole" }, new[] { 1f, 2f });
+            languages.registerTranslationFile("Dansk", "da", forenames, forenames, null, "");
+            Settings.Instance.localeIsoCode = "da";
+            guest = controller.park.spawnGuest();
+            Assert.Contains(guest.forename, new[] { "Ida", "Ole" });
+            Assert.Equal("Blank", guest.surname);
+        }
+        finally
+        {
+            Settings.Instance.localeIsoCode = locale;
+            Object.DestroyImmediate(languages);
+            BlankAssets.endPark();
+        }
+    }
 }
