@@ -116,8 +116,7 @@ public class StaffWorkTests
             Path path = (Path)park.blockData.getBlock(new Vector3(5.5f, 0f, 2.5f));
             Assert.True(path.isDirty());
 
-            int frame = 0;
-            for (; frame < 60 * 120 && path.isDirty(); frame++)
+            for (int frame = 0; frame < 60 * 120 && path.isDirty(); frame++)
             {
                 StandIn.EngineLoop.Run(1);
             }
