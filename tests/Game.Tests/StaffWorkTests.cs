@@ -1,0 +1,163 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Staff at work in a park made as ParkTests makes it, hired with the game's command, with play begun as the loader
+/// begins it, and the park's own step run with frames.
+/// </summary>
+public class StaffWorkTests
+{
+    private static Park makePark(params (Vector3 from, Vector3 to)[] paths)
+    {
+        // The park's scene comes with its own manager of payment processors, without those of parks before.
+        Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
+        GameController controller = BlankAssets.newPark(12,
+            prefab => new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform);
+        Park park = controller.park;
+        controller.isInScenarioEditor = false;
+        for (int i = 0; i < 12 * 12; i++)
+        {
+            park.getTerrain(new Vector3(i % 12, 0f, i / 12)).Ownership = OwnershipState.OWNED;
+        }
+        foreach ((Vector3 from, Vector3 to) in paths)
+        {
+            CommandController.Instance.addCommand(new PathBuildCommand("Path", from, to, new Color[0], null, false, false, false));
+        }
+        // Play begins as the loader begins it once the park is there.
+        EventManager.Instance.RaiseOnStartPlayingPark();
+        StandIn.EngineLoop.Run(1);
+        return park;
+    }
+
+    private static void cleanup(Park park)
+    {
+        park.pathfindingScheduler.cleanup();
+        Pathfinding.cleanup();
+        ConnectivityMapper.Instance.cleanup();
+        BlankAssets.endPark();
+        // The payment processors' manager and the event manager go with the park's scene, and what play's start gave
+        // them with them.
+        Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
+        Object.DestroyImmediate(EventManager.Instance.gameObject);
+    }
+
+    private static T hire<T>(Park park, Prefabs prefab, Vector3 position) where T : Employee
+    {
+        CommandController.Instance.addCommand(new EmployeeHireCommand(prefab, 0));
+        StandIn.EngineLoop.Run(1);
+        T employee = (T)park.getEmployees()[^1];
+        CommandController.Instance.addCommand(new PersonDropCommand(employee, position));
+        StandIn.EngineLoop.Run(1);
+        return employee;
+    }
+
+    [Fact]
+    public void HaulerCarriesTheCratesTheShopsOrderedFromThePad()
+    {
+        // A shop selling one product of one resource, built as the player builds it, at each side of a path that
+        // starts at a deliveries pad.
+        Resource flour = ScriptableObject.CreateInstance<Resource>();
+        flour.name = "Flour";
+        flour.setCosts(0.5f);
+        ConsumableProduct bun = new GameObject("Bun", typeof(ConsumableProduct)).GetComponent<ConsumableProduct>();
+        bun.ingredients = new[] { new Ingredient { resource = flour } };
+        ProductShop shopPrefab = new GameObject("BlankShop", typeof(ProductShop)).GetComponent<ProductShop>();
+        shopPrefab.products = new Product[] { bun };
+        shopPrefab.requiresShopkeeper = false;
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        Park park = makePark((new Vector3(2.5f, 0f, 2.5f), new Vector3(6.5f, 0f, 2.5f)));
+        assets.registerObject(shopPrefab);
+        try
+        {
+            double money = park.parkInfo.money;
+            CommandController.Instance.addCommand(new BlockBuildCommand(Prefabs.DeliveriesPadStandalone.ToString(), new Vector3(1.5f, 0f, 2.5f), Vector3.right));
+            CommandController.Instance.addCommand(new BlockBuildCommand("BlankShop", new Vector3(5.5f, 0f, 3.5f), Vector3.back));
+            CommandController.Instance.addCommand(new BlockBuildCommand("BlankShop", new Vector3(5.5f, 0f, 1.5f), Vector3.forward));
+            StandIn.EngineLoop.Run(2);
+            Assert.Equal(2, park.shops.Count);
+            Assert.Single(park.deliveriesPads);
+            // Each shop has ordered its crate as it opened, and can't sell before it comes.
+            Assert.False(park.shops[0].canBeUsed());
+            Handyman hauler = hire<Handyman>(park, Prefabs.Handyman, new Vector3(3.5f, 0f, 2.5f));
+
+            for (int frame = 0; frame < 60 * 180 && park.shops.Exists(shop => ((ProductShop)shop).stock.getAmount(flour) == 0f); frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+            }
+
+            foreach (Shop shop in park.shops)
+            {
+                Assert.True(((ProductShop)shop).stock.getAmount(flour) > 0f);
+                Assert.True(shop.canBeUsed());
+            }
+            Assert.Equal(2, hauler.cratesDelivered);
+            // The crates were bought as supplies.
+            float supplies = park.parkInfo.getMonthlyTransactions()[^1].getSum(MonthlyTransactions.Transaction.SUPPLIES);
+            Assert.True(supplies < 0f);
+            Assert.Equal(money + supplies, park.parkInfo.money, 3);
+        }
+        finally
+        {
+            assets.unregisterObject(shopPrefab);
+            cleanup(park);
+        }
+    }
+
+    [Fact]
+    public void JanitorSweepsTheLitterOffThePath()
+    {
+        Park park = makePark((new Vector3(2.5f, 0f, 2.5f), new Vector3(6.5f, 0f, 2.5f)));
+        try
+        {
+            Janitor janitor = hire<Janitor>(park, Prefabs.Janitor, new Vector3(2.5f, 0f, 2.5f));
+            Trash trash = new GameObject("Trash", typeof(Trash)).GetComponent<Trash>();
+            trash.Initialize();
+            trash.drop(new Vector3(5.7f, 0f, 2.8f));
+            Path path = (Path)park.blockData.getBlock(new Vector3(5.5f, 0f, 2.5f));
+            Assert.True(path.isDirty());
+
+            for (int frame = 0; frame < 60 * 120 && path.isDirty(); frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+            }
+
+            Assert.False(path.isDirty());
+            Assert.Equal(1, janitor.footpathsSwept);
+        }
+        finally
+        {
+            cleanup(park);
+        }
+    }
+
+    [Fact]
+    public void NamesComeFromTheLanguagesNameListsOrElseTheGames()
+    {
+        GameController controller = BlankAssets.newPark();
+        controller.isInScenarioEditor = false;
+        string locale = Settings.Instance.localeIsoCode;
+        TranslationFileManager languages = ScriptableSingleton<TranslationFileManager>.Instance;
+        try
+        {
+            // The game's lists, for a language without its own.
+            Guest guest = controller.park.spawnGuest();
+            Assert.Equal(guest.gender == Person.Gender.MALE ? "Adam" : "Anna", guest.forename);
+            Assert.Equal("Blank", guest.surname);
+
+            // A language with forenames of its own but no surnames.
+            NameList forenames = ScriptableObject.CreateInstance<NameList>();
+            forenames.setValues(new[] { "Ida", "Ole" }, new[] { 1f, 2f });
+            languages.registerTranslationFile("Dansk", "da", forenames, forenames, null, "");
+            Settings.Instance.localeIsoCode = "da";
+            guest = controller.park.spawnGuest();
+            Assert.Contains(guest.forename, new[] { "Ida", "Ole" });
+            Assert.Equal("Blank", guest.surname);
+        }
+        finally
+        {
+            Settings.Instance.localeIsoCode = locale;
+            Object.DestroyImmediate(languages);
+            BlankAssets.endPark();
+        }
+    }
+}
