@@ -149,8 +149,13 @@ public static class BlankAssets
     {
         ExecuteOnMainThread.mainThreadQueue.Clear();
         ExecuteOnMainThread.actionQueue.Clear();
-        // The payment processors' manager, made as the park's first processor registers, goes with the park's scene.
+        // The payment processors' manager, made as the park's first processor registers, and the event manager go
+        // with the park's scene, and what play's start gave them with them.
         foreach (PaymentProcessorManager manager in UnityEngine.Object.FindObjectsOfType<PaymentProcessorManager>())
+        {
+            UnityEngine.Object.DestroyImmediate(manager.gameObject);
+        }
+        foreach (EventManager manager in UnityEngine.Object.FindObjectsOfType<EventManager>())
         {
             UnityEngine.Object.DestroyImmediate(manager.gameObject);
         }

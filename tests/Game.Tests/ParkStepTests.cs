@@ -26,6 +26,8 @@ public class ParkStepTests
         });
         controller.isInScenarioEditor = false;
         controller.park.onNewPark(false);
+        // Play begins as the loader begins it once the park is there.
+        EventManager.Instance.RaiseOnStartPlayingPark();
         return controller.park;
     }
 

@@ -35,10 +35,6 @@ public class StaffWorkTests
         Pathfinding.cleanup();
         ConnectivityMapper.Instance.cleanup();
         BlankAssets.endPark();
-        // The payment processors' manager and the event manager go with the park's scene, and what play's start gave
-        // them with them.
-        Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
-        Object.DestroyImmediate(EventManager.Instance.gameObject);
     }
 
     private static T hire<T>(Park park, Prefabs prefab, Vector3 position) where T : Employee
