@@ -255,6 +255,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
 
     public GameObject spawnGO;
     public WaterChunk waterChunkGO;
+    public LandChunk landChunkGO;
     public GameObject fencesParent;
     public GameObject landChunksParent;
     public GameObject unclassifiedParent;
@@ -280,6 +281,9 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     private const int landChunkSize = 16;
     private readonly List<WaterBody> waterBodies = new List<WaterBody>();
     private readonly HashSet<LandPatch> dirtyTerraformingHeightPatches = new HashSet<LandPatch>();
+    private readonly HashSet<ITerraformListener> terraformListeners = new HashSet<ITerraformListener>();
+    private readonly HashSet<IWaterChangedListener> waterChangedListeners = new HashSet<IWaterChangedListener>();
+    private readonly List<GameObject> tileColumnObjects = new List<GameObject>();
     private readonly Dictionary<int, SortedList<uint, Person>> personBins = new Dictionary<int, SortedList<uint, Person>>();
     private static readonly SortedList<uint, Person> emptyBin = new SortedList<uint, Person>();
     private readonly Dictionary<int, Texture2D> terrainTextures = new Dictionary<int, Texture2D>();
@@ -362,6 +366,28 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
     {
         base.Initialize();
         setupGrids();
+        Collisions.setup();
+        landChunksParent = new GameObject("LandChunks");
+        landChunksParent.transform.parent = transform;
+        fencesParent = new GameObject("Fences");
+        fencesParent.transform.parent = transform;
+        for (int x = 0; x < landChunks.GetLength(0); x++)
+        {
+            for (int z = 0; z < landChunks.GetLength(1); z++)
+            {
+                LandChunk landChunk = Instantiate(landChunkGO, landChunksParent.transform);
+                landChunk.fromX = x * landChunkSize;
+                landChunk.fromZ = z * landChunkSize;
+                landChunk.toX = Mathf.Min(landChunk.fromX + landChunkSize, xSize);
+                landChunk.toZ = Mathf.Min(landChunk.fromZ + landChunkSize, zSize);
+                landChunk.Initialize();
+                landChunks[x, z] = landChunk;
+            }
+        }
+        foreach (LandPatch landPatch in landPatches)
+        {
+            landPatch.Initialize();
+        }
         if (unclassifiedParent == null)
         {
             unclassifiedParent = new GameObject("Unclassified");
@@ -616,6 +642,66 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable, 
             }
         }
         dirtyTerraformingHeightPatches.Clear();
+    }
+
+    /// <summary>
+    /// Works off the tiles changed since the last frame: their land chunks are built again, the
+    /// park fence is put up again where heights or ownerships changed, and the objects on tiles
+    /// whose height or water changed are told.
+    /// </summary>
+    private void LateUpdate()
+    {
+        foreach (LandPatch landPatch in dirtyHeightsPatches)
+        {
+            landPatch.HeightDirty = false;
+            addTileListeners(landPatch, terraformListeners);
+        }
+        dirtyHeightsPatches.Clear();
+        foreach (LandPatch landPatch in changedWaterPatches)
+        {
+            addTileListeners(landPatch, waterChangedListeners);
+        }
+        changedWaterPatches.Clear();
+        foreach (LandChunk landChunk in dirtyChunks)
+        {
+            landChunk.render();
+        }
+        dirtyChunks.Clear();
+        foreach (LandPatch landPatch in dirtyFences)
+        {
+            landPatch.FencesDirty = false;
+            landPatch.rebuildFences();
+        }
+        dirtyFences.Clear();
+        foreach (ITerraformListener listener in terraformListeners)
+        {
+            listener.onTerraformed();
+        }
+        terraformListeners.Clear();
+        foreach (IWaterChangedListener listener in waterChangedListeners)
+        {
+            listener.onWaterChanged();
+        }
+        waterChangedListeners.Clear();
+    }
+
+    /// <summary>
+    /// The blocks on the tile and the objects whose bounding volumes stand in its column.
+    /// </summary>
+    private void addTileListeners<T>(LandPatch landPatch, HashSet<T> listeners)
+    {
+        foreach (Block block in blockRegistry.getObjects(landPatch.x, landPatch.z))
+        {
+            if (block is T listener)
+            {
+                listeners.Add(listener);
+            }
+        }
+        Collisions.Instance.getColliding(tileColumnObjects, new Bounds(landPatch.BaseCenterPosition, new Vector3(1f, 2f * ySize, 1f)), ~BoundingVolume.Layers.Terrain);
+        foreach (GameObject tileColumnObject in tileColumnObjects)
+        {
+            listeners.UnionWith(tileColumnObject.GetComponents<T>());
+        }
     }
 
     public int calculateTerrainTextureTriangleIndex(float x, float z)

@@ -15,6 +15,8 @@ public static class BlankAssets
         (Prefabs.BackpackPark, typeof(Backpack)),
         (Prefabs.BackpackPuglie, typeof(Backpack)),
         (Prefabs.Path, typeof(Path)),
+        (Prefabs.FenceBuyLand01, typeof(Fence)),
+        (Prefabs.Buoy, typeof(Buoy)),
     };
 
     public static AssetManager give()
@@ -43,6 +45,16 @@ public static class BlankAssets
             }
             ((GameObjectContainer)typeof(AssetManager).GetField("serializablePrefabs", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(assets)).gameObjects = objects;
+            // The park fence, kept inactive as a prefab asset is.
+            GameObject parkFences = new GameObject("ParkFences");
+            parkFences.SetActive(false);
+            assets.parkFenceGO = objects[(int)Prefabs.FenceBuyLand01].GetComponent<Fence>();
+            assets.parkFenceGO.flatGO = assets.parkFenceGO.postGO = new GameObject("FenceMesh", typeof(MeshFilter), typeof(MeshRenderer));
+            assets.parkFenceGO.flatGO.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+            assets.parkFenceBuyLandGOs = new[] { assets.parkFenceGO, assets.parkFenceGO };
+            assets.parkFenceBuoyGO = objects[(int)Prefabs.Buoy].GetComponent<Buoy>();
+            assets.parkFenceBuoyBuyLandGOs = new[] { assets.parkFenceBuoyGO, assets.parkFenceBuoyGO };
+            assets.parkFenceGO.transform.parent = assets.parkFenceBuoyGO.transform.parent = assets.parkFenceGO.flatGO.transform.parent = parkFences.transform;
             // A path tile mapper maps its tiles as it is enabled, as the engine does once it has read the asset.
             PathTileMapper tiles = ScriptableObject.CreateInstance<PathTileMapper>();
             GameObject tile = new GameObject("Tile", typeof(MeshFilter), typeof(MeshRenderer));
@@ -54,6 +66,13 @@ public static class BlankAssets
                 }
             }
             assets.pathTileMapper = UnityEngine.Object.Instantiate(tiles);
+            // The art of the terrain, its cliff overhangs and the water.
+            Material material = new Material((Shader)null);
+            assets.terrainMaterial = material;
+            assets.terrainTypes = new[] { new TerrainType { cliffMaterial = material, groundDecoratorSprinkledGOs = new GameObject[0], groundDecoratorGOs = new GameObject[0], sideDecoratorGOs = new GameObject[0] } };
+            assets.waterBodyTypes = new[] { new WaterBodyType { material = material, edgeMaterial = material } };
+            assets.overhangFlatGOs = new[] { tile };
+            assets.overhangCornerGO = assets.overhangSlopeLeftGO = assets.overhangSlopeLeftHalfGO = assets.overhangSlopeRightGO = assets.overhangSlopeRightHalfGO = tile;
             assets.peepBakedDurations = ScriptableObject.CreateInstance<BakedDurations>();
             assets.runtimeBatcherGO = new GameObject("RuntimeBatcher").AddComponent<RuntimeBatcher>();
             assets.pathStyles.registerPathStyle(new PathStyle { identifier = "Blank" });
@@ -79,11 +98,27 @@ public static class BlankAssets
         prefabPark.ySize = 8;
         prefabPark.settings.researchEnabled = false;
         prefabPark.settings.goalsEnabled = false;
+        giveChunks(prefabPark);
         prefab?.Invoke(prefabPark);
         controller.parkGO = prefabPark.gameObject;
         give();
         controller.startNewPark();
         return controller;
+    }
+
+    /// <summary>
+    /// Gives a park's prefab blank land and water chunks. They are kept under an inactive object, so that, as with
+    /// prefab assets, only their copies wake up.
+    /// </summary>
+    public static void giveChunks(Park prefabPark)
+    {
+        GameObject assets = new GameObject("Assets");
+        assets.SetActive(false);
+        GameObject landChunk = new GameObject("LandChunk", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+        GameObject waterChunk = new GameObject("WaterChunk", typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+        landChunk.transform.parent = waterChunk.transform.parent = assets.transform;
+        prefabPark.landChunkGO = landChunk.AddComponent<LandChunk>();
+        prefabPark.waterChunkGO = waterChunk.AddComponent<WaterChunk>();
     }
 
     /// <summary>
@@ -99,5 +134,6 @@ public static class BlankAssets
             UnityEngine.Object.DestroyImmediate(go);
         }
         GameController.Instance = null;
+        Collisions.cleanup();
     }
 }

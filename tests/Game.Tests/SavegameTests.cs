@@ -21,6 +21,7 @@ public class SavegameTests
         prefabPark.xSize = 16;
         prefabPark.ySize = 8;
         prefabPark.zSize = 16;
+        BlankAssets.giveChunks(prefabPark);
         BlankAssets.give();
         // The main scene's camera and light, which the save renders the header's screenshot with.
         GameObject camera = new GameObject("MainCamera", typeof(Camera));

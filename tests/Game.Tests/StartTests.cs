@@ -62,6 +62,8 @@ public class StartTests
         prefabPark.xSize = 16;
         prefabPark.ySize = 8;
         prefabPark.zSize = 16;
+        BlankAssets.giveChunks(prefabPark);
+        BlankAssets.give();
         // The scenario editor's new park as startNewPark makes it, short of enabling the mods, which needs the command
         // controller's prefab, an asset.
         controller.park = UnityEngine.Object.Instantiate(parkPrefab).GetComponent<Park>();
