@@ -41,8 +41,8 @@ public class SceneryBuilderTests
             typeof(Builder).GetMethod("buildObjects", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(builder, null);
             StandIn.EngineLoop.Run(3);
 
-            Deco built = Object.FindObjectsOfType<Deco>().Single(deco => !deco.isPreview);
-            Assert.IsType(type, built);
+            // Built beside the park's fences, which are decos too.
+            Deco built = Object.FindObjectsOfType<Deco>().Single(deco => !deco.isPreview && deco.GetType() == type);
             Assert.True(built.transform.position.y > 0.1f);
             StandIn.EngineLoop.Run(60);
             Assert.True(Vector3.Distance(new Vector3(5.5f, 0f, 5.5f), built.transform.position) < 0.001f);
