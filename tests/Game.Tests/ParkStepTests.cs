@@ -214,10 +214,7 @@ public class ParkStepTests
         }
         finally
         {
-            park.pathfindingScheduler.cleanup();
-            Pathfinding.cleanup();
-            ConnectivityMapper.Instance.cleanup();
-            BlankAssets.endPark();
+            PathTests.cleanup(park);
         }
     }
 }

@@ -8,7 +8,7 @@ using Xunit;
 /// </summary>
 public class PathTests
 {
-    private static Park makePark(params (Vector3 from, Vector3 to)[] paths)
+    internal static Park makePark(params (Vector3 from, Vector3 to)[] paths)
     {
         // The park's prefab carries its weather, which guests look at on every tile they reach.
         GameController controller = BlankAssets.newPark(12,
@@ -25,7 +25,7 @@ public class PathTests
         return park;
     }
 
-    private static void cleanup(Park park)
+    internal static void cleanup(Park park)
     {
         park.pathfindingScheduler.cleanup();
         Pathfinding.cleanup();

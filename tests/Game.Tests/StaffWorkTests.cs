@@ -11,30 +11,12 @@ public class StaffWorkTests
     {
         // The park's scene comes with its own manager of payment processors, without those of parks before.
         Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
-        GameController controller = BlankAssets.newPark(12,
-            prefab => new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform);
-        Park park = controller.park;
-        controller.isInScenarioEditor = false;
-        for (int i = 0; i < 12 * 12; i++)
-        {
-            park.getTerrain(new Vector3(i % 12, 0f, i / 12)).Ownership = OwnershipState.OWNED;
-        }
-        foreach ((Vector3 from, Vector3 to) in paths)
-        {
-            CommandController.Instance.addCommand(new PathBuildCommand("Path", from, to, new Color[0], null, false, false, false));
-        }
+        Park park = PathTests.makePark(paths);
+        GameController.Instance.isInScenarioEditor = false;
         // Play begins as the loader begins it once the park is there.
         EventManager.Instance.RaiseOnStartPlayingPark();
         StandIn.EngineLoop.Run(1);
         return park;
-    }
-
-    private static void cleanup(Park park)
-    {
-        park.pathfindingScheduler.cleanup();
-        Pathfinding.cleanup();
-        ConnectivityMapper.Instance.cleanup();
-        BlankAssets.endPark();
     }
 
     private static T hire<T>(Park park, Prefabs prefab, Vector3 position) where T : Employee
@@ -95,7 +77,7 @@ public class StaffWorkTests
         finally
         {
             assets.unregisterObject(shopPrefab);
-            cleanup(park);
+            PathTests.cleanup(park);
         }
     }
 
@@ -122,7 +104,7 @@ public class StaffWorkTests
         }
         finally
         {
-            cleanup(park);
+            PathTests.cleanup(park);
         }
     }
 
