@@ -2,6 +2,7 @@
 /// A player banned from a park's multiplayer sessions, kept in the park settings by name and by
 /// the hash of the player's identifier.
 /// </summary>
+[CommandData]
 public class BannedPlayer : SerializedRawObject
 {
     [Serialized]

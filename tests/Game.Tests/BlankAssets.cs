@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -23,6 +24,12 @@ public static class BlankAssets
         if (assets.commandController == null)
         {
             assets.commandController = new GameObject("CommandController").AddComponent<CommandController>();
+            UnityEngine.Object.DontDestroyOnLoad(assets.commandController);
+        }
+        if (assets.multiplayerController == null)
+        {
+            assets.multiplayerController = new GameObject("MultiplayerController").AddComponent<MultiplayerController>();
+            UnityEngine.Object.DontDestroyOnLoad(assets.multiplayerController);
         }
         if (assets.getPrefab(Prefabs.Guest) == null)
         {
@@ -58,6 +65,11 @@ public static class BlankAssets
             assets.runtimeBatcherGO = new GameObject("RuntimeBatcher").AddComponent<RuntimeBatcher>();
             assets.pathStyles.registerPathStyle(new PathStyle { identifier = "Blank" });
             assets.OnEnable();
+            // Prefabs are assets, in no scene: loading a scene leaves them.
+            foreach (GameObject prefab in new List<GameObject>(objects) { tile, assets.runtimeBatcherGO.gameObject })
+            {
+                UnityEngine.Object.DontDestroyOnLoad(prefab);
+            }
         }
         return assets;
     }

@@ -10,7 +10,7 @@ public class MultiplayerTests
     private static readonly FieldInfo message = typeof(ChatCommand).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic);
 
     /// <summary>Calls update() on each client as MultiplayerController does every frame, until the condition holds.</summary>
-    private static bool pump(Func<bool> until, params AbstractNetworkClient[] clients)
+    internal static bool pump(Func<bool> until, params AbstractNetworkClient[] clients)
     {
         for (int i = 0; i < 400 && !until(); i++)
         {

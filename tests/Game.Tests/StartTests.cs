@@ -37,7 +37,7 @@ public class StartTests
     /// <summary>
     /// Saves a new empty park, the smallest the game makes without its assets, with the game's save code.
     /// </summary>
-    private static string writeSavegame(string path)
+    internal static string writeSavegame(string path)
     {
         Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
         // An inactive object keeps the controller's Awake, which loads the whole game, from running.
