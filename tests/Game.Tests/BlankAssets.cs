@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -33,6 +34,12 @@ public static class BlankAssets
         if (assets.commandController == null)
         {
             assets.commandController = new GameObject("CommandController").AddComponent<CommandController>();
+            UnityEngine.Object.DontDestroyOnLoad(assets.commandController);
+        }
+        if (assets.multiplayerController == null)
+        {
+            assets.multiplayerController = new GameObject("MultiplayerController").AddComponent<MultiplayerController>();
+            UnityEngine.Object.DontDestroyOnLoad(assets.multiplayerController);
         }
         if (assets.getPrefab(Prefabs.Guest) == null)
         {
@@ -121,6 +128,11 @@ public static class BlankAssets
             pickUpTool.SetActive(false);
             assets.personPickUpToolGO = pickUpTool.AddComponent<PersonPickUpTool>();
             assets.OnEnable();
+            // Prefabs are assets, in no scene: loading a scene leaves them.
+            foreach (GameObject prefab in new List<GameObject>(objects) { tile, assets.runtimeBatcherGO.gameObject })
+            {
+                UnityEngine.Object.DontDestroyOnLoad(prefab);
+            }
         }
         // A language that has no name lists of its own, given again if a test has destroyed the languages' asset.
         if (ScriptableSingleton<TranslationFileManager>.Instance.getTranslationFiles().Count == 0)
