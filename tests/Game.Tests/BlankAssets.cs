@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Does the engine's part for the game's assets, which are not written: gives the AssetManager blank prefabs for the
@@ -43,6 +44,7 @@ public static class BlankAssets
         }
         if (assets.getPrefab(Prefabs.Guest) == null)
         {
+            HashSet<GameObject> sceneObjects = new HashSet<GameObject>(SceneManager.GetActiveScene().GetRootGameObjects());
             // The asset's prefab lists; serializablePrefabs is read by position against Prefabs, blank objects
             // fill the other places.
             foreach (FieldInfo field in typeof(AssetManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -129,9 +131,12 @@ public static class BlankAssets
             assets.personPickUpToolGO = pickUpTool.AddComponent<PersonPickUpTool>();
             assets.OnEnable();
             // Prefabs are assets, in no scene: loading a scene leaves them.
-            foreach (GameObject prefab in new List<GameObject>(objects) { tile, assets.runtimeBatcherGO.gameObject })
+            foreach (GameObject prefab in SceneManager.GetActiveScene().GetRootGameObjects())
             {
-                UnityEngine.Object.DontDestroyOnLoad(prefab);
+                if (!sceneObjects.Contains(prefab))
+                {
+                    UnityEngine.Object.DontDestroyOnLoad(prefab);
+                }
             }
         }
         // A language that has no name lists of its own, given again if a test has destroyed the languages' asset.

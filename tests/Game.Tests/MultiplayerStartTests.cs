@@ -160,7 +160,9 @@ public class MultiplayerStartTests
             GameObject controllerGO = new GameObject("GameController");
             controllerGO.SetActive(false);
             GameController controller = controllerGO.AddComponent<GameController>();
-            controller.parkGO = new GameObject("Park", typeof(Park));
+            Park park = new GameObject("Park").AddComponent<Park>();
+            BlankAssets.giveChunks(park);
+            controller.parkGO = park.gameObject;
             controller.enabled = false;
             controllerGO.SetActive(true);
         }
