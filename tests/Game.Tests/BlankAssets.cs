@@ -17,6 +17,7 @@ public static class BlankAssets
         (Prefabs.Path, typeof(Path)),
         (Prefabs.FenceBuyLand01, typeof(Fence)),
         (Prefabs.Buoy, typeof(Buoy)),
+        (Prefabs.FlatRidePlatform, typeof(FlatRidePlatform)),
     };
 
     private static readonly (Prefabs prefab, Type type)[] staff =
@@ -25,6 +26,7 @@ public static class BlankAssets
         (Prefabs.Handyman, typeof(Handyman)),
         (Prefabs.Mechanic, typeof(Mechanic)),
         (Prefabs.Security, typeof(Security)),
+        (Prefabs.RideOperator, typeof(RideOperator)),
     };
 
     public static AssetManager give()
@@ -92,7 +94,7 @@ public static class BlankAssets
                     field.SetValue(tiles, tile);
                 }
             }
-            assets.pathTileMapper = UnityEngine.Object.Instantiate(tiles);
+            assets.pathTileMapper = assets.platformTileMapper = UnityEngine.Object.Instantiate(tiles);
             // The art of the terrain, its cliff overhangs and the water.
             Material material = new Material((Shader)null);
             assets.terrainMaterial = material;
@@ -115,11 +117,23 @@ public static class BlankAssets
             }
             assets.deliveryPaletteGO = pallet.AddComponent<DeliveryPalette>();
             assets.broomGO = new GameObject("Broom", typeof(ToolItem)).GetComponent<ToolItem>();
+            assets.wrenchGO = new GameObject("Wrench", typeof(ToolItem)).GetComponent<ToolItem>();
+            // A ride exit's repair box, where mechanics stand to work.
+            GameObject repairBox = new GameObject("AttractionRepairBox", typeof(Animator));
+            repairBox.SetActive(false);
+            assets.attractionRepairBoxGO = repairBox.AddComponent<AttractionRepairBox>();
+            assets.attractionRepairBoxGO.repairPosition = new GameObject("RepairPosition").transform;
+            assets.attractionRepairBoxGO.repairPosition.parent = repairBox.transform;
+            assets.attractionRepairBoxGO.brokenParticles = assets.attractionRepairBoxGO.repairParticles = assets.attractionRepairBoxGO.boxOpenParticles = new GameObject("Particles", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            assets.attractionRepairBoxGO.brokenParticles.transform.parent = repairBox.transform;
+            repairBox.SetActive(true);
             // The tool that holds a new hire under the mouse; inactive, as no mouse moves here, so the tests drop staff
             // with the game's drop command.
             GameObject pickUpTool = new GameObject("PersonPickUpTool");
             pickUpTool.SetActive(false);
             assets.personPickUpToolGO = pickUpTool.AddComponent<PersonPickUpTool>();
+            // Rides' music, with no songs.
+            ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox = ScriptableObject.CreateInstance<Jukebox>();
             assets.OnEnable();
         }
         // A language that has no name lists of its own, given again if a test has destroyed the languages' asset.

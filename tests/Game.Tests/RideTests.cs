@@ -1,0 +1,121 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Rides built with their entrance and exit through the game's build commands, opened with the open command, and run
+/// by the park's own step with frames.
+/// </summary>
+public class RideTests
+{
+    private static Park makePark()
+    {
+        Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
+        GameController controller = BlankAssets.newPark(12,
+            prefab => new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform);
+        Park park = controller.park;
+        controller.isInScenarioEditor = false;
+        for (int i = 0; i < 12 * 12; i++)
+        {
+            park.getTerrain(new Vector3(i % 12, 0f, i / 12)).Ownership = OwnershipState.OWNED;
+        }
+        EventManager.Instance.RaiseOnStartPlayingPark();
+        StandIn.EngineLoop.Run(1);
+        return park;
+    }
+
+    private static void cleanup(Park park)
+    {
+        park.pathfindingScheduler.cleanup();
+        Pathfinding.cleanup();
+        ConnectivityMapper.Instance.cleanup();
+        BlankAssets.endPark();
+    }
+
+    /// <summary>
+    /// A ride's entrance or exit with its gate, booth and fence, kept inactive as a prefab asset is.
+    /// </summary>
+    private static T gatePrefab<T>(string name) where T : EntranceExit
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        T block = go.AddComponent<T>();
+        GameObject gate = new GameObject("Gate", typeof(Animator), typeof(AttractionGate));
+        gate.transform.parent = go.transform;
+        block.gateGO = gate.GetComponent<AttractionGate>();
+        GameObject fence = new GameObject("Fence");
+        fence.transform.parent = go.transform;
+        if (block is Entrance entrance)
+        {
+            entrance.fenceGO = fence;
+            entrance.boothGO = new GameObject("Booth").AddComponent<RideEntranceBooth>();
+            entrance.boothGO.transform.parent = go.transform;
+            entrance.boothGO.rideOperatorMarker = entrance.boothGO.transform;
+        }
+        else
+        {
+            (block as Exit).fenceGO = fence;
+        }
+        go.SetActive(true);
+        return block;
+    }
+
+    [Fact]
+    public void MechanicInspectsAnOpenedFlatRide()
+    {
+        Park park = makePark();
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        GameObject ridePrefab = new GameObject("BlankFlatRide");
+        ridePrefab.SetActive(false);
+        Gravitron ride = ridePrefab.AddComponent<Gravitron>();
+        ride.mainAxis = new GameObject("Axis", typeof(AttractionTransform)).transform;
+        ride.mainAxis.parent = ridePrefab.transform;
+        ride.xSize = ride.zSize = 3;
+        ridePrefab.SetActive(true);
+        Entrance entrancePrefab = gatePrefab<Entrance>("BlankEntrance");
+        Exit exitPrefab = gatePrefab<Exit>("BlankExit");
+        assets.registerObject(ride);
+        assets.registerObject(entrancePrefab);
+        assets.registerObject(exitPrefab);
+        try
+        {
+            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
+            // Built as a replay builds it, without opening the ride's window, whose UI is not written.
+            CommandController.Instance.addCommand(new FlatRideBuildCommand("BlankFlatRide", new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
+            StandIn.EngineLoop.Run(1);
+            FlatRide built = (FlatRide)park.getAttractions()[0];
+            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, 0f, 4.5f), Vector3.back));
+            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, 0f, 4.5f), Vector3.back));
+            StandIn.EngineLoop.Run(1);
+            CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
+            StandIn.EngineLoop.Run(1);
+            Assert.True(built.isOpened());
+            CommandController.Instance.addCommand(new EmployeeHireCommand(Prefabs.Mechanic, 0));
+            StandIn.EngineLoop.Run(1);
+            Mechanic mechanic = (Mechanic)park.getEmployees()[^1];
+            CommandController.Instance.addCommand(new PersonDropCommand(mechanic, new Vector3(2.5f, 0f, 3.5f)));
+            CommandController.Instance.addCommand(new AttractionMaintainCommand(built));
+            StandIn.EngineLoop.Run(1);
+            Assert.NotNull(built.getMaintainAttractionJob());
+
+            for (int frame = 0; frame < 60 * 600 && built.getMaintainAttractionJob() != null; frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+            }
+
+            // The mechanic walked in through the exit's gate to its repair box and inspected the ride.
+            Assert.Null(built.getMaintainAttractionJob());
+            Assert.Equal(1, mechanic.ridesMaintained);
+        }
+        finally
+        {
+            assets.unregisterObject(ride);
+            assets.unregisterObject(entrancePrefab);
+            assets.unregisterObject(exitPrefab);
+            cleanup(park);
+            foreach (Component prefab in new Component[] { ride, entrancePrefab, exitPrefab })
+            {
+                Object.DestroyImmediate(prefab.gameObject);
+            }
+        }
+    }
+}
