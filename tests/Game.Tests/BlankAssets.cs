@@ -18,6 +18,15 @@ public static class BlankAssets
         (Prefabs.FenceBuyLand01, typeof(Fence)),
         (Prefabs.Buoy, typeof(Buoy)),
         (Prefabs.FlatRidePlatform, typeof(FlatRidePlatform)),
+        (Prefabs.Track, typeof(Track4)),
+    };
+
+    // Track segments carry the renderer their mesh is put on.
+    private static readonly (Prefabs prefab, Type type)[] trackSegments =
+    {
+        (Prefabs.Station, typeof(Station)),
+        (Prefabs.Straight, typeof(Straight4)),
+        (Prefabs.RightCurve, typeof(RightCurve4)),
     };
 
     private static readonly (Prefabs prefab, Type type)[] staff =
@@ -52,6 +61,10 @@ public static class BlankAssets
             foreach ((Prefabs prefab, Type type) in prefabs)
             {
                 objects[(int)prefab] = new GameObject(prefab.ToString(), type);
+            }
+            foreach ((Prefabs prefab, Type type) in trackSegments)
+            {
+                objects[(int)prefab] = new GameObject(prefab.ToString(), type, typeof(MeshFilter), typeof(MeshRenderer));
             }
             // Staff wear their first costume as they wake, so it is given before the prefab is made active.
             foreach ((Prefabs prefab, Type type) in staff)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -113,6 +114,84 @@ public class RideTests
             assets.unregisterObject(exitPrefab);
             cleanup(park);
             foreach (Component prefab in new Component[] { ride, entrancePrefab, exitPrefab })
+            {
+                Object.DestroyImmediate(prefab.gameObject);
+            }
+        }
+    }
+
+    [Fact]
+    public void CoastersTrainRunsRoundTheClosedCircuitOnceOpened()
+    {
+        Park park = makePark();
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        GameObject ridePrefab = new GameObject("BlankCoaster");
+        ridePrefab.SetActive(false);
+        Coaster ride = ridePrefab.AddComponent<Coaster>();
+        ride.meshGenerator = ScriptableObject.CreateInstance<SteelCoasterMeshGenerator>();
+        ride.meshGenerator.tunnelMeshGenerator = ScriptableObject.CreateInstance<TunnelMeshGenerator>();
+        ride.meshGenerator.stationPlatformGO = new GameObject("StationPlatform", typeof(StationPlatform)).GetComponent<StationPlatform>();
+        ride.carTypes = new[] { ScriptableObject.CreateInstance<CoasterCarInstantiator>() };
+        // A car half a unit long between its axles, with its mesh.
+        GameObject car = new GameObject("Car", typeof(MeshFilter), typeof(MeshRenderer));
+        car.SetActive(false);
+        Transform backAxis = new GameObject("backAxis").transform;
+        backAxis.parent = car.transform;
+        backAxis.localPosition = new Vector3(0f, 0f, -0.5f);
+        ride.carTypes[0].vehicleGO = car.AddComponent<Car>();
+        car.SetActive(true);
+        ride.trainGO = new GameObject("Train", typeof(Train)).GetComponent<Train>();
+        ridePrefab.SetActive(true);
+        Entrance entrancePrefab = gatePrefab<Entrance>("BlankEntrance");
+        Exit exitPrefab = gatePrefab<Exit>("BlankExit");
+        assets.registerObject(ride);
+        assets.registerObject(entrancePrefab);
+        assets.registerObject(exitPrefab);
+        try
+        {
+            CommandController.Instance.addCommand(new TrackedRideBuildCommand("BlankCoaster", new Vector3(3f, 0f, 3f), Quaternion.identity) { isReplayCommand = true });
+            StandIn.EngineLoop.Run(1);
+            TrackedRide built = (TrackedRide)park.getAttractions()[0];
+            TrackedRideBuildSegmentCommand.TrackSettings station = new TrackedRideBuildSegmentCommand.TrackSettings { segmentType = Prefabs.Station, size = 1 };
+            TrackedRideBuildSegmentCommand.TrackSettings curve = new TrackedRideBuildSegmentCommand.TrackSettings { segmentType = Prefabs.RightCurve, curveAngle = 90f, size = 1 };
+            TrackedRideBuildSegmentCommand.TrackSettings straight = new TrackedRideBuildSegmentCommand.TrackSettings { segmentType = Prefabs.Straight, size = 1 };
+            // No special segment, as the track builder leaves it.
+            station.trackSpecialSegmentSettings.clear();
+            curve.trackSpecialSegmentSettings.clear();
+            straight.trackSpecialSegmentSettings.clear();
+            // A two tile station along z 3.5, then a loop turning right back into it.
+            foreach (TrackedRideBuildSegmentCommand.TrackSettings segment in new[] { station, curve, curve, straight, straight, curve, curve })
+            {
+                CommandController.Instance.addCommand(new TrackedRideBuildSegmentCommand(built, built.Track.trackSegments.Count - 1, segment));
+            }
+            Assert.True(built.Track.isClosedTrack);
+            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 5.5f), new Vector3(6.5f, 0f, 5.5f), new Color[0], null, false, false, false));
+            CommandController.Instance.addCommand(new TrackedRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(3.5f, 0f, 4.5f), Vector3.forward));
+            CommandController.Instance.addCommand(new TrackedRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(4.5f, 0f, 4.5f), Vector3.forward));
+            StandIn.EngineLoop.Run(1);
+            CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
+            StandIn.EngineLoop.Run(1);
+            Assert.True(built.isOpened());
+            // The first train, set at the station's front, leaves it and comes round through every segment back into
+            // the station's first.
+            Train train = built.Track.trains[0];
+            HashSet<int> segments = new HashSet<int>();
+
+            for (int frame = 0; frame < 60 * 600 && segments.Count < built.Track.trackSegments.Count; frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+                segments.Add((int)train.currentTrackPosition);
+            }
+
+            Assert.Equal(built.Track.trackSegments.Count, segments.Count);
+        }
+        finally
+        {
+            assets.unregisterObject(ride);
+            assets.unregisterObject(entrancePrefab);
+            assets.unregisterObject(exitPrefab);
+            cleanup(park);
+            foreach (Component prefab in new Component[] { ride, ride.trainGO, ride.carTypes[0].vehicleGO, ride.meshGenerator.stationPlatformGO, entrancePrefab, exitPrefab })
             {
                 Object.DestroyImmediate(prefab.gameObject);
             }
