@@ -11,8 +11,12 @@ public class RideTests
     private static Park makePark()
     {
         Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
-        GameController controller = BlankAssets.newPark(12,
-            prefab => new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform);
+        // The water's colliders lie on the layer a boat ride collects its navigation mesh from.
+        GameController controller = BlankAssets.newPark(12, prefab =>
+        {
+            new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform;
+            prefab.waterChunkGO.gameObject.layer = 12;
+        });
         Park park = controller.park;
         controller.isInScenarioEditor = false;
         for (int i = 0; i < 12 * 12; i++)
@@ -192,6 +196,72 @@ public class RideTests
             assets.unregisterObject(exitPrefab);
             cleanup(park);
             foreach (Component prefab in new Component[] { ride, ride.trainGO, ride.carTypes[0].vehicleGO, ride.meshGenerator.stationPlatformGO, entrancePrefab, exitPrefab })
+            {
+                Object.DestroyImmediate(prefab.gameObject);
+            }
+        }
+    }
+
+    [Fact]
+    public void BoatSpawnsOnTheOpenedBoatRide()
+    {
+        Park park = makePark();
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        GameObject ridePrefab = new GameObject("BlankBoatRide");
+        ridePrefab.SetActive(false);
+        BoatRide ride = ridePrefab.AddComponent<BoatRide>();
+        ride.boatRidePlatformGO = new GameObject("BoatRidePlatform", typeof(BoatRidePlatform)).GetComponent<BoatRidePlatform>();
+        ride.boatRidePlatformGO.supportPillarGO = new GameObject("SupportPillar", typeof(SupportPillar));
+        ride.boatRidePlatformGO.handrailGO = new GameObject("Handrail");
+        ride.boatRidePlatformGO.supportPillarGO.transform.parent = ride.boatRidePlatformGO.handrailGO.transform.parent = ride.boatRidePlatformGO.transform;
+        ride.carTypes = new[] { ScriptableObject.CreateInstance<CoasterCarInstantiator>() };
+        // A boat a unit long, so one fits the one tile station.
+        ride.carTypes[0].vehicleGO = new GameObject("Boat", typeof(MeshFilter), typeof(MeshRenderer), typeof(Animator), typeof(Boat)).GetComponent<Boat>();
+        ride.carTypes[0].vehicleGO.offsetFront = ride.carTypes[0].vehicleGO.offsetBack = 0.5f;
+        ridePrefab.SetActive(true);
+        Entrance entrancePrefab = gatePrefab<Entrance>("BlankEntrance");
+        Exit exitPrefab = gatePrefab<Exit>("BlankExit");
+        assets.registerObject(ride);
+        assets.registerObject(entrancePrefab);
+        assets.registerObject(exitPrefab);
+        // Entrance, exit and their paths stand on the water on platforms with support pillars.
+        GameObject pillar = assets.platformTileMapper.supportPillarGO;
+        assets.platformTileMapper.supportPillarGO = ride.boatRidePlatformGO.supportPillarGO;
+        PathStyle pathStyle = assets.pathStyles.getPathStyle("Blank");
+        pathStyle.platformTileMapper = assets.platformTileMapper;
+        try
+        {
+            // A lake of 8 by 8 tiles, a unit deep.
+            CommandController.Instance.addCommand(new TerrainFlattenCommand(0, 0, 11, 11, 1f, 1f, false));
+            CommandController.Instance.addCommand(new TerrainFlattenCommand(2, 2, 9, 9, 0f, 1f, false));
+            CommandController.Instance.addCommand(new WaterFloodCommand(new Vector3(5.5f, 0.5f, 5.5f), 0, Color.blue));
+            StandIn.EngineLoop.Run(1);
+            float water = park.getTerrain(5, 5).WaterHeight;
+            CommandController.Instance.addCommand(new BoatRideBuildCommand("BlankBoatRide", new Vector3(5.5f, water, 4.5f), Vector3.forward) { isReplayCommand = true });
+            StandIn.EngineLoop.Run(1);
+            BoatRide built = (BoatRide)park.getAttractions()[0];
+            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(3.5f, water, 4.5f), new Vector3(3.5f, water, 4.5f), new Color[0], null, false, false, false));
+            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(7.5f, water, 4.5f), new Vector3(7.5f, water, 4.5f), new Color[0], null, false, false, false));
+            CommandController.Instance.addCommand(new BoatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, water, 4.5f), Vector3.left));
+            CommandController.Instance.addCommand(new BoatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, water, 4.5f), Vector3.right));
+            StandIn.EngineLoop.Run(1);
+            CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
+            StandIn.EngineLoop.Run(1);
+            // Opening built the navigation mesh from the water, and the station's boat came out.
+            Assert.True(built.isOpened());
+            Assert.NotNull(built.navMesh);
+            Boat boat = Assert.Single(built.boats);
+            Assert.Equal(built.transform, boat.transform.parent);
+        }
+        finally
+        {
+            assets.unregisterObject(ride);
+            assets.unregisterObject(entrancePrefab);
+            assets.unregisterObject(exitPrefab);
+            cleanup(park);
+            assets.platformTileMapper.supportPillarGO = pillar;
+            pathStyle.platformTileMapper = null;
+            foreach (Component prefab in new Component[] { ride, ride.boatRidePlatformGO, ride.carTypes[0].vehicleGO, entrancePrefab, exitPrefab })
             {
                 Object.DestroyImmediate(prefab.gameObject);
             }

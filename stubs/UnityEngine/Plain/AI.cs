@@ -1,5 +1,6 @@
 // Stand-in for the engine's navigation: navigation data and agents keep their settings; no navigation mesh is
-// built, so paths are never found and agents stay where they are.
+// built, so paths are never found and agents stay where they are. Collecting build sources hands over the colliders'
+// meshes, for the game's own navigation mesh builder.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -76,7 +77,32 @@ namespace UnityEngine.AI
 
     public static class NavMeshBuilder
     {
-        public static void CollectSources(Bounds includedWorldBounds, int includedLayerMask, NavMeshCollectGeometry geometry, int defaultArea, List<NavMeshBuildMarkup> markups, List<NavMeshBuildSource> results) => results.Clear();
+        // Gathers the meshes of the enabled mesh colliders on the included layers that reach into the bounds, each with
+        // its object's place and the area of the markup whose root it lies under.
+        public static void CollectSources(Bounds includedWorldBounds, int includedLayerMask, NavMeshCollectGeometry geometry, int defaultArea, List<NavMeshBuildMarkup> markups, List<NavMeshBuildSource> results)
+        {
+            results.Clear();
+            foreach (MeshCollider collider in Object.FindObjectsOfType<MeshCollider>())
+            {
+                Mesh mesh = collider.sharedMesh;
+                if (!collider.enabled || mesh == null || mesh.vertexCount == 0 || (includedLayerMask & (1 << collider.gameObject.layer)) == 0)
+                    continue;
+                Matrix4x4 transform = collider.transform.localToWorldMatrix;
+                Bounds bounds = new Bounds(transform.MultiplyPoint(mesh.vertices[0]), Vector3.zero);
+                foreach (Vector3 vertex in mesh.vertices)
+                    bounds.Encapsulate(transform.MultiplyPoint(vertex));
+                if (!bounds.Intersects(includedWorldBounds))
+                    continue;
+                int area = defaultArea;
+                foreach (NavMeshBuildMarkup markup in markups)
+                {
+                    if (markup.overrideArea && markup.root != null && collider.transform.IsChildOf(markup.root))
+                        area = markup.area;
+                }
+                results.Add(new NavMeshBuildSource { shape = NavMeshBuildSourceShape.Mesh, sourceObject = mesh, transform = transform, area = area });
+            }
+        }
+
         public static void CollectSources(Transform root, int includedLayerMask, NavMeshCollectGeometry geometry, int defaultArea, List<NavMeshBuildMarkup> markups, List<NavMeshBuildSource> results) => results.Clear();
         public static NavMeshData BuildNavMeshData(NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds, Vector3 position, Quaternion rotation) => new NavMeshData { sourceBounds = localBounds };
         public static bool UpdateNavMeshData(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
