@@ -130,7 +130,6 @@ public static class BlankAssets
             }
             assets.deliveryPaletteGO = pallet.AddComponent<DeliveryPalette>();
             assets.broomGO = new GameObject("Broom", typeof(ToolItem)).GetComponent<ToolItem>();
-            assets.wrenchGO = new GameObject("Wrench", typeof(ToolItem)).GetComponent<ToolItem>();
             // A ride exit's repair box, where mechanics stand to work.
             GameObject repairBox = new GameObject("AttractionRepairBox", typeof(Animator));
             repairBox.SetActive(false);

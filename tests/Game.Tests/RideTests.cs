@@ -28,16 +28,40 @@ public class RideTests
         return park;
     }
 
-    private static void cleanup(Park park)
+    /// <summary>
+    /// Gives the asset manager a ride's prefab with the blank entrance and exit.
+    /// </summary>
+    private static void register(SerializedMonoBehaviour ride)
+    {
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        assets.registerObject(ride);
+        assets.registerObject(gatePrefab<Entrance>("BlankEntrance"));
+        assets.registerObject(gatePrefab<Exit>("BlankExit"));
+    }
+
+    /// <summary>
+    /// Ends the park, then takes back the prefabs register gave and destroys them with the ride's other assets.
+    /// </summary>
+    private static void cleanup(Park park, SerializedMonoBehaviour ride, params Component[] rideAssets)
     {
         park.pathfindingScheduler.cleanup();
         Pathfinding.cleanup();
         ConnectivityMapper.Instance.cleanup();
         BlankAssets.endPark();
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        List<Component> prefabs = new List<Component>(rideAssets) { ride, assets.getPrefab("BlankEntrance"), assets.getPrefab("BlankExit") };
+        foreach (Component prefab in prefabs)
+        {
+            if (prefab is SerializedMonoBehaviour serialized)
+            {
+                assets.unregisterObject(serialized);
+            }
+            Object.DestroyImmediate(prefab.gameObject);
+        }
     }
 
     /// <summary>
-    /// A ride's entrance or exit with its gate, booth and fence, kept inactive as a prefab asset is.
+    /// A ride's entrance or exit with its gate, booth and fence.
     /// </summary>
     private static T gatePrefab<T>(string name) where T : EntranceExit
     {
@@ -76,11 +100,10 @@ public class RideTests
         ride.mainAxis.parent = ridePrefab.transform;
         ride.xSize = ride.zSize = 3;
         ridePrefab.SetActive(true);
-        Entrance entrancePrefab = gatePrefab<Entrance>("BlankEntrance");
-        Exit exitPrefab = gatePrefab<Exit>("BlankExit");
-        assets.registerObject(ride);
-        assets.registerObject(entrancePrefab);
-        assets.registerObject(exitPrefab);
+        register(ride);
+        // The mechanic's tool, taken in hand for the work.
+        Item wrench = assets.wrenchGO;
+        assets.wrenchGO = new GameObject("Wrench", typeof(ToolItem)).GetComponent<ToolItem>();
         try
         {
             CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
@@ -113,14 +136,8 @@ public class RideTests
         }
         finally
         {
-            assets.unregisterObject(ride);
-            assets.unregisterObject(entrancePrefab);
-            assets.unregisterObject(exitPrefab);
-            cleanup(park);
-            foreach (Component prefab in new Component[] { ride, entrancePrefab, exitPrefab })
-            {
-                Object.DestroyImmediate(prefab.gameObject);
-            }
+            cleanup(park, ride, assets.wrenchGO);
+            assets.wrenchGO = wrench;
         }
     }
 
@@ -146,11 +163,7 @@ public class RideTests
         car.SetActive(true);
         ride.trainGO = new GameObject("Train", typeof(Train)).GetComponent<Train>();
         ridePrefab.SetActive(true);
-        Entrance entrancePrefab = gatePrefab<Entrance>("BlankEntrance");
-        Exit exitPrefab = gatePrefab<Exit>("BlankExit");
-        assets.registerObject(ride);
-        assets.registerObject(entrancePrefab);
-        assets.registerObject(exitPrefab);
+        register(ride);
         try
         {
             CommandController.Instance.addCommand(new TrackedRideBuildCommand("BlankCoaster", new Vector3(3f, 0f, 3f), Quaternion.identity) { isReplayCommand = true });
@@ -191,14 +204,7 @@ public class RideTests
         }
         finally
         {
-            assets.unregisterObject(ride);
-            assets.unregisterObject(entrancePrefab);
-            assets.unregisterObject(exitPrefab);
-            cleanup(park);
-            foreach (Component prefab in new Component[] { ride, ride.trainGO, ride.carTypes[0].vehicleGO, ride.meshGenerator.stationPlatformGO, entrancePrefab, exitPrefab })
-            {
-                Object.DestroyImmediate(prefab.gameObject);
-            }
+            cleanup(park, ride, ride.trainGO, ride.carTypes[0].vehicleGO, ride.meshGenerator.stationPlatformGO);
         }
     }
 
@@ -219,15 +225,12 @@ public class RideTests
         ride.carTypes[0].vehicleGO = new GameObject("Boat", typeof(MeshFilter), typeof(MeshRenderer), typeof(Animator), typeof(Boat)).GetComponent<Boat>();
         ride.carTypes[0].vehicleGO.offsetFront = ride.carTypes[0].vehicleGO.offsetBack = 0.5f;
         ridePrefab.SetActive(true);
-        Entrance entrancePrefab = gatePrefab<Entrance>("BlankEntrance");
-        Exit exitPrefab = gatePrefab<Exit>("BlankExit");
-        assets.registerObject(ride);
-        assets.registerObject(entrancePrefab);
-        assets.registerObject(exitPrefab);
+        register(ride);
         // Entrance, exit and their paths stand on the water on platforms with support pillars.
         GameObject pillar = assets.platformTileMapper.supportPillarGO;
         assets.platformTileMapper.supportPillarGO = ride.boatRidePlatformGO.supportPillarGO;
         PathStyle pathStyle = assets.pathStyles.getPathStyle("Blank");
+        PathTileMapper pathPlatforms = pathStyle.platformTileMapper;
         pathStyle.platformTileMapper = assets.platformTileMapper;
         try
         {
@@ -246,25 +249,21 @@ public class RideTests
             CommandController.Instance.addCommand(new BoatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, water, 4.5f), Vector3.right));
             StandIn.EngineLoop.Run(1);
             CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
-            StandIn.EngineLoop.Run(1);
-            // Opening built the navigation mesh from the water, and the station's boat came out.
+            // Opening built the navigation mesh from the water; the station's boat comes out on the park's next tick.
             Assert.True(built.isOpened());
             Assert.NotNull(built.navMesh);
+            for (int frame = 0; frame < 60 && built.boats.Count == 0; frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+            }
             Boat boat = Assert.Single(built.boats);
             Assert.Equal(built.transform, boat.transform.parent);
         }
         finally
         {
-            assets.unregisterObject(ride);
-            assets.unregisterObject(entrancePrefab);
-            assets.unregisterObject(exitPrefab);
-            cleanup(park);
+            cleanup(park, ride, ride.boatRidePlatformGO, ride.carTypes[0].vehicleGO);
             assets.platformTileMapper.supportPillarGO = pillar;
-            pathStyle.platformTileMapper = null;
-            foreach (Component prefab in new Component[] { ride, ride.boatRidePlatformGO, ride.carTypes[0].vehicleGO, entrancePrefab, exitPrefab })
-            {
-                Object.DestroyImmediate(prefab.gameObject);
-            }
+            pathStyle.platformTileMapper = pathPlatforms;
         }
     }
 }
