@@ -19,6 +19,16 @@ public static class BlankAssets
         (Prefabs.Path, typeof(Path)),
         (Prefabs.FenceBuyLand01, typeof(Fence)),
         (Prefabs.Buoy, typeof(Buoy)),
+        (Prefabs.FlatRidePlatform, typeof(FlatRidePlatform)),
+        (Prefabs.Track, typeof(Track4)),
+    };
+
+    // Track segments carry the renderer their mesh is put on.
+    private static readonly (Prefabs prefab, Type type)[] trackSegments =
+    {
+        (Prefabs.Station, typeof(Station)),
+        (Prefabs.Straight, typeof(Straight4)),
+        (Prefabs.RightCurve, typeof(RightCurve4)),
     };
 
     private static readonly (Prefabs prefab, Type type)[] staff =
@@ -27,6 +37,7 @@ public static class BlankAssets
         (Prefabs.Handyman, typeof(Handyman)),
         (Prefabs.Mechanic, typeof(Mechanic)),
         (Prefabs.Security, typeof(Security)),
+        (Prefabs.RideOperator, typeof(RideOperator)),
     };
 
     public static AssetManager give()
@@ -59,6 +70,10 @@ public static class BlankAssets
             foreach ((Prefabs prefab, Type type) in prefabs)
             {
                 objects[(int)prefab] = new GameObject(prefab.ToString(), type);
+            }
+            foreach ((Prefabs prefab, Type type) in trackSegments)
+            {
+                objects[(int)prefab] = new GameObject(prefab.ToString(), type, typeof(MeshFilter), typeof(MeshRenderer));
             }
             // Staff wear their first costume as they wake, so it is given before the prefab is made active.
             foreach ((Prefabs prefab, Type type) in staff)
@@ -101,7 +116,7 @@ public static class BlankAssets
                     field.SetValue(tiles, tile);
                 }
             }
-            assets.pathTileMapper = UnityEngine.Object.Instantiate(tiles);
+            assets.pathTileMapper = assets.platformTileMapper = UnityEngine.Object.Instantiate(tiles);
             // The art of the terrain, its cliff overhangs and the water.
             Material material = new Material((Shader)null);
             assets.terrainMaterial = material;
@@ -124,11 +139,22 @@ public static class BlankAssets
             }
             assets.deliveryPaletteGO = pallet.AddComponent<DeliveryPalette>();
             assets.broomGO = new GameObject("Broom", typeof(ToolItem)).GetComponent<ToolItem>();
+            // A ride exit's repair box, where mechanics stand to work.
+            GameObject repairBox = new GameObject("AttractionRepairBox", typeof(Animator));
+            repairBox.SetActive(false);
+            assets.attractionRepairBoxGO = repairBox.AddComponent<AttractionRepairBox>();
+            assets.attractionRepairBoxGO.repairPosition = new GameObject("RepairPosition").transform;
+            assets.attractionRepairBoxGO.repairPosition.parent = repairBox.transform;
+            assets.attractionRepairBoxGO.brokenParticles = assets.attractionRepairBoxGO.repairParticles = assets.attractionRepairBoxGO.boxOpenParticles = new GameObject("Particles", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+            assets.attractionRepairBoxGO.brokenParticles.transform.parent = repairBox.transform;
+            repairBox.SetActive(true);
             // The tool that holds a new hire under the mouse; inactive, as no mouse moves here, so the tests drop staff
             // with the game's drop command.
             GameObject pickUpTool = new GameObject("PersonPickUpTool");
             pickUpTool.SetActive(false);
             assets.personPickUpToolGO = pickUpTool.AddComponent<PersonPickUpTool>();
+            // Rides' music, with no songs.
+            ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox = ScriptableObject.CreateInstance<Jukebox>();
             assets.OnEnable();
             // Prefabs are assets, in no scene: loading a scene leaves them.
             foreach (GameObject prefab in SceneManager.GetActiveScene().GetRootGameObjects())
