@@ -57,7 +57,8 @@ public class MultiplayerStartTests
             Assert.True(MultiplayerTests.pump(() => host.getCurrentRegion() != null && guest.getCurrentRegion() != null, host, guest));
             string roomName = "Park " + Guid.NewGuid();
             Assert.True(host.createRoom(roomName, "", 4, out _));
-            Assert.True(MultiplayerTests.pump(() => guest.getRooms().Any(room => room.getName() == roomName), host, guest));
+            // The host in its room before the other player joins, as the lobby has it.
+            Assert.True(MultiplayerTests.pump(() => host.getCurrentRoom() != null && guest.getRooms().Any(room => room.getName() == roomName), host, guest));
             guest.joinRoom(guest.getRooms().First(room => room.getName() == roomName));
             Assert.True(MultiplayerTests.pump(() => host.getPlayers().Count == 2, host, guest));
 
