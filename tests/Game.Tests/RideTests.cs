@@ -8,26 +8,6 @@ using Xunit;
 /// </summary>
 public class RideTests
 {
-    private static Park makePark()
-    {
-        Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
-        // The water's colliders lie on the layer a boat ride collects its navigation mesh from.
-        GameController controller = BlankAssets.newPark(12, prefab =>
-        {
-            new GameObject("Weather", typeof(WeatherController)).transform.parent = prefab.transform;
-            prefab.waterChunkGO.gameObject.layer = 12;
-        });
-        Park park = controller.park;
-        controller.isInScenarioEditor = false;
-        for (int i = 0; i < 12 * 12; i++)
-        {
-            park.getTerrain(new Vector3(i % 12, 0f, i / 12)).Ownership = OwnershipState.OWNED;
-        }
-        EventManager.Instance.RaiseOnStartPlayingPark();
-        StandIn.EngineLoop.Run(1);
-        return park;
-    }
-
     /// <summary>
     /// Gives the asset manager a ride's prefab with the blank entrance and exit.
     /// </summary>
@@ -44,10 +24,7 @@ public class RideTests
     /// </summary>
     private static void cleanup(Park park, SerializedMonoBehaviour ride, params Component[] rideAssets)
     {
-        park.pathfindingScheduler.cleanup();
-        Pathfinding.cleanup();
-        ConnectivityMapper.Instance.cleanup();
-        BlankAssets.endPark();
+        PathTests.cleanup(park);
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         List<Component> prefabs = new List<Component>(rideAssets) { ride, assets.getPrefab("BlankEntrance"), assets.getPrefab("BlankExit") };
         foreach (Component prefab in prefabs)
@@ -91,7 +68,7 @@ public class RideTests
     [Fact]
     public void MechanicInspectsAnOpenedFlatRide()
     {
-        Park park = makePark();
+        Park park = StaffWorkTests.makePark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         GameObject ridePrefab = new GameObject("BlankFlatRide");
         ridePrefab.SetActive(false);
@@ -144,7 +121,7 @@ public class RideTests
     [Fact]
     public void CoastersTrainRunsRoundTheClosedCircuitOnceOpened()
     {
-        Park park = makePark();
+        Park park = StaffWorkTests.makePark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         GameObject ridePrefab = new GameObject("BlankCoaster");
         ridePrefab.SetActive(false);
@@ -211,7 +188,7 @@ public class RideTests
     [Fact]
     public void BoatSpawnsOnTheOpenedBoatRide()
     {
-        Park park = makePark();
+        Park park = StaffWorkTests.makePark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         GameObject ridePrefab = new GameObject("BlankBoatRide");
         ridePrefab.SetActive(false);
@@ -234,6 +211,8 @@ public class RideTests
         pathStyle.platformTileMapper = assets.platformTileMapper;
         try
         {
+            // The water's colliders lie on the layer a boat ride collects its navigation mesh from.
+            park.waterChunkGO.gameObject.layer = 12;
             // A lake of 8 by 8 tiles, a unit deep.
             CommandController.Instance.addCommand(new TerrainFlattenCommand(0, 0, 11, 11, 1f, 1f, false));
             CommandController.Instance.addCommand(new TerrainFlattenCommand(2, 2, 9, 9, 0f, 1f, false));

@@ -7,7 +7,7 @@ using Xunit;
 /// </summary>
 public class StaffWorkTests
 {
-    private static Park makePark(params (Vector3 from, Vector3 to)[] paths)
+    internal static Park makePark(params (Vector3 from, Vector3 to)[] paths)
     {
         // The park's scene comes with its own manager of payment processors, without those of parks before.
         Object.DestroyImmediate(PaymentProcessorManager.Instance.gameObject);
