@@ -1,7 +1,8 @@
 // Stand-in for the engine's services around the objects: Debug (to standard output), Application (paths under
 // StandIn.EngineLoop.BaseFolder, Quit ends the frame loop), PlayerPrefs (kept in a file), JsonUtility, Resources
-// (no bundled assets: loads give null), scenes (no scene files: a loaded scene starts empty), events, assertions
-// and the inspector attributes.
+// (a ScriptableObject's asset is a JSON file named after its path in the Resources folder beside the assembly that
+// declares its type; with no such file a load gives null), scenes (no scene files: a loaded scene starts empty),
+// events, assertions and the inspector attributes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -233,8 +234,21 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest();
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { asset = Load(path, typeof(T)) };
+
+        // The asset's values are set on the new object before its Awake and OnEnable run, as the engine loads one.
+        static Object Load(string path, Type type)
+        {
+            string file = Path.Combine(Path.GetDirectoryName(type.Assembly.Location), "Resources", path + ".json");
+            if (!typeof(ScriptableObject).IsAssignableFrom(type) || !File.Exists(file)) return null;
+            var s = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.FillEmpty(s);
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), s);
+            s.name = Path.GetFileName(path);
+            ScriptableObject.Awaken(s);
+            return s;
+        }
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
 
