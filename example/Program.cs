@@ -43,10 +43,13 @@ public static class FirstScene
         loader.eventSystemObject = new GameObject("EventSystem", typeof(EventSystem));
         loader.Config = ScriptableObject.CreateInstance<MConfig>();
         UnityEngine.Object.DontDestroyOnLoad(new GameObject("Quit", typeof(QuitListener)));
-        // The game's assets are not written: blank placeholders stand for the art that the loader warms up and plays.
+        // The game's assets are not written: blank placeholders stand for the art that the loader warms up and plays,
+        // and for the ride-music mixer group that the jukebox's songs and the sound settings share.
         ScriptableSingleton<AssetManager>.Instance.shaderVariants = new ShaderVariantCollection();
         ScriptableSingleton<AssetManager>.Instance.shaderVariantsExceptMacOS = new ShaderVariantCollection();
-        ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox = ScriptableObject.CreateInstance<Jukebox>();
+        Jukebox jukebox = ScriptableObject.CreateInstance<Jukebox>();
+        jukebox.rideMusicMixerGroup = ScriptableSingleton<SoundAssetManager>.Instance.rideMusicMixerGroup = ScriptableObject.CreateInstance<MMixerGroup>();
+        ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox = jukebox;
         loaderObject.SetActive(true);
 
         // The loading screen's status line, printed whenever it changes, stands for the screen the engine would draw.

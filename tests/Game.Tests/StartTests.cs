@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Caldavo.Unsafe;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +34,42 @@ public class StartTests
         Assert.Contains(SavegameManager.Savegames.getFiles(), file => file.path == savegame && file.getName() == "Start Park");
         Assert.Contains("Title screen loaded.", output.ToString());
         Assert.Contains("Loading screen: Done!", output.ToString());
+    }
+
+    /// <summary>
+    /// Runs the start with a song in the player's music folder, then sets a speaker in a park to play it, as its info
+    /// window's song picker does through the game's command, and clears its song again.
+    /// </summary>
+    [Fact]
+    public void SpeakerPlaysCustomSongLoadedByTheStart()
+    {
+        using InstallFolder install = new InstallFolder("music");
+        // 40 frames of silence, MPEG-1 layer III at 128 kbit/s and 44.1 kHz, 417 bytes each.
+        byte[] frame = new byte[417];
+        frame[0] = 0xFF;
+        frame[1] = 0xFB;
+        frame[2] = 0x90;
+        Directory.CreateDirectory(GameController.customMusicPath);
+        File.WriteAllBytes(System.IO.Path.Combine(GameController.customMusicPath, "Song.mp3"), Enumerable.Repeat(frame, 40).SelectMany(bytes => bytes).ToArray());
+        // Given first, so that the park's blank assets keep the jukebox the start loads.
+        BlankAssets.give();
+        Assert.True(FirstScene.run(120));
+        StandIn.EngineLoop.Run(5);
+
+        GameController controller = BlankAssets.newPark();
+        Speaker speaker = new GameObject("Speaker").AddComponent<Speaker>();
+        speaker.transform.position = new Vector3(4.5f, 0f, 4.5f);
+        speaker.Initialize();
+        Jukebox.IPlayableSong song = Assert.Single(ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.getSongs());
+        CommandController.Instance.addCommand(new SpeakerChangeMusicReferenceNameCommand(speaker, song.getReferenceName()));
+        StandIn.EngineLoop.Run(5);
+        MInstance playing = Assert.Single(MManager.Pool.Active, instance => instance.Transform == speaker.transform);
+        Assert.True(playing.IsPlaying);
+        speaker.setMusic(null);
+        Assert.False(playing.IsPlaying);
+
+        UnityEngine.Object.DestroyImmediate(speaker.gameObject);
+        BlankAssets.endPark();
     }
 
     /// <summary>
