@@ -32,15 +32,9 @@ public class NameList : UnityEngine.ScriptableObject
 
         if (index < 0)
         {
-            // Steps back to the last sum at or below the value, e.g. sums {1,3,6} and value 4 give
-            // insertion index 2, so index 1.
-            index = ~index - 1;
-        }
-
-        // Values below the first sum would give -1; they go to the first name.
-        if (index < 0)
-        {
-            index = 0;
+            // A value above a sum and up to the next belongs to the next name, e.g. sums {1,3,6} and
+            // value 4 give insertion index 2, the name whose sum is 6.
+            index = ~index;
         }
 
         return names[index];

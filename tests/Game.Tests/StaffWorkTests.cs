@@ -138,4 +138,19 @@ public class StaffWorkTests
             BlankAssets.endPark();
         }
     }
+
+    [Fact]
+    public void EachNameIsDrawnAsOftenAsItsShare()
+    {
+        string[] given = { "Ida", "Ole", "Bo" };
+        NameList names = ScriptableObject.CreateInstance<NameList>();
+        names.setValues(given, new[] { 1f, 3f, 6f });
+        int[] drawn = new int[3];
+        // Values spread evenly over the whole range the game draws from.
+        for (int k = 0; k < 600; k++)
+        {
+            drawn[System.Array.IndexOf(given, names.getName((k + 0.5f) * names.getMaxProbabilityValue() / 600))]++;
+        }
+        Assert.Equal(new[] { 100, 200, 300 }, drawn);
+    }
 }
