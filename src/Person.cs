@@ -706,7 +706,7 @@ public abstract class Person : SerializedMonoBehaviour, IAttractionRider, IPathf
 
     public virtual bool canWanderOnto(Block fromBlock, Block toBlock)
     {
-        return toBlock != null && (fromBlock == null || toBlock.canBeSteppedOn(fromBlock, this));
+        return toBlock != null && (fromBlock == null || toBlock.canBeWanderedOn(fromBlock, this));
     }
 
     public virtual bool shouldAvoidSteppingOnto(Block fromBlock, Block toBlock)

@@ -66,7 +66,7 @@ public class RideTests
     }
 
     [Fact]
-    public void MechanicInspectsAnOpenedFlatRide()
+    public void StaffKeepToThePathBesideAnOpenedFlatRideAndDoTheirWork()
     {
         Park park = StaffWorkTests.makePark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
@@ -94,20 +94,31 @@ public class RideTests
             CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
             StandIn.EngineLoop.Run(1);
             Assert.True(built.isOpened());
-            CommandController.Instance.addCommand(new EmployeeHireCommand(Prefabs.Mechanic, 0));
-            StandIn.EngineLoop.Run(1);
-            Mechanic mechanic = (Mechanic)park.getEmployees()[^1];
-            CommandController.Instance.addCommand(new PersonDropCommand(mechanic, new Vector3(2.5f, 0f, 3.5f)));
+            Janitor janitor = StaffWorkTests.hire<Janitor>(park, Prefabs.Janitor, new Vector3(2.5f, 0f, 3.5f));
+            Mechanic mechanic = StaffWorkTests.hire<Mechanic>(park, Prefabs.Mechanic, new Vector3(8.5f, 0f, 3.5f));
+            // Wandering, they pass the ride's entrance and exit but keep to the path.
+            for (int frame = 0; frame < 60 * 30; frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+                Assert.IsAssignableFrom<Path>(janitor.currentBlock);
+                Assert.IsAssignableFrom<Path>(mechanic.currentBlock);
+            }
+            Trash trash = new GameObject("Trash", typeof(Trash)).GetComponent<Trash>();
+            trash.Initialize();
+            trash.drop(new Vector3(5.7f, 0f, 3.8f));
+            Path path = (Path)park.blockData.getBlock(new Vector3(5.5f, 0f, 3.5f));
             CommandController.Instance.addCommand(new AttractionMaintainCommand(built));
             StandIn.EngineLoop.Run(1);
             Assert.NotNull(built.getMaintainAttractionJob());
 
-            for (int frame = 0; frame < 60 * 600 && built.getMaintainAttractionJob() != null; frame++)
+            for (int frame = 0; frame < 60 * 600 && (path.isDirty() || built.getMaintainAttractionJob() != null); frame++)
             {
                 StandIn.EngineLoop.Run(1);
             }
 
-            // The mechanic walked in through the exit's gate to its repair box and inspected the ride.
+            // The janitor swept the litter, and the mechanic walked in through the exit's gate to its repair box and
+            // inspected the ride.
+            Assert.Equal(1, janitor.footpathsSwept);
             Assert.Null(built.getMaintainAttractionJob());
             Assert.Equal(1, mechanic.ridesMaintained);
         }

@@ -19,7 +19,7 @@ public class StaffWorkTests
         return park;
     }
 
-    private static T hire<T>(Park park, Prefabs prefab, Vector3 position) where T : Employee
+    internal static T hire<T>(Park park, Prefabs prefab, Vector3 position) where T : Employee
     {
         CommandController.Instance.addCommand(new EmployeeHireCommand(prefab, 0));
         StandIn.EngineLoop.Run(1);
