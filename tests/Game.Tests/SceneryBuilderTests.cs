@@ -20,33 +20,31 @@ public class SceneryBuilderTests
     [InlineData(typeof(LayeredText))]
     public void PickedSceneryIsPlacedThroughItsBuilder(Type type)
     {
-        GameController controller = BlankAssets.newPark();
-        GameObject[] roots = SceneManager.GetActiveScene().GetRootGameObjects();
-        (object owner, FieldInfo field, object value)[] assets = new object[] { AssetManager.Instance, UIAssetManager.Instance }
-            .SelectMany(owner => owner.GetType().GetFields().Select(field => (owner, field, field.GetValue(owner)))).ToArray();
         Deco prefab = null;
         try
         {
-            Transform prefabs = blankScene(controller);
-            prefab = (Deco)blank(type, prefabs, 0, typeof(CustomSize), typeof(CustomColors));
-            prefab.price = 10f;
-            AssetManager.Instance.registerObject(prefab);
-            // Out of the scenario editor, so that building costs money, on land the park owns.
-            controller.isInScenarioEditor = false;
-            controller.park.getTerrain(5, 5).Ownership = OwnershipState.OWNED;
-            Builder builder = blank<DecoBuilderTab>(prefabs).startBuilderFor(prefab);
-            builder.setFixedGhostHeight(0f);
-            StandIn.EngineLoop.Run(2);
-            double money = controller.park.parkInfo.money;
-            typeof(Builder).GetMethod("buildObjects", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(builder, null);
-            StandIn.EngineLoop.Run(3);
+            playInBlankScene((controller, prefabs) =>
+            {
+                prefab = (Deco)blank(type, prefabs, 0, typeof(CustomSize), typeof(CustomColors));
+                prefab.price = 10f;
+                AssetManager.Instance.registerObject(prefab);
+                // Out of the scenario editor, so that building costs money, on land the park owns.
+                controller.isInScenarioEditor = false;
+                controller.park.getTerrain(5, 5).Ownership = OwnershipState.OWNED;
+                Builder builder = blank<DecoBuilderTab>(prefabs).startBuilderFor(prefab);
+                builder.setFixedGhostHeight(0f);
+                StandIn.EngineLoop.Run(2);
+                double money = controller.park.parkInfo.money;
+                typeof(Builder).GetMethod("buildObjects", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(builder, null);
+                StandIn.EngineLoop.Run(3);
 
-            // Built beside the park's fences, which are decos too.
-            Deco built = Object.FindObjectsOfType<Deco>().Single(deco => !deco.isPreview && deco.GetType() == type);
-            Assert.True(built.transform.position.y > 0.1f);
-            StandIn.EngineLoop.Run(60);
-            Assert.True(Vector3.Distance(new Vector3(5.5f, 0f, 5.5f), built.transform.position) < 0.001f);
-            Assert.Equal(money - 10, controller.park.parkInfo.money, 3);
+                // Built beside the park's fences, which are decos too.
+                Deco built = Object.FindObjectsOfType<Deco>().Single(deco => !deco.isPreview && deco.GetType() == type);
+                Assert.True(built.transform.position.y > 0.1f);
+                StandIn.EngineLoop.Run(60);
+                Assert.True(Vector3.Distance(new Vector3(5.5f, 0f, 5.5f), built.transform.position) < 0.001f);
+                Assert.Equal(money - 10, controller.park.parkInfo.money, 3);
+            });
         }
         finally
         {
@@ -54,6 +52,26 @@ public class SceneryBuilderTests
             {
                 AssetManager.Instance.unregisterObject(prefab);
             }
+            typeof(Builder).GetField("hasFixedGhostHeight", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        }
+    }
+
+    /// <summary>
+    /// Plays a new park (BlankAssets.newPark) in the blank scene, then takes the scene and the park away and gives the
+    /// asset managers their values back.
+    /// </summary>
+    internal static void playInBlankScene(Action<GameController, Transform> play)
+    {
+        GameController controller = BlankAssets.newPark();
+        GameObject[] roots = SceneManager.GetActiveScene().GetRootGameObjects();
+        (object owner, FieldInfo field, object value)[] assets = new object[] { AssetManager.Instance, UIAssetManager.Instance }
+            .SelectMany(owner => owner.GetType().GetFields().Select(field => (owner, field, field.GetValue(owner)))).ToArray();
+        try
+        {
+            play(controller, blankScene(controller));
+        }
+        finally
+        {
             foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects().Except(roots).Reverse())
             {
                 Object.DestroyImmediate(root);
@@ -62,7 +80,6 @@ public class SceneryBuilderTests
             {
                 field.SetValue(owner, value);
             }
-            typeof(Builder).GetField("hasFixedGhostHeight", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             UIWorldSpaceController.Instance = null;
             CameraControllerWorldSpaceUI.Instance = null;
             UIWorldOverlayController.Instance = null;
@@ -81,6 +98,8 @@ public class SceneryBuilderTests
         camera.orthographic = true;
         camera.orthographicSize = 0f;
         camera.transform.SetPositionAndRotation(new Vector3(5.5f, 10f, 5.5f), Quaternion.Euler(90f, 0f, 0f));
+        // The main light, which the land's mesh chunks are rendered with.
+        controller.lightRig = blank<LightRig>(null);
         blank<CameraControllerWorldSpaceUI>(null, typeof(Camera));
         blank<UIWorldSpaceController>(null);
         blank<UIWorldOverlayController>(null);
@@ -108,7 +127,7 @@ public class SceneryBuilderTests
         return prefabs;
     }
 
-    private static T blank<T>(Transform parent, params Type[] with) where T : Component
+    internal static T blank<T>(Transform parent, params Type[] with) where T : Component
     {
         return (T)blank(typeof(T), parent, 3, with);
     }
