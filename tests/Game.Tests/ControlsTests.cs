@@ -98,8 +98,8 @@ public class ControlsTests
             string[] identifiers = ("BuildingChangeHeight BuildingDecreaseObjectSize BuildingDeleteObject BuildingIncreaseObjectSize BuildingRotateObject " +
                 "BuildingSnapToGrid BuildingSnapToHeight CameraMapView CameraMoveDown CameraMoveLeft CameraMoveRight CameraMoveUp CameraPanDrag " +
                 "CameraRotateDrag CameraRotateLeft CameraRotateRight CameraZoomIn CameraZoomOut GeneralCancelAction HotkeyChat HotkeyParkScreenshot " +
-                "HotkeyToggleAttractions HotkeyTogglePaths HotkeyToggleScenery HotkeyToggleUI HotkeyToggleUnderground MultiplayerSendPing Quicksave " +
-                "RunSpeed1 RunSpeed2 RunSpeed3 RunSpeedPause").Split(' ');
+                "HotkeyToggleAttractions HotkeyTogglePaths HotkeyToggleScenery HotkeyToggleUI HotkeyToggleUnderground MultiplayerSendPing NextTab " +
+                "PipetteTool PreviousTab Quicksave RunSpeed1 RunSpeed2 RunSpeed3 RunSpeedPause").Split(' ');
             Assert.Equal(identifiers, rows.Select(r => r.getKeyIdentifier()).OrderBy(id => id, System.StringComparer.Ordinal));
             Assert.Equal("W", keyLabel(rows[0]));
             Assert.DoesNotContain("None", rows.Select(keyLabel));
