@@ -61,6 +61,7 @@ public class ControlsTests
             Devices.Press(KeyCode.K);
             EngineLoop.Run(1);
             Assert.True(InputManager.getKeyDown("HotkeyToggleUI"));
+            Assert.Equal(KeyCode.K, Settings.Instance.getKeyMapping("HotkeyToggleUI"));
         }
         finally
         {
