@@ -294,13 +294,13 @@ public abstract class AbstractNetworkClient{
 		switch (command)
 		{
 			case ConnectionCommand connectionCommand:
-				onConnectionCommandReceived(connectionCommand);
+				triggerOnConnectionCommandReceived(connectionCommand);
 				return;
 			case OrderedCommand orderedCommand:
-				onOrderedCommandReceived(orderedCommand);
+				triggerOnOrderedCommandReceived(orderedCommand);
 				return;
 			case ImmediateCommand immediateCommand:
-				onImmediateCommandReceived(immediateCommand);
+				triggerOnImmediateCommandReceived(immediateCommand);
 				return;
 			default:
 				// Any command type other than these three is treated as an error rather than
