@@ -27,10 +27,10 @@ public class ActionComponentInstantiate : IQueuedAction
 		{
 			component.transform.rotation = rotation;
 		}
-		// This destroys the cloned component only, not its GameObject.
+		// This destroys the cloned GameObject along with the component.
 		if (destroyTime != 0f)
 		{
-			UnityEngine.Object.Destroy(component, destroyTime);
+			UnityEngine.Object.Destroy(component.gameObject, destroyTime);
 		}
 		hasPosition = false;
 		hasRotation = false;
