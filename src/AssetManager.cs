@@ -925,6 +925,7 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString {
 
         if (smb is Attraction) {
             attractionObjects.Remove(smb.getReferenceName());
+            uncategorizedAttractions.Remove(smb.getReferenceName());
         }
 
         if (smb is UtilityBuilding) {
