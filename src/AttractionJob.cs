@@ -59,8 +59,9 @@ public abstract class AttractionJob : Job, ISubjectJob
 
 	public override bool belongsToZone(Zone zone)
 	{
-		// This assumes there is an exit, and fails with a null exception if there is none.
-		return zone.contains(this.getAttractionExitForRepair().centerPosition);
+		// Without an exit, the job belongs to no zone.
+		Exit exit = this.getAttractionExitForRepair();
+		return exit != null && zone.contains(exit.centerPosition);
 	}
 
 	public override bool hasBecomeIrrelevant()
