@@ -75,10 +75,10 @@ public class BalloonSpawn : MonoBehaviour
 
 	public bool detachBalloon(Balloon balloon)
 	{
-		// If the balloon is absent the default key 0 is tried, so removal can fail or free slot 0
-		// wrongly only if slot 0 holds this balloon; the Remove result decides.
+		// If the balloon is absent the default key 0 is tried, so the occupant of that slot is
+		// checked before anything is removed.
 		int key = balloonsTargetLocationIndexAssoc.FirstOrDefault((KeyValuePair<int, Balloon> x) => x.Value == balloon).Key;
-		if (!balloonsTargetLocationIndexAssoc.Remove(key))
+		if (!balloonsTargetLocationIndexAssoc.TryGetValue(key, out Balloon occupant) || occupant != balloon || !balloonsTargetLocationIndexAssoc.Remove(key))
 		{
 			return false;
 		}
@@ -94,6 +94,10 @@ public class BalloonSpawn : MonoBehaviour
 	{
 		// Detaches from the highest slot down, so lower index slots, filled first, stay occupied
 		// longest.
+		if (targetLocations == null)
+		{
+			return null;
+		}
 		for (int num = targetLocations.Count - 1; num >= 0; num--)
 		{
 			if (balloonsTargetLocationIndexAssoc.TryGetValue(num, out Balloon value) && detachBalloon(value))
@@ -184,7 +188,10 @@ public class BalloonSpawn : MonoBehaviour
 				}
 				currentPosition.x += Mathf.Sin(num * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
 				currentPosition.z += Mathf.Cos(num * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
-				list.Add(finalizeTargetPosition(currentPosition, height, rotation));
+				if (!(num == 300f && (float)i == (float)layer - 2f))
+				{
+					list.Add(finalizeTargetPosition(currentPosition, height, rotation));
+				}
 			}
 		}
 		int num2 = Mathf.Min(requestedBalloons, list.Count);
