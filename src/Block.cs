@@ -256,6 +256,10 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		if (!isPreview && previewConnectedTileMappingBitmask == 0)
 		{
 			MouseCollisions.Instance.addColliders(this);
+			if (tunnel != null)
+			{
+				MouseCollisions.Instance.removeColliders(this, tunnel);
+			}
 		}
 	}
 
