@@ -254,6 +254,10 @@ public class BlueprintBuilder : Builder
 				continue;
 			}
 			MeshFilter component = renderer.GetComponent<MeshFilter>();
+			if (component == null || component.sharedMesh == null)
+			{
+				continue;
+			}
 			Material[] sharedMaterials = renderer.sharedMaterials;
 			for (int j = 0; j < sharedMaterials.Length; j++)
 			{
