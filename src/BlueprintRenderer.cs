@@ -13,6 +13,8 @@ public class BlueprintRenderer : MonoBehaviour {
     private Camera blueprintCamera;
     private GameObject __blueprintObject;
     private int originalLayer;
+    private Transform[] layerTransforms;
+    private int[] originalLayers;
     private Bounds objectBounds;
     private RenderTexture renderTexture;
 
@@ -68,10 +70,17 @@ public class BlueprintRenderer : MonoBehaviour {
     /// </summary>
     void OnPreCull() {
         this.originalLayer = this.blueprintObject.layer;
+        this.layerTransforms = this.blueprintObject.GetComponentsInChildren<Transform>(true);
+        this.originalLayers = new int[this.layerTransforms.Length];
+        for(int i = 0; i < this.layerTransforms.Length; i++)
+            this.originalLayers[i] = this.layerTransforms[i].gameObject.layer;
         this.blueprintObject.SetLayerRecursively(19);
     }
     void OnPostRender() {
         this.blueprintObject.SetLayerRecursively(this.originalLayer);
+        for(int i = 0; i < this.layerTransforms.Length; i++)
+            if(this.layerTransforms[i] != null)
+                this.layerTransforms[i].gameObject.layer = this.originalLayers[i];
     }
     void Update() {
         this.updateBlueprint();
