@@ -92,8 +92,8 @@ public class BlueprintScreenshotCamera : MonoBehaviour {
             screenshotCamera.transform.position -= distance * screenshotCamera.transform.forward;
             screenshotCamera.farClipPlane = distance + bounds.size.magnitude + 10;
             // The near plane is 15% of the far plane, rounded up, to keep depth precision across a
-            // wide range of scene sizes.
-            screenshotCamera.nearClipPlane = Mathf.CeilToInt(screenshotCamera.farClipPlane * 0.15f);
+            // wide range of scene sizes, but never beyond the front of the bounding sphere.
+            screenshotCamera.nearClipPlane = Mathf.Min(Mathf.CeilToInt(screenshotCamera.farClipPlane * 0.15f), distance - boundingSphereRadius);
         }
 
         // ambient with real light lighting interferes with the cubemap lighting
