@@ -855,7 +855,7 @@ public class Boat : Vehicle, IUpdateEvent, IFixedUpdateEvent, ILateUpdateEvent
             (stationMin, stationMax) = (stationMax, stationMin);
         }
 
-        return boatPosition > stationMax;
+        return boatPosition > stationMax && boatPosition < stationMin;
     }
 
     public virtual bool needsToWaitForMoreGuests()
