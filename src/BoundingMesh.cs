@@ -107,7 +107,7 @@ public class BoundingMesh : BoundingVolume
 		// nearest.
 		for (int i = 0; i < triangles.Length; i += 3)
 		{
-			if (TriangleRayIntersectionTest.intersects(this.vertices[triangles[i]], this.vertices[triangles[i + 1]], this.vertices[triangles[i + 2]], ray, out distance))
+			if (TriangleRayIntersectionTest.intersects(this.vertices[triangles[i]], this.vertices[triangles[i + 1]], this.vertices[triangles[i + 2]], ray, out distance) && distance <= maxDistance)
 			{
 				return true;
 			}
