@@ -36,6 +36,7 @@ public class BuildChallengeController : MonoBehaviour
         InternalEventManager.Instance.OnObjectBuilt -= onObjectBuilt;
         // Both build and destruct use one handler, so both must be removed.
         InternalEventManager.Instance.OnObjectDestructed -= onObjectBuilt;
+        EventManager.Instance.OnStartPlayingPark -= OnStartPlaying;
     }
 
     private void OnStartPlaying()
@@ -63,9 +64,8 @@ public class BuildChallengeController : MonoBehaviour
                 InternalEventManager.Instance.OnObjectBuilt += onObjectBuilt;
                 InternalEventManager.Instance.OnObjectDestructed += onObjectBuilt;
             }
-            // Stat events are hooked for drop, intensity or length; a speed or inversion-only goal
-            // refreshes only when other events fire.
-            if(scenario.rideMinDropHeight>0 || scenario.rideMinIntensity>0f || scenario.rideMinLength > 0f)
+            // Stat events are hooked for drop, intensity, length, speed or inversion goals.
+            if(scenario.rideMinDropHeight>0 || scenario.rideMinIntensity>0f || scenario.rideMinLength > 0f || scenario.rideMinSpeed > 0 || scenario.rideMinInversionsCount > 0)
                 InternalEventManager.Instance.OnTrackedRideStatsChanged += onTrackedrideStatsChanged;
                 
             updateSceneryBudgetLimitUI();
