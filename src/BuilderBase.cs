@@ -146,12 +146,18 @@ public class BuilderBase : MonoBehaviour, IMouseTool {
     }
 
     /// <summary>
-    /// Restarting stops any running flash first; the shared command buffer is then cleared and
-    /// rebuilt by the new coroutine.
+    /// Restarting stops any running flash first and removes its overlay buffer; a new coroutine
+    /// creates a fresh one.
     /// </summary>
     protected void highlightCollidingObjects(params BuildableObject[] buildableObjects) {
         if (animateHighlightCollidingObjectsCoroutine != null) {
             StopCoroutine(animateHighlightCollidingObjectsCoroutine);
+            animateHighlightCollidingObjectsCoroutine = null;
+        }
+
+        if (collidingObjectsCommandBuffer != null) {
+            Camera.main.RemoveCommandBuffer(CameraEvent.AfterSkybox, collidingObjectsCommandBuffer);
+            collidingObjectsCommandBuffer = null;
         }
 
         var collidingObjectsToHighlight = new List<BuildableObject>();
