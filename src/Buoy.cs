@@ -16,6 +16,8 @@ public class Buoy : Deco
 
     private BuoyAnchor anchor;
 
+    private float pokeOffset;
+
     public BuoyAnchor anchorGO;
     public BuoyConnection buoyConnectionGO;
 
@@ -246,7 +248,9 @@ public class Buoy : Deco
         while (timer < 1f)
         {
             timer = Mathf.Clamp01(timer + Time.unscaledDeltaTime * 0.75f);
-            floater.transform.position += Vector3.down * Mathfx.Berp(0.25f, 0f, timer);
+            float offset = Mathfx.Berp(0.25f, 0f, timer);
+            floater.transform.position += Vector3.down * (offset - pokeOffset);
+            pokeOffset = offset;
             updateAnchorString();
             yield return null;
         }
