@@ -121,6 +121,10 @@ public class CBufferTest : MonoBehaviour
 			// Without a mesh every argument is zero, so the indirect draw renders nothing.
 			this.args[0] = (this.args[1] = (this.args[2] = (this.args[3] = 0U)));
 		}
+		if (this.argsBuffer == null)
+		{
+			this.argsBuffer = new ComputeBuffer(1, this.args.Length * 4, ComputeBufferType.IndirectArguments);
+		}
 		this.argsBuffer.SetData(this.args);
 		this.cachedInstanceCount = this.instanceCount;
 		this.cachedSubMeshIndex = this.subMeshIndex;
@@ -138,6 +142,7 @@ public class CBufferTest : MonoBehaviour
 			this.argsBuffer.Release();
 		}
 		this.argsBuffer = null;
+		this.cachedInstanceCount = -1;
 		if (this.colorBuffer1 != null)
 		{
 			this.colorBuffer1.Release();
