@@ -1014,8 +1014,8 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IEventedObject, ISt
             
             float cameraRotation = Mathf.DeltaAngle(controlledCamera.transform.eulerAngles.y, angle);
             remainingRotation = cameraRotation;
-            // The lock is released once the signed remaining angle drops below 1°.
-            if (lockCamera && remainingRotation < 1f)
+            // The lock is released once the size of the remaining angle drops below 1°.
+            if (lockCamera && Mathf.Abs(remainingRotation) < 1f)
             {
                 GameController.Instance.popCameraControlLock();
                 activeCameraControlLockCount--;
