@@ -69,6 +69,7 @@ public class CameraControllerCampaignMap : MonoBehaviour {
 		// The first drag frame measures from the press position rather than from a stale one.
 		if (InputManager.getKeyDown ("CameraPanDrag")) {
 			previousMousePos = Input.mousePosition;
+			lastMouseCameraSpeed = 0;
 		}
 		
 		//update camera speed
