@@ -429,7 +429,7 @@ public class Car : Vehicle
 
 		currentRotation =
 			quaternion.LookRotation(
-				front, -currentFrontNormal);
+				front.normalized, -currentFrontNormal);
 
 		int tmpNewTrackIndex = (int) currentTrackPosition;
 		if (tmpCurrentTrackIndex != tmpNewTrackIndex)
