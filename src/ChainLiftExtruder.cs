@@ -72,6 +72,7 @@ public class ChainLiftExtruder : Extruder
 		}
 		else
 		{
+			totalLength = 0;
 			uv.Add(new Vector2(0,0));
 			uv.Add(new Vector2(1,0));
 		}
