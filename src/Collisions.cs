@@ -230,14 +230,13 @@ public class Collisions
             }
             if (!boundingVolume.hasMask(mask))
                 continue;
-            // Each GameObject is checked once. Only the first of its volumes that gets this far is
-            // tested, and its later volumes are skipped even if that one fails.
-            if(!resultHashSet.Add(boundingVolume.gameObject))
+            // Each GameObject is added once. Its volumes are tested until one of them collides.
+            if(resultHashSet.Contains(boundingVolume.gameObject))
                 continue;
             //Skip previews
             if (boundingVolume.serializedMonoBehaviour && boundingVolume.serializedMonoBehaviour.isPreview)
                 continue;
-            if (!checkedBoundingVolume.transform.IsChildOf(boundingVolume.transform) && boundingVolume.collides(checkedBoundingVolume))
+            if (!checkedBoundingVolume.transform.IsChildOf(boundingVolume.transform) && boundingVolume.collides(checkedBoundingVolume) && resultHashSet.Add(boundingVolume.gameObject))
                 resultList.Add(boundingVolume.gameObject);
         }
     }
@@ -260,12 +259,12 @@ public class Collisions
             }
             if (!boundingVolume.hasMask(mask))
                 continue;
-            if(!resultHashSet.Add(boundingVolume.gameObject))
+            if(resultHashSet.Contains(boundingVolume.gameObject))
                 continue;
             //Skip previews
             if (boundingVolume.serializedMonoBehaviour && boundingVolume.serializedMonoBehaviour.isPreview)
                 continue;
-            if (boundingVolume.collides(bounds))
+            if (boundingVolume.collides(bounds) && resultHashSet.Add(boundingVolume.gameObject))
                 resultList.Add(boundingVolume.gameObject);
         }
     }
