@@ -293,6 +293,7 @@ public class CommandController : MonoBehaviour
             stopMultiplayer();
         }
         
+        onBeforeChangingGameMode?.Invoke(GameMode.ONLINE);
         Debug.Log("Switching from " + gameMode + " to " + GameMode.ONLINE);
         gameMode = GameMode.ONLINE;
 
@@ -346,6 +347,7 @@ public class CommandController : MonoBehaviour
     /// </summary>
     internal void stopMultiplayer()
     {
+        onBeforeChangingGameMode?.Invoke(GameMode.OFFLINE);
         cleanup();
 
         Debug.Log("Switching from " + gameMode + " to " + GameMode.OFFLINE);
