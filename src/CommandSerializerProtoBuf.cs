@@ -116,6 +116,10 @@ public class CommandSerializerProtoBuf : ICommandSerializer
 
     public void registerCommandType<T>() where T : AbstractCommand
     {
+        if (typeIDAssoc.ContainsKey(typeof(T)))
+        {
+            return;
+        }
         addTypeToModel(typeof(T));
     }
 
