@@ -83,7 +83,7 @@ public class CustomColors : CustomColorsAbstract
     /// </summary>
     public void setColorsAndFade( Color[] customColors )
     {
-        Color[] oldColors = this.customColors;
+        Color[] oldColors = (Color[]) this.customColors?.Clone();
         setColorsArray(customColors);
 
         // Stopping an earlier fade keeps two coroutines from writing competing colours to the same
