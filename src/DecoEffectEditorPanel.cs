@@ -148,8 +148,10 @@ public class DecoEffectEditorPanel : AbstractEditorPanel
 
 	private void onEffectEntrySettingsChanged()
 	{
-		// This replaces the settings object without moving the onSizeChanged subscription to it.
+		// This replaces the settings object and moves the onSizeChanged subscription to it.
+		unregisterSettingsEvents();
 		settings = (EffectDecoObject.Settings)effectEntry.settings;
+		registerSettingsEvents();
 	}
 
 	public void onDurationChanged(float duration)
