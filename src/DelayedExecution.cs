@@ -40,7 +40,7 @@ public class DelayedExecution : MonoBehaviour
 
     public int GetHashCode(Delegate obj)
     {
-      return obj.Method.GetHashCode() * 397 ^ obj.Target.GetHashCode();
+      return obj.Method.GetHashCode() * 397 ^ (obj.Target != null ? obj.Target.GetHashCode() : 0);
     }
   }
 
