@@ -84,6 +84,7 @@ public class DesyncHelperLogger {
     {
       // The stream must be closed before the file is moved, because the open handle would block
       // the move.
+      bool wasOpen = this.fileStream != null;
       this.flush();
 
       string newFileName = getIterationFilePath(++this.logIteration);
@@ -92,7 +93,10 @@ public class DesyncHelperLogger {
         File.Delete(newFileName);
       }
       File.Move(this.logFilePath, newFileName);
-      this.fileStream = File.Create(this.logFilePath);
+      if (wasOpen)
+      {
+        this.fileStream = File.Create(this.logFilePath);
+      }
       this.currentSize = 0;
     }
   }
