@@ -23,9 +23,9 @@ public class EarnXInYearAchievement : AbstractAchievement
         float money = 0;
         if (monthlyTransactions.Count >= 13)
         {
-            // With 13 or more entries this sums 11 months, skipping the newest two. With Count 13,
-            // indices 0 through 10 are used.
-            for (int i = monthlyTransactions.Count - 13; i < monthlyTransactions.Count - 2; i++)
+            // With 13 or more entries this sums 12 months, skipping the newest one. With Count 13,
+            // indices 0 through 11 are used.
+            for (int i = monthlyTransactions.Count - 13; i < monthlyTransactions.Count - 1; i++)
             {
                 MonthlyTransactions transactions = monthlyTransactions[i];
                 money += transactions.getRevenue(MonthlyTransactions.Group.OVERALL);
