@@ -536,9 +536,10 @@ public class EffectDecoObject : MonoBehaviour, IEffect, ISeekableEffect, IResiza
             {
                 enableComponents();
 
-                foreach (Light l in lights)
+                for (int i = 0; i < lights.Count; i++)
                 {
-                    l.enabled = true;
+                    lights[i].intensity = defaultLightIntensities[i];
+                    lights[i].enabled = true;
                 }
 
                 // The components are turned on again after the last unlink, even though the
@@ -603,9 +604,10 @@ public class EffectDecoObject : MonoBehaviour, IEffect, ISeekableEffect, IResiza
             {
                 enableComponents();
 
-                foreach (Light l in lights)
+                for (int i = 0; i < lights.Count; i++)
                 {
-                    l.enabled = true;
+                    lights[i].intensity = defaultLightIntensities[i];
+                    lights[i].enabled = true;
                 }
             }
             else
