@@ -101,7 +101,7 @@ public class EffectFireworksLauncher : Deco, IEffect, IResizableEffect, ISeekabl
     public bool canSeekTo(EffectEntry effectEntry, float time)
     {
         Fireworks.Settings settings = effectEntry.settings as Fireworks.Settings;
-        return settings != null && settings.fireworks.canChangeDuration;
+        return settings?.fireworks != null && settings.fireworks.canChangeDuration;
     }
     
     public EffectRunner.ExecutionHandle seekToAndExecute(EffectEntry effectEntry, float time)
@@ -321,9 +321,9 @@ public class EffectFireworksLauncher : Deco, IEffect, IResizableEffect, ISeekabl
         {
             Fireworks.Settings settings = effectEntry.settings as Fireworks.Settings;
 
-            // Unlike canResizeEffect, this does not check for null fireworks first; settings must
+            // Like canResizeEffect, this checks for null fireworks first; settings must
             // hold fireworks to reach the clamp.
-            if (settings != null && settings.fireworks.canChangeDuration)
+            if (settings?.fireworks != null && settings.fireworks.canChangeDuration)
             {
                 return Mathf.Clamp(duration, settings.fireworks.durationMin, settings.fireworks.durationMax);
             }
