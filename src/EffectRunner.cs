@@ -87,7 +87,7 @@ public class EffectRunner : MonoBehaviour, IFixedUpdateEvent, IEventedObject {
   private void calculateDuration() {
     float previous = duration;
     duration = 0;
-    foreach (EffectEntry effectEntry in timeline.entries) {
+    if (timeline != null) foreach (EffectEntry effectEntry in timeline.entries) {
       duration = Mathf.Max(duration, effectEntry.endTime);
     }
 
@@ -103,7 +103,7 @@ public class EffectRunner : MonoBehaviour, IFixedUpdateEvent, IEventedObject {
 
   public void jumpToTime(float time) {
     if (timelineDirty) {
-      updateTimelineData();
+      calculateDuration();
     }
     // The time is kept within 0 and duration. The playback index is reset so the next tick scans
     // every entry again.
