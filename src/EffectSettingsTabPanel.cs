@@ -464,7 +464,7 @@ public class EffectSettingsTabPanel : MonoBehaviour
 
     private void clearPathEventObjects()
     {
-        foreach (var nodeListUiEntry in selectedPathsTransform.GetComponentsInChildren<PathEntry>())
+        foreach (var nodeListUiEntry in selectedPathsTransform.GetComponentsInChildren<PathEntry>(true))
         {
             nodeListUiEntry.onRemovePath -= onRemovePath;
             nodeListUiEntry.path.OnKilled -= onPathKilled;
@@ -516,7 +516,7 @@ public class EffectSettingsTabPanel : MonoBehaviour
 
     private void clearAttractionEventObjects()
     {
-        foreach (var nodeListUiEntry in selectedAttractionsTransform.GetComponentsInChildren<AttractionEntry>())
+        foreach (var nodeListUiEntry in selectedAttractionsTransform.GetComponentsInChildren<AttractionEntry>(true))
         {
             nodeListUiEntry.onRemoveAttraction -= onRemoveAttraction;
             nodeListUiEntry.attraction.OnKilled -= onKillAttraction;
