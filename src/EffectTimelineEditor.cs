@@ -370,10 +370,10 @@ public class EffectTimelineEditor : MonoBehaviour
 			candidate = lane;
 			var rectTransform = lane.rectTransform;
 			
-			// Lanes are walked top to bottom, and the first lane whose reference y plus height is
-			// at or below the pointer wins. A pointer below every lane falls through to the last
+			// Lanes are walked top to bottom, and the first lane whose bottom edge is at or below
+			// the pointer wins. A pointer below every lane falls through to the last
 			// lane, so null is returned only when there are no lanes.
-			if (screenPosition.y >= lane.transform.position.y + rectTransform.sizeDelta.y)
+			if (screenPosition.y >= rectTransform.TransformPoint(rectTransform.rect.min).y)
 			{
 				return lane;
 			}
@@ -840,7 +840,13 @@ public class EffectTimelineEditor : MonoBehaviour
 		this.timeline = timeline;
 
 		// Lanes are detached before Destroy because Destroy is deferred; otherwise the old lanes
-		// would still be counted as children this frame.
+		// would still be counted as children this frame. The preview is moved out first so it is
+		// not destroyed with its lane.
+		if (previewEntry != null)
+		{
+			previewEntry.transform.SetParent(transform);
+			previewEntry.gameObject.SetActive(false);
+		}
 		while (lanesTransform.childCount > 0)
 		{
 			var child = lanesTransform.GetChild(0);
