@@ -130,7 +130,16 @@ public abstract class AbstractElementEffectTrigger<T> : AbstractEffectTrigger wh
 	{
 		if (this.elements != null)
 		{
+			bool wasRegistered = this.registered;
+			if (wasRegistered)
+			{
+				this.unregister();
+			}
 			this.elements.Remove(element);
+			if (wasRegistered)
+			{
+				this.register();
+			}
 		}
 		// Raised even if the element was not in the list.
 		this.onElementRemoved?.Invoke(element);
