@@ -81,6 +81,7 @@ public class ElevatorStraightSettingsUI : SegmentSettingsUI
 		if (value != elevatorHeight)
 		{
 			elevatorHeight = value;
+			trackBuilder.applySettingsFromUI(this);
 			float defaultDuration = (trackSegment as ElevatorStraight).calculateDefaultDuration();
 			// A new height resets the duration to its default. If the duration stays the same, the
 			// settings are still applied and the ghost rebuilt here.
@@ -153,9 +154,12 @@ public class ElevatorStraightSettingsUI : SegmentSettingsUI
 		updatingDuration = true;
 		durationUnitInput.setValue(duration);
 		updatingDuration = false;
-		// This line and the next read elevatorStraight without a null check.
-		durationUnitInput.GetComponent<InputFieldValidatorFloat>().minValue = elevatorStraight.calculateMinDuration();
-		reversing = elevatorStraight.reversing;
+		// These lines read elevatorStraight, so they only run for elevator segments.
+		if (elevatorStraight != null)
+		{
+			durationUnitInput.GetComponent<InputFieldValidatorFloat>().minValue = elevatorStraight.calculateMinDuration();
+			reversing = elevatorStraight.reversing;
+		}
 	}
 
 	public override void onAfterLoadedSettingsFromRemovedSegment()
