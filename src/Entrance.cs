@@ -101,12 +101,13 @@ public class Entrance : EntranceExit, PathToAttraction {
             return;
         }
         var isBroken = attraction.isBroken();
-        // Only removes the broken pip when it is the active one; brokenInfoPip keeps its reference
-        // afterwards, so the base pip is skipped until it is cleared.
+        // Only removes the broken pip when it is the active one; brokenInfoPip is cleared
+        // afterwards, so the base pip is evaluated again.
         if (!isBroken && brokenInfoPip != null && activeInfoPip == brokenInfoPip)
         {
             activeInfoPip.Kill();
             activeInfoPip = null;
+            brokenInfoPip = null;
         } else if (isBroken && brokenInfoPip == null)
         {
             activeInfoPip?.Kill();
