@@ -203,6 +203,7 @@ public abstract class EntranceExit : Block, ITileSolidCoverChange, IVisibilityGr
         {
             activeInfoPip.Kill();
             activeInfoPip = null;
+            notConnectedPip = null;
             // Returning here keeps this pass from creating a new pip after the missing-path pip is
             // cleared.
             return;
