@@ -83,7 +83,7 @@ public abstract class Extruder
 		transformedNormals.Clear();
 		for (int i = 0; i < normals.Count; i++)
 		{
-			transformedNormals.Add(transform.MultiplyVector(normals[i]));
+			transformedNormals.Add(transform.MultiplyVector(inverted ? -normals[i] : normals[i]));
 		}
 
         // Clearing first lets a mesh passed in be reused without stale data.
