@@ -411,7 +411,7 @@ public class FireworksEditorPanel : AbstractEditorPanel
     /// </summary>
     private void onSettingsFireworksChanged()
     {
-        if (fireworksToIdAssoc.TryGetValue(settings.fireworks, out var index))
+        if (settings.fireworks != null && fireworksToIdAssoc.TryGetValue(settings.fireworks, out var index))
         {
             typeDropdown.SetValueWithoutNotify(index);
             
