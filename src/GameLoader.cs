@@ -410,8 +410,8 @@ public class GameLoader : MonoBehaviour
      */
     private bool testDirectoryPermissions(string path)
     {
-        // Only missing-folder and access errors return false; other IO exceptions propagate to the
-        // caller.
+        // Missing-folder, access and other IO errors return false; other exceptions propagate to
+        // the caller.
         try
         {
             if (!Directory.Exists(path)) 
@@ -432,6 +432,11 @@ public class GameLoader : MonoBehaviour
             return false;
         }
         catch (UnauthorizedAccessException e)
+        {
+            Debug.LogError(e);
+            return false;
+        }
+        catch (IOException e)
         {
             Debug.LogError(e);
             return false;
