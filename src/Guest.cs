@@ -1512,7 +1512,7 @@ public class Guest : Person
                 startLongTermPlan(new GetFoodPlan());
             }
             else if (!hasCooldownOn(Cooldown.COOLDOWN_GO_ON_ATTRACTION) &&
-                     Happiness < tirednessThresholdIsTooTiredForLongTermPlans && Tiredness < tirednessThresholdIsTired)
+                     Tiredness < tirednessThresholdIsTooTiredForLongTermPlans && Tiredness < tirednessThresholdIsTired)
             {
                 startLongTermPlan(new GoOnAttractionPlan());
             }
