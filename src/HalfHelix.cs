@@ -26,12 +26,12 @@ public class HalfHelix: TrackSegment4, ITrackSegmentWithSideDirection {
 		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
 		// The height change is spread across the handles so the climb or drop stays smooth through
 		// both quarter turns.
-		quarterCircle.p2.y += deltaHeight / 2.0f;
-		quarterCircle.p3.y += deltaHeight;
+		quarterCircle.p2.y += deltaHeight / 4.0f;
+		quarterCircle.p3.y += deltaHeight / 2.0f;
 		CubicBezier quarterCircle2 = getQuarterCircle(quarterCircle.p3, sideDir * totalLengthMult, -horizontalDirection * totalLengthMult);
-		quarterCircle2.p1.y += deltaHeight / 2.0f;
-		quarterCircle2.p2.y += deltaHeight;
-		quarterCircle2.p3.y += deltaHeight;
+		quarterCircle2.p1.y += deltaHeight / 4.0f;
+		quarterCircle2.p2.y += deltaHeight / 2.0f;
+		quarterCircle2.p3.y += deltaHeight / 2.0f;
 		Vector3 offsetvalues = quarterCircle2.p3;
 		quarterCircle2.p3 = quarterCircle2.p3.RoundToValidTracksegmentEndpointPosition();
 		// Moves p2 by the same amount as the snap so the end tangent does not change.
