@@ -123,6 +123,7 @@ public class IsQueueBlockedCondition : BehaviourTree.Node
 		if (previouslyHasBeenBlocked)
 		{
 			ExecuteOnMainThread.add<ActionInterruptIdleAnimation>().set(person);
+			previouslyHasBeenBlocked = false;
 		}
 
 		//stop idling and return success if the person is idle
