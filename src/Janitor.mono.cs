@@ -201,14 +201,14 @@ public class Janitor : Employee
     public override float calculateExperienceLevel()
     {
         // A swept footpath counts as 0.1 and a bin or toilet as 1; a training unit counts as 10.
-        // The exponent is read from tirednessThresholdIsTired.
-        return Mathf.Pow((float)footpathsSwept * 0.1f + (float)trashBinsEmptied + (float)toiletsScrubbed + trainingUnitsReceived * 10f, tirednessThresholdIsTired) * 0.4f;
+        // The exponent is 0.7.
+        return Mathf.Pow((float)footpathsSwept * 0.1f + (float)trashBinsEmptied + (float)toiletsScrubbed + trainingUnitsReceived * 10f, 0.7f) * 0.4f;
     }
 
     public override float calculateTrainingUnitsRequiredForNextLevel()
     {
         // Inverts the level formula with the fixed exponent 1/0.7 (1.4285715), so it matches
-        // calculateExperienceLevel only while tirednessThresholdIsTired equals 0.7.
+        // calculateExperienceLevel.
         return (Mathf.Pow((float)(experienceLevel + 1) / 0.4f, 1.4285715f) - (float)footpathsSwept * 0.1f - (float)trashBinsEmptied - (float)toiletsScrubbed - trainingUnitsReceived * 10f) / 10f;
     }
 
