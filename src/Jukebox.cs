@@ -445,6 +445,7 @@ public class Jukebox : ScriptableObject
                 // A seek time of 0 is treated as no seek.
                 if (seekTime > 0)
                 {
+                    handle.SetDisableGlobalSync(true);
                     handle.SeekTo(seekTime);
                 }
             }
@@ -455,6 +456,7 @@ public class Jukebox : ScriptableObject
             playing = false;
             handle?.Stop(0);
             handle = null;
+            Destroy(gameObject);
         }
 
         public void setPitch(float pitch)
@@ -472,6 +474,7 @@ public class Jukebox : ScriptableObject
         public void seekTo(float seekTime)
         {
             this.seekTime = seekTime;
+            handle?.SetDisableGlobalSync(true);
             handle?.SeekTo(seekTime);
         }
     }
