@@ -69,11 +69,11 @@ public struct LABColor {
         float G = c.g;
         float B = c.b;
 
-        // sRGB linearisation with a 2.2 exponent; values at or below 0.04045 use the linear
+        // sRGB linearisation with a 2.4 exponent; values at or below 0.04045 use the linear
         // segment.
-        float var_R = (R > 0.04045f) ? Mathf.Pow((R + 0.055f) / 1.055f, 2.2f) : (R / 12.92f);
-        float var_G = (G > 0.04045f) ? Mathf.Pow((G + 0.055f) / 1.055f, 2.2f) : (G / 12.92f);
-        float var_B = (B > 0.04045f) ? Mathf.Pow((B + 0.055f) / 1.055f, 2.2f) : (B / 12.92f);
+        float var_R = (R > 0.04045f) ? Mathf.Pow((R + 0.055f) / 1.055f, 2.4f) : (R / 12.92f);
+        float var_G = (G > 0.04045f) ? Mathf.Pow((G + 0.055f) / 1.055f, 2.4f) : (G / 12.92f);
+        float var_B = (B > 0.04045f) ? Mathf.Pow((B + 0.055f) / 1.055f, 2.4f) : (B / 12.92f);
 
         float X = var_R * 0.4124f + var_G * 0.3576f + var_B * 0.1805f;
         float Y = var_R * 0.2126f + var_G * 0.7152f + var_B * 0.0722f;
@@ -119,7 +119,7 @@ public struct LABColor {
         float var_Zl = (var_Z > e) ? ref_Z * Mathf.Pow(var_Z, 3) : ((var_Z - 16f / 116f) * 3 * Mathf.Pow(24 / 116f, 2) * ref_Z);
 
         float var_R = var_Xl * 3.2410f - var_Yl * 1.5374f - var_Zl * 0.4986f;
-        float var_G = -var_Xl * 0.9692f + var_Yl * 1.8760f - var_Zl * 0.0416f;
+        float var_G = -var_Xl * 0.9692f + var_Yl * 1.8760f + var_Zl * 0.0416f;
         float var_B = var_Xl * 0.0556f - var_Yl * 0.2040f + var_Zl * 1.0570f;
 
         // Linear values are gamma encoded; values below 0 are clamped afterwards, values above 1
