@@ -91,6 +91,6 @@ public class LocalTransform
 
     public Vector3 InverseTransformDirection(Vector3 direction)
     {
-        return Quaternion.LookRotation(matrix.GetColumn(2), matrix.GetColumn(1)) * direction;
+        return Quaternion.Inverse(Quaternion.LookRotation(matrix.GetColumn(2), matrix.GetColumn(1))) * direction;
     }
 }
