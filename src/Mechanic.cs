@@ -274,7 +274,7 @@ public class Mechanic : Employee
         // Weighted work score raised to a power and scaled by 0.2; the training cost below inverts
         // this with exponent 1.4285715 (1/0.7).
         return Mathf.Pow(ridesRepaired * 1.5f + ridesMaintained + pathAttachmentsRepaired * 0.1f + trainingUnitsReceived * 15,
-                         tirednessThresholdIsTired) * 0.2f;
+                         0.7f) * 0.2f;
     }
 
     public override float calculateTrainingUnitsRequiredForNextLevel()
