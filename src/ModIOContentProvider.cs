@@ -368,6 +368,8 @@ public class ModIOContentProvider : IContentProvider
 						return;
 					}
 					ModIOContentProvider.UploadHandler.RequestRunner requestRunner = new ModIOContentProvider.UploadHandler.RequestRunner();
+					requestRunner.addRequest(delegate
+					{
 					APIClient.GetAllModDependencies(profile.id, RequestFilter.None, new APIPaginationParameters(), delegate(RequestPage<ModDependency> page)
 					{
 						// Diffs the local dependency list against the server's. List.Remove drops
@@ -412,9 +414,11 @@ public class ModIOContentProvider : IContentProvider
 								});
 							});
 						}
+						requestRunner.onRequestSuccess();
 					}, delegate(WebRequestError error)
 					{
-						this.onFinished(false, error.displayMessage, ContentProviderFinishFlag.NONE);
+						requestRunner.onRequestFailed(error.displayMessage);
+					});
 					});
 					requestRunner.addRequest(delegate
 					{
