@@ -21,6 +21,14 @@ internal class DesyncCommand : ImmediateCommand
         return true;
     }
 
+    /// <summary>
+    /// Sent right after the sender has marked itself desynced.
+    /// </summary>
+    public override bool maySendIfDesynced()
+    {
+        return true;
+    }
+
     public DesyncCommand()
     {
     }

@@ -1110,7 +1110,7 @@ public class MultiplayerController : MonoBehaviour
 
     public void sendCommand(AbstractCommand command, AbstractNetworkClient.INetworkPlayer toPlayer = null, bool reliable = true)
     {
-        if (this.ownState.desynced && command.maySendIfDesynced())
+        if (this.ownState.desynced && !command.maySendIfDesynced())
         {
             Debug.LogWarning($"Tried to send Command {command} but did desync at network tick #{this.ownState.desyncedAtNetworkTickCount}");
             return;
