@@ -57,7 +57,11 @@ public class NetworkState
     {
         // Stripping the closing noparse tag keeps the name from ending the noparse block in
         // formattedPlayerName and injecting rich-text tags.
-        playerName = newPlayerName.Trim().Replace("</noparse>", string.Empty);
+        playerName = newPlayerName.Trim();
+        int closingTagIndex;
+        while ((closingTagIndex = playerName.IndexOf("</noparse>", StringComparison.OrdinalIgnoreCase)) >= 0) {
+            playerName = playerName.Remove(closingTagIndex, "</noparse>".Length);
+        }
         if (string.IsNullOrEmpty(playerName)) {
             playerName = "Anonymous";
         }
