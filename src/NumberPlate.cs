@@ -25,7 +25,7 @@ public class NumberPlate : MonoBehaviour
         number %= Mathf.RoundToInt(Mathf.Pow(10f, (float) digits.Length)) - 1;
         for (int index = 0; index < digits.Length - 1; ++index)
         {
-            int digit = number / Mathf.RoundToInt(Mathf.Pow(10f, (float) (index + 1)));
+            int digit = number / Mathf.RoundToInt(Mathf.Pow(10f, (float) (digits.Length - 1 - index))) % 10;
             setDigit(index, digit);
         }
         setDigit(digits.Length - 1, number % 10);
