@@ -120,8 +120,8 @@ public class ObjectEventManager : MonoBehaviour
 
 	/// <summary>
 	/// Registers the object in every list matching the interfaces it implements. If any list
-	/// already holds a node for it, the method returns early, so a second add never enqueues a
-	/// second start event.
+	/// already holds a node for it that is not pending removal, the method returns early, so a
+	/// second add never enqueues a second start event.
 	/// </summary>
 	public void addObject(IEventedObject eventedObject)
 	{
@@ -156,8 +156,13 @@ public class ObjectEventManager : MonoBehaviour
 
 		if (!IsNull(fixedUpdateEvent))
 		{
-			if (fixedUpdateEvent.fixedUpdateListNode != null) return;
-			fixedUpdateEvent.fixedUpdateListNode = fixedUpdateList.add(fixedUpdateEvent);
+			if (fixedUpdateEvent.fixedUpdateListNode != null)
+			{
+				if (removeFromFixedUpdateList.RemoveAll(x => ReferenceEquals(x, fixedUpdateEvent)) == 0) return;
+				fixedUpdateEvent.fixedUpdateListNode.disabled = false;
+			}
+			else
+				fixedUpdateEvent.fixedUpdateListNode = fixedUpdateList.add(fixedUpdateEvent);
 		}
 
 		if (!IsNull(startEvent))
