@@ -157,6 +157,19 @@ namespace Parkitect.UI
                 synchronizedStationsVisualization = null;
             }
 
+            // Entries are rebuilt from the attraction's stations when the panel is shown again.
+            foreach (var entries in stationControllerSynchronizationEntriesAssoc.Values)
+            {
+                foreach (var entry in entries)
+                {
+                    if (entry != null && entry.gameObject != null)
+                    {
+                        Destroy(entry.gameObject);
+                    }
+                }
+            }
+            stationControllerSynchronizationEntriesAssoc.Clear();
+
             //deregister from various observable values
             getObject().OnSynchronizedStationsChanged -= updateSynchronizedStationsVisualization;
 
@@ -171,6 +184,8 @@ namespace Parkitect.UI
 
             getObject().OnRideMusicChanged -= updateRideMusicUI;
             getObject().OnRideMusicVolumeChanged -= updateRideMusicVolumeUI;
+            musicSettingsPanel.OnSelectedSongChanged -= onRideMusicChanged;
+            musicSettingsPanel.OnSongVolumeChanged -= onRideMusicVolumeChanged;
 
             getObject().OnSynchronizedStationAdded -= onSynchronizedStationAddedUpdateUI;
             getObject().OnSynchronizedStationRemoved -= onSynchronizedStationRemovedUpdateUI;
