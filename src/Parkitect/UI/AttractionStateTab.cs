@@ -88,6 +88,7 @@ namespace Parkitect.UI
 
             // Called even when isEditing is false, so editing always ends when the tab closes.
             getObject().onStopEditing();
+            isEditing = false;
 
             getObject().OnStateChanged.mainThreadEvent -= onStateChanged;
             getObject().OnConditionChanged.mainThreadEvent -= updateConditionUI;
