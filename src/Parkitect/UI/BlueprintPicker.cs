@@ -31,6 +31,8 @@ namespace Parkitect.UI
 
 		private List<BlueprintEntry> blueprintEntries = new List<BlueprintEntry>();
 
+		private Texture2D loadedTexture;
+
 		/// <summary>
 		/// An empty or null reference name lists every blueprint; entries are sorted by path and
 		/// appended to any already present.
@@ -106,7 +108,12 @@ namespace Parkitect.UI
 				OnSelectionChanged(blueprintEntry);
 			}
 
+			if (loadedTexture != null)
+			{
+				Destroy(loadedTexture);
+			}
 			Texture2D texture = loadPNG(blueprintEntry.filePath);
+			loadedTexture = texture;
 			if (texture != null)
 			{
 				blueprintIcon.texture = texture;
