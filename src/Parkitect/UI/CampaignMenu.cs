@@ -19,7 +19,7 @@ namespace Parkitect.UI
 
 		private void Start()
 		{
-			base.StartCoroutine(this.animateUnroll());
+			this.show();
 		}
 
 		public void toggle()
