@@ -126,10 +126,9 @@ namespace Parkitect.UI
             shopSelectButton.gameObject.SetActive(false);
             mediaDropdown.gameObject.SetActive(false);
             
-            // The dropdown index is used on the full advertisingCampaigns list, while the options
-            // only list available campaigns, so both lists line up only when every campaign is
-            // available.
-            selectedCampaign = (AdvertisingCampaign) System.Activator.CreateInstance(GameController.Instance.park.campaignRunner.advertisingCampaigns[index].GetType());
+            // The dropdown options only list available campaigns, so the index is applied to that
+            // same filtered list.
+            selectedCampaign = (AdvertisingCampaign) System.Activator.CreateInstance(GameController.Instance.park.campaignRunner.advertisingCampaigns.Where(a => a.isAvailable()).ElementAt(index).GetType());
 
             // Must run after the new instance is created, so the medium already chosen in the
             // dropdown carries over.
