@@ -148,7 +148,9 @@ namespace Parkitect.UI
 			if (!isShowingMarkers)
 				return;
 			
-			WorldTooltipController.Instance.setActive(thoughtTooltips[getValidCurrentThoughtIndex()]);
+			// Thoughts without a person have no marker, so the marker is found by its thought.
+			Thought thought = thoughts[getValidCurrentThoughtIndex()];
+			WorldTooltipController.Instance.setActive(thoughtTooltips.Find(tooltip => tooltip.thought == thought));
 		}
 		
 		/// <summary>
