@@ -13,6 +13,8 @@ namespace Parkitect.UI
 		private static ColorPickerWindow instance;
 		
 		private bool changingColor;
+
+		private bool listenersAdded;
 		
 		public delegate void OnCloseHandler();
 
@@ -76,35 +78,38 @@ namespace Parkitect.UI
 			paletteButton.selectedIndex = selectedIndex;
 			setCurrentColor(colors[selectedIndex]);
 
-			hsvPicker.onValueChanged.AddListener(newColor =>
+			if (!listenersAdded)
 			{
-				// Set while setCurrentColor pushes a colour into the picker, so that change is not
-				// written back into the palette.
-				if (changingColor)
-					return;
-				paletteButton[paletteButton.selectedIndex] = newColor;
-				triggerColorsChanged();
-			});
-
-			predefinedPicker.onValueChanged.AddListener(newColor =>
-			{
-				if (changingColor)
-					return;
-
-				paletteButton[paletteButton.selectedIndex] = newColor;
-				triggerColorsChanged();
-			});
-			
-			paletteButton.OnSelectedColorChanged += (int newIndex) => setCurrentColor(paletteButton[newIndex]);
-			paletteButton.OnColorChanged += (index) =>
-			{
-				if (index == paletteButton.selectedIndex)
+				hsvPicker.onValueChanged.AddListener(newColor =>
 				{
-					setCurrentColor(paletteButton[index]);
-				}
+					// Set while setCurrentColor pushes a colour into the picker, so that change is not
+					// written back into the palette.
+					if (changingColor)
+						return;
+					paletteButton[paletteButton.selectedIndex] = newColor;
+					triggerColorsChanged();
+				});
 
-				triggerColorsChanged();
-			};
+				predefinedPicker.onValueChanged.AddListener(newColor =>
+				{
+					if (changingColor)
+						return;
+
+					paletteButton[paletteButton.selectedIndex] = newColor;
+					triggerColorsChanged();
+				});
+				
+				paletteButton.OnSelectedColorChanged += (int newIndex) => setCurrentColor(paletteButton[newIndex]);
+				paletteButton.OnColorChanged += (index) =>
+				{
+					if (index == paletteButton.selectedIndex)
+					{
+						setCurrentColor(paletteButton[index]);
+					}
+
+					triggerColorsChanged();
+				};
+			}
 
 			//remove all palettes that are not the base one
 			for (int i = 1; i < colorPalettesParent.transform.childCount; i++)
@@ -122,12 +127,16 @@ namespace Parkitect.UI
 			// Assigned before the listener is added, so picker visibility is set explicitly below.
 			colorPickerToggle.isOn = Settings.Instance.advancedColorPicker;
 			
-			colorPickerToggle.onValueChanged.AddListener(on =>
+			if (!listenersAdded)
 			{
-				hsvPicker.gameObject.SetActive(on);
-				predefinedPicker.gameObject.SetActive(!on);
-				Settings.Instance.advancedColorPicker = on;
-			});
+				colorPickerToggle.onValueChanged.AddListener(on =>
+				{
+					hsvPicker.gameObject.SetActive(on);
+					predefinedPicker.gameObject.SetActive(!on);
+					Settings.Instance.advancedColorPicker = on;
+				});
+				listenersAdded = true;
+			}
 			
 			hsvPicker.gameObject.SetActive(colorPickerToggle.isOn);
 			predefinedPicker.gameObject.SetActive(!colorPickerToggle.isOn);
