@@ -113,6 +113,7 @@ namespace Parkitect.UI
 				}
 				addKeyRebindEntry(registeredKeyMapping2);
 			}
+			updateDuplicates();
 		}
 
 		private void OnDisable()
@@ -150,7 +151,7 @@ namespace Parkitect.UI
 			cameraInvertVerticalAxisToggle.isOn = Settings.Instance.cameraVerticalAxisDirection < 0;
 			cameraAccelerationToggle.isOn = Settings.Instance.cameraAcceleration;
 			// Runs in Start, which comes after the first OnEnable, so the rows already exist.
-			// Later enables rebuild the rows without running this.
+			// Later enables rebuild the rows and run this again from OnEnable.
 			updateDuplicates();
 		}
 
