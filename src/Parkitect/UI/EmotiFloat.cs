@@ -28,7 +28,7 @@ namespace Parkitect.UI {
 			float delta = Time.unscaledDeltaTime / 5f;
 			canvasGroup.alpha -= delta;
 			position.y += delta;
-			if (canvasGroup.alpha < 0f) {
+			if (canvasGroup.alpha <= 0f) {
 				Destroy(gameObject);
 			}
 
