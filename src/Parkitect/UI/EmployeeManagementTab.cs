@@ -239,6 +239,7 @@ namespace Parkitect.UI
                 }
 
                 // Costumes without custom colour slots hide the picker.
+                colorPickerButton.gameObject.SetActive(true);
                 colorPickerButton.setPalette(colors, -1);
             }
             else
