@@ -61,7 +61,7 @@ namespace Parkitect.UI
             foreach (var employee in GameController.Instance.park.getEmployees())
             {
                 // Only employees meant for this panel are listed in the rebuild; addEntry from the
-                // add event applies no such filter.
+                // add event applies the same filter.
                 if (employee.isVisibleInEmployeeOverviewPanel()) 
                     addEmployeeEntry(employee);
             }
@@ -77,6 +77,8 @@ namespace Parkitect.UI
 
         private void addEmployeeEntry(Employee employee)
         {
+            if (!employee.isVisibleInEmployeeOverviewPanel())
+                return;
             employeeListPanel.addEntry(employee);
         }
 
