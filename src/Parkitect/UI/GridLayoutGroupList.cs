@@ -353,8 +353,9 @@ namespace Parkitect.UI
                 }
 
                 // preprocess some lines around screen
+                var viewportHeight = (bool) scrollRect ? scrollRect.viewport.rect.size.y : y;
                 var visibleLineCount = Mathf.Max(1, Mathf.CeilToInt((
-                                                                        scrollRect.viewport.rect.size.y -
+                                                                        viewportHeight -
                                                                         padding.vertical + spacing.y +
                                                                         0.001f) /
                                                                     (cellSize.y + spacing.y)));
