@@ -73,6 +73,9 @@ namespace Parkitect.UI
 			else
 				resultsPanel.gameObject.SetActive(false);
 
+			runningResearch = gameController.park.campaignRunner.runningCampaigns
+				.OfType<MarketResearchCampaign>().FirstOrDefault();
+
 			refreshStartButton();
 			refreshResearchInfoLabels();
 
