@@ -145,12 +145,13 @@ public class MoneyBalanceEntry : MonoBehaviour
 
         if (arrowState == ArrowState.HIDE)
         {
-            // Hiding only disables the arrow; the arrow is not re-enabled here when a later update
+            // Hiding only disables the arrow; the branch below re-enables it when a later update
             // needs it shown.
             arrow.enabled = false;
         }
         else
         {
+            arrow.enabled = true;
             // A 180 degree turn about x flips the arrow to point down.
             arrow.transform.rotation = Quaternion.Euler(new Vector3(arrowState == ArrowState.UP ? 0 : 180, 0, 0));
         }
