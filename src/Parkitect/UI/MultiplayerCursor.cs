@@ -265,9 +265,9 @@ public class MultiplayerCursor : MonoBehaviour
     /// </summary>
     public void show()
     {
-        // Returns when the cursor is shown or showing and not being hidden; a show during a hide
-        // cancels that hide.
-        if (!isBeingHidden && (isBeingShown || !isHidden))
+        // Returns when the cursor is shown or showing and not being or about to be hidden; a show
+        // during a hide cancels that hide.
+        if (!isBeingHidden && !triggeredHide && (isBeingShown || !isHidden))
         {
             return;
         }
