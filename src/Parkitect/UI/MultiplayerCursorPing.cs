@@ -109,12 +109,18 @@ namespace Parkitect.UI
 			var vec3 = Camera.main.WorldToScreenPoint(this.worldPosition);
 
 			// Any point outside the screen rectangle switches the display to the edge arrow. A
-			// point behind the camera can still project inside the screen and will then show the
-			// marker.
+			// point behind the camera projects mirrored, so it is flipped about the screen centre
+			// and always shown with the edge arrow.
+			if (vec3.z < 0)
+			{
+				vec3.x = Screen.width - vec3.x;
+				vec3.y = Screen.height - vec3.y;
+			}
 			if (vec3.x < 0 || 
 			    vec3.x > Screen.width || 
 			    vec3.y < 0 || 
-			    vec3.y > Screen.height)
+			    vec3.y > Screen.height ||
+			    vec3.z < 0)
 			{
 				//off-screen indicator
 				this.indicatorRectTransform.gameObject.SetActive(false);
