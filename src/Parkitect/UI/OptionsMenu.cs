@@ -118,7 +118,7 @@ namespace Parkitect.UI
             {
                 // Seconds since the last save are floored to whole minutes; the warning shows from
                 // 300, that is five hours, so 18100 seconds gives 301.
-                int minutesSinceLastSave = Mathf.RoundToInt(MathUtility.floorToNearest(Time.realtimeSinceStartup - GameController.Instance.lastSaveTime, 60));
+                int minutesSinceLastSave = Mathf.RoundToInt(MathUtility.floorToNearest(Time.realtimeSinceStartup - GameController.Instance.lastSaveTime, 60) / 60f);
 
                 if (minutesSinceLastSave >= 5 * 60)
                 {
