@@ -194,6 +194,8 @@ namespace Parkitect.UI
 				return;
 			}
 
+			statusSlider.gameObject.SetActive(true);
+
 			if (goalsController.hasWonScenario)
 			{
                 statusText.text = I18N.GetString("You have completed all goals!");
@@ -216,6 +218,7 @@ namespace Parkitect.UI
             }
 
             timeRestraintText.text = GlobalStrings.getHoldGoalsToWinString();
+            timeRestraintText.gameObject.SetActive(true);
         }
 
 		private void onScenarioWon()
