@@ -35,6 +35,15 @@ namespace Parkitect.UI
             image.fillAmount = GameController.Instance.park.parkInfo.getOverallRating();
         }
 
+        private void OnDestroy()
+        {
+            if (EventManager.Exists)
+            {
+                EventManager.Instance.OnStartPlayingPark -= updateRating;
+                EventManager.Instance.OnParkRatingChanged -= updateRating;
+            }
+        }
+
         public void OnPointerEnter(PointerEventData eventData)
         {
             parkRatingTooltip.show();
