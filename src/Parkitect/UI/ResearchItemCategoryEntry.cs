@@ -45,7 +45,7 @@ namespace Parkitect.UI
 		}
 
 		/// <summary>
-		/// Reads the first entry's state and sets every entry in this category to its opposite.
+		/// Sets every entry in this category off when all are on, and on otherwise.
 		/// Indexing [0] throws if the category has no items.
 		/// </summary>
 		public void markAllUnlocked()
@@ -56,9 +56,8 @@ namespace Parkitect.UI
 			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
 				ResearchRuleEntry researchRuleEntry = componentsInChildren[i];
-				// Once flag goes false it flips on each later step, so its final value depends on
-				// how many entries follow the first mismatch.
-				flag = (researchRuleEntry.unlockedToggle.isOn == isOn || !flag);
+				// Once flag goes false it stays false, so it is true only when every entry matches.
+				flag = (flag && researchRuleEntry.unlockedToggle.isOn == isOn);
 			}
 			ResearchRuleEntry[] componentsInChildren2 = this.content.GetComponentsInChildren<ResearchRuleEntry>();
 			for (int j = 0; j < componentsInChildren2.Length; j++)
@@ -79,7 +78,7 @@ namespace Parkitect.UI
 			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
 				ResearchRuleEntry researchRuleEntry = componentsInChildren[i];
-				flag = (researchRuleEntry.researchableToggle.isOn == isOn || !flag);
+				flag = (flag && researchRuleEntry.researchableToggle.isOn == isOn);
 			}
 			ResearchRuleEntry[] componentsInChildren2 = this.content.GetComponentsInChildren<ResearchRuleEntry>();
 			for (int j = 0; j < componentsInChildren2.Length; j++)
