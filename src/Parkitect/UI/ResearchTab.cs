@@ -58,6 +58,7 @@ namespace Parkitect.UI
         private void OnEnable()
         {
             GameController.Instance.park.OnConvertedToSandbox += onParkConvertedToSandbox;
+            refreshState();
             // With research disabled the team list is neither built nor subscribed. OnDisable
             // checks the same setting to keep the add and remove calls paired.
             if (!GameController.Instance.park.settings.researchEnabled) return;
