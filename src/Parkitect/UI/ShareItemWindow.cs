@@ -138,13 +138,14 @@ namespace Parkitect.UI
             if (finishFlag == ContentProviderFinishFlag.NEED_RECREATE)
             {
                 gameContent.onRecreate(contentProvider);
-                updateContentProviderSpecificInfo();
+                if (this != null)
+                    updateContentProviderSpecificInfo();
             }
         }
 
         private void updateUIShareResult(bool success, string resultMessage)
         {
-            if (this.gameObject == null)
+            if (this == null)
                 return;
 
             MessageBubble progressMessageBubble =
