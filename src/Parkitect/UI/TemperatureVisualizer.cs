@@ -16,6 +16,15 @@ namespace Parkitect.UI
             EventManager.Instance.OnStartPlayingPark += onTemperatureChanged; // show tempeature on load immediately
         }
 
+        private void OnDestroy()
+        {
+            if (EventManager.Exists)
+            {
+                EventManager.Instance.OnTemperatureChanged -= onTemperatureChanged;
+                EventManager.Instance.OnStartPlayingPark -= onTemperatureChanged;
+            }
+        }
+
         private void onTemperatureChanged()
         {
             temperatureText.text = TextUtility.formatTemperature(GameController.Instance.park.weatherController.Temperature);
