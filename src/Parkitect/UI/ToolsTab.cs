@@ -48,10 +48,11 @@ namespace Parkitect.UI
 
 		public void onClickTrashSpawn()
 		{
+			bool wasActive = GameController.Instance.isActiveMouseTool(this.spawnTrashTool);
 			this.disableCurrentMouseTool();
 			// Clicking a tool that is already active removes it and leaves nothing enabled, so
 			// each button works as an on/off toggle.
-			if (!GameController.Instance.isActiveMouseTool(this.spawnTrashTool))
+			if (!wasActive)
 			{
 				this.activeMouseTool = this.spawnTrashTool;
 				GameController.Instance.enableMouseTool(this.spawnTrashTool);
@@ -60,8 +61,9 @@ namespace Parkitect.UI
 
 		public void onClickVandalism()
 		{
+			bool wasActive = GameController.Instance.isActiveMouseTool(this.vandalismTool);
 			this.disableCurrentMouseTool();
-			if (!GameController.Instance.isActiveMouseTool(this.vandalismTool))
+			if (!wasActive)
 			{
 				this.activeMouseTool = this.vandalismTool;
 				GameController.Instance.enableMouseTool(this.vandalismTool);
@@ -70,8 +72,9 @@ namespace Parkitect.UI
 
 		public void onClickRideBroken()
 		{
+			bool wasActive = GameController.Instance.isActiveMouseTool(this.rideBrokenToggleTool);
 			this.disableCurrentMouseTool();
-			if (!GameController.Instance.isActiveMouseTool(this.rideBrokenToggleTool))
+			if (!wasActive)
 			{
 				this.activeMouseTool = this.rideBrokenToggleTool;
 				GameController.Instance.enableMouseTool(this.rideBrokenToggleTool);
