@@ -61,7 +61,9 @@ namespace Parkitect.UI {
         }
         
         private void onPhotoPriceChanged() {
+            updatingPhotoPrice = true;
             priceInputField.setValue((getObject() as TrackedRide).photoPrice);
+            updatingPhotoPrice = false;
         }
     }
 }
