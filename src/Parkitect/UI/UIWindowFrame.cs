@@ -683,7 +683,7 @@ namespace Parkitect.UI
             this.windowContent.rectTransform.SetParent(this.contentHolderTransform, false);
             this.minimizer.gameObject.SetActive(false);
 
-            if (this.resizer != null)
+            if (this.resizer != null && this.windowSettings.resizeability != 0)
             {
                 this.resizer.gameObject.SetActive(true);
             }
