@@ -31,10 +31,13 @@ namespace Parkitect.UI
 			
 			foreach (WaterBodyType waterBodyType in AssetManager.Instance.waterBodyTypes)
 			{
-				// Skipped types still take no index, so index counts only shown entries while it
-				// is also used to look up waterBodyTypes; after a skipped type the two can differ.
+				// Skipped types still take an index, so index always matches the position in
+				// waterBodyTypes.
 				if (!DLC.isOwnedAndEnabledInCurrentPark(waterBodyType.dlc))
+				{
+					index++;
 					continue;
+				}
 				
 		        WaterBodyTypeEntry waterBodyTypeEntry = Instantiate(waterBodyTypeEntryGO);
 		        waterBodyTypeEntry.toggle.group = waterBodyTypeToggleGroup;
