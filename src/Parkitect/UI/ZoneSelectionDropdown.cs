@@ -29,6 +29,14 @@ namespace Parkitect.UI
             GameController.Instance.park.OnZonesChanged += loadZonesData;
         }
 
+        void OnDestroy()
+        {
+            if (GameController.Instance != null)
+            {
+                GameController.Instance.park.OnZonesChanged -= loadZonesData;
+            }
+        }
+
         public void onValueChanged(int index)
         {
             // Option 0 or any out-of-range index clears the selection.
