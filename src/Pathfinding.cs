@@ -618,7 +618,7 @@ public class Pathfinding
         {
             // Station to station means riding, costed by travel time plus a fare per distance,
             // e.g. fee 10 over 50 units adds 10 / 50 * 100 = 20.
-            if (fromNode is StationPathNode)
+            if (fromNode is StationPathNode && (fromNode as StationPathNode).enter && !this.enter)
             {
                 Attraction attraction = this.stationController.getAttraction();
 
