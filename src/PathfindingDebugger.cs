@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -96,6 +97,12 @@ public class PathFindingDebugger : DebugWindow
                     if (runningSearch != null)
                     {
                         StopCoroutine(runningSearch);
+                        runningSearch = null;
+                        if (pathfinding != null)
+                        {
+                            pathfinding.dispose();
+                            pathfinding = null;
+                        }
                     }
 
                     float requiredTimeStart = Time.realtimeSinceStartup;
@@ -109,7 +116,7 @@ public class PathFindingDebugger : DebugWindow
                     }
                     else
                     {
-                        runningSearch = StartCoroutine(pathfinding.runDebug(stepThrough));
+                        runningSearch = StartCoroutine(runSteppedSearch(pathfinding));
                     }
 
                     // This timing is only meaningful for instant results; a coroutine search has
@@ -119,8 +126,9 @@ public class PathFindingDebugger : DebugWindow
             }
         }
 
-        // The path is fetched and the search disposed in the same frame it was created.
-        if (pathfinding != null)
+        // An instant search is fetched and disposed in the frame it was created; a stepped search
+        // does this itself once it ends.
+        if (pathfinding != null && runningSearch == null)
         {
             pathfinding.retrievePath(path);
             pathfinding.dispose();
@@ -143,6 +151,14 @@ public class PathFindingDebugger : DebugWindow
     public override string getName()
     {
         return "Pathfinding Debugger";
+    }
+
+    private IEnumerator runSteppedSearch(Pathfinding search)
+    {
+        yield return search.runDebug(stepThrough);
+        search.retrievePath(path);
+        search.dispose();
+        pathfinding = null;
     }
 }
 
