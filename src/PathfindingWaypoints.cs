@@ -23,15 +23,15 @@ public class PathfindingWaypoints : MonoBehaviour {
 
     /// <summary>
     /// Returns a copy when caching, so callers may edit the list without altering the cached path.
-    /// With cache false the fresh list is returned as is. A path is stored even when null, which
-    /// happens if the goal is never reached.
+    /// With cache false the fresh list is returned as is. A goal that is never reached gives an
+    /// empty path, which is stored like any other.
     /// </summary>
     public List<Vector3> findPath(Waypoints waypoints, Waypoint from, Waypoint to, bool cache = true) {
         List<Vector3> path = cache ? pathCache.getFromCache(waypoints, from, to) : null;
         if (path == null) {
             PathfindingWaypointsInstance instance = new PathfindingWaypointsInstance(waypoints, from, to);
             instance.run();
-            path = instance.path;
+            path = instance.path ?? new List<Vector3>();
             if (cache) {
                 pathCache.addToCache(waypoints, from, to, path);
             } else {
