@@ -93,10 +93,10 @@ public abstract class PersonStitcher
 			mesh.RecalculateBounds();
 			skinnedMeshRenderer2.sharedMesh = mesh;
 			
-			// The cache entry is filled after add, so its fields are the same array, mesh and
-			// material the first renderer uses.
+			// The cache entry is filled after add with the mesh and material the first renderer
+			// uses, and the bone names, as this root's bones may be flattened away or destroyed.
 			var entry = StitchedPersonMeshCache.Instance.add(mesh, headGO, torsoGO, legsGO);
-			entry.bones = bones2;
+			entry.boneNames = Array.ConvertAll(bones2, bone => bone.name);
 			entry.sharedMaterial = skinnedMeshRenderer2.sharedMaterial;
 			entry.sharedMesh = mesh;
 		}
@@ -108,7 +108,13 @@ public abstract class PersonStitcher
 			{
 				skinnedMeshRenderer3 = rootGO.AddComponent<SkinnedMeshRenderer>();
 			}
-			skinnedMeshRenderer3.bones = entry.bones;
+			// Each cached bone name is matched on this root, so the renderer follows its own skeleton.
+			Transform[] bones3 = new Transform[entry.boneNames.Length];
+			for (int j = 0; j < bones3.Length; j++)
+			{
+				bones3[j] = rootGO.transform.FindRecursive(entry.boneNames[j]);
+			}
+			skinnedMeshRenderer3.bones = bones3;
 			skinnedMeshRenderer3.sharedMaterial = entry.sharedMaterial;
 			skinnedMeshRenderer3.sharedMesh = entry.sharedMesh;
 		}

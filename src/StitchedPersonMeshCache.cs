@@ -10,7 +10,7 @@ internal class StitchedPersonMeshCache : MonoBehaviour
 	{
 		public Mesh sharedMesh;
 
-		public Transform[] bones;
+		public string[] boneNames;
 
 		public Material sharedMaterial;
 	}
