@@ -521,7 +521,7 @@ public class PhotonNetworkClient : AbstractNetworkClient, IConnectionCallbacks, 
     public override INetworkPlayer getMasterPlayer()
     {
         if (this.loadBalancingClient.CurrentRoom == null)
-            return this.photonToNetworkPlayers[this.loadBalancingClient.LocalPlayer];
+            return this.networkPlayer;
         
         Player photonMaster = this.loadBalancingClient.CurrentRoom.GetPlayer(this.loadBalancingClient.CurrentRoom.masterClientId);
         return this.photonToNetworkPlayers[photonMaster];
