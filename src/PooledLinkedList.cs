@@ -32,14 +32,17 @@ public class PooledLinkedList<T> : IEnumerable<T>, IEnumerable
 		{
 			// Looking ahead to the next node lets the current node be removed during iteration
 			// without breaking the walk.
+			while (nextNode != null && nextNode.disabled)
+			{
+				nextNode = nextNode.next;
+			}
 			if (nextNode == null)
 			{
 				return false;
 			}
 			node = nextNode;
 			nextNode = node.next;
-			// Disabled nodes are skipped, but only after the first one: a disabled head is still
-			// returned.
+			// Disabled nodes are skipped, including a disabled head.
 			while (nextNode != null && nextNode.disabled)
 			{
 				nextNode = nextNode.next;
