@@ -32,7 +32,11 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 			{
 				this.InstantiateRainParticles();
 			}
-			base.StartCoroutine(this.animateStart());
+			if (this.rainBlendCoroutine != null)
+			{
+				base.StopCoroutine(this.rainBlendCoroutine);
+			}
+			this.rainBlendCoroutine = base.StartCoroutine(this.animateStart());
 		}
 
 		public void disableRainAndLightning()
@@ -44,7 +48,11 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 			this.lightningState = RainController.LIGHTNING_STATE.DONE;
 			// Resets immediately in case a flash left ambient brightened.
 			RenderSettings.ambientLight = this.originalAmbient;
-			base.StartCoroutine(this.animateEnd());
+			if (this.rainBlendCoroutine != null)
+			{
+				base.StopCoroutine(this.rainBlendCoroutine);
+			}
+			this.rainBlendCoroutine = base.StartCoroutine(this.animateEnd());
 		}
 
 		protected override void onKill()
@@ -374,7 +382,10 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 				hitAttraction.setBroken(Attraction.BreakReason.STRUCK_BY_LIGHTNING);
 			}
 			// Zapping the guest does not depend on whether a ride broke.
-			hitGuest?.gameObject.AddComponent<Zapped>();
+			if (hitGuest != null)
+			{
+				hitGuest.gameObject.AddComponent<Zapped>();
+			}
 		}
 
 		// Fields
@@ -400,6 +411,8 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 		private float startEmissionRate; // unused
 
 		private int weatherRainShaderPropertyID;
+
+		private Coroutine rainBlendCoroutine;
 
 		private bool rainAndLightningEnabled;
 
