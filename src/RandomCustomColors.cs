@@ -26,9 +26,10 @@ public class RandomCustomColors : MonoBehaviour
         }
         if (this.slot1Colors.Length != 0)
         {
-            array[1] = this.slot1Colors[UnityEngine.Random.Range(0, this.slot1Colors.Length)];
+            array[num - 1] = this.slot1Colors[UnityEngine.Random.Range(0, this.slot1Colors.Length)];
         }
-        CustomColorsUtility.recursiveApply(array, base.transform, false, false, 0);
+        // With no slot 0 list, the only entry is slot 1's colour, so it is applied one slot on.
+        CustomColorsUtility.recursiveApply(array, base.transform, false, false, this.slot0Colors.Length == 0 ? 1 : 0);
     }
 
     public Color[] slot0Colors;
