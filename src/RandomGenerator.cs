@@ -12,6 +12,7 @@ public class RandomGenerator
         RandomState result;
         // Each thread is bound to a stream the first time it asks and keeps it until cleanup
         // clears the map. Thread names are only read on that first call.
+        lock (RandomGenerator.threadRandomStateAssoc)
         if (!RandomGenerator.threadRandomStateAssoc.TryGetValue(Thread.CurrentThread, out result))
         {
             string name = Thread.CurrentThread.Name;
@@ -34,7 +35,7 @@ public class RandomGenerator
                 result = RandomGenerator.__main;
                 result.logCalls = (Global.MULTIPLAYER_STORE_STACKTRACES && Global.MULTIPLAYER_STORE_STACKTRACES_RANDOM && Global.MULTIPLAYER_STORE_STACKTRACES_RANDOM_MAIN);
             }
-            // The dictionary has no lock, so two threads binding at the same moment can collide
+            // The dictionary is locked above, so threads binding at the same moment take turns
             // inside Add.
             RandomGenerator.threadRandomStateAssoc.Add(Thread.CurrentThread, result);
         }
