@@ -218,13 +218,17 @@ public class RenderingToolsMenu : DebugWindow
             myCombineObject.AddComponent<MeshFilter>();
 
             myCombineObject.GetComponent<MeshFilter>().mesh = new Mesh();
+            myCombineObject.GetComponent<MeshFilter>().mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             myCombineObject.GetComponent<MeshFilter>().mesh.CombineMeshes(combine);
 
             myCombineObject.gameObject.SetActive(true);
         }
         foreach (GameObject o in objects)
         {
-            o.GetComponent<Renderer>().enabled = false;
+            if (o.GetComponent<MeshFilter>().sharedMesh.isReadable)
+            {
+                o.GetComponent<Renderer>().enabled = false;
+            }
             o.SetActive(true);
         }
     }
