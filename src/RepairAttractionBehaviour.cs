@@ -70,7 +70,8 @@ public class RepairAttractionBehaviour : ExecuteJobBehaviour
 
 	private void panToAttraction()
 	{
-		Vector3 position = attractionRepairBox.transform.position;
+		AttractionRepairBox repairBox = attractionRepairBox != null ? attractionRepairBox : ((RepairAttractionJob)job).getAttractionExitForRepair().attractionRepairBox;
+		Vector3 position = repairBox.transform.position;
 		gameController.cameraController.panTo(position, false);
 	}
 
