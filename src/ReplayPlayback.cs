@@ -481,7 +481,7 @@ public class ReplayPlayback : MonoBehaviour
             multiplayerController.setupHostState(multiplayerController.networkClient.getOwnPlayer(), "Joining replay...", 0);
         }
         Debug.Log((object) ("[REPLAY] player joined: " + replayPlayerJoinedCommand.connectionID.ToString()));
-        (multiplayerController.networkClient as ReplayNetworkClient).triggerReplayPlayerJoined(replayPlayerJoinedCommand.connectionID, replayPlayerJoinedCommand.connectionID == replayPlayerId);
+        (multiplayerController.networkClient as ReplayNetworkClient).triggerReplayPlayerJoined(replayPlayerJoinedCommand.connectionID, replayPlayerJoinedCommand.connectionID == playerConnectionId);
     }
 
     private void prepareLoadSavegame(out NiceIO.NPath savegameFile) => savegameFile = (NiceIO.NPath) null;
