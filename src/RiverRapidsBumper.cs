@@ -49,12 +49,11 @@ public class RiverRapidsBumper : TrackAttachment {
         // compared squared.
         float buildRadiusSquared = Mathf.Pow(this.buildRadius + this.buildRadius, 2);
         if (this.trackedRide.trackAttachments != null) {
-            // The list may include this bumper itself; it sits at zero distance from its own
-            // position.
+            // The list may include this bumper itself, which is skipped.
             foreach (var trackAttachment in this.trackedRide.trackAttachments) {
                 RiverRapidsBumper otherBumper = trackAttachment as RiverRapidsBumper;
 
-                if (otherBumper == null) {
+                if (otherBumper == null || otherBumper == this) {
                     continue;
                 }
 
