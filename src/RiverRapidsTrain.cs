@@ -419,11 +419,12 @@ public class RiverRapidsTrain : Train {
         }
 
         Vector2 delta = carCircle.pos - originalPosition;
+        RiverRapidsTrain carTrain = (RiverRapidsTrain) car.train;
 
-        Vector3 sideways0 = track.getTangentPoint(currentTrackPosition);
-        Vector3 sideways1 = Vector3.Cross(track.getNormalPoint(currentTrackPosition), sideways0);
+        Vector3 sideways0 = track.getTangentPoint(carTrain.currentTrackPosition);
+        Vector3 sideways1 = Vector3.Cross(track.getNormalPoint(carTrain.currentTrackPosition), sideways0);
         
-        float currentPosX = getPositionX(currentTrackPosition);
+        float currentPosX = getPositionX(carTrain.currentTrackPosition);
         
         // Only the sign comes from the dot product; the size of the track-direction step is the
         // scaled delta.x.
@@ -431,7 +432,7 @@ public class RiverRapidsTrain : Train {
         currentPosX += (sideways0 * delta.x).magnitude * 0.33333334f * push;
         
         //get t from new projection
-        currentTrackPosition = track.getTForDistance(0, currentPosX, 0);
+        carTrain.currentTrackPosition = track.getTForDistance(0, currentPosX, 0);
         
         float pushSideways = Vector2.Dot(new Vector2(sideways1.x, sideways1.z), delta) > 0 ? 1 : -1;
         car.offsetDistance += (sideways1 * delta.y).magnitude * 0.33333334f * pushSideways;
