@@ -60,9 +60,9 @@ public class SBend : TrackSegment4, ITrackSegmentWithSideDirection {
     }
 
     public override void deserialize(SerializationContext context, Dictionary<string, object> values) {
+        base.deserialize(context, values);
         if (context.header.savegameVersion < 43 && values.ContainsKey("direction")) {
-            // Old saves keep only the sign of the "direction" value as sideDirection. Other fields
-            // are not read here.
+            // Old saves keep only the sign of the "direction" value as sideDirection.
             sideDirection = (int)Mathf.Sign((int)(Int64)values["direction"]);
         }
     }
