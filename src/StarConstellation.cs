@@ -53,7 +53,10 @@ public class StarConstellation : MonoBehaviour
 	{
 		// Destroys all existing children first so regenerating does not duplicate stars and lines.
 		for (int i = transform.childCount - 1; i >= 0; i--)
-			Destroy(transform.GetChild(i).gameObject);
+			if (Application.isPlaying)
+				Destroy(transform.GetChild(i).gameObject);
+			else
+				DestroyImmediate(transform.GetChild(i).gameObject);
 
 		foreach (Star starData in stars)
 		{
