@@ -346,7 +346,7 @@ public class SupportSteel : SupportTrackedRide, ITerraformListener
                     lookAtUpDirection = -normal;
                 }
 
-                trackConnectorInstance.transform.rotation = Unity.Mathematics.quaternion.LookRotation(Vector3.Cross(-left, lookAtUpDirection), lookAtUpDirection);
+                trackConnectorInstance.transform.rotation = Unity.Mathematics.quaternion.LookRotation(Vector3.Cross(-left, lookAtUpDirection).normalized, lookAtUpDirection);
             }
         }
 
