@@ -68,7 +68,7 @@ public class SwingingShip : FlatRide
         {
             // The pump is applied only near the bottom (within 15 on DeltaAngle) and only while
             // below the target speed, so the amplitude stops growing at the target.
-            if(Mathf.Abs(this.mainAxisAngularVelocity) < targetAngularVelocity && Mathf.Abs(Mathf.DeltaAngle(this.currentAngle, 0.0f)) < 15.0f)
+            if(Mathf.Abs(this.mainAxisAngularVelocity) < targetAngularVelocity && Mathf.Abs(Mathf.DeltaAngle(this.currentAngle * Mathf.Rad2Deg, 0.0f)) < 15.0f)
             {
                 this.mainAxisAngularVelocity += Time.deltaTime * 0.15f * Mathf.Sign(this.mainAxisAngularVelocity);
             }
@@ -100,7 +100,7 @@ public class SwingingShip : FlatRide
         {
             // The strong brake (25%/s) acts only near the bottom, so the ship settles gradually
             // rather than stopping mid-air.
-            if(Mathf.Abs(Mathf.DeltaAngle(this.currentAngle, 0.0f)) < 15.0f)
+            if(Mathf.Abs(Mathf.DeltaAngle(this.currentAngle * Mathf.Rad2Deg, 0.0f)) < 15.0f)
             {
                 this.mainAxisAngularVelocity -= this.mainAxisAngularVelocity * 0.25f * Time.deltaTime;
             }
