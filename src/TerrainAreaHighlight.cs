@@ -105,7 +105,7 @@ public class TerrainAreaHighlight : MonoBehaviour
 		int x = landPatch.x / chunkSize;
 		int z = landPatch.z / chunkSize;
 		// Row stride taken from zSize, since z is the index inside a row.
-		int xChunks = GameController.Instance.park.zSize / chunkSize;
+		int xChunks = (GameController.Instance.park.zSize + chunkSize - 1) / chunkSize;
 		return x * xChunks + z;
 	}
 }
