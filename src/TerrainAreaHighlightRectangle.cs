@@ -36,7 +36,7 @@ public class TerrainAreaHighlightRectangle : TerrainAreaHighlight
 	public void setRectangle(int newStartX, int newStartZ, int newEndX, int newEndZ)
 	{
 		// Unchanged input does nothing, keeping the incremental diff below from running twice.
-		if (newStartX == startX && newStartZ == startZ && newEndX == endX && newEndZ == endZ)
+		if (!cleared && newStartX == startX && newStartZ == startZ && newEndX == endX && newEndZ == endZ)
 		{
 			return;
 		}
