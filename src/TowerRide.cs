@@ -276,7 +276,7 @@ public abstract class TowerRide : FlatRide
 		}
 
 		if (updateSections)
-			spawnSections(height);
+			spawnSections(this.height);
 
 		if (updateBounds)
 			updateSectionBounds(true);
