@@ -324,6 +324,7 @@ public class TrackBuilder : TabbedBuilderBase
 			trackedRide.Track.OnRemoveTrackSegment -= onRemoveSegment;
 			trackedRide.OnStateChanged.mainThreadEvent -= onRideStateChanged;
 			trackedRide.OnKilled -= onRideKilled;
+			trackedRide.onRideCameraAdded -= onRideCameraAdded;
 			trackedRide.onStopEditing();
 		}
 		// Pending commands are unhooked so that a late completion cannot touch the panel after
@@ -528,6 +529,7 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			addAnglemarkForSegment(trackedRide.Track.trackSegments[j]);
 		}
+		trackedRide.onRideCameraAdded -= onRideCameraAdded;
 		trackedRide.onRideCameraAdded += onRideCameraAdded;
 	}
 
