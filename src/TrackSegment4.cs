@@ -346,12 +346,13 @@ public abstract class TrackSegment4 : BuildableObject, IExtractDebugInfo, ITerra
     {
         if (lane == 0)
         {
+            float globalT = t;
             int index = curveIndex(ref t);
             Vector3 point = curves[index].getPoint(t);
 
             if (meshGenerator.heartlineOffset > 0)
             {
-                point += getNormal(t) * meshGenerator.heartlineOffset;
+                point += getNormal(globalT) * meshGenerator.heartlineOffset;
             }
 
             return transformPoint(point);
