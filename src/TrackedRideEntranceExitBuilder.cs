@@ -130,6 +130,12 @@ public class TrackedRideEntranceExitBuilderImplementation : BlockBuilderImplemen
             }
         }
 
+        if (stationPlatformBlock == null)
+        {
+            UnityEngine.Object.Destroy(entranceExit.gameObject);
+            yield break;
+        }
+
         // A station keeps at most one entrance and one exit; an existing one of the same kind is
         // removed before the new one is placed.
         if (stationPlatformBlock.trackSegment.stationController != null)
