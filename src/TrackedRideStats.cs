@@ -376,7 +376,7 @@ public class TrackedRideStats : SerializedRawObject
 		negativeVertGIntensity = 1f;
 		if (trackedRide.useSameRatingCurveForPositiveAndNegativeVertG)
 		{
-			negativeVertGIntensity = Mathf.Clamp((0.000807645f * Mathf.Pow(minVertG, 3f) - 0.000864681f * Mathf.Pow(minVertG, 2f) + 0.0601511f * minVertG - 0.060094f) * trackedRide.negativeVertGMultiplierIntensity, 0f, 10f);
+			negativeVertGIntensity = Mathf.Clamp((0.000807645f * Mathf.Pow(Mathf.Abs(minVertG), 3f) - 0.000864681f * Mathf.Pow(Mathf.Abs(minVertG), 2f) + 0.0601511f * Mathf.Abs(minVertG) - 0.060094f) * trackedRide.negativeVertGMultiplierIntensity, 0f, 10f);
 		}
 		else if (minVertG > -5f)
 		{
