@@ -89,6 +89,8 @@ public class TransportSystemDepthVisualizer : MonoBehaviour
     
     public void OnEnable()
     {
+        if (argsBuffer == null)
+            argsBuffer = new ComputeBuffer(1, args.Length * sizeof(uint), ComputeBufferType.IndirectArguments);
         EventManager.Instance.OnTransportSystemAdded += addTransportSystem;
         EventManager.Instance.OnTransportSystemRemoved += removeTransportSystem;
 
@@ -165,7 +167,9 @@ public class TransportSystemDepthVisualizer : MonoBehaviour
         if (instancingDataBuffer != null)
             instancingDataBuffer.Release();
         argsBuffer.Release();
+        argsBuffer = null;
         instancingDataHandles.Clear();
+        transportSystemDataHandleAssoc.Clear();
         instancingData.Clear();
         dirty = true;
     }
