@@ -148,7 +148,7 @@ public class Turbine : FlatRide
     public override void tick(StationController stationController)
     {
         if (currentState == State.LOADING)
-            mainRotator.axis.localRotation = quaternion.Euler(Mathfx.Hermite(0, 180, interpolatedLoadingProgress.rawValue) * Mathf.Deg2Rad, 0f, 0, math.RotationOrder.ZXY);
+            mainRotator.axis.localRotation = quaternion.Euler(Mathfx.Hermite(0, 180 * thisRoundDirection, interpolatedLoadingProgress.rawValue) * Mathf.Deg2Rad, 0f, 0, math.RotationOrder.ZXY);
         else
             mainRotator.setEndPosition();
 
@@ -204,8 +204,7 @@ public class Turbine : FlatRide
             fan.Rotate(0, 0, fanSpeed * Time.deltaTime  * 50f);
         }
         
-        // Unlike tick, this uses the interpolated value and the round direction, so the visible
-        // loading turn is smooth and follows the chosen direction.
+        // Unlike tick, this uses the interpolated value, so the visible loading turn is smooth.
         if (currentState == State.LOADING)
             mainRotator.axis.localRotation = quaternion.Euler(Mathfx.Hermite(0, 180 * thisRoundDirection, interpolatedLoadingProgress.getValue()) * Mathf.Deg2Rad, 0f, 0, math.RotationOrder.ZXY);
 
@@ -218,7 +217,7 @@ public class Turbine : FlatRide
         base.setPositionsOnLetGuestsInOrOut();
 
         if (currentState == State.LOADING)
-            mainRotator.axis.localRotation = quaternion.Euler(Mathfx.Hermite(0, 180, interpolatedLoadingProgress.rawValue) * Mathf.Deg2Rad, 0f, 0, math.RotationOrder.ZXY);
+            mainRotator.axis.localRotation = quaternion.Euler(Mathfx.Hermite(0, 180 * thisRoundDirection, interpolatedLoadingProgress.rawValue) * Mathf.Deg2Rad, 0f, 0, math.RotationOrder.ZXY);
 
         foreach (SeatSpinner seatSpinner in seatSpinners)
             seatSpinner.setEndPosition();
