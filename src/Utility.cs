@@ -138,14 +138,14 @@ public abstract class Utility
                 materialPropertyBlocks[i] = new MaterialPropertyBlock();
 
                 Texture mainTexture = null;
-                if (meshRenderer.sharedMaterials[i].HasProperty("_MainTex"))
+                if (meshRenderer.sharedMaterials[i] != null && meshRenderer.sharedMaterials[i].HasProperty("_MainTex"))
                     mainTexture = meshRenderer.sharedMaterials[i].GetTexture("_MainTex");
 
                 if (mainTexture != null)
                     materialPropertyBlocks[i].SetTexture("_PreviewTex", mainTexture);
             }
 
-            attachMaterialManager(meshRenderer, tag, material, materialPropertyBlocks);
+            attachMaterialManager(meshRenderer, tag, material, materialPropertyBlocks, rendererEnabled);
         }
     }
 
