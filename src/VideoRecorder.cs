@@ -15,6 +15,7 @@ public class VideoRecorder : MonoBehaviour
     private Mesh m_quad;
     private Material m_matCopy;
     private double m_initialTime;
+    private float m_prevMaximumDeltaTime;
 
     public UTJ.FrameCapturer.fcAPI.fcMP4Context m_ctx { get; private set; }
 
@@ -32,6 +33,7 @@ public class VideoRecorder : MonoBehaviour
 
         // set time
         Time.captureFramerate = (int) m_config.videoTargetFramerate;
+        m_prevMaximumDeltaTime = Time.maximumDeltaTime;
         Time.maximumDeltaTime = 1f / m_config.videoTargetFramerate;
 
         // The command buffer and scratch texture are built once and reused for later recordings at
@@ -111,6 +113,7 @@ public class VideoRecorder : MonoBehaviour
 
         // Zero returns time to normal real-time stepping.
         Time.captureFramerate = 0;
+        Time.maximumDeltaTime = m_prevMaximumDeltaTime;
         capturedFrame = 0;
     }
 
@@ -131,6 +134,10 @@ public class VideoRecorder : MonoBehaviour
         if (recording)
         {
             yield return new WaitForEndOfFrame();
+            if (!recording)
+            {
+                yield break;
+            }
             Texture2D t = new Texture2D(m_scratchBuffer.width, m_scratchBuffer.height, TextureFormat.RGB24, false, QualitySettings.activeColorSpace == ColorSpace.Linear);
             RenderTexture.active = m_scratchBuffer;
             t.ReadPixels(new Rect(0, 0, t.width, t.height), 0, 0, false);
