@@ -196,12 +196,11 @@ public class VisibilityGrid : SerializedRawObject
             if(request == null)
                 continue;
             var data = request.visibilityGridData;
-            VoxelizeInstruction instruction = new VoxelizeInstruction();
+            VoxelizeInstruction instruction = request.getVoxelizeInstruction();
             Voxelizer.TransformMeta meta = new Voxelizer.TransformMeta();
-            // Entries that already hold cells keep them, so no voxelize data is prepared for them.
+            // Entries that already hold cells keep them, so no voxelize meta is prepared for them.
             if (data.cells == null)
             {
-                instruction = request.getVoxelizeInstruction();
                 if (instruction.precalculated == null)
                     meta = Voxelizer.prepare(instruction.obj);
             }
@@ -342,7 +341,8 @@ public class VisibilityGrid : SerializedRawObject
     public void removeScoreChangedListener(VisibilityGridCell cell, SerializedMonoBehaviour serializedMonoBehaviour, ScoreChangedHandler handler)
     {
         // don't track invalid positions
-        if (getCell(cell.position)?.trackInfo == null)
+        var targetCell = getCell(cell.position);
+        if (targetCell == null)
             return;
         
         ScoreChangedListenerMetadata metadata = new ScoreChangedListenerMetadata();
@@ -351,7 +351,7 @@ public class VisibilityGrid : SerializedRawObject
         metadata.handler = handler;
 
         // Removing a still-pending add cancels it, so the listener is never attached.
-        if (!addScoreChangedListenerRequests.Remove(metadata))
+        if (!addScoreChangedListenerRequests.Remove(metadata) && targetCell.trackInfo != null)
             removeScoreChangedListenerRequests.Add(metadata);
     }
     private bool triggerRemoveScoreChangedListeners()
@@ -868,12 +868,13 @@ public class VisibilityGrid : SerializedRawObject
             }
             else
             {
+                var position = (IntVector3)patch.CenterPosition;
                 from.x = Mathf.Min(patch.x, from.x);
                 to.x = Mathf.Max(patch.x, to.x);
-                from.y = Mathf.Min(patch.x, from.y);
-                to.y = Mathf.Max(patch.x, to.y);
-                from.z = Mathf.Min(patch.x, from.z);
-                to.z = Mathf.Max(patch.x, to.z);
+                from.y = Mathf.Min(position.y, from.y);
+                to.y = Mathf.Max(position.y, to.y);
+                from.z = Mathf.Min(position.z, from.z);
+                to.z = Mathf.Max(position.z, to.z);
             }
         }
 
