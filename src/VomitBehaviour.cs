@@ -35,8 +35,8 @@ public class VomitBehaviour : PersonBehaviour, OnReachNewBlockListener {
 				ExecuteOnMainThread.add<ActionPlaySoundFlat>().set(person.voiceContainer.barfLong, person.ownTransform, false);
 			}
 				
-			// The violent variant registers a different event hash, which onAnimationEvent does
-			// not handle, so no ActionVomit is queued for it.
+			// The violent variant registers a different event hash, which onAnimationEvent also
+			// handles to queue the ActionVomit.
 			person.think(new Thought(I18N.GetString("Bleuuuurghhhh..."), Thought.Emotion.SICK, null));
 
 			waitForAnimation(Guest.animationVomitViolent, 1);
@@ -86,7 +86,7 @@ public class VomitBehaviour : PersonBehaviour, OnReachNewBlockListener {
 	protected override void onAnimationEvent(int animationEventHash) {
 		base.onAnimationEvent(animationEventHash);
 		
-		if (animationEventHash == Guest.animationEventVomitOnVomit) {
+		if (animationEventHash == Guest.animationEventVomitOnVomit || animationEventHash == Guest.animationEventVomitViolentOnVomit) {
 			// Skips the vomit action if the guest is no longer on an existing block.
 			if(!person.currentBlock.exists())
 				return;
