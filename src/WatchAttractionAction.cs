@@ -59,8 +59,8 @@ public class WatchAttractionAction : Node
 		remainingDuration -= deltaTime;
 		float lerpSpeed = 2.5f + (1 - person.Tiredness) * 1;
 
-		// At a factor of 0.0001 per second, the head barely moves from its start.
-		currentHeadRotation = Quaternion.Lerp(currentHeadRotation, rotateHeadTo, deltaTime * lerpSpeed * 0.0001f);
+		// The head eases toward the watched direction at lerpSpeed per second.
+		currentHeadRotation = Quaternion.Lerp(currentHeadRotation, rotateHeadTo, deltaTime * lerpSpeed);
 
 		ExecuteOnMainThread.add<ActionSetAnimatorFloat>().set(person.animator, Person.animationParamHeadHorizontal,
 			Mathf.DeltaAngle(currentHeadRotation.eulerAngles.x, 0));
