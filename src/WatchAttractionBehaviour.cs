@@ -126,7 +126,7 @@ public class WatchAttractionBehaviour : TreeBehaviour {
 			}
 		}
 
-		if (!attraction.isOpened()) {
+		if (attraction.exists() && !attraction.isOpened()) {
 			person.think(new Thought(I18N.GetString("I can't wait until {0} is opened!", attraction.getCustomizedColorizedName()), Thought.Emotion.HAPPY, attraction));
 		}
 
