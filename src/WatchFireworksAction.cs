@@ -67,7 +67,7 @@ public class WatchFireworksAction : Node
         remainingDuration -= deltaTime;
         float lerpSpeed = 2.5f + (1-person.Tiredness)*1;
 
-        currentHeadRotation = Quaternion.Lerp(currentHeadRotation, rotateHeadTo, deltaTime * lerpSpeed * 0.0001f);
+        currentHeadRotation = Quaternion.Lerp(currentHeadRotation, rotateHeadTo, deltaTime * lerpSpeed);
 
         ExecuteOnMainThread.add<ActionSetAnimatorFloat>().set(person.animator, Person.animationParamHeadHorizontal, Mathf.DeltaAngle(currentHeadRotation.eulerAngles.x, 0));
 
