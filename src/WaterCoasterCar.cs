@@ -39,6 +39,7 @@ public class WaterCoasterCar : Car {
 		base.repositionInWorld();
 
 		if (train == null || !meshRenderer.isVisible) {
+			setSplashParticlesEnabled(false);
 			return;
 		}
 
