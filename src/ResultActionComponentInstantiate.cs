@@ -17,6 +17,8 @@ public class ResultActionComponentInstantiate<T> : QueuedActionWithResult where 
 
 	public Transform componentInstanceTransform;
 
+	private GameObject componentInstanceGameObject;
+
 	/// <summary>
 	/// Position and rotation apply only if they were set since the last trigger; the flags reset
 	/// afterwards.
@@ -33,6 +35,7 @@ public class ResultActionComponentInstantiate<T> : QueuedActionWithResult where 
 			componentInstance.transform.rotation = rotation;
 		}
 		componentInstanceTransform = componentInstance.transform;
+		componentInstanceGameObject = componentInstance.gameObject;
 		hasResult = true;
 		hasPosition = false;
 		hasRotation = false;
@@ -45,8 +48,9 @@ public class ResultActionComponentInstantiate<T> : QueuedActionWithResult where 
 	/// </summary>
 	public void stop(float destroyTime = 0f)
 	{
-		ExecuteOnMainThread.add<ActionDestroy>().set(componentInstance, destroyTime);
+		ExecuteOnMainThread.add<ActionDestroy>().set(componentInstanceGameObject, destroyTime);
 		componentInstance = null;
+		componentInstanceGameObject = null;
 		ExecuteOnMainThread.returnActionInstance(this);
 	}
 
