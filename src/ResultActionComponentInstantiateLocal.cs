@@ -15,6 +15,8 @@ public class ResultActionComponentInstantiateLocal<T> : QueuedActionWithResult w
 
 	public Transform componentInstanceTransform;
 
+	private GameObject componentInstanceGameObject;
+
 	/// <summary>
 	/// After trigger, componentInstance and its transform are readable and hasResult is true.
 	/// </summary>
@@ -24,6 +26,7 @@ public class ResultActionComponentInstantiateLocal<T> : QueuedActionWithResult w
 		componentInstance.transform.localPosition = localPosition;
 		componentInstance.transform.localRotation = localRotation;
 		componentInstanceTransform = componentInstance.transform;
+		componentInstanceGameObject = componentInstance.gameObject;
 		hasResult = true;
 		component = null;
 		parent = null;
@@ -35,8 +38,9 @@ public class ResultActionComponentInstantiateLocal<T> : QueuedActionWithResult w
 	/// </summary>
 	public void stop(float destroyTime = 0f)
 	{
-		ExecuteOnMainThread.add<ActionDestroy>().set(componentInstance, destroyTime);
+		ExecuteOnMainThread.add<ActionDestroy>().set(componentInstanceGameObject, destroyTime);
 		componentInstance = null;
+		componentInstanceGameObject = null;
 		ExecuteOnMainThread.returnActionInstance(this);
 	}
 
