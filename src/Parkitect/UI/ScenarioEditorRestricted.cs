@@ -10,8 +10,15 @@ namespace Parkitect.UI
 		private void Awake()
 		{
 			base.gameObject.SetActive(false);
-			// The handler stays subscribed to the EventManager, and nothing shown here removes it.
 			EventManager.Instance.OnStartPlayingPark += new EventManager.OnStartPlayingParkHandler(this.OnStartPlaying);
+		}
+
+		private void OnDestroy()
+		{
+			if (EventManager.Exists)
+			{
+				EventManager.Instance.OnStartPlayingPark -= new EventManager.OnStartPlayingParkHandler(this.OnStartPlaying);
+			}
 		}
 
 		private void OnStartPlaying()
