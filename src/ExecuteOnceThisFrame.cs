@@ -22,8 +22,8 @@ public class ExecuteOnceThisFrame : ISynchronizedUpdateEvent, IEventedObject
 		public int GetHashCode(Delegate obj)
 		{
 			// For example, a method hash of 2 and a target hash of 5 give (2 * 397) ^ 5 = 794 ^ 5
-			// = 799. A static method has no target, so this would fail on one.
-			return obj.Method.GetHashCode() * 397 ^ obj.Target.GetHashCode();
+			// = 799. A static method has no target, which counts as 0.
+			return obj.Method.GetHashCode() * 397 ^ (obj.Target != null ? obj.Target.GetHashCode() : 0);
 		}
 	}
 
