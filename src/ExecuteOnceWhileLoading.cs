@@ -53,8 +53,8 @@ public class ExecuteOnceWhileLoading
                 {
                         // Delegates are keyed by method and target, so two separately created
                         // delegates for the same instance method collide. A static method has a
-                        // null Target, which throws here.
-                        return obj.Method.GetHashCode() * 397 ^ obj.Target.GetHashCode();
+                        // null Target, which counts as 0.
+                        return obj.Method.GetHashCode() * 397 ^ (obj.Target != null ? obj.Target.GetHashCode() : 0);
                 }
         }
 
