@@ -61,9 +61,9 @@ public class Security : Employee
 
 	public override float calculateExperienceLevel()
 	{
-		// Each training unit counts as 10 vandals caught; the sum is raised to
-		// tirednessThresholdIsTired and scaled by 0.4.
-		return Mathf.Pow(vandalsCaught + (float)trainingUnitsReceived * 10f, tirednessThresholdIsTired) * 0.4f;
+		// Each training unit counts as 10 vandals caught; the sum is raised to 0.7 and scaled by
+		// 0.4.
+		return Mathf.Pow(vandalsCaught + (float)trainingUnitsReceived * 10f, 0.7f) * 0.4f;
 	}
 
 	public override float calculateTrainingUnitsRequiredForNextLevel()
