@@ -155,6 +155,7 @@ public class Loop4 : TrackSegment4, ITrackSegmentWithSideDirection
 
 	public override void deserialize(SerializationContext context, Dictionary<string, object> values)
 	{
+		base.deserialize(context, values);
 		// Older saves held a signed direction; only its sign is kept as sideDirection.
 		if (context.header.savegameVersion < 43 && values.ContainsKey("direction"))
 		{
