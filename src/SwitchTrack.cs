@@ -612,6 +612,7 @@ public class SwitchTrack : TrackSegment4, ITrackSegmentWithSideDirection, ITrans
 
     public override void deserialize(SerializationContext context, Dictionary<string, object> values)
     {
+        base.deserialize(context, values);
         // Older saves stored a signed direction that was reduced to its sign, either -1, 0 or +1.
         if (context.header.savegameVersion < 43 && values.ContainsKey("direction"))
         {
