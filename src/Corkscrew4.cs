@@ -62,6 +62,7 @@ public class Corkscrew4: TrackSegment4, ITrackSegmentWithSideDirection {
 	}
 
 	public override void deserialize(SerializationContext context, System.Collections.Generic.Dictionary<string, object> values) {
+		base.deserialize(context, values);
 		// backwards compatibility for <= v4.6
 		if (context.header.savegameVersion < 43 && values.ContainsKey("angle")) {
 			// Older saves stored a signed angle, and only its sign is kept as the side.
