@@ -89,6 +89,7 @@ public class HalfHelix: TrackSegment4, ITrackSegmentWithSideDirection {
 	}
 
 	public override void deserialize(SerializationContext context, System.Collections.Generic.Dictionary<string, object> values) {
+		base.deserialize(context, values);
 		// backwards compatibility for <= v4.6
 		if (context.header.savegameVersion < 43 && values.ContainsKey("angle")) {
 			sideDirection = (int)Mathf.Sign((float)(double)values["angle"]);
