@@ -109,6 +109,32 @@ public class StaffWorkTests
     }
 
     [Fact]
+    public void JanitorGivenTheTrainingTheGameAsksForReachesTheNextLevel()
+    {
+        Park park = makePark((new Vector3(2.5f, 0f, 2.5f), new Vector3(6.5f, 0f, 2.5f)));
+        try
+        {
+            Janitor janitor = hire<Janitor>(park, Prefabs.Janitor, new Vector3(2.5f, 0f, 2.5f));
+            for (int k = 0; k < 20; k++)
+            {
+                janitor.raiseTrashBinsEmptied();
+            }
+            int level = janitor.experienceLevel;
+            float units = janitor.calculateTrainingUnitsRequiredForNextLevel();
+            Assert.True(units > 0f);
+
+            // The units the game says are left to the next level, received as training hands them out.
+            janitor.receiveTraining(units);
+
+            Assert.Equal(level + 1, janitor.experienceLevel);
+        }
+        finally
+        {
+            PathTests.cleanup(park);
+        }
+    }
+
+    [Fact]
     public void NamesComeFromTheLanguagesNameListsOrElseTheGames()
     {
         GameController controller = BlankAssets.newPark();
