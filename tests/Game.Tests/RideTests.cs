@@ -130,6 +130,36 @@ public class RideTests
     }
 
     [Fact]
+    public void FlatRidePrefabUnregisteredAndRegisteredAgainIsBuiltByItsName()
+    {
+        Park park = StaffWorkTests.makePark();
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        GameObject ridePrefab = new GameObject("BlankFlatRide");
+        ridePrefab.SetActive(false);
+        Gravitron ride = ridePrefab.AddComponent<Gravitron>();
+        ride.mainAxis = new GameObject("Axis", typeof(AttractionTransform)).transform;
+        ride.mainAxis.parent = ridePrefab.transform;
+        ride.xSize = ride.zSize = 3;
+        ridePrefab.SetActive(true);
+        register(ride);
+        try
+        {
+            // Taken back and given again, as an asset pack does when it is turned off and on.
+            assets.unregisterObject(ride);
+            assets.registerObject(ride);
+            Assert.Same(ride, assets.getPrefab("BlankFlatRide"));
+            Assert.Single(assets.getUncategorizedAttractions(), ride);
+            CommandController.Instance.addCommand(new FlatRideBuildCommand("BlankFlatRide", new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
+            StandIn.EngineLoop.Run(1);
+            Assert.IsType<Gravitron>(Assert.Single(park.getAttractions()));
+        }
+        finally
+        {
+            cleanup(park, ride);
+        }
+    }
+
+    [Fact]
     public void CoastersTrainRunsRoundTheClosedCircuitOnceOpened()
     {
         Park park = StaffWorkTests.makePark();
