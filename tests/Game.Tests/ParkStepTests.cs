@@ -113,6 +113,41 @@ public class ParkStepTests
     }
 
     /// <summary>
+    /// The year's earnings achievement counts the twelve months closed by the year's last month change: twelve months'
+    /// revenue that only together reach the tier unlock it then, not before.
+    /// </summary>
+    [Fact]
+    public void TwelveMonthsRevenueUnlocksTheYearsEarningsTier()
+    {
+        using InstallFolder install = new InstallFolder("achievements");
+        GameController.setupRequiredDirectories();
+        double time = ThreadTime.time;
+        AbstractAchievement tier = (AbstractAchievement)AchievementsTracker.Instance.getAchievement("EARN_X_IN_YEAR_TIER_1");
+        Park park = startPlaying();
+        try
+        {
+            AchievementsTracker.Instance.initialize();
+            // 850 a month: 11 months make 9350, below the tier's 10000; 12 make 10200.
+            for (int month = 0; month < 12; month++)
+            {
+                runUntil(month * 300 + 1);
+                Assert.False(tier.completed);
+                park.parkInfo.moneyTransaction(850f, MonthlyTransactions.Transaction.PARK_ADMISSION);
+            }
+            runUntil(3601);
+            Assert.Equal(13, park.parkInfo.getMonthlyTransactions().Count);
+            Assert.True(tier.completed);
+        }
+        finally
+        {
+            AchievementsTracker.Instance.deInitialize();
+            tier.deserialize(new SerializationContext(SerializationContext.Context.Savegame), new Dictionary<string, object> { { "completed", false } });
+            BlankAssets.endPark();
+            ThreadTime.reset(time);
+        }
+    }
+
+    /// <summary>
     /// A park in debt gets the countdown from when its money went below zero: back above zero in time it plays on,
     /// and in debt when the countdown runs out the game is over and the game-over menu shown.
     /// </summary>
