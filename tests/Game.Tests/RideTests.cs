@@ -130,6 +130,51 @@ public class RideTests
     }
 
     [Fact]
+    public void OpenedSwingingShipSwingsNoHigherThanItsTargetSpeedCarriesIt()
+    {
+        Park park = StaffWorkTests.makePark();
+        GameObject ridePrefab = new GameObject("BlankSwingingShip");
+        ridePrefab.SetActive(false);
+        SwingingShip ride = ridePrefab.AddComponent<SwingingShip>();
+        ride.mainAxis = new GameObject("Axis", typeof(AttractionTransform)).transform;
+        ride.mainAxis.parent = ridePrefab.transform;
+        ride.xSize = ride.zSize = 3;
+        ridePrefab.SetActive(true);
+        register(ride);
+        try
+        {
+            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
+            CommandController.Instance.addCommand(new FlatRideBuildCommand("BlankSwingingShip", new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
+            StandIn.EngineLoop.Run(1);
+            SwingingShip built = (SwingingShip)park.getAttractions()[0];
+            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, 0f, 4.5f), Vector3.back));
+            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, 0f, 4.5f), Vector3.back));
+            StandIn.EngineLoop.Run(1);
+            CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
+            StandIn.EngineLoop.Run(1);
+            Assert.True(built.isOpened());
+            // One empty cycle, from its start until it has settled, with the ship's highest swing.
+            float highest = 0f;
+            bool started = false;
+            for (int frame = 0; frame < 60 * 600 && !(started && !built.rideCycleIsRunning); frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+                started |= built.rideCycleIsRunning;
+                highest = Mathf.Max(highest, Quaternion.Angle(Quaternion.identity, built.mainAxis.localRotation));
+            }
+            // The ship is pumped until it passes the bottom at its target speed, 0.7 a second on its 13.5 long
+            // pendulum, which carries it up to about 48.5 degrees; the pump near the bottom tops that up a little.
+            float target = Mathf.Acos(1f - 0.7f * 0.7f * 13.5f / (2f * Global.GRAVITY)) * Mathf.Rad2Deg;
+            Assert.True(started);
+            Assert.InRange(highest, target - 2f, target + 2f);
+        }
+        finally
+        {
+            cleanup(park, ride);
+        }
+    }
+
+    [Fact]
     public void FlatRidePrefabUnregisteredAndRegisteredAgainIsBuiltByItsName()
     {
         Park park = StaffWorkTests.makePark();
