@@ -38,6 +38,42 @@ public class RideTests
     }
 
     /// <summary>
+    /// A blank flat ride of three by three tiles with its main axis, registered under its name.
+    /// </summary>
+    private static T flatRidePrefab<T>(string name, System.Action<T, Transform> setMainAxis) where T : FlatRide
+    {
+        GameObject ridePrefab = new GameObject(name);
+        ridePrefab.SetActive(false);
+        T ride = ridePrefab.AddComponent<T>();
+        Transform axis = new GameObject("Axis", typeof(AttractionTransform)).transform;
+        axis.parent = ridePrefab.transform;
+        setMainAxis(ride, axis);
+        ride.xSize = ride.zSize = 3;
+        ridePrefab.SetActive(true);
+        register(ride);
+        return ride;
+    }
+
+    /// <summary>
+    /// Lays a path past the flat ride's entrance and exit, builds it there with them and opens it.
+    /// </summary>
+    private static T buildAndOpen<T>(Park park, string name) where T : FlatRide
+    {
+        CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
+        // Built as a replay builds it, without opening the ride's window, whose UI is not written.
+        CommandController.Instance.addCommand(new FlatRideBuildCommand(name, new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
+        StandIn.EngineLoop.Run(1);
+        T built = (T)park.getAttractions()[0];
+        CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, 0f, 4.5f), Vector3.back));
+        CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, 0f, 4.5f), Vector3.back));
+        StandIn.EngineLoop.Run(1);
+        CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
+        StandIn.EngineLoop.Run(1);
+        Assert.True(built.isOpened());
+        return built;
+    }
+
+    /// <summary>
     /// A ride's entrance or exit with its gate, booth and fence.
     /// </summary>
     private static T gatePrefab<T>(string name) where T : EntranceExit
@@ -70,30 +106,13 @@ public class RideTests
     {
         Park park = StaffWorkTests.makePark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        GameObject ridePrefab = new GameObject("BlankFlatRide");
-        ridePrefab.SetActive(false);
-        Gravitron ride = ridePrefab.AddComponent<Gravitron>();
-        ride.mainAxis = new GameObject("Axis", typeof(AttractionTransform)).transform;
-        ride.mainAxis.parent = ridePrefab.transform;
-        ride.xSize = ride.zSize = 3;
-        ridePrefab.SetActive(true);
-        register(ride);
+        Gravitron ride = flatRidePrefab<Gravitron>("BlankFlatRide", (prefab, axis) => prefab.mainAxis = axis);
         // The mechanic's tool, taken in hand for the work.
         Item wrench = assets.wrenchGO;
         assets.wrenchGO = new GameObject("Wrench", typeof(ToolItem)).GetComponent<ToolItem>();
         try
         {
-            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
-            // Built as a replay builds it, without opening the ride's window, whose UI is not written.
-            CommandController.Instance.addCommand(new FlatRideBuildCommand("BlankFlatRide", new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
-            StandIn.EngineLoop.Run(1);
-            FlatRide built = (FlatRide)park.getAttractions()[0];
-            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, 0f, 4.5f), Vector3.back));
-            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, 0f, 4.5f), Vector3.back));
-            StandIn.EngineLoop.Run(1);
-            CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
-            StandIn.EngineLoop.Run(1);
-            Assert.True(built.isOpened());
+            FlatRide built = buildAndOpen<FlatRide>(park, "BlankFlatRide");
             Janitor janitor = StaffWorkTests.hire<Janitor>(park, Prefabs.Janitor, new Vector3(2.5f, 0f, 3.5f));
             Mechanic mechanic = StaffWorkTests.hire<Mechanic>(park, Prefabs.Mechanic, new Vector3(8.5f, 0f, 3.5f));
             // Wandering, they pass the ride's entrance and exit but keep to the path.
@@ -133,26 +152,10 @@ public class RideTests
     public void OpenedSwingingShipSwingsNoHigherThanItsTargetSpeedCarriesIt()
     {
         Park park = StaffWorkTests.makePark();
-        GameObject ridePrefab = new GameObject("BlankSwingingShip");
-        ridePrefab.SetActive(false);
-        SwingingShip ride = ridePrefab.AddComponent<SwingingShip>();
-        ride.mainAxis = new GameObject("Axis", typeof(AttractionTransform)).transform;
-        ride.mainAxis.parent = ridePrefab.transform;
-        ride.xSize = ride.zSize = 3;
-        ridePrefab.SetActive(true);
-        register(ride);
+        SwingingShip ride = flatRidePrefab<SwingingShip>("BlankSwingingShip", (prefab, axis) => prefab.mainAxis = axis);
         try
         {
-            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
-            CommandController.Instance.addCommand(new FlatRideBuildCommand("BlankSwingingShip", new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
-            StandIn.EngineLoop.Run(1);
-            SwingingShip built = (SwingingShip)park.getAttractions()[0];
-            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, 0f, 4.5f), Vector3.back));
-            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, 0f, 4.5f), Vector3.back));
-            StandIn.EngineLoop.Run(1);
-            CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
-            StandIn.EngineLoop.Run(1);
-            Assert.True(built.isOpened());
+            SwingingShip built = buildAndOpen<SwingingShip>(park, "BlankSwingingShip");
             // One empty cycle, from its start until it has settled, with the ship's highest swing.
             float highest = 0f;
             bool started = false;
@@ -179,14 +182,7 @@ public class RideTests
     {
         Park park = StaffWorkTests.makePark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        GameObject ridePrefab = new GameObject("BlankFlatRide");
-        ridePrefab.SetActive(false);
-        Gravitron ride = ridePrefab.AddComponent<Gravitron>();
-        ride.mainAxis = new GameObject("Axis", typeof(AttractionTransform)).transform;
-        ride.mainAxis.parent = ridePrefab.transform;
-        ride.xSize = ride.zSize = 3;
-        ridePrefab.SetActive(true);
-        register(ride);
+        Gravitron ride = flatRidePrefab<Gravitron>("BlankFlatRide", (prefab, axis) => prefab.mainAxis = axis);
         try
         {
             // Taken back and given again, as an asset pack does when it is turned off and on.
