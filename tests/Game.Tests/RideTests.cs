@@ -38,6 +38,42 @@ public class RideTests
     }
 
     /// <summary>
+    /// A blank flat ride of three by three tiles with its main axis, registered under its name.
+    /// </summary>
+    private static T flatRidePrefab<T>(string name, System.Action<T, Transform> setMainAxis) where T : FlatRide
+    {
+        GameObject ridePrefab = new GameObject(name);
+        ridePrefab.SetActive(false);
+        T ride = ridePrefab.AddComponent<T>();
+        Transform axis = new GameObject("Axis", typeof(AttractionTransform)).transform;
+        axis.parent = ridePrefab.transform;
+        setMainAxis(ride, axis);
+        ride.xSize = ride.zSize = 3;
+        ridePrefab.SetActive(true);
+        register(ride);
+        return ride;
+    }
+
+    /// <summary>
+    /// Lays a path past the flat ride's entrance and exit, builds it there with them and opens it.
+    /// </summary>
+    private static T buildAndOpen<T>(Park park, string name) where T : FlatRide
+    {
+        CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
+        // Built as a replay builds it, without opening the ride's window, whose UI is not written.
+        CommandController.Instance.addCommand(new FlatRideBuildCommand(name, new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
+        StandIn.EngineLoop.Run(1);
+        T built = (T)park.getAttractions()[0];
+        CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, 0f, 4.5f), Vector3.back));
+        CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, 0f, 4.5f), Vector3.back));
+        StandIn.EngineLoop.Run(1);
+        CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
+        StandIn.EngineLoop.Run(1);
+        Assert.True(built.isOpened());
+        return built;
+    }
+
+    /// <summary>
     /// A ride's entrance or exit with its gate, booth and fence.
     /// </summary>
     private static T gatePrefab<T>(string name) where T : EntranceExit
@@ -70,30 +106,13 @@ public class RideTests
     {
         Park park = StaffWorkTests.makePark();
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        GameObject ridePrefab = new GameObject("BlankFlatRide");
-        ridePrefab.SetActive(false);
-        Gravitron ride = ridePrefab.AddComponent<Gravitron>();
-        ride.mainAxis = new GameObject("Axis", typeof(AttractionTransform)).transform;
-        ride.mainAxis.parent = ridePrefab.transform;
-        ride.xSize = ride.zSize = 3;
-        ridePrefab.SetActive(true);
-        register(ride);
+        Gravitron ride = flatRidePrefab<Gravitron>("BlankFlatRide", (prefab, axis) => prefab.mainAxis = axis);
         // The mechanic's tool, taken in hand for the work.
         Item wrench = assets.wrenchGO;
         assets.wrenchGO = new GameObject("Wrench", typeof(ToolItem)).GetComponent<ToolItem>();
         try
         {
-            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 3.5f), new Vector3(8.5f, 0f, 3.5f), new Color[0], null, false, false, false));
-            // Built as a replay builds it, without opening the ride's window, whose UI is not written.
-            CommandController.Instance.addCommand(new FlatRideBuildCommand("BlankFlatRide", new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
-            StandIn.EngineLoop.Run(1);
-            FlatRide built = (FlatRide)park.getAttractions()[0];
-            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankEntrance", new Vector3(4.5f, 0f, 4.5f), Vector3.back));
-            CommandController.Instance.addCommand(new FlatRideEntranceExitBuildCommand(built, "BlankExit", new Vector3(6.5f, 0f, 4.5f), Vector3.back));
-            StandIn.EngineLoop.Run(1);
-            CommandController.Instance.addCommand(new AttractionChangeStateCommand(built, Attraction.State.OPENED));
-            StandIn.EngineLoop.Run(1);
-            Assert.True(built.isOpened());
+            FlatRide built = buildAndOpen<FlatRide>(park, "BlankFlatRide");
             Janitor janitor = StaffWorkTests.hire<Janitor>(park, Prefabs.Janitor, new Vector3(2.5f, 0f, 3.5f));
             Mechanic mechanic = StaffWorkTests.hire<Mechanic>(park, Prefabs.Mechanic, new Vector3(8.5f, 0f, 3.5f));
             // Wandering, they pass the ride's entrance and exit but keep to the path.
@@ -126,6 +145,58 @@ public class RideTests
         {
             cleanup(park, ride, assets.wrenchGO);
             assets.wrenchGO = wrench;
+        }
+    }
+
+    [Fact]
+    public void OpenedSwingingShipSwingsNoHigherThanItsTargetSpeedCarriesIt()
+    {
+        Park park = StaffWorkTests.makePark();
+        SwingingShip ride = flatRidePrefab<SwingingShip>("BlankSwingingShip", (prefab, axis) => prefab.mainAxis = axis);
+        try
+        {
+            SwingingShip built = buildAndOpen<SwingingShip>(park, "BlankSwingingShip");
+            // One empty cycle, from its start until it has settled, with the ship's highest swing.
+            float highest = 0f;
+            bool started = false;
+            for (int frame = 0; frame < 60 * 600 && !(started && !built.rideCycleIsRunning); frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+                started |= built.rideCycleIsRunning;
+                highest = Mathf.Max(highest, Quaternion.Angle(Quaternion.identity, built.mainAxis.localRotation));
+            }
+            // The ship is pumped until it passes the bottom at its target speed, 0.7 a second on its 13.5 long
+            // pendulum, which carries it up to about 48.5 degrees; the pump near the bottom tops that up a little.
+            float target = Mathf.Acos(1f - 0.7f * 0.7f * 13.5f / (2f * Global.GRAVITY)) * Mathf.Rad2Deg;
+            Assert.True(started);
+            Assert.InRange(highest, target - 2f, target + 2f);
+        }
+        finally
+        {
+            cleanup(park, ride);
+        }
+    }
+
+    [Fact]
+    public void FlatRidePrefabUnregisteredAndRegisteredAgainIsBuiltByItsName()
+    {
+        Park park = StaffWorkTests.makePark();
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        Gravitron ride = flatRidePrefab<Gravitron>("BlankFlatRide", (prefab, axis) => prefab.mainAxis = axis);
+        try
+        {
+            // Taken back and given again, as an asset pack does when it is turned off and on.
+            assets.unregisterObject(ride);
+            assets.registerObject(ride);
+            Assert.Same(ride, assets.getPrefab("BlankFlatRide"));
+            Assert.Single(assets.getUncategorizedAttractions(), ride);
+            CommandController.Instance.addCommand(new FlatRideBuildCommand("BlankFlatRide", new Vector3(5.5f, 0f, 6.5f), Vector3.forward) { isReplayCommand = true });
+            StandIn.EngineLoop.Run(1);
+            Assert.IsType<Gravitron>(Assert.Single(park.getAttractions()));
+        }
+        finally
+        {
+            cleanup(park, ride);
         }
     }
 
