@@ -53,8 +53,8 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 	private PlaneExtruder rightHandrailExtruder;
 
 	/// <summary>
-	/// The geometry constants below are restated as literals in prepare and sampleAt, so changing
-	/// one here has no effect unless the literal is changed too.
+	/// Geometry of the track parts, used by prepare and sampleAt. getCenterPointOffsetY and
+	/// railHalfHeight restate launchTubesVerticalDistance and tubesRadius as literals.
 	/// </summary>
 	private const float launchTubesHorizontalDistance = 0.18339f;
 
@@ -124,13 +124,13 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 		if (trackType == TrackType.NORMAL)
 		{
 			putMeshOnGO.GetComponent<Renderer>().sharedMaterial = material;
-			centerTubeExtruder = new TubeExtruder(0.02583f, 6);
+			centerTubeExtruder = new TubeExtruder(tubesRadius, tubesVertCount);
 			centerTubeExtruder.setUV(15, 14);
 			centerTubeExtruder.closeEnds = true;
-			leftTubeExtruder = new TubeExtruder(0.02583f, 6);
+			leftTubeExtruder = new TubeExtruder(tubesRadius, tubesVertCount);
 			leftTubeExtruder.setUV(15, 14);
 			leftTubeExtruder.closeEnds = true;
-			rightTubeExtruder = new TubeExtruder(0.02583f, 6);
+			rightTubeExtruder = new TubeExtruder(tubesRadius, tubesVertCount);
 			rightTubeExtruder.setUV(15, 14);
 			rightTubeExtruder.closeEnds = true;
 			setModelExtruders(centerTubeExtruder, leftTubeExtruder, rightTubeExtruder);
@@ -138,16 +138,16 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 		else
 		{
 			putMeshOnGO.GetComponent<Renderer>().sharedMaterial = material;
-			launchTopLeftTubeExtruder = new TubeExtruder(0.02583f, 6);
+			launchTopLeftTubeExtruder = new TubeExtruder(tubesRadius, tubesVertCount);
 			launchTopLeftTubeExtruder.setUV(15, 14);
 			launchTopLeftTubeExtruder.closeEnds = true;
-			launchTopRightTubeExtruder = new TubeExtruder(0.02583f, 6);
+			launchTopRightTubeExtruder = new TubeExtruder(tubesRadius, tubesVertCount);
 			launchTopRightTubeExtruder.setUV(15, 14);
 			launchTopRightTubeExtruder.closeEnds = true;
-			launchBottomLeftTubeExtruder = new TubeExtruder(0.02583f, 6);
+			launchBottomLeftTubeExtruder = new TubeExtruder(tubesRadius, tubesVertCount);
 			launchBottomLeftTubeExtruder.setUV(15, 14);
 			launchBottomLeftTubeExtruder.closeEnds = true;
-			launchBottomRightTubeExtruder = new TubeExtruder(0.02583f, 6);
+			launchBottomRightTubeExtruder = new TubeExtruder(tubesRadius, tubesVertCount);
 			launchBottomRightTubeExtruder.setUV(15, 14);
 			launchBottomRightTubeExtruder.closeEnds = true;
 			launchCatchCarTrenchExtruder = new ShapeExtruder();
@@ -155,7 +155,7 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 			// dips to -0.0512 in the middle between ±0.03213 and spans ±0.09534 across.
 			launchCatchCarTrenchExtruder.setShape(new Vector3[] { new Vector3(-0.09534f, 0.0364f, 0f), new Vector3(-0.06433f, 0.0364f, 0f), new Vector3(-0.03213f, 0.03144f, 0f), new Vector3(-0.03213f, -0.0512f, 0f), new Vector3(0.03213f, -0.0512f, 0f), new Vector3(0.03213f, 0.03144f, 0f), new Vector3(0.06433f, 0.0364f, 0f), new Vector3(0.09534f, 0.0364f, 0f), new Vector3(0.09534f, -0.06999f, 0f), new Vector3(-0.09534f, -0.06999f, 0f) }, false);
 			launchCatchCarTrenchExtruder.setUV(6, 9);
-			launchBottomBoxExtruder = new BoxExtruder(0.02786f, 0.02786f);
+			launchBottomBoxExtruder = new BoxExtruder(launchBottomBoxSize, launchBottomBoxSize);
 			launchBottomBoxExtruder.setUV(15, 14);
 			launchWalkwayLeftTopExtruder = new TubeExtruder(0.015f, 3);
 			launchWalkwayLeftTopExtruder.setUV(15, 14);
@@ -167,15 +167,15 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 			launchWalkwayRightBottomBorderExtruder = new BoxExtruder(0.01761f, 0.03866f);
 			launchWalkwayRightBottomBorderExtruder.setUV(15, 14);
 			launchWalkwayRightBottomBorderExtruder.closeEnds = true;
-			leftWalkwayExtruder = new PlaneExtruder(0.27287f);
+			leftWalkwayExtruder = new PlaneExtruder(walkwayWidth);
 			// Walkway and handrail share one texture split across U, with 0 to 0.775 for the
 			// walkway and 0.779 to 1 for the handrail, scaled by the segment length.
 			leftWalkwayExtruder.setUVRange(0f, 0.7753906f, trackSegment.getLength(0), 1f);
-			leftHandrailExtruder = new PlaneExtruder(0.21692f);
+			leftHandrailExtruder = new PlaneExtruder(handrailHeight);
 			leftHandrailExtruder.setUVRange(0.7792969f, 1f, trackSegment.getLength(0), 1f);
-			rightWalkwayExtruder = new PlaneExtruder(0.27287f);
+			rightWalkwayExtruder = new PlaneExtruder(walkwayWidth);
 			rightWalkwayExtruder.setUVRange(0f, 0.7753906f, trackSegment.getLength(0), 1f);
-			rightHandrailExtruder = new PlaneExtruder(0.21692f);
+			rightHandrailExtruder = new PlaneExtruder(handrailHeight);
 			rightHandrailExtruder.setUVRange(0.7792969f, 1f, trackSegment.getLength(0), 1f);
 			// The walkway planes and handrails are left out of the model extruders and the main
 			// mesh; afterExtrusion gives them their own object with walkwayMaterial.
@@ -184,7 +184,7 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 		// The collision plane and build volume are made for both track types and are always the
 		// same size.
 		collisionMeshExtruder = new PlaneExtruder(trackWidth);
-		buildVolumeMeshExtruder = new BoxExtruder(0.92f, 0.8f);
+		buildVolumeMeshExtruder = new BoxExtruder(buildVolumeWidth, buildVolumeHeight);
 		buildVolumeMeshExtruder.closeEnds = true;
 	}
 
@@ -193,45 +193,45 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 		base.sampleAt(trackSegment, t);
 		Vector3 normal = trackSegment.getNormal(t);
 		Vector3 position = getTrackPivot(trackSegment.getPoint(t, 0), normal);
-		Vector3 vector = trackSegment.getTangentPoint(t);
+		Vector3 tangent = trackSegment.getTangentPoint(t);
 		// Sideways axis across the track, used to place left (+) and right (-) parts.
-		Vector3 normalized = Vector3.Cross(normal, vector).normalized;
+		Vector3 binormal = Vector3.Cross(normal, tangent).normalized;
 		if (trackType == TrackType.NORMAL)
 		{
-			Vector3 position2 = position + normalized * trackWidth / 2f;
-			Vector3 position3 = position - normalized * trackWidth / 2f;
+			Vector3 leftRailPosition = position + binormal * trackWidth / 2f;
+			Vector3 rightRailPosition = position - binormal * trackWidth / 2f;
 			// The centre tube hangs below the pivot by getCenterPointOffsetY, 0.25668 along the
 			// normal.
-			Vector3 position4 = position + normal * getCenterPointOffsetY();
-			centerTubeExtruder.extrude(position4, vector, normal);
-			leftTubeExtruder.extrude(position2, vector, normal);
-			rightTubeExtruder.extrude(position3, vector, normal);
+			Vector3 centerTubePosition = position + normal * getCenterPointOffsetY();
+			centerTubeExtruder.extrude(centerTubePosition, tangent, normal);
+			leftTubeExtruder.extrude(leftRailPosition, tangent, normal);
+			rightTubeExtruder.extrude(rightRailPosition, tangent, normal);
 		}
 		else
 		{
-			launchTopLeftTubeExtruder.extrude(position + normalized * 0.18339f, vector, normal);
-			launchTopRightTubeExtruder.extrude(position - normalized * 0.18339f, vector, normal);
-			launchBottomLeftTubeExtruder.extrude(position + normal * 0.25668f + normalized * 0.18339f, vector, normal);
-			launchBottomRightTubeExtruder.extrude(position + normal * 0.25668f - normalized * 0.18339f, vector, normal);
-			launchCatchCarTrenchExtruder.extrude(position, vector, normal);
-			launchBottomBoxExtruder.extrude(position + normal * 0.22966f, vector, normal);
-			launchWalkwayLeftTopExtruder.extrude(position + normal * 0.01615f + normalized * 0.48413f, vector, normal);
-			launchWalkwayRightTopExtruder.extrude(position + normal * 0.01615f - normalized * 0.48413f, vector, normal);
-			launchWalkwayLeftBottomBorderExtruder.extrude(position + normal * 0.24786f + normalized * 0.48109f, vector, normal);
-			launchWalkwayRightBottomBorderExtruder.extrude(position + normal * 0.24786f - normalized * 0.48109f, vector, normal);
-			leftWalkwayExtruder.extrude(position + normal * 0.26148f + normalized * 0.3502f, vector, normal);
-			rightWalkwayExtruder.extrude(position + normal * 0.26148f - normalized * 0.3502f, vector, normal);
+			launchTopLeftTubeExtruder.extrude(position + binormal * launchTubesHorizontalDistance, tangent, normal);
+			launchTopRightTubeExtruder.extrude(position - binormal * launchTubesHorizontalDistance, tangent, normal);
+			launchBottomLeftTubeExtruder.extrude(position + normal * launchTubesVerticalDistance + binormal * launchTubesHorizontalDistance, tangent, normal);
+			launchBottomRightTubeExtruder.extrude(position + normal * launchTubesVerticalDistance - binormal * launchTubesHorizontalDistance, tangent, normal);
+			launchCatchCarTrenchExtruder.extrude(position, tangent, normal);
+			launchBottomBoxExtruder.extrude(position + normal * launchBottomBoxVerticalDistance, tangent, normal);
+			launchWalkwayLeftTopExtruder.extrude(position + normal * launchWalkwayTopVerticalDistance + binormal * launchWalkwayTopHorizontalDistance, tangent, normal);
+			launchWalkwayRightTopExtruder.extrude(position + normal * launchWalkwayTopVerticalDistance - binormal * launchWalkwayTopHorizontalDistance, tangent, normal);
+			launchWalkwayLeftBottomBorderExtruder.extrude(position + normal * launchWalkwayBottomBorderVerticalDistance + binormal * launchWalkwayBottomBorderHorizontalDistance, tangent, normal);
+			launchWalkwayRightBottomBorderExtruder.extrude(position + normal * launchWalkwayBottomBorderVerticalDistance - binormal * launchWalkwayBottomBorderHorizontalDistance, tangent, normal);
+			leftWalkwayExtruder.extrude(position + normal * walkwayVerticalDistance + binormal * walkwayHorizontalDistance, tangent, normal);
+			rightWalkwayExtruder.extrude(position + normal * walkwayVerticalDistance - binormal * walkwayHorizontalDistance, tangent, normal);
 			// Handrails are planes extruded with the sideways axis as their up vector, so they
 			// stand upright instead of lying flat like the walkways.
-			leftHandrailExtruder.extrude(position + normal * 0.12461f + normalized * 0.48413f, vector, normalized);
-			rightHandrailExtruder.extrude(position + normal * 0.12461f - normalized * 0.48413f, vector, normalized);
+			leftHandrailExtruder.extrude(position + normal * handrailVerticalDistance + binormal * handrailHorizontalDistance, tangent, binormal);
+			rightHandrailExtruder.extrude(position + normal * handrailVerticalDistance - binormal * handrailHorizontalDistance, tangent, binormal);
 		}
-		collisionMeshExtruder.extrude(position, vector, normal);
+		collisionMeshExtruder.extrude(position, tangent, normal);
 		foreach (Extruder liftExtruder in liftExtruders)
 		{
 			// The lift chain sits half its height against the normal, which centres it on the
 			// pivot line.
-			liftExtruder.extrude(position - normal * (chainLiftHeight / 2f), vector, normal);
+			liftExtruder.extrude(position - normal * (chainLiftHeight / 2f), tangent, normal);
 		}
 	}
 
@@ -296,28 +296,28 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 		{
 			return;
 		}
-		CombineInstance[] array = new CombineInstance[crossbeamData.crossbeamInstances.Count];
+		CombineInstance[] combineInstances = new CombineInstance[crossbeamData.crossbeamInstances.Count];
 		for (int i = 0; i < crossbeamData.crossbeamInstances.Count; i++)
 		{
 			CrossbeamInstance crossbeamInstance = crossbeamData.crossbeamInstances[i];
-			array[i].mesh = crossbeamInstance.mesh;
+			combineInstances[i].mesh = crossbeamInstance.mesh;
 			// Beam transforms are in world space; multiplying by worldToLocalMatrix makes the
 			// combined mesh line up under the parent, whose local pose is reset to identity below.
-			array[i].transform = putMeshOnGO.transform.worldToLocalMatrix * crossbeamInstance.transform;
+			combineInstances[i].transform = putMeshOnGO.transform.worldToLocalMatrix * crossbeamInstance.transform;
 		}
 		Mesh sharedMesh = new Mesh
 		{
 			name = "AcceleratorCoasterMesh"
 		};
-		sharedMesh.CombineMeshes(array);
-		GameObject gameObject = new GameObject("BrakeCrossbeams");
-		gameObject.transform.parent = putMeshOnGO.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		gameObject.AddComponent<MeshRenderer>().sharedMaterial = material;
-		gameObject.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
-		array = null;
-		(trackSegment as HydraulicLaunchSystem).brakes = gameObject;
+		sharedMesh.CombineMeshes(combineInstances);
+		GameObject brakeCrossbeamsGO = new GameObject("BrakeCrossbeams");
+		brakeCrossbeamsGO.transform.parent = putMeshOnGO.transform;
+		brakeCrossbeamsGO.transform.localPosition = Vector3.zero;
+		brakeCrossbeamsGO.transform.localRotation = Quaternion.identity;
+		brakeCrossbeamsGO.AddComponent<MeshRenderer>().sharedMaterial = material;
+		brakeCrossbeamsGO.AddComponent<MeshFilter>().sharedMesh = sharedMesh;
+		combineInstances = null;
+		(trackSegment as HydraulicLaunchSystem).brakes = brakeCrossbeamsGO;
 	}
 
 	public override void afterExtrusion(TrackSegment4 trackSegment, GameObject putMeshOnGO)
@@ -325,7 +325,7 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 		base.afterExtrusion(trackSegment, putMeshOnGO);
 		if (trackType == TrackType.LAUNCH)
 		{
-			GameObject obj = new GameObject("Walkway")
+			GameObject walkwayGO = new GameObject("Walkway")
 			{
 				transform = 
 				{
@@ -334,8 +334,8 @@ public class AcceleratorCoasterMeshGenerator : MeshGenerator
 					localRotation = Quaternion.identity
 				}
 			};
-			obj.AddComponent<MeshRenderer>().sharedMaterial = walkwayMaterial;
-			obj.AddComponent<MeshFilter>().mesh = MeshCombiner.start().add(leftWalkwayExtruder, rightWalkwayExtruder, leftHandrailExtruder, rightHandrailExtruder).end(putMeshOnGO.transform.worldToLocalMatrix);
+			walkwayGO.AddComponent<MeshRenderer>().sharedMaterial = walkwayMaterial;
+			walkwayGO.AddComponent<MeshFilter>().mesh = MeshCombiner.start().add(leftWalkwayExtruder, rightWalkwayExtruder, leftHandrailExtruder, rightHandrailExtruder).end(putMeshOnGO.transform.worldToLocalMatrix);
 		}
 	}
 

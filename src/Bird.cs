@@ -423,11 +423,11 @@ public class Bird : MonoBehaviour, IUpdateEvent
 		Bounds? bounds = Collisions.Instance.getBoundingBoxThisPointIsIn(transform.position + velocity*Time.deltaTime,BoundingVolume.Layers.Buildvolume);
 		if (bounds != null)
 		{
-			Vector3 vector = (transform.position-bounds.Value.center);
+			Vector3 avoidance = (transform.position-bounds.Value.center);
 			// Pushes away from the volume's centre, mostly sideways; the vertical part is cut to a
 			// tenth.
-			vector.y *= 0.1f;
-			return vector;
+			avoidance.y *= 0.1f;
+			return avoidance;
 		}
 		return Vector3.zero;
 	}

@@ -20,25 +20,25 @@ public abstract class BuildDebugWindow : DebugWindow
 		{
 			if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out var raycastHit, float.PositiveInfinity, removableMask))
 			{
-				var gameObject = raycastHit.collider.gameObject;
+				var hitObject = raycastHit.collider.gameObject;
 
-				var component = gameObject.GetComponent<Block>();
+				var block = hitObject.GetComponent<Block>();
 				// Blocks that refuse destruction are left alone.
-				if (component != null && !component.canBeDestroyed())
+				if (block != null && !block.canBeDestroyed())
 				{
 					return;
 				}
 
 				// Serialized objects go through Kill so their own teardown runs. Anything else is
 				// destroyed outright.
-				var component2 = gameObject.GetComponent<SerializedMonoBehaviour>();
-				if (component2 != null)
+				var serializedBehaviour = hitObject.GetComponent<SerializedMonoBehaviour>();
+				if (serializedBehaviour != null)
 				{
-					component2.Kill();
+					serializedBehaviour.Kill();
 					return;
 				}
 
-				Destroy(gameObject);
+				Destroy(hitObject);
 			}
 		}
 	}

@@ -83,12 +83,12 @@ public class Carousel : FlatRide
             }
         }
         defaultHorseLocalPositionY = evenHorses[0].localPosition.y;
-        addMotor(mainRotator).Initialize(mainAxis, 3f);
+        addMotor(mainRotator).Initialize(mainAxis, accelerationSpeed);
         // A multiplayer load keeps the synced max speed, which may be the broken speed, instead of
         // resetting it to 15.
         if (!base.isDeserialized || !base.deserializedFromContext.isContext(SerializationContext.Context.Multiplayer))
         {
-            mainRotator.setMaxSpeed(15f);
+            mainRotator.setMaxSpeed(maxSpeed);
         }
         repositionHorses();
         base.Initialize();
@@ -157,29 +157,29 @@ public class Carousel : FlatRide
         float y = mainAxis.localEulerAngles.y;
         // Four sways per turn, up to 5 degrees. The height is shifted a quarter period so the
         // horses are highest between the sway peaks.
-        float num = Mathf.Sin(y * 4f * ((float)Math.PI / 180f)) * 5f;
-        float num2 = defaultHorseLocalPositionY + 0.03f + Mathf.Sin(y * 4f * ((float)Math.PI / 180f) + (float)Math.PI / 2f) * 0.03f;
+        float evenSwayAngle = Mathf.Sin(y * horseSwaysPerRotation * ((float)Math.PI / 180f)) * horseSwaysDegrees;
+        float evenHorseHeight = defaultHorseLocalPositionY + horseUpDownTranslation + Mathf.Sin(y * horseSwaysPerRotation * ((float)Math.PI / 180f) + (float)Math.PI / 2f) * horseUpDownTranslation;
         for (int i = 0; i < evenHorses.Length; i++)
         {
-            Vector3 vector = initialEvenHorseLocalEulerAngles[i];
-            vector.z = num * ((float)Math.PI / 180f);
-            evenHorses[i].localRotation = Unity.Mathematics.quaternion.Euler(vector);
-            Vector3 vector2 = initialEvenHorseLocalPositions[i];
-            vector2.y = num2;
-            evenHorses[i].localPosition = vector2;
+            Vector3 horseEulerAngles = initialEvenHorseLocalEulerAngles[i];
+            horseEulerAngles.z = evenSwayAngle * ((float)Math.PI / 180f);
+            evenHorses[i].localRotation = Unity.Mathematics.quaternion.Euler(horseEulerAngles);
+            Vector3 horsePosition = initialEvenHorseLocalPositions[i];
+            horsePosition.y = evenHorseHeight;
+            evenHorses[i].localPosition = horsePosition;
         }
         // Odd horses sway in the opposite direction, and their height phase is 3π/2 instead of
         // π/2.
-        float num3 = Mathf.Sin(0f - y * 4f * ((float)Math.PI / 180f)) * 5f;
-        float num4 = defaultHorseLocalPositionY + 0.03f + Mathf.Sin(0f - y * 4f * ((float)Math.PI / 180f) + 4.7123890f) * 0.03f;
+        float oddSwayAngle = Mathf.Sin(0f - y * horseSwaysPerRotation * ((float)Math.PI / 180f)) * horseSwaysDegrees;
+        float oddHorseHeight = defaultHorseLocalPositionY + horseUpDownTranslation + Mathf.Sin(0f - y * horseSwaysPerRotation * ((float)Math.PI / 180f) + 4.7123890f) * horseUpDownTranslation;
         for (int j = 0; j < oddHorses.Length; j++)
         {
-            Vector3 vector3 = initialOddHorseLocalEulerAngles[j];
-            vector3.z = num3 * ((float)Math.PI / 180f);
-            oddHorses[j].localRotation = Unity.Mathematics.quaternion.Euler(vector3);
-            Vector3 vector4 = initialOddHorseLocalPositions[j];
-            vector4.y = num4;
-            oddHorses[j].localPosition = vector4;
+            Vector3 horseEulerAngles = initialOddHorseLocalEulerAngles[j];
+            horseEulerAngles.z = oddSwayAngle * ((float)Math.PI / 180f);
+            oddHorses[j].localRotation = Unity.Mathematics.quaternion.Euler(horseEulerAngles);
+            Vector3 horsePosition = initialOddHorseLocalPositions[j];
+            horsePosition.y = oddHorseHeight;
+            oddHorses[j].localPosition = horsePosition;
         }
     }
 
@@ -200,7 +200,7 @@ public class Carousel : FlatRide
             }
             else
             {
-                mainRotator.setMaxSpeed(15f);
+                mainRotator.setMaxSpeed(maxSpeed);
             }
             break;
         }

@@ -24,11 +24,11 @@ public class CashMachine : Shop
 	public float debitMoney()
 	{
 		// Each withdrawal is a random amount from 20 to 59 if Range excludes its upper bound.
-		int num = RandomGenerator.Instance().Range(20, 60);
-		moneyWithdrawn += num;
+		int amount = RandomGenerator.Instance().Range(20, 60);
+		moneyWithdrawn += amount;
 		increaseCustomersCount();
-		EventManager.Instance.RaiseOnMoneyWithdrawn(num);
-		return num;
+		EventManager.Instance.RaiseOnMoneyWithdrawn(amount);
+		return amount;
 	}
 
 	private void spawnAttachments()
@@ -37,12 +37,12 @@ public class CashMachine : Shop
 		// duplicate machines.
 		if (attachments != null)
 		{
-			GameObject[] array = attachments;
-			foreach (GameObject gameObject in array)
+			GameObject[] oldAttachments = attachments;
+			foreach (GameObject attachment in oldAttachments)
 			{
-				if (gameObject != null)
+				if (attachment != null)
 				{
-					DestroyPart(gameObject);
+					DestroyPart(attachment);
 				}
 			}
 		}
@@ -60,9 +60,9 @@ public class CashMachine : Shop
 
 	private GameObject instantiateAttachment(int side)
 	{
-		GameObject gameObject = Object.Instantiate(cashMachineGO);
-		setTopSidePosition(gameObject, 0f, side);
-		return gameObject;
+		GameObject attachment = Object.Instantiate(cashMachineGO);
+		setTopSidePosition(attachment, 0f, side);
+		return attachment;
 	}
 
 	public override float getMinWalkRange()

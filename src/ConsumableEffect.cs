@@ -21,34 +21,34 @@ public class ConsumableEffect
 
 	public void applyTo(Person person, float multiplicator)
 	{
-		float num = amount * multiplicator;
+		float scaledAmount = amount * multiplicator;
 		switch (affectedStat)
 		{
 		case AffectedStat.HUNGER:
-			person.Hunger += num;
+			person.Hunger += scaledAmount;
 			break;
 		case AffectedStat.THIRST:
-			person.Thirst += num;
+			person.Thirst += scaledAmount;
 			break;
 		case AffectedStat.HAPPINESS:
-			person.Happiness += num;
+			person.Happiness += scaledAmount;
 			break;
 		case AffectedStat.TIREDNESS:
-			person.Tiredness += num;
+			person.Tiredness += scaledAmount;
 			break;
 		case AffectedStat.SUGARBOOST:
-			person.SugarBoost += num;
+			person.SugarBoost += scaledAmount;
 			break;
 		}
 		// Drinking or eating, in either direction, also raises toilet urgency, drink twice as much
 		// per unit.
 		if (affectedStat == AffectedStat.THIRST)
 		{
-			person.ToiletUrgency += Math.Abs(num) * 0.4f;
+			person.ToiletUrgency += Math.Abs(scaledAmount) * 0.4f;
 		}
 		else if (affectedStat == AffectedStat.HUNGER)
 		{
-			person.ToiletUrgency += Math.Abs(num) * 0.2f;
+			person.ToiletUrgency += Math.Abs(scaledAmount) * 0.2f;
 		}
 	}
 }

@@ -53,10 +53,10 @@ public class FlatRideScreamController : MonoBehaviour
 		if (evaluationCooldown < 0f)
 		{
 			// Speed from the frame displacement, scaled by 3.
-			float num = (transform.position - lastPosition).magnitude / Time.deltaTime * 3f;
+			float speed = (transform.position - lastPosition).magnitude / Time.deltaTime * 3f;
 			// Screams when speed passes 25 times 0.2778 (km/h to m/s) times the random threshold,
 			// or when up tilts below 0.35 times it, and then only at a 25% chance per check.
-			screamController.shouldBeScreaming = ((num > 25f * randomThreshold * 0.2777778f || Vector3.Dot(transform.up, Vector3.up) < 0.35f * randomThreshold) && Random.value < 0.25f);
+			screamController.shouldBeScreaming = ((speed > 25f * randomThreshold * 0.2777778f || Vector3.Dot(transform.up, Vector3.up) < 0.35f * randomThreshold) && Random.value < 0.25f);
 			evaluationCooldown = 0.25f;
 
 			if (screamController.shouldBeScreaming)
