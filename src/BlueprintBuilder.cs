@@ -53,8 +53,8 @@ public class BlueprintBuilder : Builder
 	protected override void OnEnable()
 	{
 		base.OnEnable();
-		// Blueprints raycast only against layer 4096.
-		hitLayerMask = 4096;
+		// Blueprints raycast only against the terrain layer.
+		hitLayerMask = LayerMasks.TERRAIN;
 		forward = Vector3.forward;
 		rotation = Quaternion.LookRotation(forward);
 		// The depth visualizer is only made when the GPU supports instancing and compute shaders.
@@ -172,13 +172,13 @@ public class BlueprintBuilder : Builder
 		// Deserializer.start must come before loading, and onAfterDeserialization plus Dispose
 		// must come before Initialize.
 		Deserializer.Instance.start();
-		List<SerializedMonoBehaviour> list = new List<SerializedMonoBehaviour>();
-		foreach (ISerialized item in savegameDeserializer.loadNextObject(options))
+		List<SerializedMonoBehaviour> previewObjects = new List<SerializedMonoBehaviour>();
+		foreach (ISerialized loadedObject in savegameDeserializer.loadNextObject(options))
 		{
-			SerializedMonoBehaviour serializedMonoBehaviour = item as SerializedMonoBehaviour;
+			SerializedMonoBehaviour serializedMonoBehaviour = loadedObject as SerializedMonoBehaviour;
 			if (serializedMonoBehaviour != null)
 			{
-				list.Add(serializedMonoBehaviour);
+				previewObjects.Add(serializedMonoBehaviour);
 				BuildableObject buildableObject = serializedMonoBehaviour as BuildableObject;
 				if (buildableObject != null)
 				{
@@ -189,51 +189,51 @@ public class BlueprintBuilder : Builder
 					actualBuiltObjects.Add(buildableObject);
 				}
 			}
-			ImageBannerTextures imageBannerTextures = item as ImageBannerTextures;
+			ImageBannerTextures imageBannerTextures = loadedObject as ImageBannerTextures;
 			if (imageBannerTextures != null && imageBannerTextures.textureBytes != null && imageBannerTextures.textureBytes.Count > 0)
 			{
-				foreach (byte[] value in imageBannerTextures.textureBytes.Values)
+				foreach (byte[] jpegBytes in imageBannerTextures.textureBytes.Values)
 				{
-					GameController.Instance.park.imageBannerTextures.addTextureFromJpegBytes(value);
+					GameController.Instance.park.imageBannerTextures.addTextureFromJpegBytes(jpegBytes);
 				}
 			}
 		}
 		// An empty blueprint cancels building, and the loops below then do nothing.
-		if (list.Count == 0)
+		if (previewObjects.Count == 0)
 		{
 			cancelBuilding();
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < previewObjects.Count; i++)
 		{
-			SerializedMonoBehaviour serializedMonoBehaviour2 = list[i];
-			serializedMonoBehaviour2.isPreview = true;
+			SerializedMonoBehaviour previewObject = previewObjects[i];
+			previewObject.isPreview = true;
 			// Preview copies are never saved and are marked as blueprint copies.
-			serializedMonoBehaviour2.dontSerialize = true;
-			serializedMonoBehaviour2.isBlueprint = true;
-			serializedMonoBehaviour2.transform.SetParent(ghost.transform);
-			serializedMonoBehaviour2.gameObject.SetActive(true);
+			previewObject.dontSerialize = true;
+			previewObject.isBlueprint = true;
+			previewObject.transform.SetParent(ghost.transform);
+			previewObject.gameObject.SetActive(true);
 		}
-		Vector3 pivot = getPivot(list);
-		for (int j = 0; j < list.Count; j++)
+		Vector3 pivot = getPivot(previewObjects);
+		for (int j = 0; j < previewObjects.Count; j++)
 		{
-			Component component = list[j];
+			Component previewObject = previewObjects[j];
 			// Objects are moved so the pivot sits at the ghost's origin; build places the real
 			// copy the same way.
-			component.transform.position -= pivot;
-			if (component is Block block)
+			previewObject.transform.position -= pivot;
+			if (previewObject is Block block)
 			{
 				block.dontRegisterBlock = true;
 			}
-			if (component is TrackSegment4 trackSegment)
+			if (previewObject is TrackSegment4 trackSegment)
 			{
 				trackSegment.updatePositionAndLogicTransform();
 			}
 		}
 		Deserializer.Instance.onAfterDeserialization();
 		Deserializer.Instance.Dispose();
-		for (int k = 0; k < list.Count; k++)
+		for (int k = 0; k < previewObjects.Count; k++)
 		{
-			list[k].Initialize();
+			previewObjects[k].Initialize();
 		}
 		generateCombinedHullMesh();
 		generateTileHeightMarkers();
@@ -243,18 +243,18 @@ public class BlueprintBuilder : Builder
 	{
 		combinedHullMesh = new GameObject("CombinedHull");
 		combinedHullMesh.transform.parent = ghost.transform;
-		Dictionary<Material, List<MeshData>> dictionary = new Dictionary<Material, List<MeshData>>();
-		Renderer[] componentsInChildren = ghost.GetComponentsInChildren<Renderer>();
-		foreach (Renderer renderer in componentsInChildren)
+		Dictionary<Material, List<MeshData>> meshesByMaterial = new Dictionary<Material, List<MeshData>>();
+		Renderer[] renderers = ghost.GetComponentsInChildren<Renderer>();
+		foreach (Renderer renderer in renderers)
 		{
-			// Layer 1 objects, particle renderers and trail renderers are left out of the combined
+			// TransparentFX layer objects, particle renderers and trail renderers are left out of the combined
 			// hull.
-			if (renderer.gameObject.layer == 1 || renderer is ParticleSystemRenderer || renderer is TrailRenderer)
+			if (renderer.gameObject.layer == LayerMasks.ID_TRANSPARENTFX || renderer is ParticleSystemRenderer || renderer is TrailRenderer)
 			{
 				continue;
 			}
-			MeshFilter component = renderer.GetComponent<MeshFilter>();
-			if (component == null || component.sharedMesh == null)
+			MeshFilter meshFilter = renderer.GetComponent<MeshFilter>();
+			if (meshFilter == null || meshFilter.sharedMesh == null)
 			{
 				continue;
 			}
@@ -264,75 +264,75 @@ public class BlueprintBuilder : Builder
 				Material material = sharedMaterials[j];
 				if (!(material == null))
 				{
-					if (!dictionary.TryGetValue(material, out var value))
+					if (!meshesByMaterial.TryGetValue(material, out var materialMeshes))
 					{
-						value = new List<MeshData>();
-						dictionary.Add(material, value);
+						materialMeshes = new List<MeshData>();
+						meshesByMaterial.Add(material, materialMeshes);
 					}
 					MeshData meshData = default(MeshData);
-					Mesh mesh = component.sharedMesh;
+					Mesh mesh = meshFilter.sharedMesh;
 					// Each material slot takes only its own submesh. Extracted submeshes are kept
 					// so they can be destroyed later.
 					if (mesh.subMeshCount > 1)
 					{
-						mesh = MeshExtension.GetSubmesh(component.sharedMesh, j);
+						mesh = MeshExtension.GetSubmesh(meshFilter.sharedMesh, j);
 						generatedMeshes.Add(mesh);
 					}
 					meshData.mesh = mesh;
-					meshData.transform = component.transform;
-					value.Add(meshData);
+					meshData.transform = meshFilter.transform;
+					materialMeshes.Add(meshData);
 				}
 			}
 		}
-		foreach (KeyValuePair<Material, List<MeshData>> item in dictionary)
+		foreach (KeyValuePair<Material, List<MeshData>> materialEntry in meshesByMaterial)
 		{
-			Material key = item.Key;
-			List<MeshData> value2 = item.Value;
-			int num = 0;
-			List<MeshData> list = null;
-			List<List<MeshData>> list2 = new List<List<MeshData>>();
-			foreach (MeshData item2 in value2)
+			Material material = materialEntry.Key;
+			List<MeshData> materialMeshes = materialEntry.Value;
+			int batchVertexCount = 0;
+			List<MeshData> currentBatch = null;
+			List<List<MeshData>> batches = new List<List<MeshData>>();
+			foreach (MeshData meshData in materialMeshes)
 			{
-				if (item2.mesh != null)
+				if (meshData.mesh != null)
 				{
-					num += item2.mesh.vertexCount;
+					batchVertexCount += meshData.mesh.vertexCount;
 					// Batches are capped at 65535 vertices, the 16-bit index limit. The mesh that
 					// crosses the limit starts a new batch.
-					if (num > 65535)
+					if (batchVertexCount > 65535)
 					{
-						list = null;
-						num = item2.mesh.vertexCount;
+						currentBatch = null;
+						batchVertexCount = meshData.mesh.vertexCount;
 					}
-					if (list == null)
+					if (currentBatch == null)
 					{
-						list = new List<MeshData>();
-						list2.Add(list);
+						currentBatch = new List<MeshData>();
+						batches.Add(currentBatch);
 					}
-					list.Add(item2);
+					currentBatch.Add(meshData);
 				}
 			}
-			foreach (List<MeshData> item3 in list2)
+			foreach (List<MeshData> batch in batches)
 			{
-				CombineInstance[] array = new CombineInstance[item3.Count];
-				for (int k = 0; k < item3.Count; k++)
+				CombineInstance[] combineInstances = new CombineInstance[batch.Count];
+				for (int k = 0; k < batch.Count; k++)
 				{
-					array[k].mesh = item3[k].mesh;
-					array[k].transform = item3[k].transform.localToWorldMatrix;
+					combineInstances[k].mesh = batch[k].mesh;
+					combineInstances[k].transform = batch[k].transform.localToWorldMatrix;
 				}
-				Mesh mesh2 = new Mesh();
-				mesh2.name = "BlueprintBuilderMesh";
-				mesh2.CombineMeshes(array);
-				generatedMeshes.Add(mesh2);
-				GameObject obj = new GameObject("Combine")
+				Mesh combinedMesh = new Mesh();
+				combinedMesh.name = "BlueprintBuilderMesh";
+				combinedMesh.CombineMeshes(combineInstances);
+				generatedMeshes.Add(combinedMesh);
+				GameObject combineGO = new GameObject("Combine")
 				{
 					transform = 
 					{
 						parent = combinedHullMesh.transform
 					}
 				};
-				obj.AddComponent<MeshFilter>().sharedMesh = mesh2;
-				MeshRenderer meshRenderer = obj.AddComponent<MeshRenderer>();
-				meshRenderer.sharedMaterial = key;
+				combineGO.AddComponent<MeshFilter>().sharedMesh = combinedMesh;
+				MeshRenderer meshRenderer = combineGO.AddComponent<MeshRenderer>();
+				meshRenderer.sharedMaterial = material;
 				// The combined meshes start hidden and are only made visible by the base class.
 				meshRenderer.enabled = false;
 			}
@@ -341,21 +341,21 @@ public class BlueprintBuilder : Builder
 
 	private void generateTileHeightMarkers()
 	{
-		Dictionary<int, Block> dictionary = new Dictionary<int, Block>();
-		BuildableObject[] componentsInChildren = ghost.GetComponentsInChildren<BuildableObject>();
-		foreach (BuildableObject buildableObject in componentsInChildren)
+		Dictionary<int, Block> lowestBlockByTile = new Dictionary<int, Block>();
+		BuildableObject[] buildableObjects = ghost.GetComponentsInChildren<BuildableObject>();
+		foreach (BuildableObject buildableObject in buildableObjects)
 		{
 			Component component = buildableObject;
-			Vector3 vector = component.transform.position.RoundToTileAtGivenHeight();
-			int tileHash = CrossedTileInfo.getTileHash((int)vector.x, (int)vector.z);
+			Vector3 tilePosition = component.transform.position.RoundToTileAtGivenHeight();
+			int tileHash = CrossedTileInfo.getTileHash((int)tilePosition.x, (int)tilePosition.z);
 			// For each tile, the lowest block is kept as the footprint shown by the depth
 			// visualizer.
-			if (component is Block block && (!dictionary.TryGetValue(tileHash, out var value) || value.transform.position.y > vector.y))
+			if (component is Block block && (!lowestBlockByTile.TryGetValue(tileHash, out var lowestBlock) || lowestBlock.transform.position.y > tilePosition.y))
 			{
-				dictionary[tileHash] = block;
+				lowestBlockByTile[tileHash] = block;
 			}
 		}
-		footprintBlocks.AddRange(dictionary.Values);
+		footprintBlocks.AddRange(lowestBlockByTile.Values);
 	}
 
 	protected override AbstractBaseBuildCommand.BuildPreviewData createBuildPreviewData()
@@ -439,10 +439,10 @@ public class BlueprintBuilder : Builder
 	/// </summary>
 	public static Vector3 getPivot(List<SerializedMonoBehaviour> serializedObjects)
 	{
-		float num = float.MaxValue;
-		float num2 = float.MaxValue;
-		Vector3 vector = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-		Vector3 vector2 = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+		float lowestObjectY = float.MaxValue;
+		float lowestBlockOrStationY = float.MaxValue;
+		Vector3 minPosition = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+		Vector3 maxPosition = new Vector3(float.MinValue, float.MinValue, float.MinValue);
 		for (int i = 0; i < serializedObjects.Count; i++)
 		{
 			SerializedMonoBehaviour serializedMonoBehaviour = serializedObjects[i];
@@ -450,32 +450,32 @@ public class BlueprintBuilder : Builder
 			{
 				Vector3 startpoint = station.getStartpoint();
 				startpoint = new Vector3(Mathf.FloorToInt(startpoint.x), MathUtility.roundToTileY(startpoint.y), Mathf.FloorToInt(startpoint.z));
-				if (startpoint.y < num2)
+				if (startpoint.y < lowestBlockOrStationY)
 				{
-					num2 = startpoint.y;
+					lowestBlockOrStationY = startpoint.y;
 				}
 			}
 			if (!(serializedMonoBehaviour is BuildableObject) || serializedMonoBehaviour is TrackedRide)
 			{
 				continue;
 			}
-			if (serializedMonoBehaviour.transform.position.y < num)
+			if (serializedMonoBehaviour.transform.position.y < lowestObjectY)
 			{
-				num = serializedMonoBehaviour.transform.position.y;
+				lowestObjectY = serializedMonoBehaviour.transform.position.y;
 			}
-			if (serializedMonoBehaviour is Block && serializedMonoBehaviour.transform.position.y < num2)
+			if (serializedMonoBehaviour is Block && serializedMonoBehaviour.transform.position.y < lowestBlockOrStationY)
 			{
-				num2 = serializedMonoBehaviour.transform.position.y;
+				lowestBlockOrStationY = serializedMonoBehaviour.transform.position.y;
 			}
-			vector = Vector3.Min(vector, serializedMonoBehaviour.transform.position);
-			vector2 = Vector3.Max(vector2, serializedMonoBehaviour.transform.position);
+			minPosition = Vector3.Min(minPosition, serializedMonoBehaviour.transform.position);
+			maxPosition = Vector3.Max(maxPosition, serializedMonoBehaviour.transform.position);
 		}
-		if (num2 == float.MaxValue)
+		if (lowestBlockOrStationY == float.MaxValue)
 		{
-			num2 = num;
+			lowestBlockOrStationY = lowestObjectY;
 		}
-		Vector3 result = vector + (vector2 - vector) / 2f;
-		result.y = num2;
+		Vector3 result = minPosition + (maxPosition - minPosition) / 2f;
+		result.y = lowestBlockOrStationY;
 		result = new Vector3(Mathf.FloorToInt(result.x), MathUtility.roundToTileY(result.y), Mathf.FloorToInt(result.z));
 		return result;
 	}

@@ -94,12 +94,12 @@ public class Cinema4D : FlatRide
                 return;
             }
             movieDuration += Time.deltaTime;
-            foreach (Guest value in guestsOnRide.Values)
+            foreach (Guest guest in guestsOnRide.Values)
             {
                 // Over a whole movie, hunger drops by 0.2 and thirst by 0.25 whatever the length;
                 // for a 60 s movie hunger drops by 0.2/60 per second.
-                value.Hunger -= 1f / (float)currentMovie.duration * 0.2f * Time.deltaTime;
-                value.Thirst -= 1f / (float)currentMovie.duration * 0.25f * Time.deltaTime;
+                guest.Hunger -= 1f / (float)currentMovie.duration * hungerReduced * Time.deltaTime;
+                guest.Thirst -= 1f / (float)currentMovie.duration * thirstReduced * Time.deltaTime;
             }
         }
     }
@@ -162,32 +162,32 @@ public class Cinema4D : FlatRide
 
     public override float getExcitementRating()
     {
-        float num = base.getExcitementRating();
+        float rating = base.getExcitementRating();
         if (currentMovie != null)
         {
-            num *= currentMovie.excitementMultiplicator;
+            rating *= currentMovie.excitementMultiplicator;
         }
-        return num;
+        return rating;
     }
 
     public override float getIntensityRating()
     {
-        float num = base.getIntensityRating();
+        float rating = base.getIntensityRating();
         if (currentMovie != null)
         {
-            num *= currentMovie.intensityMultiplicator;
+            rating *= currentMovie.intensityMultiplicator;
         }
-        return num;
+        return rating;
     }
 
     public override float getNauseaRating()
     {
-        float num = base.getNauseaRating();
+        float rating = base.getNauseaRating();
         if (currentMovie != null)
         {
-            num *= currentMovie.nauseaMultiplicator;
+            rating *= currentMovie.nauseaMultiplicator;
         }
-        return num;
+        return rating;
     }
 
     public event OnSelectedMovieChangedHandler OnSelectedMovieChanged;

@@ -22,27 +22,27 @@ public abstract class Employee : Person
     /// </summary>
     public void updateCustomColors()
     {
-        CustomColors component = GetComponent<CustomColors>();
-        if (component != null)
+        CustomColors customColors = GetComponent<CustomColors>();
+        if (customColors != null)
         {
             string referenceName = costume.getReferenceName();
-            Color[] array = costume.customColors;
+            Color[] sourceColors = costume.customColors;
             if (gameController.park.employeeCostumeNameColorAssoc.ContainsKey(referenceName))
             {
-                array = gameController.park.employeeCostumeNameColorAssoc[referenceName];
+                sourceColors = gameController.park.employeeCostumeNameColorAssoc[referenceName];
             }
-            Color[] colors = component.getColors();
-            for (int i = 0; i < array.Length; i++)
+            Color[] colors = customColors.getColors();
+            for (int i = 0; i < sourceColors.Length; i++)
             {
                 // Source colour i lands in slot i + 2, so slots 0 and 1 are never written here.
-                int num = i + 2;
-                if (num >= colors.Length)
+                int slot = i + 2;
+                if (slot >= colors.Length)
                 {
                     break;
                 }
-                colors[num] = array[i];
+                colors[slot] = sourceColors[i];
             }
-            component.apply();
+            customColors.apply();
         }
     }
 
@@ -215,9 +215,9 @@ public abstract class Employee : Person
         }
         if (fromBlock as GuestEntrance!=null && toBlock)
         {
-            LandPatch terrain = gameController.park.getTerrain(fromBlock.centerPosition);
-            LandPatch terrain2 = gameController.park.getTerrain(toBlock.centerPosition);
-            if (terrain != null && terrain2 != null && terrain.BelongsToPark && !terrain2.BelongsToPark)
+            LandPatch fromTerrain = gameController.park.getTerrain(fromBlock.centerPosition);
+            LandPatch toTerrain = gameController.park.getTerrain(toBlock.centerPosition);
+            if (fromTerrain != null && toTerrain != null && fromTerrain.BelongsToPark && !toTerrain.BelongsToPark)
             {
                 return false;
             }
@@ -241,11 +241,11 @@ public abstract class Employee : Person
             Shop shop = toBlock as Shop;
             if (shop.walkableFlag == Block.WalkableFlagType.DIRECTIONAL && shop.getConnected().Length >= 2)
             {
-                Vector3 vector = fromBlock.centerPosition - toBlock.centerPosition;
-                vector.y = 0f;
-                vector.Normalize();
-                float num = Vector3.Dot(toBlock.cachedTransform.forward, vector);
-                if (num > 0f)
+                Vector3 entryDirection = fromBlock.centerPosition - toBlock.centerPosition;
+                entryDirection.y = 0f;
+                entryDirection.Normalize();
+                float frontDot = Vector3.Dot(toBlock.cachedTransform.forward, entryDirection);
+                if (frontDot > 0f)
                 {
                     return 1000f;
                 }
@@ -381,8 +381,8 @@ public abstract class Employee : Person
     public void receiveTraining(float deltaTrainingUnits)
     {
         trainingUnitsReceived += deltaTrainingUnits;
-        float value = -trainingUnitCost * deltaTrainingUnits;
-        gameController.park.parkInfo.moneyTransaction(value, MonthlyTransactions.Transaction.STAFF_TRAINING);
+        float amount = -trainingUnitCost * deltaTrainingUnits;
+        gameController.park.parkInfo.moneyTransaction(amount, MonthlyTransactions.Transaction.STAFF_TRAINING);
         raiseOnCompletedTasksStatChanged();
     }
 
@@ -450,26 +450,26 @@ public abstract class Employee : Person
         {
             return null;
         }
-        Block[] array = blocks;
-        int num = blockCount;
+        Block[] candidates = blocks;
+        int candidateCount = blockCount;
         // Only three weight slots exist, so callers are expected to pass at most three candidate
         // blocks.
         wanderProbabilities[0] = 0f;
         wanderProbabilities[1] = 0f;
         wanderProbabilities[2] = 0f;
-        bool flag = false;
+        bool hasInterest = false;
         for (int i = 0; i < blockCount; i++)
         {
             foreach (PersonBehaviour personBehaviour in behaviours)
             {
                 if (personBehaviour as WalkToInterestCalculator != null)
                 {
-                    float num2 = (personBehaviour as WalkToInterestCalculator).calculateInterest(blocks[i], this);
-                    if (num2 > wanderProbabilities[i])
+                    float interest = (personBehaviour as WalkToInterestCalculator).calculateInterest(blocks[i], this);
+                    if (interest > wanderProbabilities[i])
                     {
-                        wanderProbabilities[i] = num2;
-                        flag = true;
-                        if (num2 >= 1f)
+                        wanderProbabilities[i] = interest;
+                        hasInterest = true;
+                        if (interest >= 1f)
                         {
                             // An interest of 1 or more is treated as maximal, so the remaining
                             // behaviours are not checked for this block.
@@ -479,24 +479,24 @@ public abstract class Employee : Person
                 }
             }
         }
-        if (!flag)
+        if (!hasInterest)
         {
             for (int j = 0; j < prohibitedBlockCount; j++)
             {
-                foreach (PersonBehaviour personBehaviour2 in behaviours)
+                foreach (PersonBehaviour personBehaviour in behaviours)
                 {
-                    if (personBehaviour2 as WalkToInterestCalculator != null)
+                    if (personBehaviour as WalkToInterestCalculator != null)
                     {
-                        float num3 = (personBehaviour2 as WalkToInterestCalculator).calculateInterest(prohibitedBlocks[j], this);
-                        if (num3 > wanderProbabilities[j])
+                        float interest = (personBehaviour as WalkToInterestCalculator).calculateInterest(prohibitedBlocks[j], this);
+                        if (interest > wanderProbabilities[j])
                         {
                             // Once any prohibited block scores, the draw below picks from
                             // prohibited blocks instead.
-                            array = prohibitedBlocks;
-                            num = prohibitedBlockCount;
-                            wanderProbabilities[j] = num3;
-                            flag = true;
-                            if (num3 >= 1f)
+                            candidates = prohibitedBlocks;
+                            candidateCount = prohibitedBlockCount;
+                            wanderProbabilities[j] = interest;
+                            hasInterest = true;
+                            if (interest >= 1f)
                             {
                                 break;
                             }
@@ -505,7 +505,7 @@ public abstract class Employee : Person
                 }
             }
         }
-        if (!flag)
+        if (!hasInterest)
         {
             Dictionary<uint, double> lastVisitedBlockTimes = getLastVisitedBlockTimes();
             for (int k = 0; k < blockCount; k++)
@@ -513,35 +513,35 @@ public abstract class Employee : Person
                 // Blocks never visited count as the maximum age, 1800; weights are ages squared,
                 // so a block idle for 1800 is weighted 3.24M against 900² = 0.81M for one idle for
                 // 900.
-                float num4 = 1800f;
-                double num5 = 0.0;
-                if (lastVisitedBlockTimes.TryGetValue(blocks[k].objectID, out num5))
+                float patrolAge = maxPatrolAgeRating;
+                double lastVisitTime = 0.0;
+                if (lastVisitedBlockTimes.TryGetValue(blocks[k].objectID, out lastVisitTime))
                 {
-                    num4 = Mathf.Min(Mathf.Abs((float)(num5 - ThreadTime.time)), 1800f);
+                    patrolAge = Mathf.Min(Mathf.Abs((float)(lastVisitTime - ThreadTime.time)), maxPatrolAgeRating);
                 }
-                wanderProbabilities[k] = num4 * num4;
+                wanderProbabilities[k] = patrolAge * patrolAge;
             }
         }
-        float num6 = 0f;
-        for (int l = 0; l < num; l++)
+        float totalWeight = 0f;
+        for (int l = 0; l < candidateCount; l++)
         {
-            num6 += wanderProbabilities[l];
+            totalWeight += wanderProbabilities[l];
         }
         // With all weights zero, the choice falls back to a uniform random pick.
-        if (num6 <= 0f)
+        if (totalWeight <= 0f)
         {
-            return array[RandomGenerator.Instance().Range(0, num)];
+            return candidates[RandomGenerator.Instance().Range(0, candidateCount)];
         }
-        float num7 = RandomGenerator.Instance().Range(0f, num6);
-        for (int m = 0; m < num; m++)
+        float remainingWeight = RandomGenerator.Instance().Range(0f, totalWeight);
+        for (int m = 0; m < candidateCount; m++)
         {
-            num7 -= wanderProbabilities[m];
-            if (num7 <= 0f)
+            remainingWeight -= wanderProbabilities[m];
+            if (remainingWeight <= 0f)
             {
-                return array[m];
+                return candidates[m];
             }
         }
-        // Covers rounding leaving num7 above zero after the loop.
+        // Covers rounding leaving remainingWeight above zero after the loop.
         if (blockCount > 0)
         {
             return blocks[blockCount - 1];
@@ -551,11 +551,11 @@ public abstract class Employee : Person
 
     private void onExperienceChanged()
     {
-        int num = experienceLevel;
+        int previousLevel = experienceLevel;
         // Clamped to 0..9; the level-up thought and particles only fire when the level actually
         // rises.
         experienceLevel = Mathf.Clamp(Mathf.FloorToInt(calculateExperienceLevel()), 0, maxExperienceLevel);
-        if (experienceLevel > num)
+        if (experienceLevel > previousLevel)
         {
             think(new Thought(
                 I18N.GetString("I'm doing a great job!"),
@@ -593,15 +593,15 @@ public abstract class Employee : Person
     {
         if (values.ContainsKey("costume"))
         {
-            string text = (string)values["costume"];
-            EmployeeCostume referenceableScriptableObject = ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<EmployeeCostume>(text);
-            if ((UnityEngine.Object)referenceableScriptableObject == null)
+            string costumeName = (string)values["costume"];
+            EmployeeCostume savedCostume = ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<EmployeeCostume>(costumeName);
+            if ((UnityEngine.Object)savedCostume == null)
             {
-                Debug.LogWarning("A costume named \"" + text + "\" doesn't exist. Using default.");
+                Debug.LogWarning("A costume named \"" + costumeName + "\" doesn't exist. Using default.");
             }
             else
             {
-                costume = referenceableScriptableObject;
+                costume = savedCostume;
             }
         }
         base.deserialize(context, values);

@@ -4,7 +4,7 @@ using UnityEngine;
 public class GetFoodPlan : GoToPlan
 {
 	/// <summary>
-	/// The arrays below use the literal 3, so they must change together with this constant.
+	/// The most shops that setupPreconditions collects before it picks one.
 	/// </summary>
 	private const int shopsToConsider = 3;
 
@@ -13,19 +13,19 @@ public class GetFoodPlan : GoToPlan
 
 	protected override void setupPreconditions()
 	{
-		float[] array = new float[3];
-		ProductShop[] array2 = new ProductShop[3];
-		float num = 0f;
-		int num2 = 0;
+		float[] candidateInterests = new float[shopsToConsider];
+		ProductShop[] candidateShops = new ProductShop[shopsToConsider];
+		float totalInterest = 0f;
+		int candidateCount = 0;
 
 		IList<Shop> shops = GameController.Instance.park.getShops();
-		int num3 = RandomGenerator.Instance().Range(0, shops.Count);
+		int shopIndex = RandomGenerator.Instance().Range(0, shops.Count);
 		int randomListTraversalPrime = Utility.getRandomListTraversalPrime();
 
 		for (int i = 0; i < shops.Count; i++)
 		{
-			num3 = (num3 + randomListTraversalPrime) % shops.Count;
-			ProductShop productShop = shops[num3] as ProductShop;
+			shopIndex = (shopIndex + randomListTraversalPrime) % shops.Count;
+			ProductShop productShop = shops[shopIndex] as ProductShop;
 
 
 			if (SerializedMonoBehaviour.exists(productShop) && productShop.sellsFood && productShop.canBeUsed() && !person.hasCooldownOn(productShop) && ConnectivityMapper.Instance.canReach(person, person.currentPosition, productShop.centerPosition))
@@ -38,23 +38,23 @@ public class GetFoodPlan : GoToPlan
 
 				float interestFor = consumableProduct.calculateInterestFor(person);
 				// if we already found some foods, ignore boring food
-				if (num2 != 0 || !(interestFor < 0.25f))
+				if (candidateCount != 0 || !(interestFor < 0.25f))
 				{
-					if (num2 <= 0 || !(interestFor < 0.5f))
+					if (candidateCount <= 0 || !(interestFor < 0.5f))
 					{
 						// How far the guest will walk depends on interest: 40 units at interest 0,
 						// 100 at 1, 70 at 0.5.
-						float num4 = Mathf.Lerp(40f, 100f, interestFor);
-						if (!(Vector3.Distance(person.currentPosition, productShop.centerPosition) > num4) && productShop.canProduce(consumableProduct))
+						float maxDistance = Mathf.Lerp(40f, 100f, interestFor);
+						if (!(Vector3.Distance(person.currentPosition, productShop.centerPosition) > maxDistance) && productShop.canProduce(consumableProduct))
 						{
 							// The last accepted shop becomes the default; with one candidate it is
 							// the final choice.
 							goToShop = productShop;
-							array[num2] = interestFor;
-							array2[num2] = productShop;
-							num += interestFor;
-							num2++;
-							if (num2 >= 3)
+							candidateInterests[candidateCount] = interestFor;
+							candidateShops[candidateCount] = productShop;
+							totalInterest += interestFor;
+							candidateCount++;
+							if (candidateCount >= shopsToConsider)
 							{
 								break;
 							}
@@ -64,17 +64,17 @@ public class GetFoodPlan : GoToPlan
 			}
 		}
 
-		if (num2 > 1)
+		if (candidateCount > 1)
 		{
 			// Weighted pick: with interests 0.6 and 0.9 the second shop wins 60% of the time.
-			float r = RandomGenerator.Instance().Range(0f, num);
-			float num5 = 0f;
-			for (int j = 0; j < num2; j++)
+			float r = RandomGenerator.Instance().Range(0f, totalInterest);
+			float cumulativeInterest = 0f;
+			for (int j = 0; j < candidateCount; j++)
 			{
-				num5 += array[j];
-				if (!(num5 < r))
+				cumulativeInterest += candidateInterests[j];
+				if (!(cumulativeInterest < r))
 				{
-					goToShop = array2[j];
+					goToShop = candidateShops[j];
 					break;
 				}
 			}

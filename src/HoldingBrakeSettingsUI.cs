@@ -32,12 +32,12 @@ public class HoldingBrakeSettingsUI : SegmentSettingsUI
 
 	public override void loadSettingsFromSegment(TrackSegment4 trackSegment)
 	{
-		int val = trackSegment.specialValueHoldingBrakeDuration;
-		if (val < 0)
+		int duration = trackSegment.specialValueHoldingBrakeDuration;
+		if (duration < 0)
 		{
 			// A negative value means unset, so the hold time defaults to 5.
-			val = 5;
+			duration = 5;
 		}
-		holdingDuration = val;
+		holdingDuration = duration;
 	}
 }

@@ -65,22 +65,22 @@ public class LSMLaunchSpeedSettingsUI : SegmentSettingsUI
 		// Speed limits are set in meters per second and turned into display units by setMinSpeed
 		// and setMaxSpeed.
 		setMaxSpeed(69.44445f);
-		float val = trackSegment.specialValueLaunchSpeed;
-		if (val < 0f)
+		float launchSpeed = trackSegment.specialValueLaunchSpeed;
+		if (launchSpeed < 0f)
 		{
 			// A negative value means unset, so the speed defaults to this and the acceleration to
 			// 10.
-			val = 22.222223f;
+			launchSpeed = 22.222223f;
 		}
 		// The clamp bound of 250 is wider than the validator maximum set above.
-		targetSpeed = Mathf.Clamp(val, 0f, 250f);
+		targetSpeed = Mathf.Clamp(launchSpeed, 0f, 250f);
 		setMinAcceleration(1f);
 		setMaxAcceleration(15f);
-		float val2 = trackSegment.specialValueLaunchAcceleration;
-		if (val2 < 0f)
+		float launchAcceleration = trackSegment.specialValueLaunchAcceleration;
+		if (launchAcceleration < 0f)
 		{
-			val2 = 10f;
+			launchAcceleration = 10f;
 		}
-		targetAcceleration = Mathf.Clamp(val2, 1f, 15f);
+		targetAcceleration = Mathf.Clamp(launchAcceleration, 1f, 15f);
 	}
 }

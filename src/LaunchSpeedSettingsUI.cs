@@ -43,14 +43,14 @@ public class LaunchSpeedSettingsUI : SegmentSettingsUI
 			float maxLaunchSpeed = hydraulicLaunchSystem.getMaxLaunchSpeed();
 			setMinSpeed(minLaunchSpeed);
 			setMaxSpeed(maxLaunchSpeed);
-			float val = hydraulicLaunchSystem.targetVelocity;
-			if (val < 0f)
+			float launchSpeed = hydraulicLaunchSystem.targetVelocity;
+			if (launchSpeed < 0f)
 			{
 				// Default is 75% of the maximum, rounded to 5 km/h and turned back into m/s: a
 				// maximum of 40 m/s gives 108 km/h, rounded to 110, which is about 30.56 m/s.
-				val = MathUtility.roundToNearest(maxLaunchSpeed * 0.75f * 3.6f, 5f) * 0.2777778f;
+				launchSpeed = MathUtility.roundToNearest(maxLaunchSpeed * 0.75f * 3.6f, 5f) * 0.2777778f;
 			}
-			targetSpeed = Mathf.Clamp(val, minLaunchSpeed, maxLaunchSpeed);
+			targetSpeed = Mathf.Clamp(launchSpeed, minLaunchSpeed, maxLaunchSpeed);
 		}
 	}
 }
