@@ -107,25 +107,24 @@ public class LogFlumeMeshGenerator : MeshGenerator
 		Vector3 up = trackSegment.getNormal(t);
 		Vector3 trackPivot = this.getTrackPivot(trackSegment.getPoint(t, 0), up);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 vector = trackPivot;
 
-		this.outerTubeExtruder.extrude(vector, tangentPoint, up);
-		this.innerTubeExtruder.extrude(vector, tangentPoint, up);
+		this.outerTubeExtruder.extrude(trackPivot, tangentPoint, up);
+		this.innerTubeExtruder.extrude(trackPivot, tangentPoint, up);
 
 		foreach (Extruder extruder in this.liftExtruders)
 		{
 			// Lift belt sits 0.04 below the trough pivot.
-			extruder.extrude(vector - up*0.04f, tangentPoint, up);
+			extruder.extrude(trackPivot - up*0.04f, tangentPoint, up);
 		}
 
 		// No water on lift hills or in stations, so those segments may end with an empty water
 		// extruder.
 		if (!trackSegment.isLifthill && !(trackSegment is Station))
 		{
-			this.waterExtruder.extrude(vector, tangentPoint, up);
+			this.waterExtruder.extrude(trackPivot, tangentPoint, up);
 		}
 
-		this.cutTerrainExtruder.extrude(vector + up * this.getTunnelSampleOffsetY(trackSegment),
+		this.cutTerrainExtruder.extrude(trackPivot + up * this.getTunnelSampleOffsetY(trackSegment),
 			tangentPoint, up);
 	}
 
@@ -168,15 +167,15 @@ public class LogFlumeMeshGenerator : MeshGenerator
 			Mesh mesh = this.cutTerrainExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
 			trackSegment.addGeneratedMesh(mesh);
 
-			GameObject waterGO = new GameObject("CutTerrain");
-			waterGO.transform.parent = putMeshOnGO.transform;
-			waterGO.transform.localPosition = Vector3.zero;
-			waterGO.transform.localRotation = Quaternion.identity;
-			waterGO.AddComponent<MeshRenderer>().sharedMaterial = this.cutTerrainMaterial;
-			// Layer 25 places the cut-terrain surface on its own render layer apart from the
-			// track.
-			waterGO.layer = 25;
-			waterGO.AddComponent<MeshFilter>().mesh = mesh;
+			GameObject cutTerrainGO = new GameObject("CutTerrain");
+			cutTerrainGO.transform.parent = putMeshOnGO.transform;
+			cutTerrainGO.transform.localPosition = Vector3.zero;
+			cutTerrainGO.transform.localRotation = Quaternion.identity;
+			cutTerrainGO.AddComponent<MeshRenderer>().sharedMaterial = this.cutTerrainMaterial;
+			// The TerrainCutter layer places the cut-terrain surface on its own render layer apart
+			// from the track.
+			cutTerrainGO.layer = (int)Layers.TerrainCutter;
+			cutTerrainGO.AddComponent<MeshFilter>().mesh = mesh;
 		}
 	}
 

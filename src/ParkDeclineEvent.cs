@@ -63,9 +63,9 @@ public class ParkDeclineEvent : SerializedRawObject, IRandomEvent
 	{
 		if (GameController.Instance.park.getGuestCount() > 0)
 		{
-			int num = GameController.Instance.park.getGuestCount() / 3;
+			int maxDecrease = GameController.Instance.park.getGuestCount() / 3;
 			// With 90 guests, this gives Range(10, 30); with fewer than 3 guests it gives 0.
-			decrease = RandomGenerator.Instance().Range(num / 3, num);
+			decrease = RandomGenerator.Instance().Range(maxDecrease / 3, maxDecrease);
 			startTime = ParkInfo.ParkTime;
 			endTime = ParkInfo.ParkTime + 300 * RandomGenerator.Instance().Range(1, 4);
 		}

@@ -56,62 +56,62 @@ namespace Parkitect.UI
 			panSpeedSlider.value = Settings.Instance.cameraPanSpeed * 10f;
 			zoomSpeedSlider.value = Settings.Instance.cameraZoomSpeed * 10f;
 			cameraRotationSpeedSlider.value = Settings.Instance.cameraRotationSpeed * 10f;
-			bool flag;
-			bool flag2;
+			bool headerAdded;
+			bool isFirstHeader;
 			// Rebuilds the list from scratch on every enable. Destroy is deferred to the end of
 			// the frame, so old rows still exist while the new ones are added.
-			foreach (Transform item in keyRebindingContent)
+			foreach (Transform child in keyRebindingContent)
 			{
-				UnityEngine.Object.Destroy(item.gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
 			keyRebindEntries.Clear();
-			flag = false;
+			headerAdded = false;
 			// Stays true until the first header is created, so only the topmost header loses its
 			// margin.
-			flag2 = true;
+			isFirstHeader = true;
 			foreach (KeyGroup keyGroup in ScriptableSingleton<InputManager>.Instance.getKeyGroups())
 			{
 				// Reset for each group, so a group with no registered mappings gets no header.
-				flag = false;
+				headerAdded = false;
 				foreach (KeyMapping registeredKeyMapping in ScriptableSingleton<InputManager>.Instance.getRegisteredKeyMappings())
 				{
 					if (registeredKeyMapping.keyGroupIdentifier != keyGroup.keyGroupIdentifier)
 					{
 						continue;
 					}
-					if (!flag)
+					if (!headerAdded)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.keyRebindGroupHeaderEntryGO);
-						TextMeshProUGUI component = gameObject.GetComponent<TextMeshProUGUI>();
-						component.text = I18N.GetString(keyGroup.keyGroupName);
-						if (flag2)
+						GameObject headerGO = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.keyRebindGroupHeaderEntryGO);
+						TextMeshProUGUI headerLabel = headerGO.GetComponent<TextMeshProUGUI>();
+						headerLabel.text = I18N.GetString(keyGroup.keyGroupName);
+						if (isFirstHeader)
 						{
-							component.margin = Vector3.zero;
+							headerLabel.margin = Vector3.zero;
 						}
-						gameObject.transform.SetParent(keyRebindingContent, worldPositionStays: false);
-						flag = true;
-						flag2 = false;
+						headerGO.transform.SetParent(keyRebindingContent, worldPositionStays: false);
+						headerAdded = true;
+						isFirstHeader = false;
 					}
 					addKeyRebindEntry(registeredKeyMapping);
 				}
 			}
 			// Mappings with a null or empty group identifier go under a trailing "Other" header. A
 			// mapping whose identifier matches no known group is never listed.
-			flag = false;
-			foreach (KeyMapping registeredKeyMapping2 in ScriptableSingleton<InputManager>.Instance.getRegisteredKeyMappings())
+			headerAdded = false;
+			foreach (KeyMapping registeredKeyMapping in ScriptableSingleton<InputManager>.Instance.getRegisteredKeyMappings())
 			{
-				if (!string.IsNullOrEmpty(registeredKeyMapping2.keyGroupIdentifier))
+				if (!string.IsNullOrEmpty(registeredKeyMapping.keyGroupIdentifier))
 				{
 					continue;
 				}
-				if (!flag)
+				if (!headerAdded)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.keyRebindGroupHeaderEntryGO);
-					gameObject2.GetComponent<TextMeshProUGUI>().text = I18N.GetString("Other");
-					gameObject2.transform.SetParent(keyRebindingContent, worldPositionStays: false);
-					flag = true;
+					GameObject headerGO = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.keyRebindGroupHeaderEntryGO);
+					headerGO.GetComponent<TextMeshProUGUI>().text = I18N.GetString("Other");
+					headerGO.transform.SetParent(keyRebindingContent, worldPositionStays: false);
+					headerAdded = true;
 				}
-				addKeyRebindEntry(registeredKeyMapping2);
+				addKeyRebindEntry(registeredKeyMapping);
 			}
 			updateDuplicates();
 		}
@@ -181,17 +181,17 @@ namespace Parkitect.UI
 			}
 			for (int i = 0; i < keyRebindEntries.Count; i++)
 			{
-				KeyRebindEntry keyRebindEntry2 = keyRebindEntries[i];
+				KeyRebindEntry entry = keyRebindEntries[i];
 				for (int j = i + 1; j < keyRebindEntries.Count; j++)
 				{
-					KeyRebindEntry keyRebindEntry3 = keyRebindEntries[j];
-					KeyCode mappedKeyCode = InputManager.getMappedKeyCode(keyRebindEntry2.getKeyIdentifier());
-					KeyCode mappedKeyCode2 = InputManager.getMappedKeyCode(keyRebindEntry3.getKeyIdentifier());
+					KeyRebindEntry otherEntry = keyRebindEntries[j];
+					KeyCode mappedKeyCode = InputManager.getMappedKeyCode(entry.getKeyIdentifier());
+					KeyCode otherMappedKeyCode = InputManager.getMappedKeyCode(otherEntry.getKeyIdentifier());
 					// Unbound keys (None) are never flagged, even when several rows share them.
-					if (mappedKeyCode != KeyCode.None && mappedKeyCode2 != KeyCode.None && mappedKeyCode == mappedKeyCode2)
+					if (mappedKeyCode != KeyCode.None && otherMappedKeyCode != KeyCode.None && mappedKeyCode == otherMappedKeyCode)
 					{
-						keyRebindEntry2.addDuplicate(keyRebindEntry3);
-						keyRebindEntry3.addDuplicate(keyRebindEntry2);
+						entry.addDuplicate(otherEntry);
+						otherEntry.addDuplicate(entry);
 					}
 				}
 			}

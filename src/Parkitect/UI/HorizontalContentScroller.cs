@@ -88,13 +88,13 @@ namespace Parkitect.UI
                     pos = this.GetStartOffset(axis,
                         this.GetTotalPreferredSize(axis) -
                         (axis == 0 ? this.padding.horizontal : this.padding.vertical));
-                var num1 = 0.0f;
+                var toPreferred = 0.0f;
                 if (this.GetTotalMinSize(axis) != this.GetTotalPreferredSize(axis))
-                    num1 = Mathf.Clamp01((size - this.GetTotalMinSize(axis)) / (this.GetTotalPreferredSize(axis) -
+                    toPreferred = Mathf.Clamp01((size - this.GetTotalMinSize(axis)) / (this.GetTotalPreferredSize(axis) -
                                                                                 this.GetTotalMinSize(axis)));
-                var num2 = 0.0f;
+                var perFlexible = 0.0f;
                 if (size > this.GetTotalPreferredSize(axis) && this.GetTotalFlexibleSize(axis) > 0.0)
-                    num2 = (size - this.GetTotalPreferredSize(axis)) / this.GetTotalFlexibleSize(axis);
+                    perFlexible = (size - this.GetTotalPreferredSize(axis)) / this.GetTotalFlexibleSize(axis);
                 for (var index = 0; index < this.rectChildren.Count; ++index)
                 {
                     var rectChild = this.rectChildren[index];
@@ -103,10 +103,10 @@ namespace Parkitect.UI
                     var flexible = LayoutUtility.GetFlexibleSize(rectChild, axis);
                     if (axis == 0 ? this.childForceExpandWidth : this.childForceExpandHeight)
                         flexible = Mathf.Max(flexible, 1f);
-                    var num3 = Mathf.Lerp(min, preferred, num1);
-                    var num4 = num3 + flexible * num2;
-                    this.SetChildAlongAxis(rectChild, axis, pos, num4);
-                    pos += num4 + this.spacing;
+                    var lerpedSize = Mathf.Lerp(min, preferred, toPreferred);
+                    var childSize = lerpedSize + flexible * perFlexible;
+                    this.SetChildAlongAxis(rectChild, axis, pos, childSize);
+                    pos += childSize + this.spacing;
                 }
             }
             

@@ -218,19 +218,19 @@ namespace Parkitect.UI
 
         private string getQueueTime()
         {
-            float num = 0f;
+            float averageWaitingTime = 0f;
             ReadOnlyCollection <Attraction> attractions = this.park.getAttractions();
             for (int i = 0; i < attractions.Count; i++)
             {
-                num += attractions[i].getAverageWaitingTime();
+                averageWaitingTime += attractions[i].getAverageWaitingTime();
             }
             if (attractions.Count > 0)
             {
-                num /= (float)attractions.Count;
+                averageWaitingTime /= (float)attractions.Count;
             }
             // Rounds to the nearest multiple of 15; for example an average of 52 gives 52/15 =
             // 3.47, which rounds to 3, so 45 is shown. With no attractions the average stays 0.
-            return TextUtility.formatTime(Mathf.RoundToInt(num / 15f) * 15);
+            return TextUtility.formatTime(Mathf.RoundToInt(averageWaitingTime / 15f) * 15);
         }
 
         private string getFoodConsumed()

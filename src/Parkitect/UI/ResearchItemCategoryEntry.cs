@@ -24,18 +24,18 @@ namespace Parkitect.UI
 			List<ResearchItem> researchItems = new List<ResearchItem>();
 			// Collects every item whose category equals this category's type, then sorts them by
 			// name ignoring case.
-			foreach (ResearchItem current in GameController.Instance.park.scenario.research.getItems().Values)
+			foreach (ResearchItem researchItem in GameController.Instance.park.scenario.research.getItems().Values)
 			{
-				if (current.category == category.categoryType)
+				if (researchItem.category == category.categoryType)
 				{
-					researchItems.Add(current);
+					researchItems.Add(researchItem);
 				}
 			}
 			researchItems.Sort((ResearchItem l, ResearchItem r) => string.Compare(l.name, r.name, StringComparison.OrdinalIgnoreCase));
-			foreach (ResearchItem current2 in researchItems)
+			foreach (ResearchItem researchItem in researchItems)
 			{
 				ResearchRuleEntry researchRuleEntry = UnityEngine.Object.Instantiate<ResearchRuleEntry>(this.entryGO);
-				researchRuleEntry.setObject(current2);
+				researchRuleEntry.setObject(researchItem);
 				researchRuleEntry.transform.SetParent(this.content, false);
 			}
 			this.categoryLabel.text = category.name;
@@ -50,20 +50,20 @@ namespace Parkitect.UI
 		/// </summary>
 		public void markAllUnlocked()
 		{
-			bool flag = true;
+			bool allMatch = true;
 			bool isOn = this.content.GetComponentsInChildren<ResearchRuleEntry>()[0].unlockedToggle.isOn;
 			ResearchRuleEntry[] componentsInChildren = this.content.GetComponentsInChildren<ResearchRuleEntry>();
 			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
 				ResearchRuleEntry researchRuleEntry = componentsInChildren[i];
-				// Once flag goes false it stays false, so it is true only when every entry matches.
-				flag = (flag && researchRuleEntry.unlockedToggle.isOn == isOn);
+				// Once allMatch goes false it stays false, so it is true only when every entry matches.
+				allMatch = (allMatch && researchRuleEntry.unlockedToggle.isOn == isOn);
 			}
 			ResearchRuleEntry[] componentsInChildren2 = this.content.GetComponentsInChildren<ResearchRuleEntry>();
 			for (int j = 0; j < componentsInChildren2.Length; j++)
 			{
-				ResearchRuleEntry researchRuleEntry2 = componentsInChildren2[j];
-				researchRuleEntry2.unlockedToggle.isOn = !(flag && isOn);
+				ResearchRuleEntry researchRuleEntry = componentsInChildren2[j];
+				researchRuleEntry.unlockedToggle.isOn = !(allMatch && isOn);
 			}
 		}
 
@@ -72,19 +72,19 @@ namespace Parkitect.UI
 		/// </summary>
 		public void markAllResearchable()
 		{
-			bool flag = true;
+			bool allMatch = true;
 			bool isOn = this.content.GetComponentsInChildren<ResearchRuleEntry>()[0].researchableToggle.isOn;
 			ResearchRuleEntry[] componentsInChildren = this.content.GetComponentsInChildren<ResearchRuleEntry>();
 			for (int i = 0; i < componentsInChildren.Length; i++)
 			{
 				ResearchRuleEntry researchRuleEntry = componentsInChildren[i];
-				flag = (flag && researchRuleEntry.researchableToggle.isOn == isOn);
+				allMatch = (allMatch && researchRuleEntry.researchableToggle.isOn == isOn);
 			}
 			ResearchRuleEntry[] componentsInChildren2 = this.content.GetComponentsInChildren<ResearchRuleEntry>();
 			for (int j = 0; j < componentsInChildren2.Length; j++)
 			{
-				ResearchRuleEntry researchRuleEntry2 = componentsInChildren2[j];
-				researchRuleEntry2.researchableToggle.isOn = !(flag && isOn);
+				ResearchRuleEntry researchRuleEntry = componentsInChildren2[j];
+				researchRuleEntry.researchableToggle.isOn = !(allMatch && isOn);
 			}
 		}
 	}

@@ -24,13 +24,13 @@ namespace Parkitect.UI
 
         private void updateColor()
         {
-            var val = this.slider.normalizedValue;
+            var normalizedValue = this.slider.normalizedValue;
             if (this.inverted)
-                val = 1 - val;
+                normalizedValue = 1 - normalizedValue;
             
             // The fill needs an Image. The Image is looked up again every time the colour changes.
             var img = this.slider.fillRect.GetComponent<Image>();
-            img.color = this.gradient.gradient.Evaluate(val);
+            img.color = this.gradient.gradient.Evaluate(normalizedValue);
         }
     }
 }
