@@ -37,8 +37,7 @@ public class CashMachine : Shop
 		// duplicate machines.
 		if (attachments != null)
 		{
-			GameObject[] oldAttachments = attachments;
-			foreach (GameObject attachment in oldAttachments)
+			foreach (GameObject attachment in attachments)
 			{
 				if (attachment != null)
 				{

@@ -33,28 +33,28 @@ public class PersonLODManager
 		public void add(Matrix4x4 transform, MaterialPropertyBlock materialPropertyBlock)
 		{
 			// Block and slot of the next instance: instance 1500 goes to block 1, slot 477.
-			int num = instanceCount / 1023;
-			if (num >= transforms.Count)
+			int block = instanceCount / maxInstancingListSize;
+			if (block >= transforms.Count)
 			{
-				transforms.Add(new Matrix4x4[1023]);
-				color.Add(new Vector4[1023]);
-				customColor1.Add(new Vector4[1023]);
-				customColor2.Add(new Vector4[1023]);
-				customColor3.Add(new Vector4[1023]);
-				customColor4.Add(new Vector4[1023]);
+				transforms.Add(new Matrix4x4[maxInstancingListSize]);
+				color.Add(new Vector4[maxInstancingListSize]);
+				customColor1.Add(new Vector4[maxInstancingListSize]);
+				customColor2.Add(new Vector4[maxInstancingListSize]);
+				customColor3.Add(new Vector4[maxInstancingListSize]);
+				customColor4.Add(new Vector4[maxInstancingListSize]);
 			}
-			int num2 = instanceCount % 1023;
-			transforms[num][num2] = transform;
+			int slot = instanceCount % maxInstancingListSize;
+			transforms[block][slot] = transform;
 			// Base color is only copied when an instanced override material is in use; otherwise
 			// the slot keeps whatever was written earlier.
 			if (GameController.Instance.park.personLODManager.overridePersonMaterialInstanced != null)
 			{
-				color[num][num2] = materialPropertyBlock.GetVector(colorID);
+				color[block][slot] = materialPropertyBlock.GetVector(colorID);
 			}
-			customColor1[num][num2] = materialPropertyBlock.GetVector(customColor1ID);
-			customColor2[num][num2] = materialPropertyBlock.GetVector(customColor2ID);
-			customColor3[num][num2] = materialPropertyBlock.GetVector(customColor3ID);
-			customColor4[num][num2] = materialPropertyBlock.GetVector(customColor4ID);
+			customColor1[block][slot] = materialPropertyBlock.GetVector(customColor1ID);
+			customColor2[block][slot] = materialPropertyBlock.GetVector(customColor2ID);
+			customColor3[block][slot] = materialPropertyBlock.GetVector(customColor3ID);
+			customColor4[block][slot] = materialPropertyBlock.GetVector(customColor4ID);
 			instanceCount++;
 		}
 
@@ -149,16 +149,16 @@ public class PersonLODManager
 		visiblePeopleCount++;
 		if (!forceAdd && !Global.PERSON_FORCE_BAKED_ANIMATIONS)
 		{
-			bool flag = tryToUseMeshAnimation;
+			bool wantsBakedAnimation = tryToUseMeshAnimation;
 			// Above 200 visible people, anyone whose behaviour allows it is treated as wanting
 			// baked animation.
-			if ((float)visiblePeopleCount > 200f && !tryToUseMeshAnimation && person.currentBehaviour.canUseBakedAnimations())
+			if ((float)visiblePeopleCount > bigCrowdSize && !tryToUseMeshAnimation && person.currentBehaviour.canUseBakedAnimations())
 			{
-				flag = true;
+				wantsBakedAnimation = true;
 			}
 			// Switch to baked when wanted and below 25 FPS (0.04 s per frame), or always for
 			// distance band 2 and further.
-			if (flag && Time.smoothDeltaTime > 0.04f || person.distanceBandIndex >= 2)
+			if (wantsBakedAnimation && Time.smoothDeltaTime > 0.04f || person.distanceBandIndex >= 2)
 			{
 				if (!person.useBakedAnimations && (float)bakeAdditions < Mathf.Max(1f, (float)visiblePeopleCount * 0.04f))
 				{
@@ -183,61 +183,61 @@ public class PersonLODManager
 			meshAnimationCollection = ScriptableSingleton<AssetManager>.Instance.defaultPersonMeshAnimations;
 		}
 		MeshAnimation meshAnimationClip = meshAnimationCollection.standingAnimationMeshes;
-		bool flag2 = person.animationRightHandUsed;
-		bool flag3 = person.animationLeftHandUsed;
-		bool flag4 = person.animationToolUsed;
-		bool flag5 = person.animationIsCarryingDelivery;
+		bool rightHandUsed = person.animationRightHandUsed;
+		bool leftHandUsed = person.animationLeftHandUsed;
+		bool toolUsed = person.animationToolUsed;
+		bool carryingDelivery = person.animationIsCarryingDelivery;
 		// Animator hand and tool flags are re-read only every 20 frames, staggered per person by
 		// decisionFrameOffset; the cached values are used in between.
 		if ((Time.frameCount + person.decisionFrameOffset) % 20 == 0)
 		{
-			flag4 = (person is Employee && person.animator.GetBool(Person.animationParamIsCarryingToolInRightHand));
-			flag2 = (!flag4 && person.animator.GetBool(Person.animationParamIsCarryingItemInRightHand));
-			flag3 = person.animator.GetBool(Person.animationParamIsCarryingItemInLeftHand);
-			flag5 = (person is Handyman && person.animator.GetBool(Person.animationParamIsCarryingDelivery));
-			person.animationRightHandUsed = flag2;
-			person.animationLeftHandUsed = flag3;
-			person.animationToolUsed = flag4;
-			person.animationIsCarryingDelivery = flag5;
+			toolUsed = (person is Employee && person.animator.GetBool(Person.animationParamIsCarryingToolInRightHand));
+			rightHandUsed = (!toolUsed && person.animator.GetBool(Person.animationParamIsCarryingItemInRightHand));
+			leftHandUsed = person.animator.GetBool(Person.animationParamIsCarryingItemInLeftHand);
+			carryingDelivery = (person is Handyman && person.animator.GetBool(Person.animationParamIsCarryingDelivery));
+			person.animationRightHandUsed = rightHandUsed;
+			person.animationLeftHandUsed = leftHandUsed;
+			person.animationToolUsed = toolUsed;
+			person.animationIsCarryingDelivery = carryingDelivery;
 		}
 		if (person.SittingOn != null)
 		{
 			meshAnimationClip = meshAnimationCollection.sittingAnimationMeshes;
-			if (flag2 && flag3)
+			if (rightHandUsed && leftHandUsed)
 			{
 				meshAnimationClip = meshAnimationCollection.sittingBothHandsAnimationMeshes;
 			}
-			else if (flag2)
+			else if (rightHandUsed)
 			{
 				meshAnimationClip = meshAnimationCollection.sittingRightHandAnimationMeshes;
 			}
-			else if (flag3)
+			else if (leftHandUsed)
 			{
 				meshAnimationClip = meshAnimationCollection.sittingLeftHandAnimationMeshes;
 			}
 		}
 		else if (person.walkingSpeed > 0f)
 		{
-			if (flag4)
+			if (toolUsed)
 			{
 				meshAnimationClip = meshAnimationCollection.walkingToolAnimationMeshes;
 			}
-			else if (!flag5 && person.animator.GetBool(Person.animationParamIsUnwell))
+			else if (!carryingDelivery && person.animator.GetBool(Person.animationParamIsUnwell))
 			{
 				meshAnimationClip = meshAnimationCollection.walkingTiredAnimationMeshes;
-				if (flag2 && flag3)
+				if (rightHandUsed && leftHandUsed)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingTiredBothHandsAnimationMeshes;
 				}
-				else if (flag2)
+				else if (rightHandUsed)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingTiredRightHandAnimationMeshes;
 				}
-				else if (flag3)
+				else if (leftHandUsed)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingTiredLeftHandAnimationMeshes;
 				}
-				else if (flag4)
+				else if (toolUsed)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingTiredToolAnimationMeshes;
 				}
@@ -245,37 +245,37 @@ public class PersonLODManager
 			else
 			{
 				meshAnimationClip = meshAnimationCollection.walkingAnimationMeshes;
-				if (flag2 && flag3)
+				if (rightHandUsed && leftHandUsed)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingBothHandsAnimationMeshes;
 				}
-				else if (flag2)
+				else if (rightHandUsed)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingRightHandAnimationMeshes;
 				}
-				else if (flag3)
+				else if (leftHandUsed)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingLeftHandAnimationMeshes;
 				}
-				else if (flag5)
+				else if (carryingDelivery)
 				{
 					meshAnimationClip = meshAnimationCollection.walkingCrateAnimationMeshes;
 				}
 			}
 		}
-		else if (flag2 && flag3)
+		else if (rightHandUsed && leftHandUsed)
 		{
 			meshAnimationClip = meshAnimationCollection.standingBothHandsAnimationMeshes;
 		}
-		else if (flag2)
+		else if (rightHandUsed)
 		{
 			meshAnimationClip = meshAnimationCollection.standingRightHandAnimationMeshes;
 		}
-		else if (flag3)
+		else if (leftHandUsed)
 		{
 			meshAnimationClip = meshAnimationCollection.standingLeftHandAnimationMeshes;
 		}
-		else if (flag4)
+		else if (toolUsed)
 		{
 			meshAnimationClip = meshAnimationCollection.standingToolAnimationMeshes;
 		}
@@ -288,15 +288,15 @@ public class PersonLODManager
 		if (meshAnimationClip.frameData.Length > 1 || meshAnimationClip.frameData.Length != person.previousBakedAnimationFrameLength || person.useBakedAnimationsJustAdded || person.bakedAnimationNeedsTransformUpdate)
 		{
 			setTransform(person.head, meshAnimationFrameData.headTransform);
-			if (flag2 || flag4)
+			if (rightHandUsed || toolUsed)
 			{
 				setTransform(person.rightHandTransform, meshAnimationFrameData.rightHandTransform);
 			}
-			if (flag3)
+			if (leftHandUsed)
 			{
 				setTransform(person.leftHandTransform, meshAnimationFrameData.leftHandTransform);
 			}
-			if (flag5 && person is Handyman)
+			if (carryingDelivery && person is Handyman)
 			{
 				setTransform((person as Handyman).crateAttachment, meshAnimationFrameData.crateAttachmentTransform);
 			}
@@ -352,10 +352,10 @@ public class PersonLODManager
 				material = overridePersonMaterialInstanced;
 			}
 			// Ceiling division: 2047 instances give 2 calls of 1023 and 1 of 1.
-			int num = (batchMeshEntry.instanceCount - 1) / 1023 + 1;
-			for (int i = 0; i < num; i++)
+			int callCount = (batchMeshEntry.instanceCount - 1) / BatchMeshEntry.maxInstancingListSize + 1;
+			for (int i = 0; i < callCount; i++)
 			{
-				int count = Mathf.Min(1023, batchMeshEntry.instanceCount - i * 1023);
+				int count = Mathf.Min(BatchMeshEntry.maxInstancingListSize, batchMeshEntry.instanceCount - i * BatchMeshEntry.maxInstancingListSize);
 				materialPropertyBlock.SetVectorArray(colorID, batchMeshEntry.color[i]);
 				materialPropertyBlock.SetVectorArray(customColor1ID, batchMeshEntry.customColor1[i]);
 				materialPropertyBlock.SetVectorArray(customColor2ID, batchMeshEntry.customColor2[i]);

@@ -23,11 +23,11 @@ public abstract class PersonStatVisualizer : StatVisualizer
 	{
 		while (true)
 		{
-			IEnumerator enumerator = updatePeopleStats();
+			IEnumerator statsUpdate = updatePeopleStats();
 
-			while (enumerator.MoveNext())
+			while (statsUpdate.MoveNext())
 			{
-				yield return enumerator.Current;
+				yield return statsUpdate.Current;
 			}
 
 			// Realtime wait keeps the refresh going while game time is paused or sped up.
@@ -61,7 +61,7 @@ public abstract class PersonStatVisualizer : StatVisualizer
 	{
 		foreach (Person person in GameController.Instance.park.getPeople())
 		{
-			Utility.destroyMaterialManager(((Component)(object)person).transform, visualizerTag, true);
+			Utility.destroyMaterialManager(person.transform, visualizerTag, true);
 		}
 	}
 
@@ -70,26 +70,26 @@ public abstract class PersonStatVisualizer : StatVisualizer
 	/// </summary>
 	private bool updateVisualizationFor(Person person)
 	{
-		MaterialReplacementManager item = ((Component)(object)person).GetComponent<MaterialReplacementManager>();
+		MaterialReplacementManager replacementManager = person.GetComponent<MaterialReplacementManager>();
 		MaterialReplacementManager.ReplacementEntry replacementEntry = null;
-		if ((Object)(object)item != (Object)null)
+		if (replacementManager != null)
 		{
-			replacementEntry = item.getReplacementEntry(visualizerTag);
+			replacementEntry = replacementManager.getReplacementEntry(visualizerTag);
 		}
 		else
 		{
-			item = ((Component)(object)person).gameObject.AddComponent<MaterialReplacementManager>();
+			replacementManager = person.gameObject.AddComponent<MaterialReplacementManager>();
 		}
-		bool flag = replacementEntry != null;
+		bool hadEntry = replacementEntry != null;
 		if (replacementEntry == null)
 		{
-			replacementEntry = item.pushReplacementMaterial(material, null, visualizerTag, true);
+			replacementEntry = replacementManager.pushReplacementMaterial(material, null, visualizerTag, true);
 		}
 		// The colour goes through the guest's own property block so shared materials are not
 		// changed.
 		person.bodyMaterialProperties.SetColor(propertyColor, getStatColorFor(person));
-		((Component)(object)person).GetComponent<Renderer>().SetPropertyBlock(person.bodyMaterialProperties);
-		return flag;
+		person.GetComponent<Renderer>().SetPropertyBlock(person.bodyMaterialProperties);
+		return hadEntry;
 	}
 }
 public class PersonStatVisualizerHappiness : PersonStatVisualizer

@@ -26,40 +26,39 @@ public abstract class Product : Item
 	public override float calculateValueFor(Person person)
 	{
 		// Starts at 0.1 so every product has some small value.
-		float num = 0.1f;
-		Ingredient[] array = ingredients;
-		foreach (Ingredient ingredient in array)
+		float totalValue = 0.1f;
+		foreach (Ingredient ingredient in ingredients)
 		{
 			ConsumableEffect[] effects = ingredient.resource.effects;
 			foreach (ConsumableEffect consumableEffect in effects)
 			{
-				float num2 = Mathf.Abs(consumableEffect.amount);
+				float effectValue = Mathf.Abs(consumableEffect.amount);
 				// Only effects that help count, weighted by how much the guest needs them; all
 				// others add nothing.
 				if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.HUNGER && consumableEffect.amount < 0f)
 				{
-					num2 *= person.Hunger;
+					effectValue *= person.Hunger;
 				}
 				else if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.THIRST && consumableEffect.amount < 0f)
 				{
-					num2 *= person.Thirst;
+					effectValue *= person.Thirst;
 				}
 				else if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.TIREDNESS && consumableEffect.amount < 0f)
 				{
-					num2 *= person.Tiredness;
+					effectValue *= person.Tiredness;
 				}
 				else if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.HAPPINESS && consumableEffect.amount > 0f)
 				{
-					num2 *= 1f - person.Happiness;
+					effectValue *= 1f - person.Happiness;
 				}
 				else
 				{
-					num2 *= 0f;
+					effectValue *= 0f;
 				}
-				num += num2;
+				totalValue += effectValue;
 			}
 		}
-		return num * 10f * person.getGenerosityMultiplicator();
+		return totalValue * 10f * person.getGenerosityMultiplicator();
 	}
 
 	public override float calculateInterestFor(Person person)
@@ -69,13 +68,12 @@ public abstract class Product : Item
 		{
 			return 0f;
 		}
-		float num = 0f;
-		Ingredient[] array = ingredients;
-		foreach (Ingredient ingredient in array)
+		float interest = 0f;
+		foreach (Ingredient ingredient in ingredients)
 		{
-			num += ingredient.resource.calculateInterestFor(person) * ingredient.defaultAmount;
+			interest += ingredient.resource.calculateInterestFor(person) * ingredient.defaultAmount;
 		}
-		return Mathf.Clamp01(num);
+		return Mathf.Clamp01(interest);
 	}
 
 	/// <summary>
@@ -88,37 +86,37 @@ public abstract class Product : Item
 		{
 			return;
 		}
-		float num = 0f;
-		int num2 = 0;
+		float percentageSum = 0f;
+		int ingredientCount = 0;
 		ProductSettings productSettings = (boughtFrom.getSettings() as ProductShopSettings).getProductSettings(this);
 		foreach (Ingredient ingredient in ingredients)
 		{
 			ResourceSettings resourceSetting = productSettings.getResourceSetting(ingredient.resource);
-			num += resourceSetting.percentage;
-			num2++;
+			percentageSum += resourceSetting.percentage;
+			ingredientCount++;
 		}
-		float num3 = 1f;
-		if (num2 > 0)
+		float quality = 1f;
+		if (ingredientCount > 0)
 		{
 			// Quality is the mean ingredient percentage; with no ingredients it counts as full
 			// quality.
-			num3 = num / (float)num2;
+			quality = percentageSum / (float)ingredientCount;
 		}
-		float num4 = person.ratePriceStatisfaction(price, calculateValueFor(person), getUnlocalizedName());
-		if (num4 > 0.75f)
+		float priceSatisfaction = person.ratePriceStatisfaction(price, calculateValueFor(person), getUnlocalizedName());
+		if (priceSatisfaction > 0.75f)
 		{
 			person.think(new Thought(I18N.GetString("This {0} from {1} is really worth the money!", getColorizedName(), boughtFrom.getCustomizedColorizedName()), Thought.Emotion.HAPPY, boughtFrom));
 		}
-		else if (num4 < 0.1f)
+		else if (priceSatisfaction < 0.1f)
 		{
 			person.think(new Thought(I18N.GetString("This {0} from {1} is ridiculously expensive!", getColorizedName(), boughtFrom.getCustomizedColorizedName()), Thought.Emotion.ANGRY, boughtFrom));
 		}
-		else if (num4 < 0.25f)
+		else if (priceSatisfaction < 0.25f)
 		{
 			person.think(new Thought(I18N.GetString("This {0} from {1} is a bit overpriced.", getColorizedName(), boughtFrom.getCustomizedColorizedName()), Thought.Emotion.SAD, boughtFrom));
 		}
 		// Rating is the average of quality and price satisfaction, e.g. 0.8 and 0.4 give 0.6.
-		float rating = (num3 + num4) / 2f;
+		float rating = (quality + priceSatisfaction) / 2f;
 		boughtFrom.receiveRating(rating);
 		(boughtFrom.getSettings() as ProductShopSettings).getProductSettings(this).receiveRating(rating);
 	}

@@ -72,18 +72,16 @@ public class ProductSettings : SerializedRawObject
 
 	public void increaseSalesCount()
 	{
-		int num = salesNumbers;
-		salesNumbers = num + 1;
-		float num2 = 0f;
-		Ingredient[] array = product.ingredients;
-		foreach (Ingredient ingredient in array)
+		salesNumbers++;
+		float ingredientCosts = 0f;
+		foreach (Ingredient ingredient in product.ingredients)
 		{
 			ResourceSettings resourceSetting = getResourceSetting(ingredient.resource);
 			// Ingredient cost is resource cost times the configured percentage, subtracted from
 			// price as profit.
-			num2 += ingredient.resource.getCosts() * resourceSetting.percentage;
+			ingredientCosts += ingredient.resource.getCosts() * resourceSetting.percentage;
 		}
-		profits += price - num2;
+		profits += price - ingredientCosts;
 		OnSalesNumbersChanged.raise();
 	}
 
@@ -134,33 +132,33 @@ public class ProductSettings : SerializedRawObject
 	public override void serialize(SerializationContext context, Dictionary<string, object> values)
 	{
 		base.serialize(context, values);
-		Dictionary<string, Dictionary<string, object>> dictionary = new Dictionary<string, Dictionary<string, object>>();
-		foreach (KeyValuePair<string, ResourceSettings> item in resourceNameSettingsAssoc)
+		Dictionary<string, Dictionary<string, object>> serializedResourceSettings = new Dictionary<string, Dictionary<string, object>>();
+		foreach (KeyValuePair<string, ResourceSettings> resourceEntry in resourceNameSettingsAssoc)
 		{
-			dictionary[item.Key] = Serializer.serialize(context, item.Value);
+			serializedResourceSettings[resourceEntry.Key] = Serializer.serialize(context, resourceEntry.Value);
 		}
-		values.Add("resourceSettings", dictionary);
+		values.Add("resourceSettings", serializedResourceSettings);
 	}
 
 	public override void deserialize(SerializationContext context, Dictionary<string, object> values)
 	{
 		base.deserialize(context, values);
-		foreach (KeyValuePair<string, object> item2 in (Dictionary<string, object>)values["resourceSettings"])
+		foreach (KeyValuePair<string, object> storedEntry in (Dictionary<string, object>)values["resourceSettings"])
 		{
 			// Stored settings for resources this product lacks, or that no longer exist, are
 			// skipped with a warning.
-			if (!resourceNameSettingsAssoc.ContainsKey(item2.Key))
+			if (!resourceNameSettingsAssoc.ContainsKey(storedEntry.Key))
 			{
-				Debug.LogWarning("This product has stored settings for a resource named \"" + item2.Key + "\" that it doesn't contain.");
+				Debug.LogWarning("This product has stored settings for a resource named \"" + storedEntry.Key + "\" that it doesn't contain.");
 			}
-			else if (ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<Resource>(item2.Key) != null)
+			else if (ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<Resource>(storedEntry.Key) != null)
 			{
-				ResourceSettings item = resourceNameSettingsAssoc[item2.Key];
-				Serializer.deserialize(context, item, (Dictionary<string, object>)item2.Value);
+				ResourceSettings resourceSettings = resourceNameSettingsAssoc[storedEntry.Key];
+				Serializer.deserialize(context, resourceSettings, (Dictionary<string, object>)storedEntry.Value);
 			}
 			else
 			{
-				Debug.LogWarning("There's no resource named " + item2.Key);
+				Debug.LogWarning("There's no resource named " + storedEntry.Key);
 			}
 		}
 	}

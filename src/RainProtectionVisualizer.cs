@@ -33,8 +33,7 @@ public class RainProtectionVisualizer : StatVisualizer
 		GameController.Instance.park.visibilityGrid.solidCoverHeightChanged -= this.onSolidCoverHeightChanged;
 		foreach (SerializedMonoBehaviour serializedMonoBehaviour in GameController.Instance.getSerializedObjects())
 		{
-			bool flag = serializedMonoBehaviour is Path || serializedMonoBehaviour is FlatRide || serializedMonoBehaviour is TrackedRide;
-			if (flag)
+			if (serializedMonoBehaviour is Path || serializedMonoBehaviour is FlatRide || serializedMonoBehaviour is TrackedRide)
 			{
 				Utility.destroyMaterialManager(serializedMonoBehaviour.transform, this.visualizerTag, true);
 			}
@@ -53,16 +52,15 @@ public class RainProtectionVisualizer : StatVisualizer
 	{
 		for (;;)
 		{
-			IntVector2 intVector;
-			if (this.updateQueue.TryDequeue(out intVector))
+			IntVector2 queuedTile;
+			if (this.updateQueue.TryDequeue(out queuedTile))
 			{
-				foreach (Block block in GameController.Instance.park.blockRegistry.getObjects(intVector.x, intVector.y))
+				foreach (Block block in GameController.Instance.park.blockRegistry.getObjects(queuedTile.x, queuedTile.y))
 				{
 					Path path = block as Path;
 					if (path != null)
 					{
-						bool flag = this.updateVisualizationFor(path);
-						if (flag)
+						if (this.updateVisualizationFor(path))
 						{
 							// A frame is yielded only after recolouring a path that already had
 							// the overlay. First-time attachments continue in the same frame.
@@ -83,48 +81,40 @@ public class RainProtectionVisualizer : StatVisualizer
 			int num;
 			for (int i = 0; i < allObjects.Count; i = num + 1)
 			{
-				bool flag = allObjects[i] is Path;
-				if (flag)
+				if (allObjects[i] is Path)
 				{
 					Path path = allObjects[i] as Path;
-					bool flag2 = this.updateVisualizationFor(path);
-					if (flag2)
+					if (this.updateVisualizationFor(path))
 					{
 						yield return null;
 					}
 				}
 				else
 				{
-					bool flag3 = allObjects[i] is FlatRide;
-					if (flag3)
+					if (allObjects[i] is FlatRide)
 					{
 						FlatRide flatRide = allObjects[i] as FlatRide;
-						bool flag4 = this.updateVisualizationFor(flatRide);
-						if (flag4)
+						if (this.updateVisualizationFor(flatRide))
 						{
 							yield return null;
 						}
 					}
 					else
 					{
-						bool flag5 = allObjects[i] is TrackedRide;
-						if (flag5)
+						if (allObjects[i] is TrackedRide)
 						{
 							TrackedRide trackedRide = allObjects[i] as TrackedRide;
-							bool flag6 = this.updateVisualizationFor(trackedRide);
-							if (flag6)
+							if (this.updateVisualizationFor(trackedRide))
 							{
 								yield return null;
 							}
 						}
 						else
 						{
-							bool flag7 = allObjects[i] is TrackSegment4;
-							if (flag7)
+							if (allObjects[i] is TrackSegment4)
 							{
 								TrackSegment4 itemToUpdate = allObjects[i] as TrackSegment4;
-								bool flag8 = this.updateVisualizationFor(itemToUpdate);
-								if (flag8)
+								if (this.updateVisualizationFor(itemToUpdate))
 								{
 									yield return null;
 								}
@@ -155,7 +145,7 @@ public class RainProtectionVisualizer : StatVisualizer
 		}
 		else
 		{
-			bool result2 = Utility.isMaterialManagerApplied(path.transform, this.visualizerTag);
+			bool alreadyApplied = Utility.isMaterialManagerApplied(path.transform, this.visualizerTag);
 			// Paths are either fully covered or not. Rides blend by their fractional protection.
 			this.materialPropertyBlock.SetColor(this.colorID, Color.Lerp(this.unprotectedColor, this.protectedColor, (float)(path.isDirectlyCovered() ? 1 : 0)));
 			GameObject tile = path.tile;
@@ -174,7 +164,7 @@ public class RainProtectionVisualizer : StatVisualizer
 					this.materialPropertyBlock
 				}, false);
 			}
-			result = result2;
+			result = alreadyApplied;
 		}
 		return result;
 	}
@@ -203,7 +193,7 @@ public class RainProtectionVisualizer : StatVisualizer
 
 	private bool updateVisualizationFor(TrackedRide trackedRide)
 	{
-		bool flag = false;
+		bool anyAlreadyApplied = false;
 		// All cars share one colour, taken from the vehicle instantiator's protection value.
 		float rainProtection = trackedRide.getVehicleInstantiator().rainProtection;
 		this.materialPropertyBlock.SetColor(this.colorID, Color.Lerp(this.unprotectedColor, this.protectedColor, rainProtection));
@@ -212,14 +202,14 @@ public class RainProtectionVisualizer : StatVisualizer
 			foreach (Car car in train.cars)
 			{
 				// Any car that already had the overlay makes the whole ride count as a recolour.
-				flag |= Utility.isMaterialManagerApplied(car.transform, this.visualizerTag);
+				anyAlreadyApplied |= Utility.isMaterialManagerApplied(car.transform, this.visualizerTag);
 				Utility.attachMaterialManagerRecursive(car.transform, this.visualizerTag, this.material, new MaterialPropertyBlock[]
 				{
 					this.materialPropertyBlock
 				}, true);
 			}
 		}
-		return flag;
+		return anyAlreadyApplied;
 	}
 
 	private readonly Color unprotectedColor = new Color(0.6f, 0.6f, 0.6f);
