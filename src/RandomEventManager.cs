@@ -79,11 +79,11 @@ public class RandomEventManager : SerializedRawObject
 
 	private int getNextEventTime()
 	{
-		int num = RandomGenerator.Instance().Range(150, 1200);
+		int delay = RandomGenerator.Instance().Range(150, 1200);
 		// Each active event multiplies the wait: 150 to 1200 ticks with none or one active, twice
 		// that with two.
-		num *= Mathf.Max(activeEventCount, 1);
-		return ParkInfo.ParkTime + num;
+		delay *= Mathf.Max(activeEventCount, 1);
+		return ParkInfo.ParkTime + delay;
 	}
 
 	public void stop()
@@ -118,26 +118,26 @@ public class RandomEventManager : SerializedRawObject
 		{
 			return;
 		}
-		float num = 0f;
+		float chanceTotal = 0f;
 		foreach (IRandomEvent randomEvent in randomEvents)
 		{
 			if (randomEvent.canTrigger())
 			{
-				num += randomEvent.triggerChance();
+				chanceTotal += randomEvent.triggerChance();
 			}
 		}
 		// Weighted choice: a random point in the summed weights picks the first event whose
 		// running total passes it. If every weight is 0, nothing fires.
-		float num2 = RandomGenerator.Instance().Range(0f, num);
-		num = 0f;
-		foreach (IRandomEvent randomEvent2 in randomEvents)
+		float roll = RandomGenerator.Instance().Range(0f, chanceTotal);
+		chanceTotal = 0f;
+		foreach (IRandomEvent randomEvent in randomEvents)
 		{
-			if (randomEvent2.canTrigger())
+			if (randomEvent.canTrigger())
 			{
-				num += randomEvent2.triggerChance();
-				if (num > num2)
+				chanceTotal += randomEvent.triggerChance();
+				if (chanceTotal > roll)
 				{
-					trigger(randomEvent2);
+					trigger(randomEvent);
 					break;
 				}
 			}

@@ -106,11 +106,11 @@ public class Skyfall : TowerRide
 			switch (currentState)
 			{
 			case State.ASCENDING:
-				currentSpeed += 0.2f * Time.deltaTime;
-				currentSpeed = Mathf.Min(currentSpeed, 2.2222223f);
+				currentSpeed += acceleration * Time.deltaTime;
+				currentSpeed = Mathf.Min(currentSpeed, targetSpeed);
 				// Ascent speed slows as the car nears the top: at 0.5 below the stop, the cap is
 				// 2.22·0.5 ≈ 1.11. The 0.1 floor makes sure the car actually reaches the top.
-				currentSpeed = Mathf.Max(0.1f, Mathf.Min(currentSpeed, 2.2222223f * (skyfall.getHeight() - 3f - currentHeight)));
+				currentSpeed = Mathf.Max(0.1f, Mathf.Min(currentSpeed, targetSpeed * (skyfall.getHeight() - 3f - currentHeight)));
 				if (currentHeight >= skyfall.getHeight() - 3f)
 				{
 					if (raiseSoundInstance != null)
@@ -134,7 +134,7 @@ public class Skyfall : TowerRide
 			case State.TILTING:
 				// The tilt takes 2 seconds, eased with a Hermite curve, and ends at 95 degrees.
 				tiltProgress = Mathf.Clamp01(tiltProgress + Time.deltaTime / 2f);
-				interpolatedTiltRotation.set(Quaternion.Lerp(Quaternion.identity, Quaternion.Euler(95f, 0f, 0f), Mathfx.Hermite(0f, 1f, tiltProgress)));
+				interpolatedTiltRotation.set(Quaternion.Lerp(Quaternion.identity, Quaternion.Euler(tiltAngle, 0f, 0f), Mathfx.Hermite(0f, 1f, tiltProgress)));
 				if (tiltProgress >= 1f && !stationController.getAttraction().triggerIsBroken(Attraction.BreakReason.STUCK))
 				{
 					// 1.658 rad equals the 95-degree tilt, so the pendulum starts from the tilted
@@ -145,7 +145,7 @@ public class Skyfall : TowerRide
 				break;
 			case State.DROPPING:
 				currentSpeed -= Global.GRAVITY * Time.deltaTime;
-				currentSpeed = Mathf.Max(currentSpeed, -30.555557f);
+				currentSpeed = Mathf.Max(currentSpeed, -terminalVelocity);
 				// Within 2 above the base the car brakes exponentially. Below the base, a speed
 				// limit that shrinks with height brings it to rest at 0.
 				if (currentHeight < skyfall.getBaseHeight() + 2f)
@@ -163,7 +163,7 @@ public class Skyfall : TowerRide
 					currentSpeed = Mathf.Lerp(currentSpeed, Mathf.Max(currentSpeed, -2.2222223f * currentHeight - 0.1f), 1f - currentHeight / skyfall.getBaseHeight());
 					// With an arm of 1.8, the tilted seat swings back toward upright as a damped
 					// pendulum.
-					angularAcceleration = -1f * Global.GRAVITY * Mathf.Sin(currentAngle) / 1.8000001f;
+					angularAcceleration = -1f * Global.GRAVITY * Mathf.Sin(currentAngle) / armLength;
 					angularVelocity += angularAcceleration * Time.deltaTime;
 					angularVelocity -= angularVelocity * 0.25f * Time.deltaTime;
 					currentAngle += angularVelocity * Time.deltaTime;
@@ -249,8 +249,7 @@ public class Skyfall : TowerRide
 
 	public override void tick(StationController stationController)
 	{
-		SkyfallCar[] array = cars;
-		foreach (SkyfallCar skyfallCar in array)
+		foreach (SkyfallCar skyfallCar in cars)
 		{
 			skyfallCar.tick(stationController);
 		}
@@ -259,8 +258,7 @@ public class Skyfall : TowerRide
 	public override void eventUpdate()
 	{
 		base.eventUpdate();
-		SkyfallCar[] array = cars;
-		foreach (SkyfallCar skyfallCar in array)
+		foreach (SkyfallCar skyfallCar in cars)
 		{
 			skyfallCar.setPosition();
 		}
@@ -269,8 +267,7 @@ public class Skyfall : TowerRide
 	public override void setPositionsOnLetGuestsInOrOut()
 	{
 		base.setPositionsOnLetGuestsInOrOut();
-		SkyfallCar[] array = cars;
-		foreach (SkyfallCar skyfallCar in array)
+		foreach (SkyfallCar skyfallCar in cars)
 		{
 			skyfallCar.setEndPosition();
 		}
@@ -280,13 +277,12 @@ public class Skyfall : TowerRide
 	{
 		if (state == State.WAITING_TO_DEPART)
 		{
-			bool flag = true;
-			SkyfallCar[] array = cars;
-			foreach (SkyfallCar skyfallCar in array)
+			bool allCanUnload = true;
+			foreach (SkyfallCar skyfallCar in cars)
 			{
-				flag &= skyfallCar.shouldLetGuestsOut();
+				allCanUnload &= skyfallCar.shouldLetGuestsOut();
 			}
-			return flag;
+			return allCanUnload;
 		}
 		return cars[nextCar].shouldLetGuestsOut();
 	}
@@ -299,10 +295,10 @@ public class Skyfall : TowerRide
 
 	public override bool canLetMoreGuestsIn()
 	{
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < seatsPerCar; i++)
 		{
 			// Seats are grouped eight per car: car n uses seats n·8 to n·8+7.
-			if (!seats[nextCar * 8 + i].isOccupied)
+			if (!seats[nextCar * seatsPerCar + i].isOccupied)
 			{
 				return true;
 			}
@@ -315,12 +311,12 @@ public class Skyfall : TowerRide
 		Seat seat = null;
 		// The search starts at a random seat and wraps around. If every seat is taken, seat stays
 		// null.
-		int num = RandomGenerator.Instance().Range(0, 8);
-		for (int i = 0; i < 8; i++)
+		int startSeat = RandomGenerator.Instance().Range(0, seatsPerCar);
+		for (int i = 0; i < seatsPerCar; i++)
 		{
-			if (!seats[nextCar * 8 + (num + i) % 8].isOccupied)
+			if (!seats[nextCar * seatsPerCar + (startSeat + i) % seatsPerCar].isOccupied)
 			{
-				seat = seats[nextCar * 8 + (num + i) % 8];
+				seat = seats[nextCar * seatsPerCar + (startSeat + i) % seatsPerCar];
 				break;
 			}
 		}
@@ -329,9 +325,9 @@ public class Skyfall : TowerRide
 
 	public override bool letGuestsOut(StationController stationController)
 	{
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < seatsPerCar; i++)
 		{
-			makePersonOnSeatWalkToExit(seats[nextCar * 8 + i], stationController);
+			makePersonOnSeatWalkToExit(seats[nextCar * seatsPerCar + i], stationController);
 		}
 		return true;
 	}

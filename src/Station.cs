@@ -96,22 +96,22 @@ public class Station : Straight4
 
 	public override float getAcceleration(Train train)
 	{
-		float num;
+		float travelSign;
 		// A train at rest takes its sign from its driving direction.
 		if (train.velocity == 0f)
 		{
-			num = train.getDrivingDirection();
+			travelSign = train.getDrivingDirection();
 		}
 		else
 		{
-			num = Mathf.Sign(train.velocity);
+			travelSign = Mathf.Sign(train.velocity);
 		}
-		float num2 = track.TrackedRide.liftSpeed * num;
+		float liftVelocity = track.TrackedRide.liftSpeed * travelSign;
 		// The station only pushes while the train is below lift speed in its direction of travel,
 		// otherwise it adds nothing.
-		if (train.isVelocityBelow(num2))
+		if (train.isVelocityBelow(liftVelocity))
 		{
-			return num2;
+			return liftVelocity;
 		}
 		return 0f;
 	}

@@ -20,16 +20,16 @@ public class SupportScaleAnimator : ObjectAnimator
 		}
 		if (this.plopParticlesGO != null)
 		{
-			GameObject gameObject = Object.Instantiate<GameObject>(this.plopParticlesGO);
-			gameObject.transform.position = this.bottom;
+			GameObject plopParticles = Object.Instantiate<GameObject>(this.plopParticlesGO);
+			plopParticles.transform.position = this.bottom;
 		}
 		float time = 0f;
 		float duration = 0.3f;
 		while (time < duration)
 		{
-			float num = (float)Mathfx.BackEaseOut((double)time, 0.0, 1.0, (double)duration);
-			scale.x = num;
-			scale.z = num;
+			float easedScale = (float)Mathfx.BackEaseOut((double)time, 0.0, 1.0, (double)duration);
+			scale.x = easedScale;
+			scale.z = easedScale;
 			base.transform.localScale = scale;
 			// time advances in seconds, so the loop takes about 0.3 seconds.
 			time = Mathf.Clamp01(time + Time.unscaledDeltaTime);

@@ -33,21 +33,16 @@ public class VandalismStatVisualizer : StatVisualizer
 			while (i < objects.Count)
 			{
 				PathAttachment pathAttachment = objects[i] as PathAttachment;
-				int num;
-				bool flag = pathAttachment != null && pathAttachment.isVandalizable() && this.updateVisualizationFor(pathAttachment);
-				if (flag)
+				if (pathAttachment != null && pathAttachment.isVandalizable() && this.updateVisualizationFor(pathAttachment))
 				{
-					num = updatedObjects;
-					updatedObjects = num + 1;
+					updatedObjects++;
 				}
-				bool flag2 = updatedObjects > 100;
-				if (flag2)
+				if (updatedObjects > 100)
 				{
 					updatedObjects = 0;
 					yield return null;
 				}
-				num = i;
-				i = num + 1;
+				i++;
 			}
 			yield return new WaitForSecondsRealtime(1.5f);
 		}
@@ -61,8 +56,7 @@ public class VandalismStatVisualizer : StatVisualizer
 		foreach (SerializedMonoBehaviour serializedMonoBehaviour in GameController.Instance.getSerializedObjects())
 		{
 			PathAttachment pathAttachment = serializedMonoBehaviour as PathAttachment;
-			bool flag = pathAttachment != null && pathAttachment.isVandalizable();
-			if (flag)
+			if (pathAttachment != null && pathAttachment.isVandalizable())
 			{
 				Utility.destroyMaterialManagerByObject(serializedMonoBehaviour, this.visualizerTag);
 			}

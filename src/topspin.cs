@@ -70,11 +70,11 @@ public class TopSpin : FlatRide
 	public override void Initialize()
 	{
 		initialSeatLocalRotation = seatAxis.localRotation;
-		addMotor(mainRotator).Initialize(mainAxis, 16f, Vector3.forward);
+		addMotor(mainRotator).Initialize(mainAxis, accelerationSpeed, Vector3.forward);
 		mainRotator.setDirection(-1);
 		if (!isDeserialized || !deserializedFromContext.isContext(SerializationContext.Context.Multiplayer))
 		{
-			mainRotator.setMaxSpeed(80f);
+			mainRotator.setMaxSpeed(maxSpeed);
 		}
 		Quaternion initialRotation = Quaternion.AngleAxis(0f, Vector3.forward);
 		Quaternion targetRotation = Quaternion.AngleAxis(-24f, Vector3.forward);
@@ -218,21 +218,21 @@ public class TopSpin : FlatRide
 	/// </summary>
 	private void patternStayVertical()
 	{
-		float num = 0f;
+		float targetAngle = 0f;
 		Vector3 eulerAngles = seatAxis.eulerAngles;
-		float num2 = Mathf.DeltaAngle(eulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, num, (Mathf.Max(1f, num3) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
+		float angleToTarget = Mathf.DeltaAngle(eulerAngles.z, targetAngle);
+		float catchUpSpeed = Mathf.Min(80f, Mathf.Abs(angleToTarget));
+		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, targetAngle, (Mathf.Max(1f, catchUpSpeed) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
 		seatAxis.eulerAngles = eulerAngles;
 	}
 
 	private void patternStayTiltedForward()
 	{
-		float num = -45f;
+		float targetAngle = -45f;
 		Vector3 eulerAngles = seatAxis.eulerAngles;
-		float num2 = Mathf.DeltaAngle(eulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, num, (Mathf.Max(1f, num3) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
+		float angleToTarget = Mathf.DeltaAngle(eulerAngles.z, targetAngle);
+		float catchUpSpeed = Mathf.Min(80f, Mathf.Abs(angleToTarget));
+		eulerAngles.z = Mathf.MoveTowardsAngle(eulerAngles.z, targetAngle, (Mathf.Max(1f, catchUpSpeed) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
 		seatAxis.eulerAngles = eulerAngles;
 	}
 
@@ -241,21 +241,21 @@ public class TopSpin : FlatRide
 	/// </summary>
 	private void patternBigLoop()
 	{
-		float num = 0f;
+		float targetAngle = 0f;
 		Vector3 localEulerAngles = seatAxis.localEulerAngles;
-		float num2 = Mathf.DeltaAngle(localEulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, num, (Mathf.Max(1f, num3) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
+		float angleToTarget = Mathf.DeltaAngle(localEulerAngles.z, targetAngle);
+		float catchUpSpeed = Mathf.Min(80f, Mathf.Abs(angleToTarget));
+		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, targetAngle, (Mathf.Max(1f, catchUpSpeed) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
 		seatAxis.localEulerAngles = localEulerAngles;
 	}
 
 	private void patternBigLoopInverted()
 	{
-		float num = 180f;
+		float targetAngle = 180f;
 		Vector3 localEulerAngles = seatAxis.localEulerAngles;
-		float num2 = Mathf.DeltaAngle(localEulerAngles.z, num);
-		float num3 = Mathf.Min(80f, Mathf.Abs(num2));
-		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, num, (Mathf.Max(1f, num3) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
+		float angleToTarget = Mathf.DeltaAngle(localEulerAngles.z, targetAngle);
+		float catchUpSpeed = Mathf.Min(80f, Mathf.Abs(angleToTarget));
+		localEulerAngles.z = Mathf.MoveTowardsAngle(localEulerAngles.z, targetAngle, (Mathf.Max(1f, catchUpSpeed) + mainRotator.getInterpolatedSpeed()) * Time.deltaTime);
 		seatAxis.localEulerAngles = localEulerAngles;
 	}
 
