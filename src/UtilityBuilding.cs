@@ -53,21 +53,18 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	public override void Initialize()
 	{
 		base.Initialize();
-		bool flag = !this.isPreview;
-		if (flag)
+		if (!this.isPreview)
 		{
 			// A processor restored from a save is reused and only rebound to this building, so
 			// payment state carries over.
-			bool flag2 = this.maintenancePaymentProcessor == null;
-			if (flag2)
+			if (this.maintenancePaymentProcessor == null)
 			{
 				this.maintenancePaymentProcessor = new BuildingMaintenancePaymentProcessor();
 			}
 			this.maintenancePaymentProcessor.building = this;
 			this.maintenancePaymentProcessor.initialize();
 		}
-		bool flag3 = !this.isPreview && this.spawnBuildingPlatforms;
-		if (flag3)
+		if (!this.isPreview && this.spawnBuildingPlatforms)
 		{
 			// Saved platform tiles are re-attached here; the entrance is found by type, not by
 			// entranceX and entranceZ.
@@ -85,15 +82,13 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 			}
 			// Tiles are spawned only when none were loaded, so a saved building keeps its existing
 			// tiles.
-			bool flag4 = this.platformTiles.Count == 0;
-			if (flag4)
+			if (this.platformTiles.Count == 0)
 			{
 				this.spawnPlatformTiles();
 			}
 			this.updatePipState();
 		}
-		bool flag5 = !this.isPreview;
-		if (flag5)
+		if (!this.isPreview)
 		{
 			this.gameController.park.addUtilityBuilding(this);
 			this.gameController.park.visibilityGrid.add(this);
@@ -127,34 +122,29 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	/// </summary>
 	protected virtual void updatePipState()
 	{
-		bool flag = this.entrance == null;
-		if (!flag)
+		if (this.entrance != null)
 		{
 			BlockNeighbour[] connected = this.entrance.getConnected();
-			bool flag2 = false;
-			BlockNeighbour[] array = connected;
+			bool hasPathConnection = false;
 			int i = 0;
-			while (i < array.Length)
+			while (i < connected.Length)
 			{
-				BlockNeighbour blockNeighbour = array[i];
-				bool flag3 = blockNeighbour.block is Path;
-				if (flag3)
+				BlockNeighbour blockNeighbour = connected[i];
+				if (blockNeighbour.block is Path)
 				{
-					flag2 = true;
+					hasPathConnection = true;
 					break;
 				}
 				i++;
 			}
-			bool flag4 = flag2 && this.noPathConnectionInfoPip != null;
-			if (flag4)
+			if (hasPathConnection && this.noPathConnectionInfoPip != null)
 			{
 				this.noPathConnectionInfoPip.Kill();
 				this.noPathConnectionInfoPip = null;
 			}
 			// The pip is created only when none exists yet, so repeated connectivity events never
 			// stack pips.
-			bool flag5 = !flag2 && this.noPathConnectionInfoPip == null;
-			if (flag5)
+			if (!hasPathConnection && this.noPathConnectionInfoPip == null)
 			{
 				if (this.activeInfoPip != null)
 				{
@@ -192,9 +182,8 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 		Vector3 tilePos = this.getTilePos(x, z);
 		// Tiles over positions with no terrain are skipped and return null, so a building at the
 		// park edge can have fewer tiles than xSize times zSize.
-		bool flag = this.gameController.park.getTerrain(tilePos) == null;
 		UtilityBuildingPlatform result;
-		if (flag)
+		if (this.gameController.park.getTerrain(tilePos) == null)
 		{
 			result = null;
 		}
@@ -203,8 +192,8 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 			Prefabs prefab = Prefabs.UtilityBuildingPlatform;
 			// Entrance tile when hasEntrance is set and both indices match; all others are plain
 			// platforms.
-			bool flag2 = this.hasEntrance && x == this.entranceX && z == this.entranceZ;
-			if (flag2)
+			bool isEntranceTile = this.hasEntrance && x == this.entranceX && z == this.entranceZ;
+			if (isEntranceTile)
 			{
 				prefab = Prefabs.UtilityBuildingEntrance;
 			}
@@ -212,15 +201,13 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 			utilityBuildingPlatform.transform.parent = base.transform;
 			utilityBuildingPlatform.transform.position = tilePos;
 			utilityBuildingPlatform.utilityBuilding = this;
-			bool flag3 = flag2;
-			if (flag3)
+			if (isEntranceTile)
 			{
 				this.entrance = (utilityBuildingPlatform as UtilityBuildingEntrance);
 				this.entrance.transform.forward = this.getEntranceForward();
 				this.entrance.OnConnectivityChange += this.OnConnectivityChange;
 			}
-			bool flag4 = walkableFlag != null;
-			if (flag4)
+			if (walkableFlag != null)
 			{
 				utilityBuildingPlatform.walkableFlag = walkableFlag.Value;
 			}
@@ -238,8 +225,7 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	protected override void onKill()
 	{
 		base.onKill();
-		bool flag = this.maintenancePaymentProcessor != null;
-		if (flag)
+		if (this.maintenancePaymentProcessor != null)
 		{
 			this.maintenancePaymentProcessor.kill();
 		}
@@ -247,14 +233,12 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 		{
 			utilityBuildingPlatform.Kill();
 		}
-		bool flag2 = !this.isPreview;
-		if (flag2)
+		if (!this.isPreview)
 		{
 			GameController.Instance.park.visibilityGrid.remove(this);
 		}
 		this.gameController.park.removeUtilityBuilding(this);
-		bool flag3 = this.entrance != null;
-		if (flag3)
+		if (this.entrance != null)
 		{
 			this.entrance.OnConnectivityChange -= this.OnConnectivityChange;
 		}
@@ -268,8 +252,8 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	public override float getRealPrice()
 	{
 		// A zero xSize or zSize divides by zero here.
-		float num = base.getRealPrice() / (float)(this.xSize * this.zSize);
-		float num2 = 0f;
+		float pricePerTile = base.getRealPrice() / (float)(this.xSize * this.zSize);
+		float totalPrice = 0f;
 		int i = 0;
 		while (i < this.xSize)
 		{
@@ -278,18 +262,17 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 			{
 				Vector3 tilePos = this.getTilePos(i, j);
 				LandPatch terrain = this.gameController.park.getTerrain(tilePos);
-				float num3 = 1f;
-				bool flag = terrain != null;
-				if (flag)
+				float costMultiplier = 1f;
+				if (terrain != null)
 				{
-					num3 = terrain.calculateExtraBuildingCostsMultiplier(tilePos);
+					costMultiplier = terrain.calculateExtraBuildingCostsMultiplier(tilePos);
 				}
-				num2 += num * num3;
+				totalPrice += pricePerTile * costMultiplier;
 				j++;
 			}
 			i++;
 		}
-		return num2;
+		return totalPrice;
 	}
 
 	/// <summary>
@@ -305,12 +288,10 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 			{
 				Vector3 tilePos = this.getTilePos(i, j);
 				LandPatch terrain = this.gameController.park.getTerrain(tilePos);
-				bool flag = terrain == null;
-				if (!flag)
+				if (terrain != null)
 				{
 					float highestHeight = terrain.getHighestHeight();
-					bool flag2 = base.transform.position.y < highestHeight;
-					if (flag2)
+					if (base.transform.position.y < highestHeight)
 					{
 						return true;
 					}
@@ -333,9 +314,8 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	/// </summary>
 	public int getXSizeReal(Vector3 forward)
 	{
-		bool flag = Mathf.Abs(Vector3.Dot(forward, Vector3.forward)) < 0.5f;
 		int result;
-		if (flag)
+		if (Mathf.Abs(Vector3.Dot(forward, Vector3.forward)) < 0.5f)
 		{
 			result = this.zSize;
 		}
@@ -353,9 +333,8 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 
 	public int getZSizeReal(Vector3 forward)
 	{
-		bool flag = Mathf.Abs(Vector3.Dot(forward, Vector3.forward)) < 0.5f;
 		int result;
-		if (flag)
+		if (Mathf.Abs(Vector3.Dot(forward, Vector3.forward)) < 0.5f)
 		{
 			result = this.xSize;
 		}
@@ -372,11 +351,11 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	/// </summary>
 	public Vector3 getTilePos(int x, int z)
 	{
-		int num = this.xSize / 2;
-		int num2 = this.zSize / 2;
-		float num3 = 0.5f - ((float)this.xSize / 2f - (float)Mathf.FloorToInt((float)this.xSize / 2f));
-		float num4 = 0.5f - ((float)this.zSize / 2f - (float)Mathf.FloorToInt((float)this.zSize / 2f));
-		return base.transform.TransformPoint(new Vector3((float)(x - num) + num3, 0f, (float)(z - num2) + num4));
+		int halfX = this.xSize / 2;
+		int halfZ = this.zSize / 2;
+		float centerOffsetX = 0.5f - ((float)this.xSize / 2f - (float)Mathf.FloorToInt((float)this.xSize / 2f));
+		float centerOffsetZ = 0.5f - ((float)this.zSize / 2f - (float)Mathf.FloorToInt((float)this.zSize / 2f));
+		return base.transform.TransformPoint(new Vector3((float)(x - halfX) + centerOffsetX, 0f, (float)(z - halfZ) + centerOffsetZ));
 	}
 
 	/// <summary>
@@ -387,9 +366,9 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	{
 		Vector3 min = this.getTilePos(0, 0);
 		Vector3 max = this.getTilePos(this.xSize - 1, this.zSize - 1);
-		Vector3 b = Vector3.Min(min, max);
-		Vector3 a = Vector3.Max(min, max);
-		return position.x >= b.x - 0.5f && position.x <= a.x + 0.5f && position.z >= b.z - 0.5f && position.z <= a.z + 0.5f;
+		Vector3 minCorner = Vector3.Min(min, max);
+		Vector3 maxCorner = Vector3.Max(min, max);
+		return position.x >= minCorner.x - 0.5f && position.x <= maxCorner.x + 0.5f && position.z >= minCorner.z - 0.5f && position.z <= maxCorner.z + 0.5f;
 	}
 
 	/// <summary>
@@ -403,8 +382,7 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 		{
 			for (int j = 0; j < this.getZSizeReal(); j++)
 			{
-				bool flag = !crossedTiles.isCrossedLocal(i, j);
-				if (flag)
+				if (!crossedTiles.isCrossedLocal(i, j))
 				{
 					crossedTiles.addCrossedTile(new CrossedTileInfo(i, j));
 				}
@@ -428,9 +406,8 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	/// </summary>
 	public string getCustomizedName()
 	{
-		bool flag = this.customizedName != null;
 		string result;
-		if (flag)
+		if (this.customizedName != null)
 		{
 			result = this.customizedName;
 		}
@@ -446,8 +423,7 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 	/// </summary>
 	protected override void OnDestroy()
 	{
-		bool flag = this.noPathConnectionInfoPip != null;
-		if (flag)
+		if (this.noPathConnectionInfoPip != null)
 		{
 			UnityEngine.Object.Destroy(this.noPathConnectionInfoPip.gameObject);
 		}
@@ -470,8 +446,7 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 
 	private void OnDrawGizmosSelected()
 	{
-		bool flag = this.hasEntrance;
-		if (flag)
+		if (this.hasEntrance)
 		{
 			Gizmos.color = new Color(0f, 1f, 0f, 0.4f);
 			Gizmos.DrawCube(this.getTilePos(this.entranceX, this.entranceZ) + base.transform.up * 0.5f, Vector3.one * 1.01f);
@@ -493,8 +468,7 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 		BuildableObject[] componentsInChildren = base.GetComponentsInChildren<BuildableObject>();
 		foreach (BuildableObject buildableObject in componentsInChildren)
 		{
-			bool flag = buildableObject == this;
-			if (!flag)
+			if (buildableObject != this)
 			{
 				buildableObject.onPositionedForPreview();
 			}
@@ -553,9 +527,9 @@ public class UtilityBuilding : BuildableObject, IBuildingMaintenance, IVisibilit
 
 	public override IEnumerable<object> extractString()
 	{
-		foreach (object component in base.extractString())
+		foreach (object extractedString in base.extractString())
 		{
-			yield return component;
+			yield return extractedString;
 		}
 		yield return this.description;
 	}
