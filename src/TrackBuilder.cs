@@ -203,11 +203,10 @@ public class TrackBuilder : TabbedBuilderBase
 				generateNewGhost(true);
 			};
 		}
-		SlopeButton[] array = slopeButtons;
 		int i;
-		for (i = 0; i < array.Length; i++)
+		for (i = 0; i < slopeButtons.Length; i++)
 		{
-			SlopeButton slopeButton = array[i];
+			SlopeButton slopeButton = slopeButtons[i];
 			slopeButton.toggle.OnConfirmClick += build;
 			slopeButton.toggle.OnHasBeenChangedThroughClick += delegate
 			{
@@ -313,7 +312,7 @@ public class TrackBuilder : TabbedBuilderBase
 				{
 					if (!(trackSegment == null))
 					{
-						Utility.destroyMaterialManager(trackSegment.transform, "SelectedSegmentHighlight", true);
+						Utility.destroyMaterialManager(trackSegment.transform, selectedSegmentHighlightTag, true);
 					}
 				}
 			}
@@ -363,17 +362,17 @@ public class TrackBuilder : TabbedBuilderBase
 	public void onStartEditing(TrackedRide trackedRide)
 	{
 		// Editing starts at the first segment not connected to the next one, which is the open
-		// end. A fully closed track leaves num at 0.
-		int num = 0;
+		// end. A fully closed track leaves openEndPosition at 0.
+		int openEndPosition = 0;
 		for (int i = 0; i < trackedRide.Track.trackSegments.Count; i++)
 		{
 			if (!trackedRide.Track.trackSegments[i].isConnectedToNextSegment)
 			{
-				num = i;
+				openEndPosition = i;
 				break;
 			}
 		}
-		onStartEditing(trackedRide, num);
+		onStartEditing(trackedRide, openEndPosition);
 	}
 
 	public void onStartEditingAt(TrackedRide trackedRide, int trackCursorPosition)
@@ -421,36 +420,34 @@ public class TrackBuilder : TabbedBuilderBase
 		CommandController.Instance.addCommand(new TrackedRideStartEditingCommand(trackedRide));
 		this.trackCursorPosition = trackCursorPosition;
 		bankingAngleSlider.angleLimit = trackedRide.maxBankingAngle;
-		bool num = trackedRide.meshGenerator.getInverted() != 1;
-		bankingAngleSlider.inverted = num;
+		bankingAngleSlider.inverted = trackedRide.meshGenerator.getInverted() != 1;
 		bankingModule.SetActive(trackedRide.maxBankingAngle != 0);
 		angleModule.SetActive((DLC.isOwnedAndEnabledInCurrentPark(DLC_ID.DLC1) || GameController.Instance.park.scenario is BuildChallengeScenario) && trackedRide.canChangeDirectionAngle);
-		SlopeButton[] array = slopeButtons;
-		foreach (SlopeButton slopeButton in array)
+		foreach (SlopeButton slopeButton in slopeButtons)
 		{
-			bool flag = true;
-			bool flag2 = true;
-			bool flag3 = true;
-			// flag2 is whether the slope's size fits the ride's upward range, flag3 whether it
-			// fits the downward range, and flag is the one that applies to this button's
-			// direction.
-			flag2 = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightUp && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightUp;
-			flag3 = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightDown && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightDown;
-			flag = ((!(slopeButton.deltaHeight > 0f)) ? flag3 : flag2);
+			bool fitsRange = true;
+			bool fitsUpRange = true;
+			bool fitsDownRange = true;
+			// fitsUpRange is whether the slope's size fits the ride's upward range,
+			// fitsDownRange whether it fits the downward range, and fitsRange is the one that
+			// applies to this button's direction.
+			fitsUpRange = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightUp && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightUp;
+			fitsDownRange = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightDown && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightDown;
+			fitsRange = ((!(slopeButton.deltaHeight > 0f)) ? fitsDownRange : fitsUpRange);
 			// A button that fits both ranges or neither is shown or hidden outright. A button that
 			// fits only one stays in the layout but is made transparent and inert when it does not
 			// apply.
-			if (flag2 == flag3)
+			if (fitsUpRange == fitsDownRange)
 			{
-				slopeButton.toggle.gameObject.SetActive(flag);
-				slopeButton.toggle.enabled = flag;
-				slopeButton.tooltip.enabled = flag;
+				slopeButton.toggle.gameObject.SetActive(fitsRange);
+				slopeButton.toggle.enabled = fitsRange;
+				slopeButton.tooltip.enabled = fitsRange;
 				slopeButton.toggle.image.color = new Color(1f, 1f, 1f, 1f);
 				continue;
 			}
-			slopeButton.toggle.enabled = flag;
-			slopeButton.tooltip.enabled = flag;
-			if (!flag)
+			slopeButton.toggle.enabled = fitsRange;
+			slopeButton.tooltip.enabled = fitsRange;
+			if (!fitsRange)
 			{
 				slopeButton.toggle.image.color = new Color(0f, 0f, 0f, 0f);
 			}
@@ -478,13 +475,12 @@ public class TrackBuilder : TabbedBuilderBase
 		magneticKickerToggle.gameObject.SetActive(trackedRide.canBuildMagneticKickers);
 		changeTrainTargetVelocityToggle.gameObject.SetActive(trackedRide.canChangeTargetVelocityPerSegment);
 		segmentBuildersToggleGroup.SetAllTogglesOff();
-		foreach (Transform item in specialSegmentContentPanel)
+		foreach (Transform child in specialSegmentContentPanel)
 		{
-			Destroy(item.gameObject);
+			Destroy(child.gameObject);
 		}
-		List<TrackBuilderSpecialSegmentEntry> list = new List<TrackBuilderSpecialSegmentEntry>();
-		SpecialSegmentSettings[] array2 = ScriptableSingleton<AssetManager>.Instance.specialSegments;
-		foreach (SpecialSegmentSettings specialSegmentSettings in array2)
+		List<TrackBuilderSpecialSegmentEntry> entries = new List<TrackBuilderSpecialSegmentEntry>();
+		foreach (SpecialSegmentSettings specialSegmentSettings in ScriptableSingleton<AssetManager>.Instance.specialSegments)
 		{
 			if (!DLC.isOwnedAndEnabledInCurrentPark(specialSegmentSettings.dlc) && !(GameController.Instance.park.scenario is BuildChallengeScenario))
 			{
@@ -510,9 +506,9 @@ public class TrackBuilder : TabbedBuilderBase
 			trackBuilderSpecialSegmentEntry.trackBuilder = this;
 			trackBuilderSpecialSegmentEntry.segmentSettings = specialSegmentSettings;
 			trackBuilderSpecialSegmentEntry.transform.SetParent(specialSegmentContentPanel, false);
-			list.Add(trackBuilderSpecialSegmentEntry);
+			entries.Add(trackBuilderSpecialSegmentEntry);
 		}
-		specialSegmentEntries = list.ToArray();
+		specialSegmentEntries = entries.ToArray();
 		showHeightMarksToggle.isOn = Settings.Instance.trackBuilderShowHeightmarks;
 		showGhostStatsToggle.isOn = Settings.Instance.trackBuilderShowGhostStats;
 		moveTrackCursorPosition(0);
@@ -848,19 +844,19 @@ public class TrackBuilder : TabbedBuilderBase
 			generateNewGhost();
 		}
 		GUILayout.EndHorizontal();
-		bool flag = GUILayout.Toggle(trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL), "Lifthill");
-		if (flag != trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL))
+		bool lifthillOn = GUILayout.Toggle(trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL), "Lifthill");
+		if (lifthillOn != trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL))
 		{
-			trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL, flag);
+			trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL, lifthillOn);
 			generateNewGhost();
 		}
 		GUILayout.EndVertical();
 		GUILayout.BeginVertical();
 		GUILayout.Label("Size");
 		GUILayout.BeginHorizontal();
-		int num = trackSegmentSettings.size;
+		int previousSize = trackSegmentSettings.size;
 		int.TryParse(GUILayout.TextField(trackSegmentSettings.size.ToString()), out trackSegmentSettings.size);
-		if (trackSegmentSettings.size != num)
+		if (trackSegmentSettings.size != previousSize)
 		{
 			if (trackSegmentSettings.size < 1)
 			{
@@ -885,9 +881,9 @@ public class TrackBuilder : TabbedBuilderBase
 		GUILayout.EndHorizontal();
 		GUILayout.Label("Banking Angle");
 		GUILayout.BeginHorizontal();
-		float num2 = trackSegmentSettings.deltaRotation;
+		float previousDeltaRotation = trackSegmentSettings.deltaRotation;
 		float.TryParse(GUILayout.TextField(trackSegmentSettings.deltaRotation.ToString()), out trackSegmentSettings.deltaRotation);
-		if (trackSegmentSettings.deltaRotation != num2)
+		if (trackSegmentSettings.deltaRotation != previousDeltaRotation)
 		{
 			generateNewGhost();
 		}
@@ -954,10 +950,10 @@ public class TrackBuilder : TabbedBuilderBase
 		changeTrainTargetVelocityToggle.isOn = false;
 		holdingBrakeToggle.isOn = false;
 		int nextSegmentPosition = getNextSegmentPosition(trackCursorPosition, -1);
-		TrackSegment4 trackSegment2 = trackedRide.Track.trackSegments[nextSegmentPosition];
+		TrackSegment4 previousSegment = trackedRide.Track.trackSegments[nextSegmentPosition];
 		// A downhill piece built right after an uphill one switches the lift off. The lift setting
 		// is kept while the track keeps climbing.
-		if (trackSegment2 != trackSegment && trackSegment2.getDeltaHeight() > 0f && trackSegment.getDeltaHeight() < 0f)
+		if (previousSegment != trackSegment && previousSegment.getDeltaHeight() > 0f && trackSegment.getDeltaHeight() < 0f)
 		{
 			liftToggle.isOn = false;
 		}
@@ -969,7 +965,7 @@ public class TrackBuilder : TabbedBuilderBase
 		// selected and highlighted instead of appending.
 		if (trackSegment.isConnectedToNextSegment)
 		{
-			Utility.attachMaterialManagerRecursive(trackSegment.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance, null, false);
+			Utility.attachMaterialManagerRecursive(trackSegment.transform, selectedSegmentHighlightTag, currentlySelectedSegmentMaterialInstance, null, false);
 			mode = Mode.SELECTION;
 		}
 		if (priceTag != null)
@@ -1607,47 +1603,47 @@ public class TrackBuilder : TabbedBuilderBase
 			trackSegment.dontSerialize = true;
 			trackSegment.isPreview = true;
 			trackSegment.initiateFromSettings(trackSegmentSettings, true);
-			TrackSegment4 trackSegment2 = trackedRide.Track.trackSegments[trackCursorPosition];
+			TrackSegment4 cursorSegment = trackedRide.Track.trackSegments[trackCursorPosition];
 			// trackSegments[trackCursorPosition] has already been indexed above this check. So an
 			// empty list throws before the guard is reached.
 			if (trackedRide.Track.trackSegments.Count > 0)
 			{
-				trackSegment.initiateFromPreviousSegment(trackSegment2);
+				trackSegment.initiateFromPreviousSegment(cursorSegment);
 			}
-			TrackSegment4 trackSegment3 = trackedRide.Track.trackSegments[getNextSegmentPosition(trackCursorPosition, 1)];
-			trackSegment.autoSnap(trackSegment3);
+			TrackSegment4 nextSegment = trackedRide.Track.trackSegments[getNextSegmentPosition(trackCursorPosition, 1)];
+			trackSegment.autoSnap(nextSegment);
 			trackSegment.calculateLengthAndNormals();
-			// Banking snap onto the segment ahead. num is that segment's start rotation and num2
-			// is the ghost's end rotation, both normalized to -180..180. The difference is taken
-			// modulo 180 so a half-turn twist counts as no difference. Example: num 90 and num2 0
-			// give num3 90.
-			if (snapDeltaAngle && trackSegment.isWithinSnapDistanceTo(trackSegment3))
+			// Banking snap onto the segment ahead. nextStartRotation is that segment's start
+			// rotation and ghostEndRotation is the ghost's end rotation, both normalized to
+			// -180..180. The difference is taken modulo 180 so a half-turn twist counts as no
+			// difference. Example: nextStartRotation 90 and ghostEndRotation 0 give bankingDelta 90.
+			if (snapDeltaAngle && trackSegment.isWithinSnapDistanceTo(nextSegment))
 			{
-				float num = MathUtility.normalizeAngle180(trackSegment3.getSegmentStartRotation());
-				float num2 = MathUtility.normalizeAngle180(trackSegment.totalRotation);
-				int num3 = Mathf.RoundToInt(num % 180f - num2 % 180f);
+				float nextStartRotation = MathUtility.normalizeAngle180(nextSegment.getSegmentStartRotation());
+				float ghostEndRotation = MathUtility.normalizeAngle180(trackSegment.totalRotation);
+				int bankingDelta = Mathf.RoundToInt(nextStartRotation % 180f - ghostEndRotation % 180f);
 				// Rides that can bank 180° or more need the true shortest angle, so here a
 				// half-turn difference is not folded away.
 				if (trackedRide.maxBankingAngle >= 180)
 				{
-					num3 = Mathf.RoundToInt(Mathf.DeltaAngle(num2, num));
+					bankingDelta = Mathf.RoundToInt(Mathf.DeltaAngle(ghostEndRotation, nextStartRotation));
 				}
 				// Only snaps when one segment of this size can cover the gap, at 90° per size
 				// unit. Size 1 allows ±90 and size 2 allows ±180.
-				if (num3 != 0 && Mathf.Abs(num3) <= 90 * trackSegment.size)
+				if (bankingDelta != 0 && Mathf.Abs(bankingDelta) <= 90 * trackSegment.size)
 				{
 					// This returns with the ghost already killed. A new ghost appears only if
 					// setting the slider raises its delta-angle event, which Awake wires to
 					// onSetBankingDeltaAngle.
-					bankingAngleSlider.angle = Mathf.RoundToInt(num2 + (float)num3);
+					bankingAngleSlider.angle = Mathf.RoundToInt(ghostEndRotation + (float)bankingDelta);
 					return;
 				}
 			}
 			// The same early return applies to width. Changing the slider value is expected to
 			// rebuild the ghost through the slider's own callback.
-			if (trackedRide.canChangeSegmentWidth && trackSegment.isWithinSnapDistanceTo(trackSegment3) && segmentWidthSlider.value != trackSegment3.specialValueSegmentStartWidth)
+			if (trackedRide.canChangeSegmentWidth && trackSegment.isWithinSnapDistanceTo(nextSegment) && segmentWidthSlider.value != nextSegment.specialValueSegmentStartWidth)
 			{
-				segmentWidthSlider.value = trackSegment3.specialValueSegmentStartWidth;
+				segmentWidthSlider.value = nextSegment.specialValueSegmentStartWidth;
 				return;
 			}
 			trackSegment.Initialize();
@@ -1682,33 +1678,33 @@ public class TrackBuilder : TabbedBuilderBase
 				// the diagonal projector turned to its own facing. Every other value gets the
 				// plain square projector.
 				int crossedSides = crossedTiles.getCrossedSides(crossedTilesInfo.getWorldX(), crossedTilesInfo.getWorldZ());
-				bool flag = false;
-				Vector3 vector = Vector3.forward;
+				bool isDiagonal = false;
+				Vector3 diagonalForward = Vector3.forward;
 				if (crossedSides == 3)
 				{
-					flag = true;
-					vector = Vector3.back;
+					isDiagonal = true;
+					diagonalForward = Vector3.back;
 				}
 				else if (crossedSides == 6)
 				{
-					flag = true;
-					vector = Vector3.right;
+					isDiagonal = true;
+					diagonalForward = Vector3.right;
 				}
 				else if (crossedSides == 12)
 				{
-					flag = true;
-					vector = Vector3.forward;
+					isDiagonal = true;
+					diagonalForward = Vector3.forward;
 				}
 				else if (crossedSides == 9)
 				{
-					flag = true;
-					vector = Vector3.left;
+					isDiagonal = true;
+					diagonalForward = Vector3.left;
 				}
 				GameObject gridCellProjector;
-				if (flag)
+				if (isDiagonal)
 				{
 					gridCellProjector = Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellDiagonalProjectorGO);
-					gridCellProjector.transform.forward = vector;
+					gridCellProjector.transform.forward = diagonalForward;
 				}
 				else
 				{
@@ -1719,16 +1715,15 @@ public class TrackBuilder : TabbedBuilderBase
 				// 20, above the track.
 				gridCellProjector.transform.position = new Vector3((float)crossedTilesInfo.getWorldX() + 0.5f, 20f, (float)crossedTilesInfo.getWorldZ() + 0.5f);
 			}
-			GameObject obj3 = Instantiate(buildDirectionIndicatorGO);
+			GameObject directionIndicator = Instantiate(buildDirectionIndicatorGO);
 			Vector3 direction = trackSegment.getDirection();
-			Vector3 normalized = trackSegment.getEndNormal().normalized;
-			Transform transform4 = obj3.transform;
-			Transform transform5 = ghost.transform;
-			transform4.parent = transform5;
+			Vector3 endNormal = trackSegment.getEndNormal().normalized;
+			Transform indicatorTransform = directionIndicator.transform;
+			indicatorTransform.parent = ghost.transform;
 			// The arrow sits just past the ghost's end. It is pulled 0.15 against the end normal
 			// and 0.1 along the direction so it does not sink into the mesh.
-			transform4.position = trackSegment.getEndpoint() - normalized * 0.15f + direction * 0.1f;
-			transform4.rotation = Quaternion.LookRotation(direction, -normalized);
+			indicatorTransform.position = trackSegment.getEndpoint() - endNormal * 0.15f + direction * 0.1f;
+			indicatorTransform.rotation = Quaternion.LookRotation(direction, -endNormal);
 			updateSegmentSettingsUI();
 			gameController.cameraController.panToIfOutsideScreenBounds(trackSegment.getPoint(1f));
 		}
@@ -1740,34 +1735,34 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			foreach (TrackSegment4 trackSegment in trackedRide.Track.trackSegments)
 			{
-				Utility.destroyMaterialManager(trackSegment.transform, "SelectedSegmentHighlight", true);
+				Utility.destroyMaterialManager(trackSegment.transform, selectedSegmentHighlightTag, true);
 			}
 		}
 		int nextSegmentPosition = getNextSegmentPosition(trackCursorPosition, delta);
-		TrackSegment4 trackSegment2 = trackedRide.Track.trackSegments[trackCursorPosition];
+		TrackSegment4 cursorSegment = trackedRide.Track.trackSegments[trackCursorPosition];
 		TrackSegment4 nextTrackSegment = trackedRide.Track.trackSegments[getNextSegmentPosition(trackCursorPosition, 1)];
-		TrackSegment4 trackSegment3 = trackedRide.Track.trackSegments[nextSegmentPosition];
-		TrackSegment4 trackSegment4 = trackedRide.Track.trackSegments[getNextSegmentPosition(nextSegmentPosition, 1)];
+		TrackSegment4 targetSegment = trackedRide.Track.trackSegments[nextSegmentPosition];
+		TrackSegment4 segmentAfterTarget = trackedRide.Track.trackSegments[getNextSegmentPosition(nextSegmentPosition, 1)];
 		// Moving forward off a selection onto the open end returns to EDIT with the cursor
 		// unchanged.
-		if (delta > 0 && mode == Mode.SELECTION && !trackSegment2.isConnectedTo(nextTrackSegment))
+		if (delta > 0 && mode == Mode.SELECTION && !cursorSegment.isConnectedTo(nextTrackSegment))
 		{
 			mode = Mode.EDIT;
 		}
-		else if (delta < 0 && mode == Mode.SELECTION && !trackSegment3.isConnectedTo(trackSegment4))
+		else if (delta < 0 && mode == Mode.SELECTION && !targetSegment.isConnectedTo(segmentAfterTarget))
 		{
 			mode = Mode.EDIT;
 			trackCursorPosition = nextSegmentPosition;
 		}
-		else if (delta < 0 && mode == Mode.EDIT && !trackSegment2.isConnectedTo(nextTrackSegment))
+		else if (delta < 0 && mode == Mode.EDIT && !cursorSegment.isConnectedTo(nextTrackSegment))
 		{
-			Utility.attachMaterialManagerRecursive(trackSegment2.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance, null, false);
+			Utility.attachMaterialManagerRecursive(cursorSegment.transform, selectedSegmentHighlightTag, currentlySelectedSegmentMaterialInstance, null, false);
 			mode = Mode.SELECTION;
 		}
 		else
 		{
 			trackCursorPosition = nextSegmentPosition;
-			if (trackSegment3.isConnectedToNextSegment)
+			if (targetSegment.isConnectedToNextSegment)
 			{
 				mode = Mode.SELECTION;
 			}
@@ -1777,10 +1772,10 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 			if (mode == Mode.SELECTION)
 			{
-				Utility.attachMaterialManagerRecursive(trackSegment3.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance, null, false);
+				Utility.attachMaterialManagerRecursive(targetSegment.transform, selectedSegmentHighlightTag, currentlySelectedSegmentMaterialInstance, null, false);
 			}
 		}
-		gameController.park.checkForceEnableUndergroundMode(trackedRide.meshGenerator.getTunnelSampleBottom(trackSegment3, trackSegment3.getPoint(1f), trackSegment3.getNormal(1f)));
+		gameController.park.checkForceEnableUndergroundMode(trackedRide.meshGenerator.getTunnelSampleBottom(targetSegment, targetSegment.getPoint(1f), targetSegment.getNormal(1f)));
 		generateNewGhost(true);
 		updateSegmentSettingsUI();
 		if (mode == Mode.SELECTION && priceTag != null)
@@ -1797,18 +1792,18 @@ public class TrackBuilder : TabbedBuilderBase
 	/// </summary>
 	private int getNextSegmentPosition(int currentPosition, int delta)
 	{
-		int num = currentPosition + delta;
+		int position = currentPosition + delta;
 		// Any step below zero jumps to the last segment, whatever the size of the step. So delta
 		// -3 from position 1 also lands on Count - 1, not on Count - 2.
-		if (num < 0)
+		if (position < 0)
 		{
-			num = trackedRide.Track.trackSegments.Count - 1;
+			position = trackedRide.Track.trackSegments.Count - 1;
 		}
 		if (trackedRide.Track.trackSegments.Count > 0)
 		{
-			num %= trackedRide.Track.trackSegments.Count;
+			position %= trackedRide.Track.trackSegments.Count;
 		}
-		return num;
+		return position;
 	}
 
 	private bool isSlopeTransition()
@@ -1844,12 +1839,12 @@ public class TrackBuilder : TabbedBuilderBase
 		// The modulo divides by the segment count. This method must only run while the track has
 		// at least one segment.
 		int index = (trackCursorPosition + 1) % trackedRide.Track.trackSegments.Count;
-		TrackSegment4 trackSegment2 = trackedRide.Track.trackSegments[index];
+		TrackSegment4 nextSegment = trackedRide.Track.trackSegments[index];
 		float deltaHeight = trackSegment.getDeltaHeight();
-		bool flag = trackSegment.isSplashdown && (trackSegment is Splashdown || trackSegment.isFlat());
+		bool afterSplashdown = trackSegment.isSplashdown && (trackSegment is Splashdown || trackSegment.isFlat());
 		// The cursor segment already leads into another segment, or a placed segment is selected.
 		// Either way nothing can be appended, so every build option is switched off.
-		if (trackSegment.isConnectedTo(trackSegment2) || mode != Mode.EDIT)
+		if (trackSegment.isConnectedTo(nextSegment) || mode != Mode.EDIT)
 		{
 			trackOptions.canCurve45.isAvailable = false;
 			trackOptions.canCurve90.isAvailable = false;
@@ -1947,9 +1942,9 @@ public class TrackBuilder : TabbedBuilderBase
 			{
 				trackOptions.canBuildRapids.isAvailable = false;
 			}
-			// flag is a flat or Splashdown splashdown segment. After it, lifts need a real slope
-			// and a straight piece, and stations and brakes are never offered.
-			if (flag)
+			// afterSplashdown marks a flat or Splashdown splashdown segment. After it, lifts need a
+			// real slope and a straight piece, and stations and brakes are never offered.
+			if (afterSplashdown)
 			{
 				if (Mathf.Abs(trackSegmentSettings.deltaHeight) < 0.1f || trackSegmentSettings.curveAngle != 0f)
 				{
@@ -2013,8 +2008,7 @@ public class TrackBuilder : TabbedBuilderBase
 				trackOptions.canBuildStation.addNotAvailableReason(I18N.GetString("Must be at a full or half unit height, for example {0} or {1}, not {2}", TextUtility.formatHeightmark(MathUtility.floorToTileY(trackSegment.getEndpoint().y)), TextUtility.formatHeightmark(MathUtility.ceilToTileY(trackSegment.getEndpoint().y)), TextUtility.formatHeightmark(trackSegment.getEndpoint().y)));
 			}
 		}
-		CurveButton[] array = curveButtons;
-		foreach (CurveButton curveButton in array)
+		foreach (CurveButton curveButton in curveButtons)
 		{
 			if (Mathf.Abs(curveButton.angle) == 90)
 			{
@@ -2030,13 +2024,12 @@ public class TrackBuilder : TabbedBuilderBase
 		}
 		straightToggle.setAvailability(trackOptions.canBuildStraight);
 		removePanel.interactable = trackOptions.canRemove.isAvailable;
-		Toggle active = curveToggleGroup.GetActive();
-		if (active != null && !active.interactable)
+		Toggle activeCurve = curveToggleGroup.GetActive();
+		if (activeCurve != null && !activeCurve.interactable)
 		{
 			straightToggle.isOn = true;
 		}
-		SlopeButton[] array2 = slopeButtons;
-		foreach (SlopeButton slopeButton in array2)
+		foreach (SlopeButton slopeButton in slopeButtons)
 		{
 			bool isAvailable = trackOptions.canSlope.isAvailable;
 			// A slope button stays offered in four cases: the current segment is nearly flat, the
@@ -2051,7 +2044,7 @@ public class TrackBuilder : TabbedBuilderBase
 				isAvailable = false;
 			}
 			// After a splashdown, downward slopes and the 0.25 slope are never offered.
-			if (flag && (slopeButton.deltaHeight < 0f || slopeButton.deltaHeight == 0.25f))
+			if (afterSplashdown && (slopeButton.deltaHeight < 0f || slopeButton.deltaHeight == 0.25f))
 			{
 				isAvailable = false;
 			}
@@ -2064,8 +2057,7 @@ public class TrackBuilder : TabbedBuilderBase
 				slopeButton.toggle.interactable = isAvailable || Global.ALLOW_IMPOSSIBLE_TRACKBUILDER_SEGMENTS;
 			}
 		}
-		TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;
-		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in array3)
+		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in specialSegmentEntries)
 		{
 			TrackOptionAvailability trackOptionAvailability = trackBuilderSpecialSegmentEntry.segmentSettings.segmentPrefab.checkValidBuildOption(trackSegment).merge(trackOptions.canBuildSpecial);
 			if (trackBuilderSpecialSegmentEntry.toggle.gameObject != null)
@@ -2111,13 +2103,12 @@ public class TrackBuilder : TabbedBuilderBase
 		segmentWidthSlider.interactable = trackOptions.canChangeSegmentWidth.isAvailable;
 		if (bankingAngleSlider != null)
 		{
-			float num = trackSegment.totalRotation;
+			float startRotation = trackSegment.totalRotation;
 			if (currentSegmentPrefab != null)
 			{
-				bool num2 = flag;
-				bankingAngleSlider.interactable = currentSegmentPrefab.canControlBanking() && !num2;
-				num += currentSegmentPrefab.getAdditionalStartRotationForUI();
-				if (!currentSegmentPrefab.canBeBanked() || num2)
+				bankingAngleSlider.interactable = currentSegmentPrefab.canControlBanking() && !afterSplashdown;
+				startRotation += currentSegmentPrefab.getAdditionalStartRotationForUI();
+				if (!currentSegmentPrefab.canBeBanked() || afterSplashdown)
 				{
 					bankingAngleSlider.angle = 0;
 				}
@@ -2125,11 +2116,11 @@ public class TrackBuilder : TabbedBuilderBase
 				{
 					// When the slider is locked it shows the fixed rotation folded into 0..359.
 					// Example: 450 shows as 90.
-					num %= 360f;
-					bankingAngleSlider.angle = Mathf.RoundToInt(num);
+					startRotation %= 360f;
+					bankingAngleSlider.angle = Mathf.RoundToInt(startRotation);
 				}
 			}
-			bankingAngleSlider.startAngle = Mathf.RoundToInt(num);
+			bankingAngleSlider.startAngle = Mathf.RoundToInt(startRotation);
 			if (!trackOptions.canBank.isAvailable)
 			{
 				bankingAngleSlider.interactable = false;
@@ -2148,8 +2139,8 @@ public class TrackBuilder : TabbedBuilderBase
 		}
 		// A slope button made unavailable above falls back to flat and resets deltaHeight. That is
 		// why setSegmentPrefab runs again below, to pick a prefab that matches the reset.
-		Toggle active2 = slopeToggleGroup.GetActive();
-		if (active2 != null && !active2.interactable)
+		Toggle activeSlope = slopeToggleGroup.GetActive();
+		if (activeSlope != null && !activeSlope.interactable)
 		{
 			flatToggle.isOn = true;
 			trackSegmentSettings.deltaHeight = 0f;
@@ -2169,20 +2160,20 @@ public class TrackBuilder : TabbedBuilderBase
 	private void updateSegmentSettingsUI()
 	{
 		TrackSegment4 trackSegment = trackedRide.Track.trackSegments[trackCursorPosition];
-		TrackSegment4 trackSegment2 = null;
-		int num = trackCursorPosition;
+		TrackSegment4 settingsSegment = null;
+		int settingsSegmentIndex = trackCursorPosition;
 		if (ghostSegment != null)
 		{
-			trackSegment2 = ghostSegment;
-			num++;
+			settingsSegment = ghostSegment;
+			settingsSegmentIndex++;
 		}
 		if (mode == Mode.SELECTION)
 		{
-			trackSegment2 = trackSegment;
+			settingsSegment = trackSegment;
 		}
 		// The settings panels are rebuilt only when the segment type, the index or the special
 		// flags change. The ghost counts as the index after the cursor.
-		if (trackSegment2 == null || specialSegmentSettingsUIsLoadedForType != trackSegment2.GetType() || specialSegmentSettingsUIsLoadedForIndex != num || specialSegmentSettingsUIsLoadedForSpecials != trackSegment2.getSpecials())
+		if (settingsSegment == null || specialSegmentSettingsUIsLoadedForType != settingsSegment.GetType() || specialSegmentSettingsUIsLoadedForIndex != settingsSegmentIndex || specialSegmentSettingsUIsLoadedForSpecials != settingsSegment.getSpecials())
 		{
 			foreach (SegmentSettingsUI specialSegmentSettingsUI in specialSegmentSettingsUIs)
 			{
@@ -2193,12 +2184,12 @@ public class TrackBuilder : TabbedBuilderBase
 			specialSegmentSettingsUIsLoadedForIndex = -1;
 			specialSegmentSettingsUIsLoadedForSpecials = -1;
 		}
-		if (trackSegment2 != null)
+		if (settingsSegment != null)
 		{
 			if (specialSegmentSettingsUIs.Count <= 0)
 			{
-				var array = trackSegment2.instantiateSettingsUI();
-				foreach (SegmentSettingsUI segmentSettingsUI in array)
+				var settingsUIs = settingsSegment.instantiateSettingsUI();
+				foreach (SegmentSettingsUI segmentSettingsUI in settingsUIs)
 				{
 					if (segmentSettingsUI.GetComponent<RectTransform>() != null)
 					{
@@ -2206,23 +2197,23 @@ public class TrackBuilder : TabbedBuilderBase
 					}
 					specialSegmentSettingsUIs.Add(segmentSettingsUI);
 				}
-				specialSegmentSettingsUIsLoadedForType = trackSegment2.GetType();
-				specialSegmentSettingsUIsLoadedForIndex = num;
-				specialSegmentSettingsUIsLoadedForSpecials = trackSegment2.getSpecials();
+				specialSegmentSettingsUIsLoadedForType = settingsSegment.GetType();
+				specialSegmentSettingsUIsLoadedForIndex = settingsSegmentIndex;
+				specialSegmentSettingsUIsLoadedForSpecials = settingsSegment.getSpecials();
 			}
-			foreach (SegmentSettingsUI specialSegmentSettingsUI2 in specialSegmentSettingsUIs)
+			foreach (SegmentSettingsUI specialSegmentSettingsUI in specialSegmentSettingsUIs)
 			{
-				specialSegmentSettingsUI2.trackSegment = trackSegment2;
-				specialSegmentSettingsUI2.trackBuilder = this;
-				specialSegmentSettingsUI2.loadSettingsFromSegment(trackSegment2);
-				if (!specialSegmentSettingsUI2.gameObject.activeSelf)
+				specialSegmentSettingsUI.trackSegment = settingsSegment;
+				specialSegmentSettingsUI.trackBuilder = this;
+				specialSegmentSettingsUI.loadSettingsFromSegment(settingsSegment);
+				if (!specialSegmentSettingsUI.gameObject.activeSelf)
 				{
-					specialSegmentSettingsUI2.gameObject.SetActive(true);
+					specialSegmentSettingsUI.gameObject.SetActive(true);
 				}
 			}
 			if (trackedRide.canChangeSegmentWidth)
 			{
-				segmentWidthSlider.value = trackSegment2.specialValueSegmentEndWidth;
+				segmentWidthSlider.value = settingsSegment.specialValueSegmentEndWidth;
 			}
 		}
 	}
@@ -2238,8 +2229,8 @@ public class TrackBuilder : TabbedBuilderBase
 		if (trackSegment.isConnectedToNextSegment)
 		{
 			int index = trackedRide.Track.trackSegments.IndexOf(trackSegment);
-			int index2 = getNextSegmentPosition(index, 1);
-			removeAnglemarkForSegment(trackedRide.Track.trackSegments[index2]);
+			int nextIndex = getNextSegmentPosition(index, 1);
+			removeAnglemarkForSegment(trackedRide.Track.trackSegments[nextIndex]);
 		}
 		checkIfTrainSettingsMightHaveChanged(trackSegment);
 		onTrackSegmentAdded(trackSegment);
@@ -2270,17 +2261,17 @@ public class TrackBuilder : TabbedBuilderBase
 
 	private void onAddOrRemoveTrackPiece(TrackSegment4 trackSegment, bool remove)
 	{
-		bool flag = wasClosedTrack;
+		bool wasClosedBefore = wasClosedTrack;
 		trackedRide.Track.recalculateIsClosedTrack();
 		wasClosedTrack = trackedRide.Track.isClosedTrack;
-		// flag2 is true when the add or remove opened or closed the loop. The UI then reloads from
-		// the cursor segment.
-		bool flag2 = flag != wasClosedTrack;
+		// closedStateChanged is true when the add or remove opened or closed the loop. The UI
+		// then reloads from the cursor segment.
+		bool closedStateChanged = wasClosedBefore != wasClosedTrack;
 		trackCursorPosition = Mathf.Clamp(trackCursorPosition, 0, trackedRide.Track.trackSegments.Count - 1);
-		TrackSegment4 trackSegment2 = trackedRide.Track.trackSegments[trackCursorPosition];
+		TrackSegment4 cursorSegment = trackedRide.Track.trackSegments[trackCursorPosition];
 		if (bankingAngleSlider != null)
 		{
-			bankingAngleSlider.startAngle = Mathf.RoundToInt(trackSegment2.totalRotation);
+			bankingAngleSlider.startAngle = Mathf.RoundToInt(cursorSegment.totalRotation);
 			bankingAngleSlider.angle = bankingAngleSlider.startAngle;
 			bankingAngleSlider.deltaAngleLimit = 90 * trackSegmentSettings.size;
 		}
@@ -2288,11 +2279,11 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			loadSegmentSettingsToUI(trackSegment);
 		}
-		else if (flag2)
+		else if (closedStateChanged)
 		{
-			loadSegmentSettingsToUI(trackSegment2);
+			loadSegmentSettingsToUI(cursorSegment);
 		}
-		gameController.park.checkForceEnableUndergroundMode(trackedRide.meshGenerator.getTunnelSampleBottom(trackSegment2, trackSegment2.getPoint(1f), trackSegment2.getNormal(1f)));
+		gameController.park.checkForceEnableUndergroundMode(trackedRide.meshGenerator.getTunnelSampleBottom(cursorSegment, cursorSegment.getPoint(1f), cursorSegment.getNormal(1f)));
 	}
 
 	private void loadSegmentSettingsToUI(TrackSegment4 trackSegment)
@@ -2307,8 +2298,7 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			curveAngle = (trackSegment as ITracksegmentCurve).getCurveAngle();
 		}
-		CurveButton[] array = curveButtons;
-		foreach (CurveButton curveButton in array)
+		foreach (CurveButton curveButton in curveButtons)
 		{
 			if (curveButton.angle == curveAngle)
 			{
@@ -2316,16 +2306,14 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 		}
 		float deltaHeight = trackSegment.getDeltaHeight();
-		SlopeButton[] array2 = slopeButtons;
-		foreach (SlopeButton slopeButton in array2)
+		foreach (SlopeButton slopeButton in slopeButtons)
 		{
 			if (slopeButton.deltaHeight == deltaHeight)
 			{
 				slopeButton.toggle.isOn = true;
 			}
 		}
-		TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;
-		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in array3)
+		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in specialSegmentEntries)
 		{
 			trackBuilderSpecialSegmentEntry.toggle.isOn = trackBuilderSpecialSegmentEntry.segmentSettings.matches(trackSegment);
 		}
@@ -2391,101 +2379,98 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			trackSegmentSettings.deltaDirectionAngle = 180;
 		}
-		Toggle active = slopeToggleGroup.GetActive();
-		SlopeButton[] array = slopeButtons;
-		foreach (SlopeButton slopeButton in array)
+		Toggle activeSlope = slopeToggleGroup.GetActive();
+		foreach (SlopeButton slopeButton in slopeButtons)
 		{
-			if (slopeButton.toggle == active)
+			if (slopeButton.toggle == activeSlope)
 			{
 				trackSegmentSettings.deltaHeight = slopeButton.deltaHeight;
 				break;
 			}
 		}
 		trackSegmentSettings.curveAngle = 0f;
-		Toggle active2 = curveToggleGroup.GetActive();
-		CurveButton[] array2 = curveButtons;
-		foreach (CurveButton curveButton in array2)
+		Toggle activeCurve = curveToggleGroup.GetActive();
+		foreach (CurveButton curveButton in curveButtons)
 		{
-			if (curveButton.toggle == active2)
+			if (curveButton.toggle == activeCurve)
 			{
 				trackSegmentSettings.curveAngle = curveButton.angle;
 				break;
 			}
 		}
-		Prefabs? prefabs = null;
+		Prefabs? prefabType = null;
 		if (stationToggle.isOn)
 		{
-			prefabs = Prefabs.Station;
+			prefabType = Prefabs.Station;
 		}
 		else if (brakeToggle.isOn && (trackedRide.canBuildSlopeTransitionBrakes || !isSlopeTransition()) && (trackedRide.canBuildSteepSlopeBrakes || !isSteepSlope()))
 		{
-			prefabs = Prefabs.Brake;
+			prefabType = Prefabs.Brake;
 		}
 		else if (blockBrakeToggle.isOn && (trackedRide.canBuildSlopeTransitionBrakes || !isSlopeTransition()) && (trackedRide.canBuildSteepSlopeBrakes || !isSteepSlope()))
 		{
-			prefabs = Prefabs.BlockBrake;
+			prefabType = Prefabs.BlockBrake;
 		}
-		Toggle active3 = specialSegmentToggleGroup.GetActive();
+		Toggle activeSpecial = specialSegmentToggleGroup.GetActive();
 		// An already set special type takes priority over the list entries, and special settings
 		// are kept only while some special is in use.
-		bool flag = trackSegmentSettings.special != 0;
-		if (!flag)
+		bool usesSpecial = trackSegmentSettings.special != 0;
+		if (!usesSpecial)
 		{
-			TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;
-			foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in array3)
+			foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in specialSegmentEntries)
 			{
-				if (trackBuilderSpecialSegmentEntry.toggle == active3)
+				if (trackBuilderSpecialSegmentEntry.toggle == activeSpecial)
 				{
-					prefabs = trackBuilderSpecialSegmentEntry.segmentSettings.segmentPrefab.getPrefabType();
+					prefabType = trackBuilderSpecialSegmentEntry.segmentSettings.segmentPrefab.getPrefabType();
 					// The index into AssetManager.specialSegments is stored as sbyte. That fits
 					// only while the list stays within 127 entries.
 					trackSegmentSettings.trackSpecialSegmentSettings.specialSegmentIndex = (sbyte)Array.IndexOf(ScriptableSingleton<AssetManager>.Instance.specialSegments, trackBuilderSpecialSegmentEntry.segmentSettings);
-					flag = true;
+					usesSpecial = true;
 					break;
 				}
 			}
 		}
-		if (!flag)
+		if (!usesSpecial)
 		{
 			trackSegmentSettings.trackSpecialSegmentSettings.clear();
 		}
 		TrackSegment4 trackSegment = trackedRide.Track.trackSegments[trackCursorPosition];
-		if (!prefabs.HasValue)
+		if (!prefabType.HasValue)
 		{
 			// A straight piece becomes ChangeHeight only when its slope differs from the current
 			// segment's by more than 0.1. Otherwise it is a plain Straight.
 			if (trackSegmentSettings.curveAngle == 0f && Mathf.Abs(trackSegment.getDeltaHeight() - trackSegmentSettings.deltaHeight) > 0.1f)
 			{
-				prefabs = Prefabs.ChangeHeight;
+				prefabType = Prefabs.ChangeHeight;
 			}
 			else if (trackSegmentSettings.curveAngle == 0f)
 			{
-				prefabs = Prefabs.Straight;
+				prefabType = Prefabs.Straight;
 			}
 			else
 			{
 				// Angles below -45 give LeftCurve, angles above 45 give RightCurve, and anything
 				// in -45..45 gives Curve. Any curve after vertical track (|deltaHeight| > 8)
 				// becomes VerticalCurve.
-				prefabs = ((trackSegmentSettings.curveAngle < -45f) ? Prefabs.LeftCurve : ((!(trackSegmentSettings.curveAngle > 45f)) ? Prefabs.Curve : Prefabs.RightCurve));
+				prefabType = ((trackSegmentSettings.curveAngle < -45f) ? Prefabs.LeftCurve : ((!(trackSegmentSettings.curveAngle > 45f)) ? Prefabs.Curve : Prefabs.RightCurve));
 				if (Mathf.Abs(trackSegment.getDeltaHeight()) > 8f)
 				{
-					prefabs = Prefabs.VerticalCurve;
+					prefabType = Prefabs.VerticalCurve;
 				}
 			}
 		}
-		if (prefabs.HasValue)
+		if (prefabType.HasValue)
 		{
-			currentSegmentPrefab = getTrackSegmentPrefab(prefabs.Value);
-			trackSegmentSettings.segmentType = prefabs.Value;
+			currentSegmentPrefab = getTrackSegmentPrefab(prefabType.Value);
+			trackSegmentSettings.segmentType = prefabType.Value;
 		}
 		currentSegmentPrefab.setTrack(trackedRide.Track);
 		// The size is clamped to what the chosen prefab allows, and the input field is rewritten
 		// so the UI shows the clamped value.
-		int num = Mathf.Clamp(trackSegmentSettings.size, 1, currentSegmentPrefab.getMaximumSize());
-		if (num != trackSegmentSettings.size)
+		int clampedSize = Mathf.Clamp(trackSegmentSettings.size, 1, currentSegmentPrefab.getMaximumSize());
+		if (clampedSize != trackSegmentSettings.size)
 		{
-			trackSegmentSettings.size = num;
+			trackSegmentSettings.size = clampedSize;
 			segmentSizeInputField.text = trackSegmentSettings.size.ToString();
 		}
 	}
