@@ -345,12 +345,11 @@ public class BlueprintBuilder : Builder
 		BuildableObject[] buildableObjects = ghost.GetComponentsInChildren<BuildableObject>();
 		foreach (BuildableObject buildableObject in buildableObjects)
 		{
-			Component component = buildableObject;
-			Vector3 tilePosition = component.transform.position.RoundToTileAtGivenHeight();
+			Vector3 tilePosition = buildableObject.transform.position.RoundToTileAtGivenHeight();
 			int tileHash = CrossedTileInfo.getTileHash((int)tilePosition.x, (int)tilePosition.z);
 			// For each tile, the lowest block is kept as the footprint shown by the depth
 			// visualizer.
-			if (component is Block block && (!lowestBlockByTile.TryGetValue(tileHash, out var lowestBlock) || lowestBlock.transform.position.y > tilePosition.y))
+			if (buildableObject is Block block && (!lowestBlockByTile.TryGetValue(tileHash, out var lowestBlock) || lowestBlock.transform.position.y > tilePosition.y))
 			{
 				lowestBlockByTile[tileHash] = block;
 			}

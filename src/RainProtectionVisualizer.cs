@@ -78,8 +78,7 @@ public class RainProtectionVisualizer : StatVisualizer
 		for (;;)
 		{
 			List<SerializedMonoBehaviour> allObjects = GameController.Instance.getSerializedObjects();
-			int num;
-			for (int i = 0; i < allObjects.Count; i = num + 1)
+			for (int i = 0; i < allObjects.Count; i++)
 			{
 				if (allObjects[i] is Path)
 				{
@@ -113,8 +112,8 @@ public class RainProtectionVisualizer : StatVisualizer
 						{
 							if (allObjects[i] is TrackSegment4)
 							{
-								TrackSegment4 itemToUpdate = allObjects[i] as TrackSegment4;
-								if (this.updateVisualizationFor(itemToUpdate))
+								TrackSegment4 trackSegment = allObjects[i] as TrackSegment4;
+								if (this.updateVisualizationFor(trackSegment))
 								{
 									yield return null;
 								}
@@ -122,7 +121,6 @@ public class RainProtectionVisualizer : StatVisualizer
 						}
 					}
 				}
-				num = i;
 			}
 			// Uses real time so the sweep keeps running while the game is paused.
 			yield return new WaitForSecondsRealtime(1.5f);
