@@ -119,10 +119,10 @@ public class AttractionBoostEvent : SerializedRawObject, IRandomEvent
 		System.Collections.ObjectModel.ReadOnlyCollection<Attraction> attractions = GameController.Instance.park.getAttractions();
 		// Starts at a random index and wraps around, so every ride is checked once and the choice
 		// is random without shuffling.
-		int num = RandomGenerator.Instance().Range(0, attractions.Count);
+		int startIndex = RandomGenerator.Instance().Range(0, attractions.Count);
 		for (int i = 0; i < attractions.Count; i++)
 		{
-			Attraction attraction = attractions[(i + num) % attractions.Count];
+			Attraction attraction = attractions[(i + startIndex) % attractions.Count];
 			if (attraction.isOpened() && attraction.isOperational())
 			{
 				return attraction;

@@ -9,14 +9,14 @@ public class GetMoneyPlan : GoToPlan
 	protected override void setupPreconditions()
 	{
 		IList<Shop> shops = GameController.Instance.park.getShops();
-		int num = RandomGenerator.Instance().Range(0, shops.Count);
+		int shopIndex = RandomGenerator.Instance().Range(0, shops.Count);
 
 		int randomListTraversalPrime = Utility.getRandomListTraversalPrime();
 
 		for (int i = 0; i < shops.Count; i++)
 		{
-			num = (num + randomListTraversalPrime) % shops.Count;
-			CashMachine cashMachine = shops[num] as CashMachine;
+			shopIndex = (shopIndex + randomListTraversalPrime) % shops.Count;
+			CashMachine cashMachine = shops[shopIndex] as CashMachine;
 			// A cash machine must be within 50 units in a straight line, and the first one that
 			// qualifies in shuffled order wins, with no ranking.
 			if (SerializedMonoBehaviour.exists(cashMachine) && cashMachine.canBeUsed() && !person.hasCooldownOn(cashMachine) && ConnectivityMapper.Instance.canReach(person, person.currentPosition, cashMachine.centerPosition) && !(Vector3.Distance(person.currentPosition, cashMachine.centerPosition) > 50f))

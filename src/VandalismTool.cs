@@ -19,8 +19,8 @@ public class VandalismTool : ObjectPipetteTool
 	{
 		// A cast that throws on a wrong type; picking is limited to vandalizable attachments.
 		PathAttachment pathAttachment = (PathAttachment)buildableObject;
-		bool flag = pathAttachment != null && pathAttachment.isVandalizable();
-		if (flag)
+		bool isVandalizable = pathAttachment != null && pathAttachment.isVandalizable();
+		if (isVandalizable)
 		{
 			bool hasBeenVandalized = pathAttachment.hasBeenVandalized;
 			if (hasBeenVandalized)

@@ -37,7 +37,7 @@ public class ZoneEditCommand : OrderedCommand
 
 	public override void run()
 	{
-		bool flag = false;
+		bool isNewZone = false;
 		Zone zone = null;
 		if (this.editingZoneIndex >= 0 && GameController.Instance.park.getZones().Count > this.editingZoneIndex)
 		{
@@ -56,7 +56,7 @@ public class ZoneEditCommand : OrderedCommand
 				});
 			}
 			while (GameController.Instance.park.getZones().Any((Zone z) => z.Name == zone.Name));
-			flag = true;
+			isNewZone = true;
 		}
 		for (int j = this.fromX; j <= this.toX; j++)
 		{
@@ -80,7 +80,7 @@ public class ZoneEditCommand : OrderedCommand
 				}
 			}
 		}
-		if (flag)
+		if (isNewZone)
 		{
 			GameController.Instance.park.addZone(zone);
 			return;
