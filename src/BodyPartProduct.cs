@@ -22,16 +22,16 @@ public class BodyPartProduct : Product
 
 	public override float calculateInterestFor(Person person)
 	{
-		float num = 0.5f;
-		System.Collections.Generic.IEnumerable<BodyPartProduct> fromInventory = person.getFromInventory<BodyPartProduct>();
-		foreach (BodyPartProduct item in fromInventory)
+		float interest = 0.5f;
+		System.Collections.Generic.IEnumerable<BodyPartProduct> ownedBodyParts = person.getFromInventory<BodyPartProduct>();
+		foreach (BodyPartProduct ownedBodyPart in ownedBodyParts)
 		{
-			if (item.bodyPartType == bodyPartType)
+			if (ownedBodyPart.bodyPartType == bodyPartType)
 			{
 				return 0f;
 			}
 		}
-		return UnityEngine.Mathf.Clamp01(num);
+		return UnityEngine.Mathf.Clamp01(interest);
 	}
 
 	public UnityEngine.GameObject getBodyPart(Person person)

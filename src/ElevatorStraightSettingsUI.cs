@@ -73,10 +73,10 @@ public class ElevatorStraightSettingsUI : SegmentSettingsUI
 			return;
 		}
 		// Snaps to half units: 3.3 becomes 3.5 and 3.2 becomes 3.0.
-		float num = Mathf.Round(value * 2f) / 2f;
-		if (num != value)
+		float snappedValue = Mathf.Round(value * 2f) / 2f;
+		if (snappedValue != value)
 		{
-			heightUnitsSlider.value = (value = num);
+			heightUnitsSlider.value = (value = snappedValue);
 		}
 		if (value != elevatorHeight)
 		{

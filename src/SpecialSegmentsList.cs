@@ -27,11 +27,11 @@ public class SpecialSegmentsList
 	private void cleanUpNullEntries()
 	{
 		// Going backwards keeps the indices valid while RemoveAt shifts the list.
-		for (int num = specialSegments.Count - 1; num >= 0; num--)
+		for (int i = specialSegments.Count - 1; i >= 0; i--)
 		{
-			if (specialSegments[num] == null)
+			if (specialSegments[i] == null)
 			{
-				specialSegments.RemoveAt(num);
+				specialSegments.RemoveAt(i);
 			}
 		}
 	}

@@ -42,18 +42,18 @@ public class ThrowAwayTrashBehaviour : PersonBehaviour, OnReachNewBlockListener
 		}
 		else
 		{
-			bool flag = false;
+			bool tossedTrash = false;
 			foreach (Trash trash in this.person.getFromInventory<Trash>())
 			{
 				if (trash.hasBeenCarriedForTooLong(this.person))
 				{
 					ExecuteOnMainThread.add<ActionTossItem>().set(this.person, trash);
-					flag = true;
+					tossedTrash = true;
 				}
 			}
 			// Only tidier people (Tidiness above 0.25) complain, and only when something was
 			// actually tossed.
-			if (flag && this.person.Tidiness > 0.25f)
+			if (tossedTrash && this.person.Tidiness > 0.25f)
 			{
 				this.person.think(new Thought(I18N.GetString("There are no trash bins around here!"), Thought.Emotion.SAD, null));
 			}
@@ -71,18 +71,18 @@ public class ThrowAwayTrashBehaviour : PersonBehaviour, OnReachNewBlockListener
 				return;
 			}
 			Path path = (Path)person.currentBlock;
-			bool flag = false;
+			bool hasOverdueTrash = false;
 			foreach (Trash trash in person.getFromInventory<Trash>())
 			{
 				if (trash.isValidLandingBlock(person.currentBlock) && trash.hasBeenCarriedForTooLong(person))
 				{
-					flag = true;
+					hasOverdueTrash = true;
 					break;
 				}
 			}
 			// With nothing overdue to toss, the path needs a bin, and a tidy person also needs
 			// that bin to have room.
-			if (!flag)
+			if (!hasOverdueTrash)
 			{
 				if (!path.hasTrashBins())
 				{
