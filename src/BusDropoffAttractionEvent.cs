@@ -42,10 +42,10 @@ public class BusDropoffAttractionEvent : BusDropoffEvent
 			guest.setFavoriteAttraction(attraction, RandomGenerator.Instance().Range(0.7f, 1f));
 			// Each guest gets a window reaching 0.2 to 0.4 either side of the ride's intensity,
 			// clamped to 0..1.
-			float num = Mathf.Clamp01(attraction.getIntensityRating() - RandomGenerator.Instance().Range(0.2f, 0.4f));
-			float num2 = Mathf.Clamp01(attraction.getIntensityRating() + RandomGenerator.Instance().Range(0.2f, 0.4f));
-			guest.MinIntensity = num;
-			guest.MaxIntensity = num2;
+			float minIntensity = Mathf.Clamp01(attraction.getIntensityRating() - RandomGenerator.Instance().Range(0.2f, 0.4f));
+			float maxIntensity = Mathf.Clamp01(attraction.getIntensityRating() + RandomGenerator.Instance().Range(0.2f, 0.4f));
+			guest.MinIntensity = minIntensity;
+			guest.MaxIntensity = maxIntensity;
 		}
 		once = true;
 	}
@@ -53,10 +53,10 @@ public class BusDropoffAttractionEvent : BusDropoffEvent
 	private Attraction getRandomOpenAttraction()
 	{
 		System.Collections.ObjectModel.ReadOnlyCollection<Attraction> attractions = GameController.Instance.park.getAttractions();
-		int num = RandomGenerator.Instance().Range(0, attractions.Count);
+		int startIndex = RandomGenerator.Instance().Range(0, attractions.Count);
 		for (int i = 0; i < attractions.Count; i++)
 		{
-			Attraction attraction = attractions[(i + num) % attractions.Count];
+			Attraction attraction = attractions[(i + startIndex) % attractions.Count];
 			// Rides with an intensity of 1 or more are excluded.
 			if (attraction.isOpened() && attraction.isOperational() && attraction.getIntensityRating() < 1f)
 			{

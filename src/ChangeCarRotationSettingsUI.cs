@@ -26,10 +26,10 @@ public class ChangeCarRotationSettingsUI : SegmentSettingsUI
 
 	private void onDeltaAngleChanged(int deltaAngle)
 	{
-		int num = -deltaAngle;
-		if (rotationAngle != num)
+		int newRotationAngle = -deltaAngle;
+		if (rotationAngle != newRotationAngle)
 		{
-			rotationAngle = num;
+			rotationAngle = newRotationAngle;
 			trackBuilder.applySettingsFromUI(this);
 		}
 	}

@@ -22,27 +22,27 @@ public class HairStyleColorPalette : MonoBehaviour
     /// </summary>
     public Color getRandomColor(System.Random randomGenerator)
     {
-        float num = 0f;
+        float totalProbability = 0f;
         foreach (HairStyleColor hairStyleColor in colors)
         {
-            num += hairStyleColor.probability;
+            totalProbability += hairStyleColor.probability;
         }
 
-        float value = randomGenerator.NextFloat(0f, num);
+        float value = randomGenerator.NextFloat(0f, totalProbability);
         // Fallback in case float rounding leaves the running sum just below the drawn value; an
         // empty colors array fails here.
-        HairStyleColor hairStyleColor2 = colors[0];
-        float num2 = 0f;
+        HairStyleColor chosenColor = colors[0];
+        float cumulativeProbability = 0f;
         for (int j = 0; j < colors.Length; j++)
         {
-            num2 += colors[j].probability;
-            if (num2 >= value)
+            cumulativeProbability += colors[j].probability;
+            if (cumulativeProbability >= value)
             {
-                hairStyleColor2 = colors[j];
+                chosenColor = colors[j];
                 break;
             }
         }
 
-        return hairStyleColor2.colorGradient.Evaluate(randomGenerator.NextFloat(0f, 1f));
+        return chosenColor.colorGradient.Evaluate(randomGenerator.NextFloat(0f, 1f));
     }
 }

@@ -97,9 +97,9 @@ public class SweepPathBehaviour : PersonBehaviour, OnReachNewBlockListener, Walk
 				currentState = State.IS_SWEEPING;
 				person.setAnimationSpeedFromWalkingSpeed(0f);
 				// Flattened to the horizontal plane so the janitor turns but does not tilt.
-				Vector3 vector = trash.cachedTransform.position - person.interpolatedPosition;
-				vector.y = 0f;
-				person.ownForward = vector.normalized;
+				Vector3 toTrash = trash.cachedTransform.position - person.interpolatedPosition;
+				toTrash.y = 0f;
+				person.ownForward = toTrash.normalized;
 				if (person is Janitor janitor)
 				{
 					ExecuteOnMainThread.add<ActionAnimatorPlay>().set(person.animator, Janitor.animationSweepPath);
@@ -126,10 +126,10 @@ public class SweepPathBehaviour : PersonBehaviour, OnReachNewBlockListener, Walk
 				ExecuteOnMainThread.add<ActionItemAnimatedKill>().set(trash, 0f);
 				trash = null;
 			}
-			Janitor janitor2 = person as Janitor;
-			if (SerializedMonoBehaviour.exists(janitor2))
+			Janitor janitor = person as Janitor;
+			if (SerializedMonoBehaviour.exists(janitor))
 			{
-				janitor2.raiseFootpathsSwept();
+				janitor.raiseFootpathsSwept();
 			}
 			ExecuteOnMainThread.add<ActionSetAnimatorBool>().set(person.animator, Janitor.animationParamIsSweepingPath, value: false);
 			ExecuteOnMainThread.add<ActionSetAnimatorBool>().set(person.animator, Person.animationParamIsCarryingToolInRightHand, value: true);

@@ -41,27 +41,27 @@ namespace Parkitect.UI
 					this.visibleNotifications.RemoveAt(i);
 				}
 			}
-			float num = 0f;
+			float stackBottom = 0f;
 			if (this.visibleNotifications.Count > 0)
 			{
-				SystemNotification systemNotification = this.visibleNotifications[this.visibleNotifications.Count - 1];
+				SystemNotification lowestNotification = this.visibleNotifications[this.visibleNotifications.Count - 1];
 				// Bottom edge of the lowest visible notification, since they stack downward from
 				// the top with negative y.
-				num = Mathf.Abs(systemNotification.rectTransform.anchoredPosition.y) + systemNotification.rectTransform.rect.height;
+				stackBottom = Mathf.Abs(lowestNotification.rectTransform.anchoredPosition.y) + lowestNotification.rectTransform.rect.height;
 			}
-			float num2 = num + 4f;
-			SystemNotification systemNotification2 = this.notificationQueue.Peek();
-			float height = systemNotification2.rectTransform.rect.height;
+			float nextTop = stackBottom + notificationPadding;
+			SystemNotification nextNotification = this.notificationQueue.Peek();
+			float height = nextNotification.rectTransform.rect.height;
 			// Only shows the next queued notification once it fits inside the panel; otherwise it
 			// waits in the queue until older ones fade away.
-			if (num2 + height < this.rectTransform.rect.height)
+			if (nextTop + height < this.rectTransform.rect.height)
 			{
 				// Releases at most one notification per frame.
 				this.notificationQueue.Dequeue();
-				systemNotification2.transform.SetParent(this.rectTransform, false);
-				systemNotification2.rectTransform.anchoredPosition = new Vector3(-4f, -num2);
-				systemNotification2.gameObject.SetActive(true);
-				this.visibleNotifications.Add(systemNotification2);
+				nextNotification.transform.SetParent(this.rectTransform, false);
+				nextNotification.rectTransform.anchoredPosition = new Vector3(-4f, -nextTop);
+				nextNotification.gameObject.SetActive(true);
+				this.visibleNotifications.Add(nextNotification);
 			}
 		}
 
