@@ -44,16 +44,14 @@ public class JeepRideMeshGenerator : MeshGenerator
 		this.roadExtruder = new PlaneExtruder(this.trackWidth, true);
 		this.roadExtruder.setUVRange(0.01f, 0.865f, 1f, 1f);
 
-		// These literals repeat bumperWidth and bumperHeight; change both together or the
-		// constants stop describing the mesh.
-		this.rightBumperExtruder = new BoxExtruder(0.0241f, 0.03827f);
+		this.rightBumperExtruder = new BoxExtruder(JeepRideMeshGenerator.bumperWidth, JeepRideMeshGenerator.bumperHeight);
 		this.rightBumperExtruder.setUV(14, 15);
 
-		this.leftBumperExtruder = new BoxExtruder(0.0241f, 0.03827f);
+		this.leftBumperExtruder = new BoxExtruder(JeepRideMeshGenerator.bumperWidth, JeepRideMeshGenerator.bumperHeight);
 		this.leftBumperExtruder.setUV(14, 15);
 
 		// The UV cell order here is 15, 14, the reverse of the bumpers.
-		this.centerBeamExtruder = new BoxExtruder(0.03658f, 0.03172f);
+		this.centerBeamExtruder = new BoxExtruder(JeepRideMeshGenerator.centerBeamWidth, JeepRideMeshGenerator.centerBeamHeight);
 		this.centerBeamExtruder.setUV(15, 14);
 
 		this.buildVolumeMeshExtruder = new BoxExtruder(trackWidth, JeepRideMeshGenerator.buildVolumeHeight);
@@ -76,34 +74,34 @@ public class JeepRideMeshGenerator : MeshGenerator
 		base.sampleAt(trackSegment, t);
 
 		Vector3 up = trackSegment.getNormal(t);
-		Vector3 vector = this.getTrackPivot(trackSegment.getPoint(t, 0), up);
+		Vector3 trackPivot = this.getTrackPivot(trackSegment.getPoint(t, 0), up);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(up, tangentPoint).normalized;
-		Vector3 position = vector + (up * this.getCenterPointOffsetY());
+		Vector3 side = Vector3.Cross(up, tangentPoint).normalized;
+		Vector3 centerPoint = trackPivot + (up * this.getCenterPointOffsetY());
 
-		this.roadExtruder.extrude(vector, tangentPoint, up);
+		this.roadExtruder.extrude(trackPivot, tangentPoint, up);
 
 		// 0.01205f is about half of bumperWidth (0.0241 / 2), so each bumper's inner face lines up
 		// with the road edge: centre at 0.375 + 0.01205 = 0.38705 from the pivot.
 		this.rightBumperExtruder.extrude(
-			vector - normalized * (this.trackWidth / 2f + 0.01205f) - up * JeepRideMeshGenerator.bumperOffsetY,
+			trackPivot - side * (this.trackWidth / 2f + 0.01205f) - up * JeepRideMeshGenerator.bumperOffsetY,
 			tangentPoint, up);
 
 		this.leftBumperExtruder.extrude(
-			vector + normalized * (this.trackWidth / 2f + 0.01205f) - up * JeepRideMeshGenerator.bumperOffsetY,
+			trackPivot + side * (this.trackWidth / 2f + 0.01205f) - up * JeepRideMeshGenerator.bumperOffsetY,
 			tangentPoint, up);
 
 		// Lowers the beam by half its height, so with the box centred on its position its top
 		// meets the road surface.
 		this.centerBeamExtruder.extrude(
-			vector - up * JeepRideMeshGenerator.centerBeamHeight / 2f,
+			trackPivot - up * JeepRideMeshGenerator.centerBeamHeight / 2f,
 			tangentPoint, up);
 
 		// Lift parts follow the centre point offset, not the road pivot, so they sit at whatever
 		// height getCenterPointOffsetY gives.
 		foreach (Extruder extruder in this.liftExtruders)
 		{
-			extruder.extrude(position, tangentPoint, up);
+			extruder.extrude(centerPoint, tangentPoint, up);
 		}
 
 		this.previousTangent = tangentPoint;

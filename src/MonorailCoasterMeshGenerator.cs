@@ -47,9 +47,7 @@ public class MonorailCoasterMeshGenerator : MeshGenerator
 			new Vector3(-0.060754f, 0f, 0f)
 		});
 		beamExtruder.setUV(15, 14);
-		// The literals here match buildVolumeWidth and buildVolumeHeight, so a change to one must
-		// be made to both.
-		buildVolumeMeshExtruder = new BoxExtruder(0.4f, 0.65f);
+		buildVolumeMeshExtruder = new BoxExtruder(buildVolumeWidth, buildVolumeHeight);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(beamExtruder);
 	}
@@ -63,15 +61,14 @@ public class MonorailCoasterMeshGenerator : MeshGenerator
 		// The side vector is computed and then discarded, because this track has no side parts to
 		// offset.
 		_ = Vector3.Cross(normal, tangentPoint).normalized;
-		Vector3 vector = trackPivot + normal * getCenterPointOffsetY();
-		beamExtruder.extrude(vector, tangentPoint, normal);
-		var array = liftExtruders;
-		foreach (Extruder obj in array)
+		Vector3 centerPoint = trackPivot + normal * getCenterPointOffsetY();
+		beamExtruder.extrude(centerPoint, tangentPoint, normal);
+		foreach (Extruder extruder in liftExtruders)
 		{
 			// Lift parts sit half a chain-lift height below the beam center, so they line up with
 			// the beam's middle.
-			Vector3 point = vector - normal * (chainLiftHeight / 2f);
-			obj.extrude(point, tangentPoint, normal);
+			Vector3 point = centerPoint - normal * (chainLiftHeight / 2f);
+			extruder.extrude(point, tangentPoint, normal);
 		}
 	}
 

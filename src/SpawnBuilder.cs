@@ -46,26 +46,26 @@ public class SpawnBuilder : Builder
             BlockNeighbour[] connected = firstPath.getConnected();
             if (connected.Length > 0 && connected.Length <= 3)
             {
-                Vector3 vector3 = Vector3.zero;
+                Vector3 directionSum = Vector3.zero;
                 foreach (BlockNeighbour blockNeighbour in connected)
                 {
                     Vector3 pathToNeighbor = blockNeighbour.block.transform.position - firstPath.transform.position;
                     pathToNeighbor.y = 0.0f;
                     pathToNeighbor.Normalize();
 
-                    vector3 += pathToNeighbor;
+                    directionSum += pathToNeighbor;
                 }
 
                 // Opposite neighbours cancel, as in a straight path (1,0,0)+(-1,0,0)=0, so a
                 // near-zero sum falls back to the first neighbour's direction.
-                if (vector3.sqrMagnitude > 0.5)
+                if (directionSum.sqrMagnitude > 0.5)
                 {
-                    return vector3;
+                    return directionSum;
                 }
 
-                Vector3 vector = (connected[0].block.transform.position - firstPath.transform.position);
-                vector.y = 0.0f;
-                return vector;
+                Vector3 toFirstNeighbour = (connected[0].block.transform.position - firstPath.transform.position);
+                toFirstNeighbour.y = 0.0f;
+                return toFirstNeighbour;
             }
         }
 

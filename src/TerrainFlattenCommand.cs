@@ -44,22 +44,22 @@ public class TerrainFlattenCommand : OrderedCommand {
                     arr[j] = landPatch.h[j];
                 }
                 
-                bool flag = true;
-                while (flag) {
+                bool heightsChanged = true;
+                while (heightsChanged) {
                     for (int j = 0; j < 4; j++) {
-                        float num = height - landPatch.h[j];
-                        float num2 = Mathf.Sign(num) * slopeHeight;
-                        num2 = Mathf.Min(num * Mathf.Sign(num2), num2);
+                        float heightDifference = height - landPatch.h[j];
+                        float heightChange = Mathf.Sign(heightDifference) * slopeHeight;
+                        heightChange = Mathf.Min(heightDifference * Mathf.Sign(heightChange), heightChange);
                         if (smooth) {
-                            costsIncreasedCount += LandPatch.smoothChangeHeight(GameController.Instance.park, landPatch, j, num2, true);
+                            costsIncreasedCount += LandPatch.smoothChangeHeight(GameController.Instance.park, landPatch, j, heightChange, true);
                         }else {
-                            costsIncreasedCount += landPatch.changeHeight(j, num2, true);
+                            costsIncreasedCount += landPatch.changeHeight(j, heightChange, true);
                         }
                     }
-                    flag = false;
+                    heightsChanged = false;
                     for (int j = 0; j < 4; j++) {
                         if (landPatch.h[j] != arr[j]) {
-                            flag = true;
+                            heightsChanged = true;
                         }
 
                         arr[j] = landPatch.h[j];
