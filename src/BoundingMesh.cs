@@ -27,11 +27,10 @@ public class BoundingMesh : BoundingVolume
 		this.triangles = triangles;
 		localMin = vertices[0];
 		localMax = vertices[0];
-		Vector3[] array = vertices;
-		foreach (Vector3 vector in array)
+		foreach (Vector3 vertex in vertices)
 		{
-			localMin = Vector3.Min(localMin, vector);
-			localMax = Vector3.Max(localMax, vector);
+			localMin = Vector3.Min(localMin, vertex);
+			localMax = Vector3.Max(localMax, vertex);
 		}
 		// Puts the mesh at the transform at once; scale is ignored for meshes.
 		setPosition(base.transform.position, base.transform.rotation);
@@ -60,9 +59,9 @@ public class BoundingMesh : BoundingVolume
 		}
 		// The bounds come from the rotated local min and max corners, not from every vertex, so
 		// with rotation they may miss some vertices.
-		Vector3 vector = base.rotation * localMin + base.position;
-		Vector3 vector2 = base.rotation * localMax + base.position;
-		bounds.SetMinMax(Vector3.Min(vector, vector2), Vector3.Max(vector, vector2));
+		Vector3 rotatedMin = base.rotation * localMin + base.position;
+		Vector3 rotatedMax = base.rotation * localMax + base.position;
+		bounds.SetMinMax(Vector3.Min(rotatedMin, rotatedMax), Vector3.Max(rotatedMin, rotatedMax));
 		base.onChangedPosition();
 	}
 

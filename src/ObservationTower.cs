@@ -104,16 +104,16 @@ public class ObservationTower : TowerRide
 				break;
 			case State.ROTATING:
 			{
-				// num is the distance left to the top cap. Mathf.Lerp clamps t to [0,1], so easing
-				// only acts within one unit. At num = 0.5 the speed moves halfway toward
+				// distanceToTop is the distance left to the top cap. Mathf.Lerp clamps t to [0,1], so easing
+				// only acts within one unit. At distanceToTop = 0.5 the speed moves halfway toward
 				// min(speed, 0.933).
-				float num = getHeight() - 1f - currentHeight;
-				currentSpeed = Mathf.Lerp(currentSpeed, Mathf.Min(currentSpeed, 1.6666667f * num + 0.1f), 1f - num);
+				float distanceToTop = getHeight() - 1f - currentHeight;
+				currentSpeed = Mathf.Lerp(currentSpeed, Mathf.Min(currentSpeed, 1.6666667f * distanceToTop + 0.1f), 1f - distanceToTop);
 				if (mainRotator.isStopped())
 				{
-					// The top clamp below makes num reach exactly 0, so the spin starts only at
+					// The top clamp below makes distanceToTop reach exactly 0, so the spin starts only at
 					// the cap.
-					if (num <= 0f)
+					if (distanceToTop <= 0f)
 					{
 						mainRotator.start();
 					}
@@ -153,7 +153,7 @@ public class ObservationTower : TowerRide
 				currentHeight = 0f;
 				elevationChangeLoopSound.stop();
 			}
-			// Same cap that ROTATING's num measures against.
+			// Same cap that ROTATING's distanceToTop measures against.
 			if (currentHeight >= getHeight() - 1f)
 			{
 				currentSpeed = 0f;

@@ -82,19 +82,19 @@ public abstract class PersonStatVisualizerWithSource : PersonStatVisualizer
 
 	protected bool updateVisualizationFor(ProductShop productShop, ConsumableEffect.AffectedStat[] affectedStats)
 	{
-		float num = 0f;
+		float totalStatEffect = 0f;
 		foreach (ConsumableEffect.AffectedStat forStat in affectedStats)
 		{
-			num += productShop.getSellsTotalStatEffect(forStat);
+			totalStatEffect += productShop.getSellsTotalStatEffect(forStat);
 		}
 		Block block = productShop as Block;
 		// Example: effects 0.05 and 0.04 sum to 0.09, under 0.1, so the shop is unmarked.
-		if (Mathf.Abs(num) <= minStatEffect)
+		if (Mathf.Abs(totalStatEffect) <= minStatEffect)
 		{
 			resetVisualization(block);
 			return false;
 		}
-		if (!markSource(productShop, num))
+		if (!markSource(productShop, totalStatEffect))
 		{
 			return false;
 		}
