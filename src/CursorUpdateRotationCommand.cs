@@ -33,10 +33,10 @@ public class CursorUpdateRotationCommand : ImmediateCommand
 		eulerAngles.y = (eulerAngles.y + 360f) % 360f;
 		eulerAngles.z = (eulerAngles.z + 360f) % 360f;
 		// The % 32 step maps an angle that rounds up to 360 (step 32) back to step 0.
-		ushort num = (ushort)(Mathf.RoundToInt(eulerAngles.x * 32f / 360f) % 32);
-		ushort num2 = (ushort)(Mathf.RoundToInt(eulerAngles.y * 32f / 360f) % 32);
-		ushort num3 = (ushort)(Mathf.RoundToInt(eulerAngles.z * 32f / 360f) % 32);
-		this.rotation = (ushort)((uint)(num << 10) | (uint)(num2 << 5) | num3);
+		ushort stepX = (ushort)(Mathf.RoundToInt(eulerAngles.x * 32f / 360f) % 32);
+		ushort stepY = (ushort)(Mathf.RoundToInt(eulerAngles.y * 32f / 360f) % 32);
+		ushort stepZ = (ushort)(Mathf.RoundToInt(eulerAngles.z * 32f / 360f) % 32);
+		this.rotation = (ushort)((uint)(stepX << 10) | (uint)(stepY << 5) | stepZ);
 	}
 
 	public override void run()
@@ -50,12 +50,12 @@ public class CursorUpdateRotationCommand : ImmediateCommand
 			if (CommandController.Instance.multiplayerController.tryGetStateForNetworkID(sender.getID(), out NetworkState state))
 			{
 				// Reverses the packing; each 5-bit field is masked out with 0x1F.
-				int num = (rotation >> 10) & 0x1F;
-				int num2 = (rotation >> 5) & 0x1F;
-				int num3 = rotation & 0x1F;
-				float rotationX = (float)num / 32f * 360f;
-				float rotationY = (float)num2 / 32f * 360f;
-				float rotationZ = (float)num3 / 32f * 360f;
+				int stepX = (rotation >> 10) & 0x1F;
+				int stepY = (rotation >> 5) & 0x1F;
+				int stepZ = rotation & 0x1F;
+				float rotationX = (float)stepX / 32f * 360f;
+				float rotationY = (float)stepY / 32f * 360f;
+				float rotationZ = (float)stepZ / 32f * 360f;
 				state.cursorData.cursor.setRotation(Quaternion.Euler(rotationX, rotationY, rotationZ));
 			}
 		}

@@ -64,20 +64,20 @@ public class LightningBolt : MonoBehaviour
 			List<Segment> newSegments = new List<Segment>();
 			foreach (var segment in segmentList)
 			{
-				var vector3 = ((segment.startPoint + segment.endPoint)/2);
+				var midpoint = ((segment.startPoint + segment.endPoint)/2);
 				// Only x and z are jittered, so the bolt keeps its vertical progress.
-				vector3 += new Vector3(Random.Range(-offset, offset),0, Random.Range(-offset, offset));
+				midpoint += new Vector3(Random.Range(-offset, offset),0, Random.Range(-offset, offset));
 				
-				newSegments.Add(new Segment(segment.startPoint, vector3));
-				newSegments.Add(new Segment(vector3, segment.endPoint));
+				newSegments.Add(new Segment(segment.startPoint, midpoint));
+				newSegments.Add(new Segment(midpoint, segment.endPoint));
 				
 				if (Random.value < forkChance)
 				{
 					// Continues the direction from the segment start to the midpoint with added
 					// jitter, at 0.7 length.
-					var forkEnd = (vector3 - segment.startPoint + new Vector3(Random.Range(-offset, offset),0, Random.Range(-offset, offset))) * 0.7f + vector3;
+					var forkEnd = (midpoint - segment.startPoint + new Vector3(Random.Range(-offset, offset),0, Random.Range(-offset, offset))) * 0.7f + midpoint;
 					var fork = Instantiate(ScriptableSingleton<AssetManager>.Instance.lightningBoltGO);
-					fork.startPoint = vector3;
+					fork.startPoint = midpoint;
 					fork.endPoint = forkEnd;
 					fork.maximumOffset = offset;
 					// Halved chance and shrunk width make each generation of forks rarer and

@@ -77,33 +77,32 @@ public class PersonPickUpTool : MonoBehaviour, IMouseTool
 		{
 			Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 			RaycastHit hitInfo = default(RaycastHit);
-			// Ray mask starts with layer 9; above ground layers 12 and 4 are also hit (512 = 1<<9,
-			// 4096 = 1<<12, 16 = 1<<4).
-			int num = 512;
+			// The ray hits paths; above ground it also hits terrain and water.
+			int layerMask = LayerMasks.PATHS;
 			if (!GameController.Instance.park.isInUndergroundMode())
 			{
-				num |= 4096;
-				num |= 16;
+				layerMask |= LayerMasks.TERRAIN;
+				layerMask |= LayerMasks.WATER;
 			}
 			// With no raycast hit the visitor stays at their current position.
-			Vector3 vector = pickedUpPerson.currentPosition;
-			if (Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, num))
+			Vector3 groundPoint = pickedUpPerson.currentPosition;
+			if (Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, layerMask))
 			{
-				vector = hitInfo.point;
+				groundPoint = hitInfo.point;
 			}
-			Vector3 vector2 = vector + mouseHoverOffset;
-			((Component)(object)pickedUpPerson).transform.position = vector2;
+			Vector3 hoverPosition = groundPoint + mouseHoverOffset;
+			((Component)(object)pickedUpPerson).transform.position = hoverPosition;
 			if (!UIUtility.isMouseOverUIElement())
 			{
 				if (CommandController.Instance.isInMultiplayerMode())
 				{
-					CommandController.Instance.multiplayerController.sendCursorPosition(vector2);
+					CommandController.Instance.multiplayerController.sendCursorPosition(hoverPosition);
 				}
 				if (Input.GetMouseButtonDown(0))
 				{
 					// Dropping before Destroy matters: OnDestroy calls cleanUp, which would
 					// otherwise drop at the unmoved currentPosition.
-					dropAt(vector + mouseHoverOffset);
+					dropAt(groundPoint + mouseHoverOffset);
 					Object.Destroy((Object)(object)((Component)this).gameObject);
 				}
 			}

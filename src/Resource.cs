@@ -28,48 +28,47 @@ public class Resource : ReferenceableScriptableObject, IExtractString
 
 	public float calculateInterestFor(Person person)
 	{
-		float num = 0f;
-		ConsumableEffect[] array = effects;
-		foreach (ConsumableEffect consumableEffect in array)
+		float interest = 0f;
+		foreach (ConsumableEffect consumableEffect in effects)
 		{
 			if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.HUNGER && consumableEffect.amount < 0f)
 			{
 				// Takes the strongest single need rather than summing, so several effects never
 				// add up above the largest.
-				num = Mathf.Max(num, Utility.normalizedSigmoid(0f, 1f, person.Hunger) * Mathf.Abs(consumableEffect.amount));
+				interest = Mathf.Max(interest, Utility.normalizedSigmoid(0f, 1f, person.Hunger) * Mathf.Abs(consumableEffect.amount));
 			}
 			else if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.THIRST && consumableEffect.amount < 0f)
 			{
-				num = Mathf.Max(num, Utility.normalizedSigmoid(0f, 1f, person.Thirst) * Mathf.Abs(consumableEffect.amount));
+				interest = Mathf.Max(interest, Utility.normalizedSigmoid(0f, 1f, person.Thirst) * Mathf.Abs(consumableEffect.amount));
 			}
 			else if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.TIREDNESS && consumableEffect.amount < 0f)
 			{
-				num = Mathf.Max(num, Utility.normalizedSigmoid(0f, 1f, person.Tiredness) * Mathf.Abs(consumableEffect.amount));
+				interest = Mathf.Max(interest, Utility.normalizedSigmoid(0f, 1f, person.Tiredness) * Mathf.Abs(consumableEffect.amount));
 			}
 			else if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.HAPPINESS && consumableEffect.amount > 0f)
 			{
-				num = Mathf.Max(num, Utility.normalizedSigmoid(0f, 1f, 1f - person.Happiness) * Mathf.Abs(consumableEffect.amount));
+				interest = Mathf.Max(interest, Utility.normalizedSigmoid(0f, 1f, 1f - person.Happiness) * Mathf.Abs(consumableEffect.amount));
 			}
 		}
-		return num;
+		return interest;
 	}
 
 	public float getCosts()
 	{
-		float num = costs;
+		float adjustedCosts = costs;
 		if (GameController.Instance != null && GameController.Instance.park != null)
 		{
 			// Shortage and surplus multipliers both apply when a resource is in both events.
 			if (GameController.Instance.park.randomEventManager.supplyShortageEvent.isResource(this))
 			{
-				num *= GameController.Instance.park.randomEventManager.supplyShortageEvent.increase;
+				adjustedCosts *= GameController.Instance.park.randomEventManager.supplyShortageEvent.increase;
 			}
 			if (GameController.Instance.park.randomEventManager.supplySurplusEvent.isResource(this))
 			{
-				num *= GameController.Instance.park.randomEventManager.supplySurplusEvent.decrease;
+				adjustedCosts *= GameController.Instance.park.randomEventManager.supplySurplusEvent.decrease;
 			}
 		}
-		return num;
+		return adjustedCosts;
 	}
 
 	public void setDisplayName(string displayName)
