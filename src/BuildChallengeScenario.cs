@@ -38,7 +38,7 @@ internal class BuildChallengeScenario : Scenario
 	/// </summary>
 	public float calculateUsedSceneryBudget()
 	{
-		var num = 0f;
+		var usedBudget = 0f;
 		foreach (var serializedObject in GameController.Instance.getSerializedObjects())
 		{
 			if (serializedObject is not Deco || ((Deco)serializedObject).isPreview)
@@ -46,10 +46,10 @@ internal class BuildChallengeScenario : Scenario
 				continue;
 			}
 
-			num += ((Deco)serializedObject).getRealPrice();
+			usedBudget += ((Deco)serializedObject).getRealPrice();
 		}
 
-		return num;
+		return usedBudget;
 	}
 
 	/// <summary>
@@ -65,7 +65,7 @@ internal class BuildChallengeScenario : Scenario
 			return true;
 		}
 
-		var hashSet = new HashSet<string>();
+		var usedThemeTags = new HashSet<string>();
 		foreach (var serializedObject in GameController.Instance.getSerializedObjects())
 		{
 			if (serializedObject is not Deco || ((Deco)serializedObject).isPreview)
@@ -76,30 +76,30 @@ internal class BuildChallengeScenario : Scenario
 			var deco = (Deco)serializedObject;
 			if (deco.themeTag != "Generic")
 			{
-				hashSet.Add(deco.themeTag);
+				usedThemeTags.Add(deco.themeTag);
 			}
 		}
 
 		// Tags without a known theme still count toward the limit but are left out of the listed
 		// names.
-		var text = I18N.GetString("None");
-		if (hashSet.Count != 0)
+		var usedThemeNames = I18N.GetString("None");
+		if (usedThemeTags.Count != 0)
 		{
-			var list = new List<string>();
-			foreach (var key in hashSet)
+			var themeNames = new List<string>();
+			foreach (var key in usedThemeTags)
 			{
 				var theme = ScriptableSingleton<AssetManager>.Instance.getTheme(key);
 				if (theme != null)
 				{
-					list.Add(I18N.GetString(theme.displayName));
+					themeNames.Add(I18N.GetString(theme.displayName));
 				}
 			}
 
-			text = string.Join(", ", list);
+			usedThemeNames = string.Join(", ", themeNames);
 		}
 
-		statusMessage = I18N.GetString("You can only use scenery from the Generic theme and {0} more theme.\nCurrently used: {1}", sceneryThemeCountLimit, text);
-		return hashSet.Count <= sceneryThemeCountLimit;
+		statusMessage = I18N.GetString("You can only use scenery from the Generic theme and {0} more theme.\nCurrently used: {1}", sceneryThemeCountLimit, usedThemeNames);
+		return usedThemeTags.Count <= sceneryThemeCountLimit;
 	}
 
 	public bool getRideMinDropHeightRequirementFulfilled()
@@ -142,9 +142,9 @@ internal class BuildChallengeScenario : Scenario
 				continue;
 			}
 
-			var num = ((TrackedRide)attraction).getIntensityRatingForUI() - rideMinIntensity;
-			var num2 = ((TrackedRide)attraction).getIntensityRatingForUI() - rideMaxIntensity;
-			if (num >= -0.001f && num2 <= 0.001f)
+			var minDifference = ((TrackedRide)attraction).getIntensityRatingForUI() - rideMinIntensity;
+			var maxDifference = ((TrackedRide)attraction).getIntensityRatingForUI() - rideMaxIntensity;
+			if (minDifference >= -0.001f && maxDifference <= 0.001f)
 			{
 				return true;
 			}
@@ -226,7 +226,7 @@ internal class BuildChallengeScenario : Scenario
 			return true;
 		}
 
-		var num = 0;
+		var syncedRideCount = 0;
 		foreach (var attraction in GameController.Instance.park.getAttractions())
 		{
 			if (attraction is not TrackedRide trackedRide)
@@ -237,9 +237,9 @@ internal class BuildChallengeScenario : Scenario
 			var isSynchronized = false;
 			foreach (var stationController in trackedRide.getStationControllers())
 			{
-				foreach (var stationController2 in stationController.getSynchronizedStations())
+				foreach (var synchronizedStation in stationController.getSynchronizedStations())
 				{
-					if (stationController2.getAttraction() == attraction)
+					if (synchronizedStation.getAttraction() == attraction)
 					{
 						continue;
 					}
@@ -256,11 +256,11 @@ internal class BuildChallengeScenario : Scenario
 
 			if (isSynchronized)
 			{
-				num++;
+				syncedRideCount++;
 			}
 		}
 
-		return num >= synchronizedRidesCount;
+		return syncedRideCount >= synchronizedRidesCount;
 	}
 
 	/// <summary>
@@ -273,16 +273,16 @@ internal class BuildChallengeScenario : Scenario
 			return true;
 		}
 
-		var num = 0;
+		var flatRideCount = 0;
 		foreach (var attraction in GameController.Instance.park.getAttractions())
 		{
 			if (attraction is FlatRide)
 			{
-				num++;
+				flatRideCount++;
 			}
 		}
 
-		return num == 1;
+		return flatRideCount == 1;
 	}
 
 	public string getRideMinDropHeightRequirementText()

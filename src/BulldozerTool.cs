@@ -43,12 +43,12 @@ public class BulldozerTool : ObjectSelectionTool
 		}
 		// Selecting one object selects everything that belongs to it, so attached parts are tinted
 		// and bulldozed together with it.
-		List<SerializedMonoBehaviour> list = new List<SerializedMonoBehaviour>();
-		selectedObject.retrieveObjectsBelongingToThis(list);
+		List<SerializedMonoBehaviour> belongingObjects = new List<SerializedMonoBehaviour>();
+		selectedObject.retrieveObjectsBelongingToThis(belongingObjects);
 		// Trees get the wind-sway variant of the tint material, so they keep swaying while
 		// highlighted.
 		Material newMaterialInstance = (selectedObject is TreeEntity) ? this.currentlySelectedSegmentMaterialWindSwayInstance : this.currentlySelectedSegmentMaterialInstance;
-		foreach (SerializedMonoBehaviour serializedMonoBehaviour in list)
+		foreach (SerializedMonoBehaviour serializedMonoBehaviour in belongingObjects)
 		{
 			// The NoEventTrigger variant is used so that adding the belonging objects does not
 			// call this handler again for each of them.
@@ -73,9 +73,9 @@ public class BulldozerTool : ObjectSelectionTool
 		{
 			return;
 		}
-		List<SerializedMonoBehaviour> list = new List<SerializedMonoBehaviour>();
-		selectedObject.retrieveObjectsBelongingToThis(list);
-		foreach (SerializedMonoBehaviour serializedMonoBehaviour in list)
+		List<SerializedMonoBehaviour> belongingObjects = new List<SerializedMonoBehaviour>();
+		selectedObject.retrieveObjectsBelongingToThis(belongingObjects);
+		foreach (SerializedMonoBehaviour serializedMonoBehaviour in belongingObjects)
 		{
 			this.removeSelectedObjectNoEventTrigger(serializedMonoBehaviour);
 			// The tint is removed only if the object is no longer selected at all, since it may
@@ -101,31 +101,31 @@ public class BulldozerTool : ObjectSelectionTool
 	/// </summary>
 	private void updatePriceTag()
 	{
-		float num = 0f;
-		List<SerializedMonoBehaviour> list = new List<SerializedMonoBehaviour>();
-		HashSet<BuildableObject> hashSet = new HashSet<BuildableObject>();
+		float totalRefund = 0f;
+		List<SerializedMonoBehaviour> belongingObjects = new List<SerializedMonoBehaviour>();
+		HashSet<BuildableObject> countedObjects = new HashSet<BuildableObject>();
 		foreach (SerializedMonoBehaviour serializedMonoBehaviour in this.getSelectedObjects())
 		{
 			BuildableObject buildableObject = serializedMonoBehaviour as BuildableObject;
 			if (buildableObject != null)
 			{
-				list.Clear();
-				buildableObject.retrieveObjectsBelongingToThis(list);
-				foreach (SerializedMonoBehaviour serializedMonoBehaviour2 in list)
+				belongingObjects.Clear();
+				buildableObject.retrieveObjectsBelongingToThis(belongingObjects);
+				foreach (SerializedMonoBehaviour belongingObject in belongingObjects)
 				{
-					BuildableObject buildableObject2 = serializedMonoBehaviour2 as BuildableObject;
+					BuildableObject belongingBuildable = belongingObject as BuildableObject;
 					// The hash set counts each object once even when it belongs to several
 					// selected parents, so a shared part is not refunded twice.
-					if (buildableObject2 != null && buildableObject2.isRefundable && hashSet.Add(buildableObject2))
+					if (belongingBuildable != null && belongingBuildable.isRefundable && countedObjects.Add(belongingBuildable))
 					{
-						num += buildableObject2.getRemainingValue();
+						totalRefund += belongingBuildable.getRemainingValue();
 					}
 				}
 			}
 		}
 		// The label is shown only for a positive total outside the scenario editor; otherwise an
 		// existing label is destroyed.
-		if (!GameController.Instance.isInScenarioEditor && num > 0f)
+		if (!GameController.Instance.isInScenarioEditor && totalRefund > 0f)
 		{
 			if (this.priceTag == null)
 			{
@@ -141,7 +141,7 @@ public class BulldozerTool : ObjectSelectionTool
 		}
 		if (this.priceTag != null)
 		{
-			this.priceTag.setMoney(num);
+			this.priceTag.setMoney(totalRefund);
 		}
 	}
 
@@ -201,16 +201,16 @@ public class BulldozerTool : ObjectSelectionTool
 		this.ghostPulse += Time.unscaledDeltaTime * 5f;
 		// The brightness factor runs from 0.5 to 0.75 (sin -1 gives 0.5, sin 1 gives 0.75), so the
 		// red pulses between 0.4 and 0.6.
-		Color color = new Color(0.8f, 0f, 0f) * (0.5f + (1f + Mathf.Sin(this.ghostPulse)) * 0.125f);
+		Color pulseColor = new Color(0.8f, 0f, 0f) * (0.5f + (1f + Mathf.Sin(this.ghostPulse)) * 0.125f);
 		// Multiplying the colour scales alpha too, so it is set back to fully opaque.
-		color.a = 1f;
+		pulseColor.a = 1f;
 		if (this.currentlySelectedSegmentMaterialInstance != null)
 		{
-			this.currentlySelectedSegmentMaterialInstance.color = color;
+			this.currentlySelectedSegmentMaterialInstance.color = pulseColor;
 		}
 		if (this.currentlySelectedSegmentMaterialWindSwayInstance != null)
 		{
-			this.currentlySelectedSegmentMaterialWindSwayInstance.color = color;
+			this.currentlySelectedSegmentMaterialWindSwayInstance.color = pulseColor;
 		}
 		if (this.priceTagDirty)
 		{

@@ -137,14 +137,14 @@ public class I18N
 	{
         if (key != null && textTable != null)
 		{
-			string val = null;
+			string translation = null;
 			// After the key itself, the plain default text is tried. A context lookup can
 			// therefore fall back to a translation without context. Empty translations count as
 			// missing.
-			if (textTable.TryGetValue(key, out val) || (key != defaultMessage && defaultMessage != null && textTable.TryGetValue(defaultMessage, out val)))
+			if (textTable.TryGetValue(key, out translation) || (key != defaultMessage && defaultMessage != null && textTable.TryGetValue(defaultMessage, out translation)))
 			{
-				if (val.Length > 0)
-					return val;
+				if (translation.Length > 0)
+					return translation;
 			}
 		}
 		if (defaultMessage == null)

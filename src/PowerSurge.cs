@@ -64,14 +64,14 @@ public class PowerSurge : FlatRide
 			// Angle between the seat's right axis and world up, measured from horizontal: pi/2 -
 			// acos(dot). It is 0 when the right axis is level. The clamp keeps Acos from returning
 			// NaN when float error pushes the dot product past ±1.
-			float value = 1.57079637f - Mathf.Acos(Mathf.Clamp(Vector3.Dot(seatSpinnerTransform.right, Vector3.up), -1f, 1f));
+			float tiltAngle = 1.57079637f - Mathf.Acos(Mathf.Clamp(Vector3.Dot(seatSpinnerTransform.right, Vector3.up), -1f, 1f));
 			// Pendulum equation: angular acceleration = -g·sin(angle)/length. For example, with
 			// g=9.81, angle 0.5 rad and length 0.75, this gives about -6.27 rad/s².
-			float num = -1f * Global.GRAVITY * Mathf.Sin(value) / armLength;
+			float angularAcceleration = -1f * Global.GRAVITY * Mathf.Sin(tiltAngle) / armLength;
 			// Damping is applied before the gravity term, so the velocity decays in proportion to
 			// friction times dt.
 			angularVelocity -= angularVelocity * angularFriction * dt;
-			angularVelocity += num * dt;
+			angularVelocity += angularAcceleration * dt;
 			// The velocity is in radians per second. zAngle is stored in degrees, so the step is
 			// scaled by 57.29578.
 			zAngle.set(zAngle.rawValue + angularVelocity * dt * 57.29578f);
@@ -79,16 +79,16 @@ public class PowerSurge : FlatRide
 
 		public void setPosition()
 		{
-			Vector3 vector = initialEulerAngles;
-			vector.z = zAngle.getValue() * (MathF.PI / 180f);
-			seatSpinnerTransform.localRotation = Unity.Mathematics.quaternion.Euler(vector);
+			Vector3 angles = initialEulerAngles;
+			angles.z = zAngle.getValue() * (MathF.PI / 180f);
+			seatSpinnerTransform.localRotation = Unity.Mathematics.quaternion.Euler(angles);
 		}
 
 		public void setEndPosition()
 		{
-			Vector3 vector = initialEulerAngles;
-			vector.z = zAngle.rawValue * (MathF.PI / 180f);
-			seatSpinnerTransform.localRotation = Unity.Mathematics.quaternion.Euler(vector);
+			Vector3 angles = initialEulerAngles;
+			angles.z = zAngle.rawValue * (MathF.PI / 180f);
+			seatSpinnerTransform.localRotation = Unity.Mathematics.quaternion.Euler(angles);
 		}
 	}
 
@@ -250,8 +250,7 @@ public class PowerSurge : FlatRide
 			armRotator.setEndPosition();
 			armRaise.setEndPosition();
 			mainRotator.setEndPosition();
-			SeatSpinner[] array = seatSpinners;
-			foreach (SeatSpinner seatSpinner in array)
+			foreach (SeatSpinner seatSpinner in seatSpinners)
 			{
 				seatSpinner.setEndPosition();
 				seatSpinner.tick(Time.deltaTime);
@@ -262,8 +261,7 @@ public class PowerSurge : FlatRide
 	public override void eventUpdate()
 	{
 		base.eventUpdate();
-		SeatSpinner[] array = seatSpinners;
-		foreach (SeatSpinner seatSpinner in array)
+		foreach (SeatSpinner seatSpinner in seatSpinners)
 		{
 			seatSpinner.setPosition();
 		}
@@ -272,8 +270,7 @@ public class PowerSurge : FlatRide
 	public override void setPositionsOnLetGuestsInOrOut()
 	{
 		base.setPositionsOnLetGuestsInOrOut();
-		SeatSpinner[] array = seatSpinners;
-		foreach (SeatSpinner seatSpinner in array)
+		foreach (SeatSpinner seatSpinner in seatSpinners)
 		{
 			seatSpinner.setEndPosition();
 		}
@@ -283,12 +280,12 @@ public class PowerSurge : FlatRide
 	{
 		// Guests leave only when all motion has ended: the main rotator is stopped and the arm is
 		// lowered again.
-		bool flag = currentState == State.STOPPING && mainRotator.isStopped() && armRaise.isStopped();
-		if (flag)
+		bool motionEnded = currentState == State.STOPPING && mainRotator.isStopped() && armRaise.isStopped();
+		if (motionEnded)
 		{
 			armRaiserRunloopSound.stop();
 		}
-		return flag;
+		return motionEnded;
 	}
 
 	protected override void onConditionChanged(Condition previousCondition)
