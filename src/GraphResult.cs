@@ -55,7 +55,7 @@ public class CleanlinessResult : GraphResult
         }
 
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
         
         foreach (Guest guest in population)
         {
@@ -69,10 +69,10 @@ public class CleanlinessResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                // Each guest adds a total of 100 / num, shared evenly over its buckets, so the
+                // Each guest adds a total of 100 / sampleSize, shared evenly over its buckets, so the
                 // buckets sum to 100% of the sample. If the sample is empty, the loop never runs,
                 // so there is no division by zero.
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
         
@@ -118,7 +118,7 @@ public class DecorationResult : GraphResult
         }
         
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
 
         for (int index = 0; index < population.Count; ++index)
         {
@@ -129,7 +129,7 @@ public class DecorationResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
 
@@ -173,7 +173,7 @@ public class HungerResult : GraphResult
         }
         
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
 
         foreach (Guest guest in population)
         {
@@ -184,7 +184,7 @@ public class HungerResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
 
@@ -236,7 +236,7 @@ public class IntensityDistributionResult : GraphResult
         }
         
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
 
         foreach (var g in population)
         {
@@ -247,7 +247,7 @@ public class IntensityDistributionResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
 
@@ -297,7 +297,7 @@ public class PriceResult : GraphResult
         }
         
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
 
         foreach (Guest guest in population)
         {
@@ -308,7 +308,7 @@ public class PriceResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
 
@@ -352,7 +352,7 @@ public class SatisfactionResult : GraphResult
         }
         
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
 
         foreach (Guest guest in population)
         {
@@ -364,7 +364,7 @@ public class SatisfactionResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
 
@@ -408,7 +408,7 @@ public class ThirstResult : GraphResult
         }
         
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
 
         foreach (Guest guest in population)
         {
@@ -419,7 +419,7 @@ public class ThirstResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
 
@@ -457,15 +457,15 @@ public class ThoughtsResult : SerializedRawObject
     {
         get
         {
-            List<KeyValuePair<string, int>> list = new List<KeyValuePair<string, int>>();
+            List<KeyValuePair<string, int>> results = new List<KeyValuePair<string, int>>();
             // counts and thoughts are null until calculate has run, so this property must not be
             // read before then.
             for (var i = 0; i < counts.Length; i++)
             {
-                list.Add(new KeyValuePair<string, int>(thoughts[i], counts[i]));
+                results.Add(new KeyValuePair<string, int>(thoughts[i], counts[i]));
             }
 
-            return list;
+            return results;
         }
     }
 
@@ -521,7 +521,7 @@ public class VandalismResult : GraphResult
         }
 
         var population = getPopulation(reach);
-        int num = population.Count;
+        int sampleSize = population.Count;
         
         foreach (Guest guest in population)
         {
@@ -532,7 +532,7 @@ public class VandalismResult : GraphResult
             
             for (int i = minimum; i <= maximum; i++)
             {
-                ratingMap[i] += (1f / (maximum - minimum + 1) / num) * 100;
+                ratingMap[i] += (1f / (maximum - minimum + 1) / sampleSize) * 100;
             }
         }
         

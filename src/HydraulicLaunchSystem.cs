@@ -188,25 +188,25 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject, IF
 	{
 		if (train == caughtTrain)
 		{
-			float num = train.currentTrackPosition - (float)trackSegmentIndex;
+			float segmentT = train.currentTrackPosition - (float)trackSegmentIndex;
 			if (state == State.PREPARING)
 			{
 				// Progress from the entry end to the brake point. The entry end is t 0 when
 				// driving forward and t 1 when reversing.
-				float num2 = Mathf.InverseLerp(enterVelocity > 0f ? 0 : 1, brakePositionT, num);
+				float approachProgress = Mathf.InverseLerp(enterVelocity > 0f ? 0 : 1, brakePositionT, segmentT);
 				// Crawl speed of at least 0.5 in the entry direction, so a slow train still
 				// reaches the brakes.
-				float num3 = 0.5f * Mathf.Sign(enterVelocity) * (1f - num2);
-				float num4 = (1f - num2) * enterVelocity;
-				if (Mathf.Abs(num3) > Mathf.Abs(num4))
+				float crawlSpeed = 0.5f * Mathf.Sign(enterVelocity) * (1f - approachProgress);
+				float approachSpeed = (1f - approachProgress) * enterVelocity;
+				if (Mathf.Abs(crawlSpeed) > Mathf.Abs(approachSpeed))
 				{
-					num4 = num3;
+					approachSpeed = crawlSpeed;
 				}
 				// Near the brake point and almost stopped: hold the train and lower the brakes,
 				// but only once the catch car is back in place.
-				if (num2 > 0.9f && Mathf.Abs(num4) < 0.1f)
+				if (approachProgress > 0.9f && Mathf.Abs(approachSpeed) < 0.1f)
 				{
-					num4 = 0f;
+					approachSpeed = 0f;
 					if (catchCarPosition <= brakePositionT)
 					{
 						state = State.LOWERING_BRAKES;
@@ -215,7 +215,7 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject, IF
 						brakeAnimationStartDistance = brakes.transform.localPosition.y;
 					}
 				}
-				return num4;
+				return approachSpeed;
 			}
 			if (state == State.WAITING_FOR_CLEAR_BLOCK)
 			{
@@ -230,19 +230,19 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject, IF
 			}
 			if (state == State.LAUNCHING)
 			{
-				catchCarPosition = Mathf.Max(num, brakePositionT);
-				// Speed ramps with progress from the brake point to t 0.8. At half the way, n is
+				catchCarPosition = Mathf.Max(segmentT, brakePositionT);
+				// Speed ramps with progress from the brake point to t 0.8. At half the way, launchProgress is
 				// about 0.707 and the factor is about 0.60.
-				float num5 = Mathf.Sqrt(Mathf.InverseLerp(brakePositionT, 0.8f, num));
-				float num6 = targetVelocity;
+				float launchProgress = Mathf.Sqrt(Mathf.InverseLerp(brakePositionT, 0.8f, segmentT));
+				float launchVelocity = targetVelocity;
 				if (track.TrackedRide.isBroken(Attraction.BreakReason.HYDRAULIC_LAUNCH_FAILURE))
 				{
 					// A failed launch reaches only 70% of the set speed.
-					num6 *= 0.7f;
+					launchVelocity *= 0.7f;
 				}
-				float num7 = Mathf.Clamp01(0.5f * num5 * num5 + 0.5f * num5) * num6;
+				float rampedVelocity = Mathf.Clamp01(0.5f * launchProgress * launchProgress + 0.5f * launchProgress) * launchVelocity;
 				// A floor of 0.2777778 (1 km/h) keeps a train that starts at zero moving.
-				return Mathf.Max(0.2777778f, num7);
+				return Mathf.Max(0.2777778f, rampedVelocity);
 			}
 		}
 		return base.getOverrideSpeed(train, trackSegmentIndex);

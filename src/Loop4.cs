@@ -14,62 +14,62 @@ public class Loop4 : TrackSegment4, ITrackSegmentWithSideDirection
 
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
-		float num = getRealSize();
+		float loopSize = getRealSize();
 		// Stretch factors: the loop is 5% longer horizontally and its lower arcs are 30% lower in
 		// height, which gives a teardrop shape.
-		float num2 = 1.05f;
-		float num3 = 1.3f;
+		float horizontalStretch = 1.05f;
+		float verticalStretch = 1.3f;
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
-		num *= lengthMultiplicatorHorizontal;
+		loopSize *= lengthMultiplicatorHorizontal;
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection(0f);
-		Vector3 normalized = Vector3.Cross(Vector3.up, horizontalDirection).normalized;
-		normalized = ((float)sideDirection * normalized) * track.TrackedRide.loopHorizontalSize;
-		float num4 = num + 1f * lengthMultiplicatorHorizontal;
-		CubicBezier quarterCircle = getQuarterCircle(num4, previousSegment.getEndpoint(), horizontalDirection, Vector3.up);
+		Vector3 sideOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized;
+		sideOffset = ((float)sideDirection * sideOffset) * track.TrackedRide.loopHorizontalSize;
+		float outerArcSize = loopSize + 1f * lengthMultiplicatorHorizontal;
+		CubicBezier quarterCircle = getQuarterCircle(outerArcSize, previousSegment.getEndpoint(), horizontalDirection, Vector3.up);
 		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
-		quarterCircle.p3 -= horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle.p2 -= horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle.p3 -= Vector3.up * num4 * (num3 - 1f);
-		quarterCircle.p2 -= Vector3.up * num4 * (num3 - 1f) * 0.5f;
+		quarterCircle.p3 -= horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle.p2 -= horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle.p3 -= Vector3.up * outerArcSize * (verticalStretch - 1f);
+		quarterCircle.p2 -= Vector3.up * outerArcSize * (verticalStretch - 1f) * 0.5f;
 		// Each half of the loop takes half the sideways shift, spread over two quarters.
-		quarterCircle.p3 += normalized * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
-		quarterCircle.p2 += normalized * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
-		CubicBezier quarterCircle2 = getQuarterCircle(num / 2f, quarterCircle.p3, Vector3.up, -horizontalDirection);
-		quarterCircle2.p3 += horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle2.p2 += horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle2.p3 += normalized * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
-		quarterCircle2.p2 += normalized * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
+		quarterCircle.p3 += sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
+		quarterCircle.p2 += sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
+		CubicBezier quarterCircle2 = getQuarterCircle(loopSize / 2f, quarterCircle.p3, Vector3.up, -horizontalDirection);
+		quarterCircle2.p3 += horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle2.p2 += horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle2.p3 += sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
+		quarterCircle2.p2 += sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
 		// Align p1 with the previous end tangent so the two curves join without a kink.
 		quarterCircle2.p1 = quarterCircle2.p0 + (quarterCircle.p3 - quarterCircle.p2).normalized * (quarterCircle2.p1 - quarterCircle2.p0).magnitude;
-		// The exit half is built backwards from the far end, two units plus num ahead and shifted
+		// The exit half is built backwards from the far end, two units plus loopSize ahead and shifted
 		// fully sideways, then reversed below.
-		CubicBezier quarterCircle3 = getQuarterCircle(num4, quarterCircle.p0 + horizontalDirection * (num + 2f * lengthMultiplicatorHorizontal) + normalized * lengthMultiplicatorHorizontal, -horizontalDirection, Vector3.up);
+		CubicBezier quarterCircle3 = getQuarterCircle(outerArcSize, quarterCircle.p0 + horizontalDirection * (loopSize + 2f * lengthMultiplicatorHorizontal) + sideOffset * lengthMultiplicatorHorizontal, -horizontalDirection, Vector3.up);
 		quarterCircle3.p0 = quarterCircle3.p0.RoundToValidTracksegmentEndpointPosition();
-		quarterCircle3.p3 += horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle3.p2 += horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle3.p3 -= Vector3.up * num4 * (num3 - 1f);
-		quarterCircle3.p2 -= Vector3.up * num4 * (num3 - 1f) * 0.5f;
-		quarterCircle3.p3 -= normalized * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
-		quarterCircle3.p2 -= normalized * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
-		CubicBezier quarterCircle4 = getQuarterCircle(num / 2f, quarterCircle3.p3, Vector3.up, horizontalDirection);
-		quarterCircle4.p3 -= horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle4.p2 -= horizontalDirection * num4 * (num2 - 1f);
-		quarterCircle4.p3 -= normalized * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
-		quarterCircle4.p2 -= normalized * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
+		quarterCircle3.p3 += horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle3.p2 += horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle3.p3 -= Vector3.up * outerArcSize * (verticalStretch - 1f);
+		quarterCircle3.p2 -= Vector3.up * outerArcSize * (verticalStretch - 1f) * 0.5f;
+		quarterCircle3.p3 -= sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
+		quarterCircle3.p2 -= sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
+		CubicBezier quarterCircle4 = getQuarterCircle(loopSize / 2f, quarterCircle3.p3, Vector3.up, horizontalDirection);
+		quarterCircle4.p3 -= horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle4.p2 -= horizontalDirection * outerArcSize * (horizontalStretch - 1f);
+		quarterCircle4.p3 -= sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.5f;
+		quarterCircle4.p2 -= sideOffset * lengthMultiplicatorHorizontal * 0.5f * 0.25f;
 		quarterCircle4.p1 = quarterCircle4.p0 + (quarterCircle3.p3 - quarterCircle3.p2).normalized * (quarterCircle4.p1 - quarterCircle4.p0).magnitude;
 		// Reverse the control points of curves 3 and 4 so they run in driving order.
-		Vector3 p = quarterCircle3.p3;
-		Vector3 p2 = quarterCircle3.p2;
+		Vector3 oldP3 = quarterCircle3.p3;
+		Vector3 oldP2 = quarterCircle3.p2;
 		quarterCircle3.p3 = quarterCircle3.p0;
 		quarterCircle3.p2 = quarterCircle3.p1;
-		quarterCircle3.p0 = p;
-		quarterCircle3.p1 = p2;
-		p = quarterCircle4.p3;
-		p2 = quarterCircle4.p2;
+		quarterCircle3.p0 = oldP3;
+		quarterCircle3.p1 = oldP2;
+		oldP3 = quarterCircle4.p3;
+		oldP2 = quarterCircle4.p2;
 		quarterCircle4.p3 = quarterCircle4.p0;
 		quarterCircle4.p2 = quarterCircle4.p1;
-		quarterCircle4.p0 = p;
-		quarterCircle4.p1 = p2;
+		quarterCircle4.p0 = oldP3;
+		quarterCircle4.p1 = oldP2;
 		addCurve(quarterCircle);
 		addCurve(quarterCircle2);
 		// The order matters: curve 4 is the top of the return half, so it comes before curve 3.
@@ -81,27 +81,27 @@ public class Loop4 : TrackSegment4, ITrackSegmentWithSideDirection
 	{
 		CubicBezier cubicBezier = new CubicBezier();
 		cubicBezier.p0 = start;
-		Vector3 p = cubicBezier.p0 + direction * size;
-		cubicBezier.p1 = cubicBezier.p0 + (p - cubicBezier.p0) * 0.55191505f;
-		cubicBezier.p3 = p + up * size;
-		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - p) * 0.55191505f;
+		Vector3 corner = cubicBezier.p0 + direction * size;
+		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * 0.55191505f;
+		cubicBezier.p3 = corner + up * size;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * 0.55191505f;
 		return cubicBezier;
 	}
 
 	public override Vector3 getNormalPoint(float t)
 	{
 		Vector3 tangentPoint = getTangentPoint(t);
-		Vector3 tangentPoint2 = getTangentPoint(t - 0.01f);
-		Vector3 normalized = Vector3.Cross(tangentPoint, -tangentPoint2).normalized;
-		Vector3 normalized2 = Vector3.Cross(tangentPoint, normalized).normalized;
+		Vector3 earlierTangent = getTangentPoint(t - 0.01f);
+		Vector3 binormal = Vector3.Cross(tangentPoint, -earlierTangent).normalized;
+		Vector3 loopNormal = Vector3.Cross(tangentPoint, binormal).normalized;
 		// Near both ends the normal blends towards the base normal, so the loop joins upright
 		// track smoothly.
 		if (t < 0.1f || t > 0.9f)
 		{
-			float num = Mathf.Min(t, Mathf.Abs(t - 1f));
-			return Vector3.Lerp(base.getNormalPoint(t), normalized2, num / 0.1f);
+			float distanceToEnd = Mathf.Min(t, Mathf.Abs(t - 1f));
+			return Vector3.Lerp(base.getNormalPoint(t), loopNormal, distanceToEnd / 0.1f);
 		}
-		return normalized2;
+		return loopNormal;
 	}
 
 	public override bool canBeBanked()

@@ -46,7 +46,7 @@ public class ReplayPlayback : MonoBehaviour
     private void OnGUI()
     {
         GUILayout.BeginArea(new Rect((float) (Screen.width - 200), 0.0f, 200f, (float) Screen.height));
-        float replaySpeed1 = replaySpeed;
+        float previousReplaySpeed = replaySpeed;
         GUILayout.Label("Replay speed: " + replaySpeed.ToString("F1"));
         GUILayout.BeginHorizontal();
         if (GUILayout.Button("1", GUILayout.ExpandWidth(false)))
@@ -58,13 +58,13 @@ public class ReplayPlayback : MonoBehaviour
         // Snaps the slider to one decimal, so the comparison with the previous value below only
         // fires on visible changes.
         replaySpeed = MathUtility.roundToNearest(replaySpeed, 0.1f);
-        bool flag = boostMode;
+        bool wasBoostMode = boostMode;
         boostMode = GUILayout.Toggle(boostMode, "Boost mode");
         // Entering boost jumps straight to its top speed, and leaving it drops back to normal
         // speed.
-        if (!flag && boostMode)
+        if (!wasBoostMode && boostMode)
             replaySpeed = 50f;
-        else if (flag && !boostMode)
+        else if (wasBoostMode && !boostMode)
             replaySpeed = 1f;
         GUILayout.Label("Time: " + replayTime.ToString());
         GUILayout.Label("Commands: " + replayPosition.ToString() + "/" + replay.messages.Count.ToString());
@@ -88,17 +88,17 @@ public class ReplayPlayback : MonoBehaviour
         if (replayCompleted)
             GUILayout.Label("Replay completed!");
         // Applied only on change, so the game speed isn't re-set every GUI event.
-        if (replaySpeed != replaySpeed1)
+        if (replaySpeed != previousReplaySpeed)
             GameController.Instance.setGameSpeed(replaySpeed, false, false, true);
         if (CommandController.Instance.isInMultiplayerMode())
         {
             GUILayout.BeginHorizontal();
             autoTestJoining = GUILayout.Toggle(autoTestJoining, "Join at tick");
-            int num = autoTestJoiningAtLogicTick;
+            int previousJoinTick = autoTestJoiningAtLogicTick;
             // If the text doesn't parse, TryParse writes 0 into the field, and FixedUpdate treats
             // 0 as disabled. Typing a different valid tick also switches the toggle on.
             if (int.TryParse(GUILayout.TextField(autoTestJoiningAtLogicTick.ToString()), out autoTestJoiningAtLogicTick))
-                autoTestJoining |= num != autoTestJoiningAtLogicTick;
+                autoTestJoining |= previousJoinTick != autoTestJoiningAtLogicTick;
             GUILayout.EndHorizontal();
             autoResumeAfterJoining = GUILayout.Toggle(autoResumeAfterJoining, "Auto-resume");
             GUILayout.BeginHorizontal();
@@ -123,16 +123,16 @@ public class ReplayPlayback : MonoBehaviour
                     Debug.Log(index.ToString() + ": " + command);
             }
         }
-        string str;
+        string status;
         if (replayCompleted)
-            str = "Completed";
+            status = "Completed";
         else if (waitingForNetworkTickCommand != null)
-            str = "Running Sync";
+            status = "Running Sync";
         else if (replaySpeed > 0.0)
-            str = "Running";
+            status = "Running";
         else
-            str = "Paused";
-        GUILayout.Label("Status: " + str);
+            status = "Paused";
+        GUILayout.Label("Status: " + status);
         // Manual completion for a plain replay. It dumps desync data for the current network tick,
         // or the previous one if the current has none yet, then stops playback.
         if (!recapture && !replayCompleted && GUILayout.Button("Complete"))
@@ -235,7 +235,7 @@ public class ReplayPlayback : MonoBehaviour
             GameController.Instance.setGameSpeed(replaySpeed, true, false, true);
         }
         multiplayerController = CommandController.Instance.multiplayerController;
-        int num = replayPosition;
+        int startPosition = replayPosition;
         while (multiplayerController != null && replayPosition < replay.messages.Count)
         {
             ReplayCommands.NetworkMessage message = replay.messages[replayPosition];
@@ -249,23 +249,23 @@ public class ReplayPlayback : MonoBehaviour
                     commandRecorder.captureCommand(message.connectionId, message.message, message.unscaledTime);
                 // Messages from the replayed player's own connection were outgoing in the
                 // recording and are re-issued locally. Others are fed in as received.
-                bool flag = message.connectionId == this.playerConnectionId;
+                bool isOwnMessage = message.connectionId == this.playerConnectionId;
                 AbstractCommand abstractCommand = multiplayerController.networkClient.serializer.deserialize(message.message);
-                string str = "unknown";
+                string senderName = "unknown";
                 NetworkState networkState;
                 if (CommandController.Instance.multiplayerController.tryGetStateForNetworkID(message.connectionId, out networkState))
                 {
-                    str = networkState.playerName;
+                    senderName = networkState.playerName;
                     if (abstractCommand is OrderedCommand orderedCommand)
                     {
                         if (CommandController.Instance.multiplayerController.tryGetStateForPlayerID(orderedCommand.senderPlayerID, out NetworkState senderState))
-                            str = str + " FROM " + senderState.playerName;
+                            senderName = senderName + " FROM " + senderState.playerName;
                         else
-                            str += " FROM unknown";
+                            senderName += " FROM unknown";
                     }
                 }
                 if (!(abstractCommand is NetworkTickCommand) && !(abstractCommand is RTTCommand))
-                    Debug.Log("[REPLAY] #" + replayPosition.ToString() + " " + (flag ? ">>" : "<<") + " " + abstractCommand?.ToString() + " from #" + message.connectionId.ToString() + " (" + str + ")");
+                    Debug.Log("[REPLAY] #" + replayPosition.ToString() + " " + (isOwnMessage ? ">>" : "<<") + " " + abstractCommand?.ToString() + " from #" + message.connectionId.ToString() + " (" + senderName + ")");
                 // Advanced before the special cases below, so a message that breaks the loop is
                 // never processed twice.
                 ++replayPosition;
@@ -329,7 +329,7 @@ public class ReplayPlayback : MonoBehaviour
                     Debug.Log("[REPLAY] Skipped desync command: " + desyncCommand);
                     break;
                 }
-                if (flag)
+                if (isOwnMessage)
                 {
                     abstractCommand.isReplayCommand = true;
                     CommandController.Instance.addCommand(abstractCommand, null, true);
@@ -361,7 +361,7 @@ public class ReplayPlayback : MonoBehaviour
 
         // Completion is reported only in the frame that consumed the final message, so flushing
         // happens once.
-        if (num < replayPosition && replayPosition >= replay.messages.Count)
+        if (startPosition < replayPosition && replayPosition >= replay.messages.Count)
         {
             Debug.Log("Replay completed");
             if (recapture)
@@ -408,26 +408,26 @@ public class ReplayPlayback : MonoBehaviour
     /// </summary>
     private void fakePlayerJoin(string name)
     {
-        int num = 2;
+        int playerId = 2;
         foreach (AbstractNetworkClient.INetworkPlayer current in multiplayerController.networkClient.getPlayers())
-            num = Mathf.Max(num, current.getID() + 1);
+            playerId = Mathf.Max(playerId, current.getID() + 1);
         foreach (NetworkState networkState in multiplayerController.getNetworkStates())
-            num = Mathf.Max(num, networkState.player.getID() + 1);
-        ReplayPlayerJoinedCommand playerJoinedCommand = new ReplayPlayerJoinedCommand(num);
-        byte[] message1 = CommandController.Instance.commandSerializer.serialize(playerJoinedCommand);
+            playerId = Mathf.Max(playerId, networkState.player.getID() + 1);
+        ReplayPlayerJoinedCommand playerJoinedCommand = new ReplayPlayerJoinedCommand(playerId);
+        byte[] joinedMessage = CommandController.Instance.commandSerializer.serialize(playerJoinedCommand);
         // The join is recorded on connection 0. The registration follows 0.02 s later, so the join
         // is replayed first.
-        commandRecorder.captureCommand(0, message1, replayTime);
-        AbstractNetworkClient.INetworkPlayer player = multiplayerController.networkClient.getPlayer(num);
-        RegisterPlayerCommand registerPlayerCommand = new RegisterPlayerCommand(Application.platform, name, "", (byte) num)
+        commandRecorder.captureCommand(0, joinedMessage, replayTime);
+        AbstractNetworkClient.INetworkPlayer player = multiplayerController.networkClient.getPlayer(playerId);
+        RegisterPlayerCommand registerPlayerCommand = new RegisterPlayerCommand(Application.platform, name, "", (byte) playerId)
         {
             sender = player
         };
-        byte[] message2 = CommandController.Instance.commandSerializer.serialize(registerPlayerCommand);
-        commandRecorder.captureCommand(num, message2, replayTime + 0.02f);
+        byte[] registerMessage = CommandController.Instance.commandSerializer.serialize(registerPlayerCommand);
+        commandRecorder.captureCommand(playerId, registerMessage, replayTime + 0.02f);
         // Fed through the client as if received, so the normal registration path runs and is
         // recaptured.
-        multiplayerController.networkClient.processReceivedCommand(message2, num);
+        multiplayerController.networkClient.processReceivedCommand(registerMessage, playerId);
     }
 
     private void onSendNonReplayCommand(AbstractCommand command, AbstractNetworkClient.INetworkPlayer toPlayer = null)
