@@ -154,14 +154,13 @@ public class Balloon : OngoingEffectProduct, IFixedUpdateEvent, IEventedObject
 			ParticleSystem particleSystem = UnityEngine.Object.Instantiate(popParticlesGO);
 			particleSystem.transform.position = base.transform.position;
 			popSound.playFlat(particleSystem.transform);
-			CustomColorsAbstract component = GetComponent<CustomColorsAbstract>();
-			if (component != null)
+			CustomColorsAbstract customColors = GetComponent<CustomColorsAbstract>();
+			if (customColors != null)
 			{
-				ParticleSystem[] componentsInChildren = particleSystem.GetComponentsInChildren<ParticleSystem>();
-				foreach (ParticleSystem particleSystem2 in componentsInChildren)
+				foreach (ParticleSystem childParticleSystem in particleSystem.GetComponentsInChildren<ParticleSystem>())
 				{
-					ParticleSystem.MainModule main = particleSystem2.main;
-					main.startColor = component.getColors()[0];
+					ParticleSystem.MainModule main = childParticleSystem.main;
+					main.startColor = customColors.getColors()[0];
 				}
 			}
 			UnityEngine.Object.Destroy(particleSystem.gameObject, 5f);
@@ -213,41 +212,41 @@ public class Balloon : OngoingEffectProduct, IFixedUpdateEvent, IEventedObject
 			}
 			// The same random nudge goes to x and z, and six times as much to y, on top of a
 			// steady 0.05 lift.
-			float f = UnityEngine.Random.Range(-0.008f, 0.008f);
-			velocity.x += f;
-			velocity.z += f;
-			velocity.y += 0.05f + f * 6f;
-			Vector3 vector = attachedTo.position - base.transform.position;
-			Vector3 vector2 = vector.normalized * ((vector.magnitude - stringLength) * stringForce * Time.deltaTime);
+			float nudge = UnityEngine.Random.Range(-0.008f, 0.008f);
+			velocity.x += nudge;
+			velocity.z += nudge;
+			velocity.y += 0.05f + nudge * 6f;
+			Vector3 toAttachment = attachedTo.position - base.transform.position;
+			Vector3 stringPull = toAttachment.normalized * ((toAttachment.magnitude - stringLength) * stringForce * Time.deltaTime);
 			// Vertical pull uses 10 instead of stringForce so the balloon bobs more softly than it
 			// swings sideways.
-			vector2.y = (vector.normalized * ((vector.magnitude - stringLength) * 10f * Time.deltaTime)).y;
-			velocity += vector2;
+			stringPull.y = (toAttachment.normalized * ((toAttachment.magnitude - stringLength) * 10f * Time.deltaTime)).y;
+			velocity += stringPull;
 			// Damps velocity by 4% every fixed step so oscillation dies down.
 			velocity *= 0.96f;
-			float num = 1f;
+			float targetStretchY = 1f;
 			if (stretch && attachedTo != null)
 			{
-				float num2 = base.transform.position.y - attachedTo.position.y;
+				float heightAboveAttachment = base.transform.position.y - attachedTo.position.y;
 				if (velocity.magnitude > 0.2f)
 				{
-					if (num2 > stringLength && velocity.y < 0f)
+					if (heightAboveAttachment > stringLength && velocity.y < 0f)
 					{
 						// Falling while above string length stretches up to 2x; rising while below
 						// it squashes to no less than 0.8.
-						num = Mathf.Min(2f, 1f + Mathf.Abs(vector2.y) * 2.75f);
+						targetStretchY = Mathf.Min(2f, 1f + Mathf.Abs(stringPull.y) * 2.75f);
 					}
-					else if (num2 < stringLength && velocity.y > 0f)
+					else if (heightAboveAttachment < stringLength && velocity.y > 0f)
 					{
-						num = Mathf.Max(0.8f, 1f - (stringLength - num2) * 0.6f);
+						targetStretchY = Mathf.Max(0.8f, 1f - (stringLength - heightAboveAttachment) * 0.6f);
 					}
 				}
 			}
-			currentStretchY = Mathf.Lerp(currentStretchY, num, Time.deltaTime * 2f);
+			currentStretchY = Mathf.Lerp(currentStretchY, targetStretchY, Time.deltaTime * 2f);
 			Vector3 localScale = base.transform.localScale;
 			// x and z get 1/sqrt(y) so volume stays roughly constant, e.g. y 2 gives x and z about
 			// 0.71.
-			float num3 = (localScale.x = (localScale.z = Mathf.Sqrt(1f / currentStretchY)));
+			localScale.x = (localScale.z = Mathf.Sqrt(1f / currentStretchY));
 			localScale.y = currentStretchY;
 			base.transform.localScale = localScale;
 			rigidbody.velocity = velocity;
@@ -270,9 +269,9 @@ public class Balloon : OngoingEffectProduct, IFixedUpdateEvent, IEventedObject
 			}
 			return;
 		}
-		Vector3 vector = base.transform.position - Camera.main.transform.position;
-		vector.y = 0f;
-		velocity += vector.normalized * 2f;
+		Vector3 awayFromCamera = base.transform.position - Camera.main.transform.position;
+		awayFromCamera.y = 0f;
+		velocity += awayFromCamera.normalized * 2f;
 		clicks++;
 		pokeSound.playFlat(base.transform);
 		// Restarts the squash animation so overlapping clicks do not fight over localScale.
@@ -324,9 +323,9 @@ public class Balloon : OngoingEffectProduct, IFixedUpdateEvent, IEventedObject
 		{
 			// Clamped so the final frame lands exactly at t = 1 and the loop ends.
 			t = Mathf.Clamp01(t + Time.deltaTime);
-			float num = Mathfx.Overshoot(startSquash, 1f, t, 0.7f);
-			float x = Mathf.Sqrt(1f / num);
-			transform.localScale = new Vector3(x, num, x);
+			float scaleY = Mathfx.Overshoot(startSquash, 1f, t, 0.7f);
+			float x = Mathf.Sqrt(1f / scaleY);
+			transform.localScale = new Vector3(x, scaleY, x);
 			yield return null;
 		}
 	}

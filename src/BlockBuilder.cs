@@ -29,14 +29,14 @@ public class BlockBuilder : Builder
 		BuilderMousePositionInfo hitInfo = base.getHitInfo(mousePosition, layerMask);
 		// When the ray hits a block, the hit is held inside that block's tile at its center
 		// height. The 0.0001 margin keeps the floored x and z from rolling into the next tile.
-		if (hitInfo.hitLayerMask == 512)
+		if (hitInfo.hitLayerMask == LayerMasks.PATHS)
 		{
-			Block component = hitInfo.hitObject.GetComponent<Block>();
-			if (component != null)
+			Block hitBlock = hitInfo.hitObject.GetComponent<Block>();
+			if (hitBlock != null)
 			{
-				hitInfo.hitPosition.y = component.centerPosition.y;
-				hitInfo.hitPosition.x = Mathf.Clamp(hitInfo.hitPosition.x, component.tilePosition.x, (float)(component.tilePosition.x + 1) - 0.0001f);
-				hitInfo.hitPosition.z = Mathf.Clamp(hitInfo.hitPosition.z, component.tilePosition.z, (float)(component.tilePosition.z + 1) - 0.0001f);
+				hitInfo.hitPosition.y = hitBlock.centerPosition.y;
+				hitInfo.hitPosition.x = Mathf.Clamp(hitInfo.hitPosition.x, hitBlock.tilePosition.x, (float)(hitBlock.tilePosition.x + 1) - 0.0001f);
+				hitInfo.hitPosition.z = Mathf.Clamp(hitInfo.hitPosition.z, hitBlock.tilePosition.z, (float)(hitBlock.tilePosition.z + 1) - 0.0001f);
 			}
 		}
 		return hitInfo;
@@ -49,33 +49,33 @@ public class BlockBuilder : Builder
 		Block block = gameController.park.blockData.getBlock(position);
 		if (block != null)
 		{
-			List<Vector3> list = new List<Vector3>();
-			Vector3 centerPosition = block.centerPosition;
-			centerPosition += Vector3.left;
-			Vector3 centerPosition2 = block.centerPosition;
-			centerPosition2 += Vector3.right;
-			Vector3 centerPosition3 = block.centerPosition;
-			centerPosition3 += Vector3.back;
-			Vector3 centerPosition4 = block.centerPosition;
-			centerPosition4 += Vector3.forward;
-			centerPosition.y = position.y;
-			centerPosition2.y = position.y;
-			centerPosition3.y = position.y;
-			centerPosition4.y = position.y;
-			list.Add(centerPosition);
-			list.Add(centerPosition2);
-			list.Add(centerPosition3);
-			list.Add(centerPosition4);
-			list.Sort(delegate(Vector3 x, Vector3 y)
+			List<Vector3> candidatePositions = new List<Vector3>();
+			Vector3 leftPosition = block.centerPosition;
+			leftPosition += Vector3.left;
+			Vector3 rightPosition = block.centerPosition;
+			rightPosition += Vector3.right;
+			Vector3 backPosition = block.centerPosition;
+			backPosition += Vector3.back;
+			Vector3 forwardPosition = block.centerPosition;
+			forwardPosition += Vector3.forward;
+			leftPosition.y = position.y;
+			rightPosition.y = position.y;
+			backPosition.y = position.y;
+			forwardPosition.y = position.y;
+			candidatePositions.Add(leftPosition);
+			candidatePositions.Add(rightPosition);
+			candidatePositions.Add(backPosition);
+			candidatePositions.Add(forwardPosition);
+			candidatePositions.Sort(delegate(Vector3 x, Vector3 y)
 			{
-				float num = Vector3.Distance(x, position);
-				return num.CompareTo(Vector3.Distance(y, position));
+				float xDistance = Vector3.Distance(x, position);
+				return xDistance.CompareTo(Vector3.Distance(y, position));
 			});
-			foreach (Vector3 item in list)
+			foreach (Vector3 candidate in candidatePositions)
 			{
-				if (gameController.park.blockData.getBlock(item) == null)
+				if (gameController.park.blockData.getBlock(candidate) == null)
 				{
-					position = item;
+					position = candidate;
 					break;
 				}
 			}
@@ -86,7 +86,7 @@ public class BlockBuilder : Builder
 		position = new Vector3((float)Mathf.FloorToInt(position.x + 0.0001f) + 0.5f, getRoundedHeight(position.y), (float)Mathf.FloorToInt(position.z + 0.0001f) + 0.5f);
 		// Only a terrain hit with no manual or fixed height lifts the block to the terrain's
 		// highest point, so it is never buried.
-		if (pushOutOfTerrain && !changeHeight && !useFixedGhostHeight && currentMousePositionInfo.hitLayerMask == 4096)
+		if (pushOutOfTerrain && !changeHeight && !useFixedGhostHeight && currentMousePositionInfo.hitLayerMask == LayerMasks.TERRAIN)
 		{
 			LandPatch terrain = gameController.park.getTerrain(position);
 			position.y = terrain.getHighestHeight();
@@ -132,25 +132,25 @@ public class BlockBuilder : Builder
 
 	protected override Vector3 getAutoRotation()
 	{
-		Block componentInChildren = ghost.GetComponentInChildren<Block>();
+		Block ghostBlock = ghost.GetComponentInChildren<Block>();
 		Vector3 result = Vector3.zero;
-		Block block = null;
+		Block closestPath = null;
 		// The ghost is moved to the snapped position for the adjacency test and moved back
 		// afterwards. Its visual position stays as it was.
 		Vector3 position = ghost.transform.position;
 		ghost.transform.position = ghostPos;
-		componentInChildren.onPositionedForPreview();
-		foreach (BlockNeighbour item in componentInChildren.findAdjacent(ghostPos, gameController.park.blockData))
+		ghostBlock.onPositionedForPreview();
+		foreach (BlockNeighbour neighbour in ghostBlock.findAdjacent(ghostPos, gameController.park.blockData))
 		{
-			if (item.block is Path)
+			if (neighbour.block is Path)
 			{
-				Vector3 vector = item.block.centerPosition - ghostPos;
+				Vector3 toNeighbour = neighbour.block.centerPosition - ghostPos;
 				// Of the path neighbours that can be walked to and have free connection slots, the
 				// one closest to the mouse hit wins. Zero is returned when none qualifies.
-				if (componentInChildren.canMoveBetweenThisAnd(item.block, vector) && componentInChildren.openConnectionSlotsExistBetweenThisAnd(item.block, vector) && (!(block != null) || (item.block.centerPosition - currentMousePositionInfo.hitPosition).sqrMagnitude < (block.centerPosition - currentMousePositionInfo.hitPosition).sqrMagnitude))
+				if (ghostBlock.canMoveBetweenThisAnd(neighbour.block, toNeighbour) && ghostBlock.openConnectionSlotsExistBetweenThisAnd(neighbour.block, toNeighbour) && (!(closestPath != null) || (neighbour.block.centerPosition - currentMousePositionInfo.hitPosition).sqrMagnitude < (closestPath.centerPosition - currentMousePositionInfo.hitPosition).sqrMagnitude))
 				{
-					result = vector;
-					block = item.block;
+					result = toNeighbour;
+					closestPath = neighbour.block;
 				}
 			}
 		}

@@ -231,24 +231,24 @@ public class AdvancedCanvasScaler : CanvasScaler
     {
         var dpi = Screen.dpi;
         // Screen.dpi is 0 when the platform cannot report it, so the fallback DPI is used.
-        var dpi2 = dpi == 0f ? m_FallbackScreenDPI : dpi;
-        var num = 1f;
+        var effectiveDpi = dpi == 0f ? m_FallbackScreenDPI : dpi;
+        var unitsPerInch = 1f;
         switch (m_PhysicalUnit)
         {
             case Unit.Centimeters:
-                num = 2.54f;
+                unitsPerInch = 2.54f;
                 break;
             case Unit.Millimeters:
-                num = 25.4f;
+                unitsPerInch = 25.4f;
                 break;
             case Unit.Inches:
-                num = 1f;
+                unitsPerInch = 1f;
                 break;
             case Unit.Points:
-                num = 72f;
+                unitsPerInch = 72f;
                 break;
             case Unit.Picas:
-                num = 6f;
+                unitsPerInch = 6f;
                 break;
         }
 
@@ -258,8 +258,8 @@ public class AdvancedCanvasScaler : CanvasScaler
             scaleFactorMultiplier = 1.5f;
 
         // User scale times the Big Picture factor is capped at 4, e.g. 3 × 1.5 = 4.5 becomes 4.
-        SetScaleFactor(DPIHelper.scaleDPI(dpi2 / num) * Mathf.Min(scaleMultiplier * scaleFactorMultiplier, maxScale));
-        SetReferencePixelsPerUnit(m_ReferencePixelsPerUnit * num / m_DefaultSpriteDPI);
+        SetScaleFactor(DPIHelper.scaleDPI(effectiveDpi / unitsPerInch) * Mathf.Min(scaleMultiplier * scaleFactorMultiplier, maxScale));
+        SetReferencePixelsPerUnit(m_ReferencePixelsPerUnit * unitsPerInch / m_DefaultSpriteDPI);
     }
 
     private void setScaleMultiplierFromSettings()
