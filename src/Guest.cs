@@ -406,9 +406,9 @@ public class Guest : Person
             // Leaving for time is rolled against the cube of park fullness. Example: at half
             // capacity the chance per check is 0.125; at full capacity it is certain. An empty
             // park never sends guests home for time.
-            float num = gameController.park.getGuestCount() / (float)Mathf.Max(1, gameController.park.maxGuestCount);
+            float parkFullness = gameController.park.getGuestCount() / (float)Mathf.Max(1, gameController.park.maxGuestCount);
 
-            if (RandomGenerator.Instance().value < num * num * num)
+            if (RandomGenerator.Instance().value < parkFullness * parkFullness * parkFullness)
             {
                 leaveReason = LeaveReason.TIME;
                 think(new Thought(I18N.GetString("Time to go home!"), Thought.Emotion.NEUTRAL));
@@ -619,57 +619,57 @@ public class Guest : Person
             return 0f;
         }
 
-        int num = positiveThoughtsCount + negativeThoughtsCount;
-        float num2 = 0.5f;
+        int thoughtsCount = positiveThoughtsCount + negativeThoughtsCount;
+        float experienceRating = 0.5f;
 
-        if (num > 0)
+        if (thoughtsCount > 0)
         {
-            num2 = positiveThoughtsCount / (float)num;
+            experienceRating = positiveThoughtsCount / (float)thoughtsCount;
         }
 
-        return num2;
+        return experienceRating;
     }
 
     public float getCleanlinessRating()
     {
-        float num = 0.5f;
+        float cleanlinessRating = 0.5f;
         // Dirt is averaged per 7 tiles walked. Example: 35 tiles with 2.5 dirt gives 1 - 2.5 / 5 =
         // 0.5. Fewer than 7 tiles gives the neutral 0.5.
-        int num2 = tilesWalked / 7;
+        int tileGroups = tilesWalked / 7;
 
-        if (num2 > 0)
+        if (tileGroups > 0)
         {
-            num = Mathf.Clamp01(1f - dirtEncountered / num2);
+            cleanlinessRating = Mathf.Clamp01(1f - dirtEncountered / tileGroups);
         }
 
-        return num;
+        return cleanlinessRating;
     }
 
     public float getDecorationRating()
     {
-        float num = 0f;
+        float decorationRating = 0f;
         // Decoration scores per 8 tiles are mapped from [-1, 1] to [0, 1]. Fewer than 8 tiles
         // rates 0, unlike the neutral 0.5 used for cleanliness.
-        int num2 = tilesWalked / 8;
+        int tileGroups = tilesWalked / 8;
 
-        if (num2 > 0)
+        if (tileGroups > 0)
         {
-            num = Mathf.Clamp01((decorationEncountered / num2 + 1f) / 2f);
+            decorationRating = Mathf.Clamp01((decorationEncountered / tileGroups + 1f) / 2f);
         }
 
-        return num;
+        return decorationRating;
     }
 
     public float getPriceSatisfactionRating()
     {
-        float num = 0.5f;
+        float satisfaction = 0.5f;
 
         if (priceSatisfactionCount > 0)
         {
-            num = priceSatisfactionSum / priceSatisfactionCount;
+            satisfaction = priceSatisfactionSum / priceSatisfactionCount;
         }
 
-        return num;
+        return satisfaction;
     }
 
     private void onEnterPark()
@@ -884,18 +884,18 @@ public class Guest : Person
                 setCooldownOn(Cooldown.COOLDOWN_TOO_MUCH_DIRT_LEAVE_PARK, 60 * 5);
             }
 
-            float num3 = 0.01f;
+            float immersionRate = 0.01f;
 
             if (pathDecoration < 0f)
             {
-                num3 *= 1.05f;
+                immersionRate *= 1.05f;
             }
 
             // Immersion moves toward the tile's decoration score as an exponential average. It
             // shifts 1% per tile, up to 2% for guests keen on scenery, and slightly more on ugly
             // tiles.
-            float num4 = Mathf.Lerp(1f - num3, 1f - 2f * num3, InterestedInScenery);
-            Immersion = Immersion * num4 + pathDecoration * (1f - num4);
+            float keepFactor = Mathf.Lerp(1f - immersionRate, 1f - 2f * immersionRate, InterestedInScenery);
+            Immersion = Immersion * keepFactor + pathDecoration * (1f - keepFactor);
 
             if (Immersion > amazingDecorationThreshold && pathDecoration > amazingDecorationThreshold &&
                 RandomGenerator.Instance().value < 0.10f ||

@@ -21,8 +21,7 @@ public class PreviewRenderer : MonoBehaviour
 	{
 		get
 		{
-			bool flag = PreviewRenderer.__instance == null;
-			if (flag)
+			if (PreviewRenderer.__instance == null)
 			{
 				PreviewRenderer.__instance = UnityEngine.Object.Instantiate<PreviewRenderer>(ScriptableSingleton<AssetManager>.Instance.previewRendererGO);
 			}
@@ -44,25 +43,24 @@ public class PreviewRenderer : MonoBehaviour
 	{
 		PreviewRenderer.__instance = null;
 		// The cache owns its textures, so they are destroyed together with the renderer.
-		foreach (Texture o in this.cache.Values)
+		foreach (Texture texture in this.cache.Values)
 		{
-			UnityEngine.Object.Destroy(o);
+			UnityEngine.Object.Destroy(texture);
 		}
 		this.cache.Clear();
 	}
 
 	private void Update()
 	{
-		bool flag = !this.isDone();
-		if (flag)
+		if (!this.isDone())
 		{
-			bool flag2 = true;
+			bool keepDequeuing = true;
 			// Keeps dequeuing only while entries are answered from the cache. A real render
 			// returns false, so at most one camera render happens per frame.
-			while (flag2)
+			while (keepDequeuing)
 			{
 				RenderQueueEntry renderQueueEntry = this.renderQueue.Dequeue();
-				flag2 = (this.executeRender(renderQueueEntry) && !this.isDone());
+				keepDequeuing = (this.executeRender(renderQueueEntry) && !this.isDone());
 			}
 		}
 		else
@@ -110,8 +108,7 @@ public class PreviewRenderer : MonoBehaviour
 	public void render(RenderQueueEntry renderQueueEntry)
 	{
 		// On a cache hit the handler runs synchronously, before this call returns.
-		bool flag = !this.returnResultFromCacheIfPossible(renderQueueEntry);
-		if (flag)
+		if (!this.returnResultFromCacheIfPossible(renderQueueEntry))
 		{
 			this.renderQueue.Enqueue(renderQueueEntry);
 			base.gameObject.SetActive(true);
@@ -121,9 +118,9 @@ public class PreviewRenderer : MonoBehaviour
 	public Texture fetchFromCache(GameObject itemPrefab)
 	{
 		string cacheName = this.getCacheName(itemPrefab);
-		bool flag = cacheName != null && this.cache.ContainsKey(cacheName);
+		bool isCached = cacheName != null && this.cache.ContainsKey(cacheName);
 		Texture result;
-		if (flag)
+		if (isCached)
 		{
 			result = this.cache[cacheName];
 		}
@@ -141,11 +138,10 @@ public class PreviewRenderer : MonoBehaviour
 	public string getCacheName(GameObject itemPrefab)
 	{
 		string result = null;
-		SerializedMonoBehaviour componentInChildren = itemPrefab.GetComponentInChildren<SerializedMonoBehaviour>(true);
-		bool flag = componentInChildren != null;
-		if (flag)
+		SerializedMonoBehaviour serializedObject = itemPrefab.GetComponentInChildren<SerializedMonoBehaviour>(true);
+		if (serializedObject != null)
 		{
-			result = componentInChildren.getReferenceName();
+			result = serializedObject.getReferenceName();
 		}
 		return result;
 	}
@@ -160,8 +156,7 @@ public class PreviewRenderer : MonoBehaviour
 		if (cache)
 		{
 			Texture texture = this.fetchFromCache(renderQueueEntry.itemPrefab);
-			bool flag = texture != null;
-			if (flag)
+			if (texture != null)
 			{
 				renderQueueEntry.onRenderedHandler(renderQueueEntry.itemPrefab, texture);
 				bool isManuallyPreparedInstance = renderQueueEntry.isManuallyPreparedInstance;
@@ -179,91 +174,83 @@ public class PreviewRenderer : MonoBehaviour
 	{
 		// Checked again at dequeue time, because an earlier entry for the same prefab may have
 		// filled the cache since this one was queued.
-		bool flag = this.returnResultFromCacheIfPossible(renderQueueEntry);
+		bool answeredFromCache = this.returnResultFromCacheIfPossible(renderQueueEntry);
 		bool result;
-		if (flag)
+		if (answeredFromCache)
 		{
 			result = true;
 		}
 		else
 		{
-			GameObject gameObject = renderQueueEntry.itemPrefab;
+			GameObject stagedObject = renderQueueEntry.itemPrefab;
 			// Prefabs are cloned. A manually prepared instance is staged directly and destroyed
 			// after the render, so the caller gives up ownership of it.
-			bool flag2 = !renderQueueEntry.isManuallyPreparedInstance;
-			if (flag2)
+			if (!renderQueueEntry.isManuallyPreparedInstance)
 			{
-				gameObject = UnityEngine.Object.Instantiate<GameObject>(renderQueueEntry.itemPrefab);
+				stagedObject = UnityEngine.Object.Instantiate<GameObject>(renderQueueEntry.itemPrefab);
 			}
-			gameObject.transform.SetParent(base.transform, true);
-			gameObject.transform.localPosition = new Vector3(0f, 0f, 15f);
-			gameObject.transform.forward = -Vector3.forward;
-			SerializedMonoBehaviour[] componentsInChildren = gameObject.GetComponentsInChildren<SerializedMonoBehaviour>(true);
-			foreach (SerializedMonoBehaviour serializedMonoBehaviour in componentsInChildren)
+			stagedObject.transform.SetParent(base.transform, true);
+			stagedObject.transform.localPosition = new Vector3(0f, 0f, 15f);
+			stagedObject.transform.forward = -Vector3.forward;
+			foreach (SerializedMonoBehaviour serializedMonoBehaviour in stagedObject.GetComponentsInChildren<SerializedMonoBehaviour>(true))
 			{
 				// Keeps the staged copy out of serialization and marks it as a preview.
 				serializedMonoBehaviour.dontSerialize = true;
 				serializedMonoBehaviour.isPreview = true;
 			}
-			BuildableObject bo;
-			bool flag3 = gameObject.TryGetComponent<BuildableObject>(out bo);
-			if (flag3)
+			BuildableObject buildableObject;
+			if (stagedObject.TryGetComponent<BuildableObject>(out buildableObject))
 			{
-				Color[] array = null;
-				bool flag4 = Builder.tryGetStoredCustomColors(bo, out array);
-				if (flag4)
+				Color[] storedColors = null;
+				if (Builder.tryGetStoredCustomColors(buildableObject, out storedColors))
 				{
-					bo.GetComponent<CustomColors>()?.setColors(array, false);
+					buildableObject.GetComponent<CustomColors>()?.setColors(storedColors, false);
 				}
 			}
 			// Gives components a chance to adjust themselves before the item is shown and
 			// rendered.
-			object[] componentsInChildren2 = gameObject.GetComponentsInChildren(typeof(IOnPreviewRendered), true);
-			for (int j = 0; j < componentsInChildren2.Length; j++)
+			object[] previewListeners = stagedObject.GetComponentsInChildren(typeof(IOnPreviewRendered), true);
+			for (int j = 0; j < previewListeners.Length; j++)
 			{
-				((IOnPreviewRendered)componentsInChildren2[j]).onPreviewRendered();
+				((IOnPreviewRendered)previewListeners[j]).onPreviewRendered();
 			}
-			Transform[] componentsInChildren3 = gameObject.GetComponentsInChildren<Transform>(true);
-			for (int k = 0; k < componentsInChildren3.Length; k++)
+			Transform[] childTransforms = stagedObject.GetComponentsInChildren<Transform>(true);
+			for (int k = 0; k < childTransforms.Length; k++)
 			{
-				bool flag5 = componentsInChildren3[k].gameObject.layer != 25;
-				if (flag5)
+				if (childTransforms[k].gameObject.layer != LayerMasks.ID_TERRAINCLIPS)
 				{
-					componentsInChildren3[k].gameObject.layer = 22;
+					childTransforms[k].gameObject.layer = LayerMasks.ID_PREVIEWRENDERER;
 				}
 			}
-			gameObject.SetActive(true);
-			CustomColorsAbstract[] componentsInChildren4 = gameObject.GetComponentsInChildren<CustomColorsAbstract>(true);
-			foreach (CustomColorsAbstract customColorsAbstract in componentsInChildren4)
+			stagedObject.SetActive(true);
+			foreach (CustomColorsAbstract customColorsAbstract in stagedObject.GetComponentsInChildren<CustomColorsAbstract>(true))
 			{
 				customColorsAbstract.apply();
 			}
 			// Temporary target with a 24-bit depth buffer. It is released right after readback.
-			RenderTexture temporary = RenderTexture.GetTemporary(256, 256, 24);
-			temporary.name = "PreviewRenderer";
-			this.previewRendererCamera.targetTexture = temporary;
+			RenderTexture renderTexture = RenderTexture.GetTemporary(PreviewRenderer.textureSize, PreviewRenderer.textureSize, 24);
+			renderTexture.name = "PreviewRenderer";
+			this.previewRendererCamera.targetTexture = renderTexture;
 			// Starts as a zero-size box at the pivot, so the pivot is always inside the framed
 			// area.
-			Bounds bounds = new Bounds(gameObject.transform.position, Vector3.zero);
-			Parkitect.UI.PreviewBounds component = gameObject.GetComponent<Parkitect.UI.PreviewBounds>();
-			bool flag6 = component != null;
-			if (flag6)
+			Bounds bounds = new Bounds(stagedObject.transform.position, Vector3.zero);
+			Parkitect.UI.PreviewBounds previewBounds = stagedObject.GetComponent<Parkitect.UI.PreviewBounds>();
+			if (previewBounds != null)
 			{
 				// load bounds specified in script
-				Bounds bounds2 = component.bounds;
+				Bounds scriptBounds = previewBounds.bounds;
 				// Script bounds are local offsets. Adding the position (not the rotation) moves
 				// them into world space.
-				bounds2.center += gameObject.transform.position;
-				bounds.Encapsulate(bounds2);
+				scriptBounds.center += stagedObject.transform.position;
+				bounds.Encapsulate(scriptBounds);
 			}
 			else
 			{
-				foreach (Renderer renderer in gameObject.GetComponentsInChildren<Renderer>())
+				foreach (Renderer renderer in stagedObject.GetComponentsInChildren<Renderer>())
 				{
 					// Only active mesh and skinned mesh renderers count. Particles and other
 					// renderers never widen the frame.
-					bool flag7 = renderer.gameObject.activeInHierarchy && (renderer is MeshRenderer || renderer is SkinnedMeshRenderer);
-					if (flag7)
+					if (renderer.gameObject.activeInHierarchy && (renderer is MeshRenderer || renderer is SkinnedMeshRenderer))
 					{
 						bounds.Encapsulate(renderer.bounds);
 					}
@@ -274,39 +261,38 @@ public class PreviewRenderer : MonoBehaviour
 			float magnitude = size.magnitude;
 			// Radius of the bounding sphere, which is half the box diagonal. Example: a 2x2x1 box
 			// has diagonal 3, so the radius is 1.5.
-			float num = magnitude / 2f;
-			float num2 = Mathf.Max(bounds.extents.x, bounds.extents.y);
-			bool flag8 = num2 < renderQueueEntry.downscaleBelowSize;
-			if (flag8)
+			float radius = magnitude / 2f;
+			float largestExtent = Mathf.Max(bounds.extents.x, bounds.extents.y);
+			if (largestExtent < renderQueueEntry.downscaleBelowSize)
 			{
 				// Small items get extra margin so they appear smaller. Example: downscaleBelowSize
-				// 2 and largest extent 1 give num3 0.5, so the radius is multiplied by 1.25. A
+				// 2 and largest extent 1 give shrink 0.5, so the radius is multiplied by 1.25. A
 				// size of 0 never triggers this.
-				float num3 = 1f - num2 / renderQueueEntry.downscaleBelowSize;
-				num *= 1f + num3 * num3;
+				float shrink = 1f - largestExtent / renderQueueEntry.downscaleBelowSize;
+				radius *= 1f + shrink * shrink;
 			}
 			// Horizontal FOV in degrees, derived from the vertical FOV and the aspect ratio. The
 			// smaller of the two is used so the sphere fits both ways.
-			float f = 2f * Mathf.Atan(Mathf.Tan(this.previewRendererCamera.fieldOfView * 0.017453292f / 2f) * this.previewRendererCamera.aspect) * 57.29578f;
-			float num4 = Mathf.Min(this.previewRendererCamera.fieldOfView, f);
+			float horizontalFov = 2f * Mathf.Atan(Mathf.Tan(this.previewRendererCamera.fieldOfView * Mathf.Deg2Rad / 2f) * this.previewRendererCamera.aspect) * 57.29578f;
+			float fov = Mathf.Min(this.previewRendererCamera.fieldOfView, horizontalFov);
 			// Distance at which the sphere fills the half-angle: d = r / sin(fov/2). Example: fov
 			// 60 and r 1.5 give d = 3.
-			float num5 = num / Mathf.Sin(num4 * 0.017453292f / 2f);
+			float distance = radius / Mathf.Sin(fov * Mathf.Deg2Rad / 2f);
 			this.previewRendererCamera.transform.position = bounds.center;
 			bool orthographic = this.previewRendererCamera.orthographic;
 			if (orthographic)
 			{
 				// Backs off just past the radius. An orthographic size equal to the radius fits
 				// the sphere vertically.
-				this.previewRendererCamera.transform.position -= (num + 1f) * this.previewRendererCamera.transform.forward;
-				this.previewRendererCamera.orthographicSize = num;
+				this.previewRendererCamera.transform.position -= (radius + 1f) * this.previewRendererCamera.transform.forward;
+				this.previewRendererCamera.orthographicSize = radius;
 			}
 			else
 			{
-				this.previewRendererCamera.transform.position -= num5 * this.previewRendererCamera.transform.forward;
+				this.previewRendererCamera.transform.position -= distance * this.previewRendererCamera.transform.forward;
 				// Example: at d = 3 the near plane is 0.6, and the far plane is 3 + diagonal + 10.
-				this.previewRendererCamera.farClipPlane = num5 + size.magnitude + 10f;
-				this.previewRendererCamera.nearClipPlane = num5 / 2f * 0.4f;
+				this.previewRendererCamera.farClipPlane = distance + size.magnitude + 10f;
+				this.previewRendererCamera.nearClipPlane = distance / 2f * 0.4f;
 			}
 			Color ambientLight = RenderSettings.ambientLight;
 			// Global ambient light and shadow distance are overridden for this render and restored
@@ -317,24 +303,23 @@ public class PreviewRenderer : MonoBehaviour
 			this.previewRendererCamera.Render();
 			// Destroy takes effect at the end of the frame, and the render above has already
 			// completed.
-			UnityEngine.Object.Destroy(gameObject);
+			UnityEngine.Object.Destroy(stagedObject);
 			// ReadPixels copies from whichever render texture is active.
-			RenderTexture.active = temporary;
-			Texture2D texture2D = new Texture2D(temporary.width, temporary.height, TextureFormat.ARGB32, false);
-			texture2D.ReadPixels(new Rect(0f, 0f, (float)temporary.width, (float)temporary.height), 0, 0);
-			texture2D.Apply();
-			RenderTexture.ReleaseTemporary(temporary);
+			RenderTexture.active = renderTexture;
+			Texture2D previewTexture = new Texture2D(renderTexture.width, renderTexture.height, TextureFormat.ARGB32, false);
+			previewTexture.ReadPixels(new Rect(0f, 0f, (float)renderTexture.width, (float)renderTexture.height), 0, 0);
+			previewTexture.Apply();
+			RenderTexture.ReleaseTemporary(renderTexture);
 			QualitySettings.shadowDistance = shadowDistance;
 			RenderSettings.ambientLight = ambientLight;
 			// Keyed by the requested prefab, not the staged copy. The texture is stored even when
 			// the entry disabled caching, because that flag only controls lookup.
 			string cacheName = this.getCacheName(renderQueueEntry.itemPrefab);
-			bool flag10 = cacheName != null;
-			if (flag10)
+			if (cacheName != null)
 			{
-				this.cache[cacheName] = texture2D;
+				this.cache[cacheName] = previewTexture;
 			}
-			renderQueueEntry.onRenderedHandler(renderQueueEntry.itemPrefab, texture2D);
+			renderQueueEntry.onRenderedHandler(renderQueueEntry.itemPrefab, previewTexture);
 			// False ends this frame's loop in Update.
 			result = false;
 		}

@@ -316,7 +316,7 @@ public class TrackedRideStats : SerializedRawObject
 
 	public void calculateRatings(TrackedRide trackedRide)
 	{
-		float num = time;
+		float runDuration = time;
 		// When a closed ride is in multiplayer, this check is skipped and the ratings are always
 		// recalculated.
 		if (!trackedRide.isClosed() || !CommandController.Instance.isInMultiplayerMode())
@@ -325,7 +325,7 @@ public class TrackedRideStats : SerializedRawObject
 			{
 				// Once a race has run past its duration with current stats, recalculation is
 				// skipped 95% of the time. This spreads the work across calls.
-				if (num > trackedRide.getDuration() && !trackedRide.statsAreOutdated)
+				if (runDuration > trackedRide.getDuration() && !trackedRide.statsAreOutdated)
 				{
 					if (RandomGenerator.Instance().value < 0.95f)
 					{
@@ -338,25 +338,25 @@ public class TrackedRideStats : SerializedRawObject
 		trackAttachments = ((trackedRide.trackAttachments != null) ? trackedRide.trackAttachments.Count : 0);
 		rideLengthDistance = 0f;
 		rideLengthDistanceUnderground = 0f;
-		float num2 = 0f;
+		float rainProtectionSum = 0f;
 		foreach (TrackSegment4 trackSegment in trackedRide.Track.trackSegments)
 		{
 			rideLengthDistance += trackSegment.getLength(0);
 			rideLengthDistanceUnderground += trackSegment.undergroundLength;
-			num2 += trackSegment.getRainProtection();
+			rainProtectionSum += trackSegment.getRainProtection();
 		}
 		// An empty track would divide by zero, so the covered percentage keeps its previous value.
 		if (trackedRide.Track.trackSegments.Count > 0)
 		{
-			rideCoveredPercentage = num2 / (float)trackedRide.Track.trackSegments.Count;
+			rideCoveredPercentage = rainProtectionSum / (float)trackedRide.Track.trackSegments.Count;
 		}
 		// Segment lengths are scaled by 3 and by the lap count. For example, 100 with 2 laps gives
 		// 600.
 		rideLengthDistance *= 3f * trackedRide.laps;
 		rideLengthDistanceUnderground *= 3f * trackedRide.laps;
-		duration = num;
+		duration = runDuration;
 		// Duration in minutes, e.g. 90 s gives 1.5.
-		float num3 = num / 60f;
+		float durationMinutes = runDuration / 60f;
 		// With no samples, the previous averages are kept rather than dividing by zero.
 		if (measurementsCount > 0)
 		{
@@ -367,7 +367,7 @@ public class TrackedRideStats : SerializedRawObject
 			averageLatG = latGMeasurementsSum / (float)latGMeasurementsCount;
 		}
 		// Peak lateral G on either side.
-		float num4 = Mathf.Max(Mathf.Abs(minLatG), maxLatG);
+		float peakLatG = Mathf.Max(Mathf.Abs(minLatG), maxLatG);
 		// Worked example: maxVertG 4 gives about 0.22 before the multiplier. A value of 0 goes
 		// negative and is clamped to 0.
 		positiveVertGIntensity = Mathf.Clamp((0.000807645f * Mathf.Pow(maxVertG, 3f) - 0.000864681f * Mathf.Pow(maxVertG, 2f) + 0.0601511f * maxVertG - 0.060094f) * trackedRide.positiveVertGMultiplierIntensity, 0f, 10f);
@@ -383,16 +383,16 @@ public class TrackedRideStats : SerializedRawObject
 			// For example, minVertG -1 gives about 0.05 before the multiplier.
 			negativeVertGIntensity = Mathf.Clamp01((0.0311111f * Mathf.Pow(minVertG, 2f) - 0.0511111f * minVertG - 0.0333333f) * trackedRide.negativeVertGMultiplierIntensity);
 		}
-		peakLatGIntensity = Mathf.Clamp((0.0320149f * Mathf.Pow(num4, 2f) + 0.0428867f * num4 - 0.00985793f) * trackedRide.peakLatGMultiplierIntensity, 0f, 10f);
+		peakLatGIntensity = Mathf.Clamp((0.0320149f * Mathf.Pow(peakLatG, 2f) + 0.0428867f * peakLatG - 0.00985793f) * trackedRide.peakLatGMultiplierIntensity, 0f, 10f);
 		decelerationIntensity = Mathf.Clamp01((0.0121212f * Mathf.Pow(minLongG, 2f) - 0.10303f * minLongG - 0.0545455f) * trackedRide.decelerationMultiplierIntensity);
 		highestDropIntensity = Mathf.Clamp01((2.05128E-07f * Mathf.Pow(biggestDrop, 3f) - 2.97436E-05f * Mathf.Pow(biggestDrop, 2f) + 0.00337436f * biggestDrop) * trackedRide.highestDropMultiplierIntensity);
 		inversionsIntensity = Mathf.Clamp01((0.00014881f * Mathf.Pow(inversions, 3f) - 0.00357143f * Mathf.Pow(inversions, 2f) + 0.0565476f * (float)inversions) * trackedRide.inversionsMultiplierIntensity);
 		// Converts m/s to km/h, capped at 200 before the cubic. For example, 20 m/s gives 72.
-		float num5 = Mathf.Clamp(maxVelocity * 3.6f, 0f, 200f);
-		velocityIntensity = Mathf.Clamp01((-1.5229E-08f * Mathf.Pow(num5, 3f) + 4.13621E-06f * Mathf.Pow(num5, 2f) + 0.000825171f * num5 - 0.0086501f) * trackedRide.velocityMultiplierIntensity);
-		float num6 = Mathf.Clamp(0.00961849f * (float)trackAttachments - 0.000572773f * Mathf.Pow(trackAttachments, 2f) + 1.10924E-05f * Mathf.Pow(trackAttachments, 3f), 0f, 0.05f);
+		float maxVelocityKmh = Mathf.Clamp(maxVelocity * 3.6f, 0f, 200f);
+		velocityIntensity = Mathf.Clamp01((-1.5229E-08f * Mathf.Pow(maxVelocityKmh, 3f) + 4.13621E-06f * Mathf.Pow(maxVelocityKmh, 2f) + 0.000825171f * maxVelocityKmh - 0.0086501f) * trackedRide.velocityMultiplierIntensity);
+		float attachmentsIntensity = Mathf.Clamp(0.00961849f * (float)trackAttachments - 0.000572773f * Mathf.Pow(trackAttachments, 2f) + 1.10924E-05f * Mathf.Pow(trackAttachments, 3f), 0f, 0.05f);
 		// Only the stronger of the positive and negative vertical G terms counts.
-		ratingIntensity = Mathf.Max(0f, trackedRide.baseIntensity + Mathf.Max(positiveVertGIntensity, negativeVertGIntensity) + peakLatGIntensity + decelerationIntensity + highestDropIntensity + inversionsIntensity + velocityIntensity + num6);
+		ratingIntensity = Mathf.Max(0f, trackedRide.baseIntensity + Mathf.Max(positiveVertGIntensity, negativeVertGIntensity) + peakLatGIntensity + decelerationIntensity + highestDropIntensity + inversionsIntensity + velocityIntensity + attachmentsIntensity);
 		ratingIntensity *= trackedRide.getIntensityBonusMultiplier();
 		if (trackedRide.isRace)
 		{
@@ -401,50 +401,50 @@ public class TrackedRideStats : SerializedRawObject
 			ratingIntensity += Mathf.Clamp(-2.5E-08f * Mathf.Pow(rideLengthDistance, 2f) + 0.0001725f * rideLengthDistance - 0.00125f, 0f, 0.3f);
 		}
 		// Largest G magnitude on any axis.
-		float num7 = Mathf.Max(Mathf.Max(Mathf.Max(Mathf.Abs(minVertG), maxVertG), Mathf.Max(Mathf.Abs(minLatG), maxLatG)), Mathf.Max(Mathf.Abs(minLongG), maxLongG));
-		gForcesNausea = Mathf.Clamp01((0.000429946f * Mathf.Pow(num7, 3f) - 0.00332419f * Mathf.Pow(num7, 2f) + 0.0441168f * num7 - 0.0412226f) * trackedRide.gForcesMultiplierNausea);
+		float peakG = Mathf.Max(Mathf.Max(Mathf.Max(Mathf.Abs(minVertG), maxVertG), Mathf.Max(Mathf.Abs(minLatG), maxLatG)), Mathf.Max(Mathf.Abs(minLongG), maxLongG));
+		gForcesNausea = Mathf.Clamp01((0.000429946f * Mathf.Pow(peakG, 3f) - 0.00332419f * Mathf.Pow(peakG, 2f) + 0.0441168f * peakG - 0.0412226f) * trackedRide.gForcesMultiplierNausea);
 		latGTimeNausea = Mathf.Clamp01((2.84722E-05f * Mathf.Pow(latGTime, 2f) + 0.00521528f * latGTime) * trackedRide.latGTimeMultiplierNausea);
-		float num8 = Mathf.Max(Mathf.Abs(minLatG), maxLatG);
+		float peakLatGForNausea = Mathf.Max(Mathf.Abs(minLatG), maxLatG);
 		// Scales time under lateral G by its peak: 0 G keeps 0.1 of it, 1 G keeps 0.45, and the
 		// factor is capped at 1.
-		latGTimeNausea *= Mathf.Clamp01(0.1f * Mathf.Pow(num8, 2f) + 0.25f * num8 + 0.1f);
-		float num9 = Mathf.Clamp((float)inversions, 0f, 14f);
-		inversionsNausea = Mathf.Clamp01((-0.000124008f * Mathf.Pow(num9, 3f) + 0.00228175f * Mathf.Pow(num9, 2f) + 0.0209325f * num9) * trackedRide.inversionsMultiplierNausea);
+		latGTimeNausea *= Mathf.Clamp01(0.1f * Mathf.Pow(peakLatGForNausea, 2f) + 0.25f * peakLatGForNausea + 0.1f);
+		float clampedInversions = Mathf.Clamp((float)inversions, 0f, 14f);
+		inversionsNausea = Mathf.Clamp01((-0.000124008f * Mathf.Pow(clampedInversions, 3f) + 0.00228175f * Mathf.Pow(clampedInversions, 2f) + 0.0209325f * clampedInversions) * trackedRide.inversionsMultiplierNausea);
 		dropsNausea = Mathf.Clamp01((0.000134278f * Mathf.Pow(drops, 2f) + 0.00464136f * (float)drops - 0.000475921f) * trackedRide.dropsMultiplierNausea);
 		ratingNausea = Mathf.Max(0f, trackedRide.baseNausea + gForcesNausea + latGTimeNausea + inversionsNausea + dropsNausea);
 		ratingNausea *= trackedRide.getNauseaBonusMultiplier();
-		float num10 = 0f;
+		float directionChangesPerMinute = 0f;
 		// Zero duration leaves direction changes per minute at 0 instead of dividing by zero.
-		if (num3 != 0f)
+		if (durationMinutes != 0f)
 		{
-			num10 = (float)directionChanges / num3;
+			directionChangesPerMinute = (float)directionChanges / durationMinutes;
 		}
-		float num11 = trackedRide.baseExcitement;
-		float num12 = trackedRide.rideLengthTimeContributionExcitement.Evaluate(num3);
-		num11 += num12;
-		num12 = trackedRide.directionChangesPerMinuteContributionExcitement.Evaluate(num10);
-		num11 += num12;
-		num12 = trackedRide.dropsContributionExcitement.Evaluate((float)drops);
-		num11 += num12;
-		num12 = trackedRide.inversionsContributionExcitement.Evaluate((float)inversions);
-		num11 += num12;
-		num12 = trackedRide.airtimeContributionExcitement.Evaluate(airTime);
-		num11 += num12;
-		num12 = trackedRide.velocityContributionExcitement.Evaluate(maxVelocity * 3.6f);
-		num11 += num12;
-		num12 = trackedRide.maxPositiveVertGContributionExcitement.Evaluate(maxVertG);
-		num11 += num12;
-		num12 = trackedRide.accelerationContributionExcitement.Evaluate(maxLongG);
-		num11 += num12;
-		num12 = trackedRide.averageLatGContributionExcitement.Evaluate(averageLatG);
-		num11 += num12;
+		float excitement = trackedRide.baseExcitement;
+		float contribution = trackedRide.rideLengthTimeContributionExcitement.Evaluate(durationMinutes);
+		excitement += contribution;
+		contribution = trackedRide.directionChangesPerMinuteContributionExcitement.Evaluate(directionChangesPerMinute);
+		excitement += contribution;
+		contribution = trackedRide.dropsContributionExcitement.Evaluate((float)drops);
+		excitement += contribution;
+		contribution = trackedRide.inversionsContributionExcitement.Evaluate((float)inversions);
+		excitement += contribution;
+		contribution = trackedRide.airtimeContributionExcitement.Evaluate(airTime);
+		excitement += contribution;
+		contribution = trackedRide.velocityContributionExcitement.Evaluate(maxVelocity * 3.6f);
+		excitement += contribution;
+		contribution = trackedRide.maxPositiveVertGContributionExcitement.Evaluate(maxVertG);
+		excitement += contribution;
+		contribution = trackedRide.accelerationContributionExcitement.Evaluate(maxLongG);
+		excitement += contribution;
+		contribution = trackedRide.averageLatGContributionExcitement.Evaluate(averageLatG);
+		excitement += contribution;
 		// Peaks near 7 or 8 underground/overground changes and is capped at 0.15. It reaches 0
 		// again at 15 changes and beyond.
-		num12 = Mathf.Clamp(-0.00277778f * Mathf.Pow(undergroundOvergroundChanges, 2f) + 0.0416667f * (float)undergroundOvergroundChanges, 0f, 0.15f);
-		num11 += num12;
-		num12 = Mathf.Clamp(0.0097518f * (float)trackAttachments - 0.000623434f * Mathf.Pow(trackAttachments, 2f) + 1.31672E-05f * Mathf.Pow(trackAttachments, 3f), 0f, 0.05f);
-		num11 += num12;
-		ratingExcitement = num11;
+		contribution = Mathf.Clamp(-0.00277778f * Mathf.Pow(undergroundOvergroundChanges, 2f) + 0.0416667f * (float)undergroundOvergroundChanges, 0f, 0.15f);
+		excitement += contribution;
+		contribution = Mathf.Clamp(0.0097518f * (float)trackAttachments - 0.000623434f * Mathf.Pow(trackAttachments, 2f) + 1.31672E-05f * Mathf.Pow(trackAttachments, 3f), 0f, 0.05f);
+		excitement += contribution;
+		ratingExcitement = excitement;
 		if (trackedRide.isRace)
 		{
 			ratingExcitement += (float)Mathf.Min(trackedRide.Track.trains.Count, 12) * 0.008f;
@@ -456,7 +456,7 @@ public class TrackedRideStats : SerializedRawObject
 		ratingExcitement += trackedRide.maxDecorationContributionExcitement * trackedRide.getDecoResultScore();
 		// Scales down short rides by duration in seconds: 0 s keeps 0.25, 30 s keeps about 0.85,
 		// and from about 35 s the full value is kept.
-		ratingExcitement *= Mathf.Clamp01(0.000257143f * num * num + 0.0124286f * num + 0.25f);
+		ratingExcitement *= Mathf.Clamp01(0.000257143f * runDuration * runDuration + 0.0124286f * runDuration + 0.25f);
 		// The factor is 1 at intensity 0.9 and falls as intensity rises, e.g. 1.5 gives 0.4.
 		// excitementImportanceIntensity sets how much of that cut is applied.
 		if (ratingIntensity > 0.9f)
