@@ -25,14 +25,14 @@ public class BumperCars : FlatRide
 
     /// <summary>
     /// The short bitmasks in carCollisions hold one bit per other car, so the car count must stay
-    /// at or below 16; the loops below also hardcode 12 rather than reading this constant.
+    /// at or below 16.
     /// </summary>
     private const int numCars = 12;
 
     private const int numBalls = 3;
 
     /// <summary>
-    /// Matches the 0.5 inset used when picking random spawn centres in Initialize.
+    /// Inset from the walls used when picking random spawn centres in Initialize.
     /// </summary>
     private const float sizeSpawnBuffer = 0.5f;
 
@@ -64,7 +64,7 @@ public class BumperCars : FlatRide
     [UnityEngine.SerializeField]
     private Collider floorCollider;
 
-    private BumperCarBall[] bumperCarBalls = new BumperCarBall[3];
+    private BumperCarBall[] bumperCarBalls = new BumperCarBall[numBalls];
 
     [Serialized]
     [DontInstantiateNewWhenDeserializing]
@@ -75,36 +75,35 @@ public class BumperCars : FlatRide
     private AttractionSettingToggle footballModeSettings = new AttractionSettingToggle(defaultValue: false, I18N.GetString("Football Mode"));
 
     [Serialized]
-    private List<BumperCar.BumperCarCapsule> bumperCarCapsules = new List<BumperCar.BumperCarCapsule>(12);
+    private List<BumperCar.BumperCarCapsule> bumperCarCapsules = new List<BumperCar.BumperCarCapsule>(numCars);
 
     /// <summary>
     /// Per car, a bit for each other car it touched last tick; a set bit stops collisionEnter from
     /// firing again while the contact lasts.
     /// </summary>
     [Serialized]
-    private short[] carCollisions = new short[12];
+    private short[] carCollisions = new short[numCars];
 
-    private short[] currentCarCollisions = new short[12];
+    private short[] currentCarCollisions = new short[numCars];
 
     /// <summary>
     /// Per car, bits 1 to 4 mark the left, right, down and up walls touched last tick.
     /// </summary>
     [Serialized]
-    private byte[] carWallCollisions = new byte[12];
+    private byte[] carWallCollisions = new byte[numCars];
 
-    private byte[] currentCarWallCollisions = new byte[12];
+    private byte[] currentCarWallCollisions = new byte[numCars];
 
     private List<BumperCarCollision> capsuleCollisions = new List<BumperCarCollision>(12);
 
     protected override void Awake()
     {
         // Prefabs are cycled, so with 5 prefabs car 5 reuses prefab 0.
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < numCars; i++)
         {
             BumperCar bumperCar = UnityEngine.Object.Instantiate(bumperCarGOs[i % bumperCarGOs.Length]);
             bumperCar.bumperCars = this;
-            UnityEngine.Transform transform = bumperCar.transform;
-            transform.parent = base.transform;
+            bumperCar.transform.parent = base.transform;
             cars.Add(bumperCar);
         }
         base.Awake();
@@ -123,10 +122,10 @@ public class BumperCars : FlatRide
         }
         // Every capsule takes its size from the first prefab's collider, whatever prefab each car
         // used.
-        CapsuleCollider component = bumperCarGOs[0].GetComponent<CapsuleCollider>();
-        Vector3 center = component.center;
+        CapsuleCollider carCollider = bumperCarGOs[0].GetComponent<CapsuleCollider>();
+        Vector3 center = carCollider.center;
         center.y = 0f;
-        bool flag = false;
+        bool spawnedNewCars = false;
         for (int i = 0; i < cars.Count; i++)
         {
             BumperCar bumperCar = cars[i];
@@ -138,32 +137,32 @@ public class BumperCars : FlatRide
                     angle = RandomGenerator.Instance().Range(0, 360),
                     angularDrag = 0.8f,
                     backupStart = RandomGenerator.Instance().Range(1.5f, 3f),
-                    center = new Vector2(RandomGenerator.Instance().Range((0f - xSize) / 2f + 0.5f, xSize / 2f - 0.5f), RandomGenerator.Instance().Range((0f - zSize) / 2f + 0.5f, zSize / 2f - 0.5f)),
+                    center = new Vector2(RandomGenerator.Instance().Range((0f - xSize) / 2f + sizeSpawnBuffer, xSize / 2f - sizeSpawnBuffer), RandomGenerator.Instance().Range((0f - zSize) / 2f + sizeSpawnBuffer, zSize / 2f - sizeSpawnBuffer)),
                     mass = 3f
                 });
-                flag = true;
+                spawnedNewCars = true;
             }
             bumperCar.Initialize(bumperCarCapsules[i], carsRunning, center);
         }
-        foreach (BumperCar.BumperCarCapsule bumperCarCapsule2 in bumperCarCapsules)
+        foreach (BumperCar.BumperCarCapsule bumperCarCapsule in bumperCarCapsules)
         {
             // Height here is the straight segment between the two end spheres, e.g. a collider of
             // height 1.2 and radius 0.3 gives 0.6.
-            bumperCarCapsule2.height = component.height - component.radius * 2f;
-            bumperCarCapsule2.radius = component.radius;
+            bumperCarCapsule.height = carCollider.height - carCollider.radius * 2f;
+            bumperCarCapsule.radius = carCollider.radius;
         }
         // Freshly spawned cars may overlap, so they are pushed apart (with an extra 0.01 gap) and
         // walled in up to five times, stopping early once no overlaps remain.
-        if (flag)
+        if (spawnedNewCars)
         {
-            int num = 5;
+            int attemptsLeft = 5;
             do
             {
                 collideCars(0.01f);
                 constrainCars();
-                num--;
+                attemptsLeft--;
             }
-            while (num > 0 && capsuleCollisions.Count > 0);
+            while (attemptsLeft > 0 && capsuleCollisions.Count > 0);
         }
         // Puts the car rigidbodies at the capsule poses before seats are read.
         setPositionsOnLetGuestsInOrOut();
@@ -207,16 +206,14 @@ public class BumperCars : FlatRide
         {
             for (int i = 0; i < cars.Count; i++)
             {
-                Collider[] components = cars[i].GetComponents<Collider>();
-                foreach (Collider collider in components)
+                foreach (Collider collider in cars[i].GetComponents<Collider>())
                 {
                     Physics.IgnoreCollision(floorCollider, collider);
                     // Only pairs with j > i are visited; IgnoreCollision is symmetric, so each
                     // pair needs one call.
                     for (int j = i + 1; j < cars.Count; j++)
                     {
-                        Collider[] components2 = cars[j].GetComponents<Collider>();
-                        foreach (Collider other in components2)
+                        foreach (Collider other in cars[j].GetComponents<Collider>())
                         {
                             Physics.IgnoreCollision(other, collider);
                         }
@@ -246,7 +243,7 @@ public class BumperCars : FlatRide
     {
         if (stationController != null && stationController.getState() == StationController.State.ACTIVE)
         {
-            bool flag = carsRunning;
+            bool wasRunning = carsRunning;
             // Cars stop driving five seconds before the duration ends, leaving time to coast; a
             // duration of 60 stops them at 55 s.
             carsRunning = runningForSeconds < (float)durationSettings.duration - 5f;
@@ -255,12 +252,12 @@ public class BumperCars : FlatRide
                 runLoopSounds[i % runLoopSounds.Length].setParameter(cars[i].getVelocityPercentage());
                 // Edge detection on the running flag: stop and start are sent once per transition,
                 // not every tick.
-                if (flag && !carsRunning)
+                if (wasRunning && !carsRunning)
                 {
                     runLoopSounds[i % runLoopSounds.Length].stop();
                     cars[i].stop();
                 }
-                else if (!flag && carsRunning)
+                else if (!wasRunning && carsRunning)
                 {
                     cars[i].start();
                 }
@@ -284,71 +281,71 @@ public class BumperCars : FlatRide
     private void collideCars(float collisionBuffer = 0f)
     {
         capsuleCollisions.Clear();
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < numCars; i++)
         {
             currentCarCollisions[i] = 0;
         }
         // Broad phase: squared bound on centre distance, so pairs farther apart skip the exact
         // capsule test.
-        float num = Mathf.Pow((bumperCarCapsules[0].height + bumperCarCapsules[0].radius) * 2f, 2f);
-        for (int j = 0; j < 12; j++)
+        float broadPhaseSqrDistance = Mathf.Pow((bumperCarCapsules[0].height + bumperCarCapsules[0].radius) * 2f, 2f);
+        for (int j = 0; j < numCars; j++)
         {
-            for (int k = j + 1; k < 12; k++)
+            for (int k = j + 1; k < numCars; k++)
             {
-                if (Vector2.SqrMagnitude(bumperCarCapsules[j].center - bumperCarCapsules[k].center) > num)
+                if (Vector2.SqrMagnitude(bumperCarCapsules[j].center - bumperCarCapsules[k].center) > broadPhaseSqrDistance)
                 {
                     continue;
                 }
-                BumperCarCollision collision;
+                BumperCarCollision collisionJK;
                 // The test is run both ways because it samples only one endpoint of the first
                 // capsule; when both hit, the deeper result wins.
-                bool flag = testCollision(bumperCarCapsules[j], bumperCarCapsules[k], out collision);
-                BumperCarCollision collision2;
-                bool flag2 = testCollision(bumperCarCapsules[k], bumperCarCapsules[j], out collision2);
-                if (flag && !flag2)
+                bool hitJK = testCollision(bumperCarCapsules[j], bumperCarCapsules[k], out collisionJK);
+                BumperCarCollision collisionKJ;
+                bool hitKJ = testCollision(bumperCarCapsules[k], bumperCarCapsules[j], out collisionKJ);
+                if (hitJK && !hitKJ)
                 {
-                    capsuleCollisions.Add(collision);
+                    capsuleCollisions.Add(collisionJK);
                 }
-                else if (flag2 && !flag)
+                else if (hitKJ && !hitJK)
                 {
-                    capsuleCollisions.Add(collision2);
+                    capsuleCollisions.Add(collisionKJ);
                 }
-                else if (flag & flag2)
+                else if (hitJK & hitKJ)
                 {
-                    if (collision.depth >= collision2.depth)
+                    if (collisionJK.depth >= collisionKJ.depth)
                     {
-                        capsuleCollisions.Add(collision);
+                        capsuleCollisions.Add(collisionJK);
                     }
                     else
                     {
-                        capsuleCollisions.Add(collision2);
+                        capsuleCollisions.Add(collisionKJ);
                     }
                 }
             }
         }
         foreach (BumperCarCollision capsuleCollision in capsuleCollisions)
         {
-            float num2 = capsuleCollision.capsuleA.mass + capsuleCollision.capsuleB.mass;
-            float num3 = capsuleCollision.depth + collisionBuffer;
+            float totalMass = capsuleCollision.capsuleA.mass + capsuleCollision.capsuleB.mass;
+            float separation = capsuleCollision.depth + collisionBuffer;
             // Each car is moved by the share of the separation weighted by the other car's mass;
             // with equal masses of 3 each moves half the depth.
-            capsuleCollision.capsuleA.center += capsuleCollision.normal * num3 * (1f - capsuleCollision.capsuleA.mass / num2);
-            capsuleCollision.capsuleB.center -= capsuleCollision.normal * num3 * (1f - capsuleCollision.capsuleB.mass / num2);
-            Vector2 velocityAtPoint = capsuleCollision.capsuleA.getVelocityAtPoint(capsuleCollision.point);
-            Vector2 velocityAtPoint2 = capsuleCollision.capsuleB.getVelocityAtPoint(capsuleCollision.point);
-            Vector2 a = Vector2.Scale(capsuleCollision.normal, velocityAtPoint);
-            Vector2 a2 = Vector2.Scale(capsuleCollision.normal, velocityAtPoint2);
+            capsuleCollision.capsuleA.center += capsuleCollision.normal * separation * (1f - capsuleCollision.capsuleA.mass / totalMass);
+            capsuleCollision.capsuleB.center -= capsuleCollision.normal * separation * (1f - capsuleCollision.capsuleB.mass / totalMass);
+            Vector2 velocityAtPointA = capsuleCollision.capsuleA.getVelocityAtPoint(capsuleCollision.point);
+            Vector2 velocityAtPointB = capsuleCollision.capsuleB.getVelocityAtPoint(capsuleCollision.point);
+            Vector2 normalVelocityA = Vector2.Scale(capsuleCollision.normal, velocityAtPointA);
+            Vector2 normalVelocityB = Vector2.Scale(capsuleCollision.normal, velocityAtPointB);
             // Signed speed along the normal: the magnitude of the componentwise product, carrying
             // the sign of its dot with the normal.
-            float num4 = a.magnitude * Mathf.Sign(Vector2.Dot(a, capsuleCollision.normal));
-            float num5 = a2.magnitude * Mathf.Sign(Vector2.Dot(a2, capsuleCollision.normal));
+            float speedA = normalVelocityA.magnitude * Mathf.Sign(Vector2.Dot(normalVelocityA, capsuleCollision.normal));
+            float speedB = normalVelocityB.magnitude * Mathf.Sign(Vector2.Dot(normalVelocityB, capsuleCollision.normal));
             // One-dimensional elastic collision formulas giving the post-impact normal speeds of A
             // and B.
-            float num6 = (capsuleCollision.capsuleA.mass - capsuleCollision.capsuleB.mass) / num2 * num4 + 2f * capsuleCollision.capsuleB.mass / num2 * num5;
-            float num7 = 2f * capsuleCollision.capsuleB.mass / num2 * num4 + (capsuleCollision.capsuleB.mass - capsuleCollision.capsuleA.mass) / num2 * num5;
-            capsuleCollision.capsuleA.applyForceAtPoint(capsuleCollision.point, capsuleCollision.normal, num6 * 2f);
-            capsuleCollision.capsuleB.applyForceAtPoint(capsuleCollision.point, capsuleCollision.normal, num7 * 2f);
-            float relativeVelocityMagnitude = (velocityAtPoint - velocityAtPoint2).magnitude;
+            float newSpeedA = (capsuleCollision.capsuleA.mass - capsuleCollision.capsuleB.mass) / totalMass * speedA + 2f * capsuleCollision.capsuleB.mass / totalMass * speedB;
+            float newSpeedB = 2f * capsuleCollision.capsuleB.mass / totalMass * speedA + (capsuleCollision.capsuleB.mass - capsuleCollision.capsuleA.mass) / totalMass * speedB;
+            capsuleCollision.capsuleA.applyForceAtPoint(capsuleCollision.point, capsuleCollision.normal, newSpeedA * 2f);
+            capsuleCollision.capsuleB.applyForceAtPoint(capsuleCollision.point, capsuleCollision.normal, newSpeedB * 2f);
+            float relativeVelocityMagnitude = (velocityAtPointA - velocityAtPointB).magnitude;
             // IndexOf finds the car by reference, so capsules must be the same objects stored in
             // bumperCarCapsules.
             int carNumberA = bumperCarCapsules.IndexOf(capsuleCollision.capsuleA);
@@ -356,7 +353,7 @@ public class BumperCars : FlatRide
             onCarCollision(carNumberA, carNumberB, relativeVelocityMagnitude);
             onCarCollision(carNumberB, carNumberA, relativeVelocityMagnitude);
         }
-        for (int l = 0; l < 12; l++)
+        for (int l = 0; l < numCars; l++)
         {
             // Clears the bit for any pair not touching this tick, so the next contact fires
             // collisionEnter again.
@@ -384,31 +381,31 @@ public class BumperCars : FlatRide
     /// </summary>
     private bool testCollision(BumperCar.BumperCarCapsule a, BumperCar.BumperCarCapsule b, out BumperCarCollision collision)
     {
-        Vector2 vector = b.pointA - a.pointA;
-        Vector2 vector2 = b.pointB - a.pointA;
-        Vector2 vector3 = b.pointA - a.pointB;
-        Vector2 vector4 = b.pointB - a.pointB;
-        float sqrMagnitude = vector.sqrMagnitude;
-        float sqrMagnitude2 = vector2.sqrMagnitude;
-        float sqrMagnitude3 = vector3.sqrMagnitude;
-        float sqrMagnitude4 = vector4.sqrMagnitude;
+        Vector2 offsetAA = b.pointA - a.pointA;
+        Vector2 offsetAB = b.pointB - a.pointA;
+        Vector2 offsetBA = b.pointA - a.pointB;
+        Vector2 offsetBB = b.pointB - a.pointB;
+        float sqrDistanceAA = offsetAA.sqrMagnitude;
+        float sqrDistanceAB = offsetAB.sqrMagnitude;
+        float sqrDistanceBA = offsetBA.sqrMagnitude;
+        float sqrDistanceBB = offsetBB.sqrMagnitude;
         // Uses pointB when either of its distances to b's ends is shorter than one of pointA's,
         // otherwise pointA.
-        Vector2 vector5 = ((!(sqrMagnitude3 < sqrMagnitude) && !(sqrMagnitude3 < sqrMagnitude2) && !(sqrMagnitude4 < sqrMagnitude) && !(sqrMagnitude4 < sqrMagnitude2)) ? a.pointA : a.pointB);
-        Vector2 vector6 = ClosestPointOnLineSegment(b.pointA, b.pointB, vector5);
-        Vector2 vector7 = vector5 - vector6;
-        float sqrMagnitude5 = vector7.sqrMagnitude;
-        if (sqrMagnitude5 > Mathf.Pow(a.radius + b.radius, 2f))
+        Vector2 nearEnd = ((!(sqrDistanceBA < sqrDistanceAA) && !(sqrDistanceBA < sqrDistanceAB) && !(sqrDistanceBB < sqrDistanceAA) && !(sqrDistanceBB < sqrDistanceAB)) ? a.pointA : a.pointB);
+        Vector2 closestPoint = ClosestPointOnLineSegment(b.pointA, b.pointB, nearEnd);
+        Vector2 endOffset = nearEnd - closestPoint;
+        float sqrDistance = endOffset.sqrMagnitude;
+        if (sqrDistance > Mathf.Pow(a.radius + b.radius, 2f))
         {
             collision = default(BumperCarCollision);
             return false;
         }
-        float num = 0f - (Mathf.Sqrt(sqrMagnitude5) - a.radius - b.radius);
+        float penetration = 0f - (Mathf.Sqrt(sqrDistance) - a.radius - b.radius);
         collision = new BumperCarCollision
         {
-            depth = num,
-            normal = vector7.normalized,
-            point = (vector5 + vector6) / 2f,
+            depth = penetration,
+            normal = endOffset.normalized,
+            point = (nearEnd + closestPoint) / 2f,
             capsuleA = a,
             capsuleB = b
         };
@@ -417,43 +414,43 @@ public class BumperCars : FlatRide
 
     private Vector2 ClosestPointOnLineSegment(Vector2 a, Vector2 b, Vector2 point)
     {
-        Vector2 vector = b - a;
+        Vector2 segment = b - a;
         // Projection parameter t along the segment; clamping to 0..1 keeps the result between a
         // and b. Zero-length segments divide by zero here.
-        float num = Vector2.Dot(point - a, vector) / Vector2.Dot(vector, vector);
-        return a + Mathf.Clamp01(num) * vector;
+        float t = Vector2.Dot(point - a, segment) / Vector2.Dot(segment, segment);
+        return a + Mathf.Clamp01(t) * segment;
     }
 
     private void constrainCars()
     {
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < numCars; i++)
         {
             currentCarWallCollisions[i] = 0;
         }
         // Half the capsule's full length: centre to the tip of an end sphere, used as a coarse
         // check before the exact wall test.
-        float num = bumperCarCapsules[0].height / 2f + bumperCarCapsules[0].radius;
-        for (int j = 0; j < 12; j++)
+        float halfLength = bumperCarCapsules[0].height / 2f + bumperCarCapsules[0].radius;
+        for (int j = 0; j < numCars; j++)
         {
             BumperCar.BumperCarCapsule capsule = bumperCarCapsules[j];
-            if (capsule.center.x < (0f - xSize) / 2f + 0.13f + num)
+            if (capsule.center.x < (0f - xSize) / 2f + sizeCollisionBuffer + halfLength)
             {
-                constrainCarSide(j, capsule, Vector2.left * (xSize / 2f - 0.13f), 1);
+                constrainCarSide(j, capsule, Vector2.left * (xSize / 2f - sizeCollisionBuffer), 1);
             }
-            if (capsule.center.x > xSize / 2f - 0.13f - num)
+            if (capsule.center.x > xSize / 2f - sizeCollisionBuffer - halfLength)
             {
-                constrainCarSide(j, capsule, Vector2.right * (xSize / 2f - 0.13f), 2);
+                constrainCarSide(j, capsule, Vector2.right * (xSize / 2f - sizeCollisionBuffer), 2);
             }
-            if (capsule.center.y < (0f - zSize) / 2f + 0.13f + num)
+            if (capsule.center.y < (0f - zSize) / 2f + sizeCollisionBuffer + halfLength)
             {
-                constrainCarSide(j, capsule, Vector2.down * (zSize / 2f - 0.13f), 3);
+                constrainCarSide(j, capsule, Vector2.down * (zSize / 2f - sizeCollisionBuffer), 3);
             }
-            if (capsule.center.y > zSize / 2f - 0.13f - num)
+            if (capsule.center.y > zSize / 2f - sizeCollisionBuffer - halfLength)
             {
-                constrainCarSide(j, capsule, Vector2.up * (zSize / 2f - 0.13f), 4);
+                constrainCarSide(j, capsule, Vector2.up * (zSize / 2f - sizeCollisionBuffer), 4);
             }
         }
-        for (int k = 0; k < 12; k++)
+        for (int k = 0; k < numCars; k++)
         {
             carWallCollisions[k] &= currentCarWallCollisions[k];
         }
@@ -461,29 +458,29 @@ public class BumperCars : FlatRide
 
     /// <summary>
     /// side points from the ride centre to a wall, with length equal to the wall's distance inset
-    /// by the collision buffer. num2 is how far the farther capsule end, plus radius, pokes past
+    /// by the collision buffer. penetration is how far the farther capsule end, plus radius, pokes past
     /// that wall.
     /// </summary>
     private void constrainCarSide(int carIndex, BumperCar.BumperCarCapsule capsule, Vector2 side, int wallIndex)
     {
         Vector2 pointA = capsule.pointA;
         Vector2 pointB = capsule.pointB;
-        float num = Mathf.Max(Mathf.Abs(side.x), Mathf.Abs(side.y));
-        float sqrMagnitude = Vector2.Scale(pointA, side.normalized).sqrMagnitude;
-        float sqrMagnitude2 = Vector2.Scale(pointB, side.normalized).sqrMagnitude;
-        float num2 = Mathf.Sqrt(Mathf.Max(sqrMagnitude, sqrMagnitude2)) + capsule.radius - num;
-        if (!(num2 <= 0f))
+        float wallDistance = Mathf.Max(Mathf.Abs(side.x), Mathf.Abs(side.y));
+        float sqrAlongA = Vector2.Scale(pointA, side.normalized).sqrMagnitude;
+        float sqrAlongB = Vector2.Scale(pointB, side.normalized).sqrMagnitude;
+        float penetration = Mathf.Sqrt(Mathf.Max(sqrAlongA, sqrAlongB)) + capsule.radius - wallDistance;
+        if (!(penetration <= 0f))
         {
-            capsule.center -= side.normalized * num2;
+            capsule.center -= side.normalized * penetration;
             // The force is applied at the end that penetrates most, on its outer edge, so the wall
             // also turns the car.
-            Vector2 vector = ((!(sqrMagnitude >= sqrMagnitude2)) ? (pointB + side.normalized * capsule.radius) : (pointA + side.normalized * capsule.radius));
-            float magnitude = Vector2.Scale(capsule.getVelocityAtPoint(vector), side.normalized).magnitude;
-            capsule.applyForceAtPoint(vector, 0f - side.normalized, magnitude * 2f);
+            Vector2 contactPoint = ((!(sqrAlongA >= sqrAlongB)) ? (pointB + side.normalized * capsule.radius) : (pointA + side.normalized * capsule.radius));
+            float wallSpeed = Vector2.Scale(capsule.getVelocityAtPoint(contactPoint), side.normalized).magnitude;
+            capsule.applyForceAtPoint(contactPoint, 0f - side.normalized, wallSpeed * 2f);
             if ((carWallCollisions[carIndex] & (1 << wallIndex)) == 0)
             {
                 carWallCollisions[carIndex] |= (byte)(1 << wallIndex);
-                cars[carIndex].collisionEnter(magnitude);
+                cars[carIndex].collisionEnter(wallSpeed);
             }
             cars[carIndex].collisionStay();
             currentCarWallCollisions[carIndex] |= (byte)(1 << wallIndex);
@@ -498,12 +495,12 @@ public class BumperCars : FlatRide
 
     public override float getExcitementRating()
     {
-        float num = base.getExcitementRating();
+        float rating = base.getExcitementRating();
         if (footballModeSettings.value)
         {
-            num += 0.05f;
+            rating += 0.05f;
         }
-        return num;
+        return rating;
     }
 
     protected override void OnDestroy()
@@ -531,14 +528,14 @@ public class BumperCars : FlatRide
     public Vector3 getRandomFootballPosition()
     {
         // Assumes football mode is on; the balls are null otherwise.
-        return bumperCarBalls[RandomGenerator.Instance().Range(0, 3)].transform.localPosition;
+        return bumperCarBalls[RandomGenerator.Instance().Range(0, numBalls)].transform.localPosition;
     }
 
     private void spawnDespawnFootball()
     {
         // Brings the three ball slots in line with the toggle: destroys balls when it is off and
         // creates missing ones when it is on.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < numBalls; i++)
         {
             if (!footballModeSettings.value && bumperCarBalls[i] != null)
             {
@@ -558,11 +555,11 @@ public class BumperCars : FlatRide
 
     public override float gaugeInterest(IAttractionRider attractionRider)
     {
-        float num = base.gaugeInterest(attractionRider);
+        float interest = base.gaugeInterest(attractionRider);
         if (footballModeSettings.value)
         {
-            num *= 1.05f;
+            interest *= 1.05f;
         }
-        return num;
+        return interest;
     }
 }

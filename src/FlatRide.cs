@@ -111,9 +111,9 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		// Seats have to exist before setupAttractionTransforms walks their parents.
 		this.seats.initialize(base.transform);
 		this.seats.applySeatConfigurations(this.seatConfigurations);
-		foreach (object obj in this.seats)
+		foreach (object seat in this.seats)
 		{
-			((FlatRideSeat)obj).flatRide = this;
+			((FlatRideSeat)seat).flatRide = this;
 		}
 		this.setupAttractionTransforms();
 	}
@@ -155,27 +155,27 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 	{
 		base.gameObject.AddComponent<AttractionTransform>();
 		Stack<Transform> stack = new Stack<Transform>();
-		foreach (object obj in this.seats)
+		foreach (object seat in this.seats)
 		{
-			Transform transform = ((FlatRideSeat)obj).transform;
+			Transform node = ((FlatRideSeat)seat).transform;
 			for (;;)
 			{
-				stack.Push(transform);
-				transform = transform.parent;
-				if (!(transform != null) || !(transform != base.transform))
+				stack.Push(node);
+				node = node.parent;
+				if (!(node != null) || !(node != base.transform))
 				{
 					break;
 				}
 				AttractionTransform attractionTransform;
-				if (transform.TryGetComponent<AttractionTransform>(out attractionTransform))
+				if (node.TryGetComponent<AttractionTransform>(out attractionTransform))
 				{
 					break;
 				}
 			}
 			while (stack.Count > 0)
 			{
-				transform = stack.Pop();
-				transform.gameObject.AddComponent<AttractionTransform>();
+				node = stack.Pop();
+				node.gameObject.AddComponent<AttractionTransform>();
 			}
 		}
 	}
@@ -207,23 +207,23 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		}
 		base.Initialize();
 
-		LightSequence component = base.GetComponent<LightSequence>();
+		LightSequence lightSequence = base.GetComponent<LightSequence>();
 		// A newly placed ride starts with the designed duration and the sequence's default
 		// colours. A loaded ride keeps its saved colours unless their count no longer matches the
 		// sequence.
 		if (!this.isDeserialized)
 		{
 			this.duration = this.approximateRideDuration;
-			if (component != null)
+			if (lightSequence != null)
 			{
-				this.lightColors = (Color[])component.customColors.Clone();
+				this.lightColors = (Color[])lightSequence.customColors.Clone();
 			}
 		}
-		else if (component != null)
+		else if (lightSequence != null)
 		{
-			if (this.lightColors == null || this.lightColors.Length != component.customColors.Length)
+			if (this.lightColors == null || this.lightColors.Length != lightSequence.customColors.Length)
 			{
-				this.lightColors = (Color[])component.customColors.Clone();
+				this.lightColors = (Color[])lightSequence.customColors.Clone();
 			}
 			this.setLightColors(this.lightColors);
 		}
@@ -332,9 +332,9 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		{
 			flatRidePlatform.Kill();
 		}
-		foreach (object obj in this.seats)
+		foreach (object seat in this.seats)
 		{
-			((Seat)obj).kill();
+			((Seat)seat).kill();
 		}
 	}
 
@@ -369,16 +369,16 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		// to load, the whole ride is killed, because a partial footprint cannot be repaired here.
 		if (this.platformTiles.Count > 0)
 		{
-			bool flag = false;
+			bool missingTiles = false;
 			for (int i = this.platformTiles.Count - 1; i >= 0; i--)
 			{
 				if (this.platformTiles[i] == null)
 				{
 					this.platformTiles.RemoveAt(i);
-					flag = true;
+					missingTiles = true;
 				}
 			}
-			if (flag)
+			if (missingTiles)
 			{
 				this.Kill();
 				throw new NonFatalException("FlatRide is missing some platform tiles! Killed.");
@@ -405,13 +405,13 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 				// xSize * zSize entries.
 				if (this.gameController.park.getTerrain(tilePos) != null)
 				{
-					FlatRidePlatform flatRidePlatform2 = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<FlatRidePlatform>(Prefabs.FlatRidePlatform);
-					flatRidePlatform2.transform.parent = base.transform;
-					flatRidePlatform2.transform.position = tilePos;
-					flatRidePlatform2.attraction = this;
-					flatRidePlatform2.stationController = this.stationControllers[0];
-					flatRidePlatform2.Initialize();
-					this.platformTiles.Add(flatRidePlatform2);
+					FlatRidePlatform newPlatform = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<FlatRidePlatform>(Prefabs.FlatRidePlatform);
+					newPlatform.transform.parent = base.transform;
+					newPlatform.transform.position = tilePos;
+					newPlatform.attraction = this;
+					newPlatform.stationController = this.stationControllers[0];
+					newPlatform.Initialize();
+					this.platformTiles.Add(newPlatform);
 				}
 			}
 		}
@@ -427,11 +427,11 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 				break;
 			}
 		}
-		using (List<FlatRidePlatform>.Enumerator enumerator2 = this.platformTiles.GetEnumerator())
+		using (List<FlatRidePlatform>.Enumerator enumerator = this.platformTiles.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (enumerator.MoveNext())
 			{
-				enumerator2.Current.mirrorStyle();
+				enumerator.Current.mirrorStyle();
 			}
 		}
 	}
@@ -441,8 +441,8 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		// Spreads the base price evenly over the tiles, then weights each tile by its terrain
 		// building cost. Example: 1200 over 3x4 tiles is 100 per tile, so a tile with multiplier
 		// 1.5 costs 150. Tiles without terrain count at 1.
-		float num = base.getRealPrice() / (float)(this.xSize * this.zSize);
-		float num2 = 0f;
+		float pricePerTile = base.getRealPrice() / (float)(this.xSize * this.zSize);
+		float totalPrice = 0f;
 		int xsizeReal = this.getXSizeReal();
 		int zsizeReal = this.getZSizeReal();
 		for (int i = 0; i < xsizeReal; i++)
@@ -451,15 +451,15 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 			{
 				Vector3 tilePos = this.getTilePos(i, j);
 				LandPatch terrain = this.gameController.park.getTerrain(tilePos);
-				float num3 = 1f;
+				float costMultiplier = 1f;
 				if (terrain != null)
 				{
-					num3 = terrain.calculateExtraBuildingCostsMultiplier(tilePos);
+					costMultiplier = terrain.calculateExtraBuildingCostsMultiplier(tilePos);
 				}
-				num2 += num * num3;
+				totalPrice += pricePerTile * costMultiplier;
 			}
 		}
-		return num2;
+		return totalPrice;
 	}
 
 		public override float calculateRequiredTimeForTransportationBetweenStations(StationController fromStation, StationController toStation)
@@ -478,8 +478,8 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 			}
 			else
 			{
-				float num = 3.40282347E+38f;
-				float num2 = 3.40282347E+38f;
+				float closestEntranceDistance = float.MaxValue;
+				float closestExitDistance = float.MaxValue;
 				foreach (Waypoint waypoint in flatRideStationController.waypoints.waypoints)
 				{
 					Vector3 worldPosition = waypoint.getWorldPosition(base.transform);
@@ -488,19 +488,19 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 						// Measures to a point half a unit behind the entrance along its forward
 						// direction, and picks the nearest waypoint to it. The exit search below
 						// does the same for the exit.
-						float num3 = Vector3.Distance(worldPosition, stationController.getEntrance().centerPosition - stationController.getEntrance().transform.forward * 0.5f);
-						if (num3 < num)
+						float entranceDistance = Vector3.Distance(worldPosition, stationController.getEntrance().centerPosition - stationController.getEntrance().transform.forward * 0.5f);
+						if (entranceDistance < closestEntranceDistance)
 						{
-							num = num3;
+							closestEntranceDistance = entranceDistance;
 							flatRideStationController.entranceWaypoint = waypoint;
 						}
 					}
 					if (stationController.getExit() != null)
 					{
-						float num4 = Vector3.Distance(worldPosition, stationController.getExit().centerPosition - stationController.getExit().transform.forward * 0.5f);
-						if (num4 < num2)
+						float exitDistance = Vector3.Distance(worldPosition, stationController.getExit().centerPosition - stationController.getExit().transform.forward * 0.5f);
+						if (exitDistance < closestExitDistance)
 						{
-							num2 = num4;
+							closestExitDistance = exitDistance;
 							flatRideStationController.exitWaypoint = waypoint;
 						}
 					}
@@ -607,36 +607,36 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 			return;
 		}
 		Vector3 tilePos = this.getTilePos(x, z);
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(rideFenceStyle.fenceGO);
+		GameObject fence = UnityEngine.Object.Instantiate<GameObject>(rideFenceStyle.fenceGO);
 		// Places the fence just inside the tile edge on the given side. 0.4875 sits slightly short
 		// of the half-tile border.
-		gameObject.transform.position = tilePos + direction * 0.4875f;
-		gameObject.transform.forward = direction;
-		gameObject.transform.parent = base.transform;
-		this.fences.Add(gameObject);
+		fence.transform.position = tilePos + direction * 0.4875f;
+		fence.transform.forward = direction;
+		fence.transform.parent = base.transform;
+		this.fences.Add(fence);
 	}
 
 		public override List<Vector3> getPathFromSeatToExit(Seat seat, Exit exit)
 	{
-		List<Vector3> list;
+		List<Vector3> path;
 		if (seat != null)
 		{
 			FlatRideStationController flatRideStationController = exit.getStationController() as FlatRideStationController;
 			Waypoint closestWaypointTo = flatRideStationController.waypoints.getClosestWaypointTo(seat.cachedTransform.position, false);
-			list = PathfindingWaypoints.Instance.findPath(flatRideStationController.waypoints, closestWaypointTo, flatRideStationController.exitWaypoint, true);
+			path = PathfindingWaypoints.Instance.findPath(flatRideStationController.waypoints, closestWaypointTo, flatRideStationController.exitWaypoint, true);
 		}
 		else
 		{
-			list = new List<Vector3>();
+			path = new List<Vector3>();
 		}
 		Vector3 pathDirection = exit.getPathDirection();
-		Vector3 normalized = Vector3.Cross(pathDirection, Vector3.up).normalized;
+		Vector3 sideways = Vector3.Cross(pathDirection, Vector3.up).normalized;
 		// Both points are inserted at the front, so the 0.55 point ends up first and the 0.25
 		// point second, ahead of the waypoint path. A small sideways jitter keeps guests from
 		// sharing one exact line. With no seat, the path is just these two points.
-		list.Insert(0, exit.centerPosition + pathDirection * 0.25f + normalized * RandomGenerator.Instance().Range(-0.1f, 0.1f));
-		list.Insert(0, exit.centerPosition + pathDirection * 0.55f + normalized * RandomGenerator.Instance().Range(-0.15f, 0.15f));
-		return list;
+		path.Insert(0, exit.centerPosition + pathDirection * 0.25f + sideways * RandomGenerator.Instance().Range(-0.1f, 0.1f));
+		path.Insert(0, exit.centerPosition + pathDirection * 0.55f + sideways * RandomGenerator.Instance().Range(-0.15f, 0.15f));
+		return path;
 	}
 
 		public override List<Vector3> getPathFromEntranceToSeat(Entrance entrance, Seat seat)
@@ -644,9 +644,9 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		FlatRideStationController flatRideStationController = entrance.getStationController() as FlatRideStationController;
 		Waypoint closestWaypointTo = flatRideStationController.waypoints.getClosestWaypointTo(seat.cachedTransform.position, false);
 		FlatRideStationController flatRideStationController2 = entrance.getStationController() as FlatRideStationController;
-		List<Vector3> list = PathfindingWaypoints.Instance.findPath(flatRideStationController.waypoints, flatRideStationController2.entranceWaypoint, closestWaypointTo, true);
-		list.Add(entrance.centerPosition);
-		return list;
+		List<Vector3> path = PathfindingWaypoints.Instance.findPath(flatRideStationController.waypoints, flatRideStationController2.entranceWaypoint, closestWaypointTo, true);
+		path.Add(entrance.centerPosition);
+		return path;
 	}
 
 		public override bool canLetMoreGuestsIn()
@@ -667,16 +667,16 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		/// </summary>
 		public override float getRainProtection()
 	{
-		float num = base.getRainProtection();
-		if (num >= 1f)
+		float baseProtection = base.getRainProtection();
+		if (baseProtection >= 1f)
 		{
-			return num;
+			return baseProtection;
 		}
 		if (this.isUnderground())
 		{
 			return 1f;
 		}
-		return Mathf.Max(this.coveredPercentage, num);
+		return Mathf.Max(this.coveredPercentage, baseProtection);
 	}
 
 		public override bool canBeStruckByLightning()
@@ -692,7 +692,7 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 
 		private void updateCoveredPercentage()
 	{
-		int num = 0;
+		int coveredTiles = 0;
 		int xsizeReal = this.getXSizeReal();
 		int zsizeReal = this.getZSizeReal();
 		for (int i = 0; i < xsizeReal; i++)
@@ -702,13 +702,13 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 				Vector3 tilePos = this.getTilePos(i, j);
 				if (this.gameController.park.hasSolidCover(tilePos, 15, 1f))
 				{
-					num++;
+					coveredTiles++;
 				}
 			}
 		}
 		// xSize * zSize equals the rotated product, so this is the fraction of tiles under solid
 		// cover. Example: 6 of 12 tiles gives 0.5.
-		this.coveredPercentage = (float)num / (float)(this.xSize * this.zSize);
+		this.coveredPercentage = (float)coveredTiles / (float)(this.xSize * this.zSize);
 	}
 
 		/// <summary>
@@ -886,27 +886,27 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 
 		public override int getSeatCount()
 	{
-		int num = 0;
+		int seatCount = 0;
 		// Counts rabbit-hole capacity plus every transform whose name starts with "Seat". It
 		// includes inactive objects, and works without initialized seats.
 		foreach (RabbitHole rabbitHole in base.gameObject.GetComponentsInChildren<RabbitHole>(true))
 		{
-			num += rabbitHole.seatCount;
+			seatCount += rabbitHole.seatCount;
 		}
-		List<Transform> list = new List<Transform>();
-		Utility.recursiveFindTransformsStartingWith("Seat", base.transform, list);
-		num += list.Count;
-		return num;
+		List<Transform> seatTransforms = new List<Transform>();
+		Utility.recursiveFindTransformsStartingWith("Seat", base.transform, seatTransforms);
+		seatCount += seatTransforms.Count;
+		return seatCount;
 	}
 
 		public override float getSeatCachedPositionsChecksum()
 	{
-		float num = 0f;
-		foreach (object obj in this.seats)
+		float checksum = 0f;
+		foreach (object seat in this.seats)
 		{
-			num += ((FlatRideSeat)obj).getCachedTransformChecksum();
+			checksum += ((FlatRideSeat)seat).getCachedTransformChecksum();
 		}
-		return num;
+		return checksum;
 	}
 
 		public virtual void setPositionsOnLetGuestsInOrOut()
@@ -923,9 +923,9 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		{
 			return;
 		}
-		foreach (object obj in this.seats)
+		foreach (object seatObject in this.seats)
 		{
-			Seat seat = (Seat)obj;
+			Seat seat = (Seat)seatObject;
 			// Needs the AttractionTransform that setupAttractionTransforms placed on each seat.
 			seat.cachedTransform.copyFrom(seat.transform.GetComponent<AttractionTransform>());
 		}
@@ -938,26 +938,26 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		/// </summary>
 		public virtual bool letGuestsOut(StationController stationController)
 	{
-		bool flag = this.seats is SeatsRabbitHole<FlatRideSeat>;
-		if (flag && this.letGuestOutDelay > 0f)
+		bool isRabbitHole = this.seats is SeatsRabbitHole<FlatRideSeat>;
+		if (isRabbitHole && this.letGuestOutDelay > 0f)
 		{
 			this.letGuestOutDelay -= Time.deltaTime;
 			return false;
 		}
-		foreach (object obj in this.seats)
+		foreach (object seat in this.seats)
 		{
-			if (this.makePersonOnSeatWalkToExit((Seat)obj, stationController))
+			if (this.makePersonOnSeatWalkToExit((Seat)seat, stationController))
 			{
-				if (flag)
+				if (isRabbitHole)
 				{
 					this.letGuestOutDelay = 0.33333334f;
 					return false;
 				}
 			}
 		}
-		foreach (object obj in this.seats)
+		foreach (object seat in this.seats)
 		{
-			((Seat)obj).beFreed();
+			((Seat)seat).beFreed();
 		}
 		return true;
 	}
@@ -1007,22 +1007,22 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		{
 			return true;
 		}
-		bool flag = true;
-		int num = this.restraintControllers[this.restraintControllers.Length - 1].order;
+		bool allOpen = true;
+		int groupOrder = this.restraintControllers[this.restraintControllers.Length - 1].order;
 		for (int i = this.restraintControllers.Length - 1; i >= 0; i--)
 		{
 			RestraintController restraintController = this.restraintControllers[i];
-			if (!flag && restraintController.order != num)
+			if (!allOpen && restraintController.order != groupOrder)
 			{
-				return flag;
+				return allOpen;
 			}
 			if (!restraintController.isOpen())
 			{
-				flag = false;
+				allOpen = false;
 			}
-			num = restraintController.order;
+			groupOrder = restraintController.order;
 		}
-		return flag;
+		return allOpen;
 	}
 
 		/// <summary>
@@ -1035,22 +1035,22 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 		{
 			return true;
 		}
-		bool flag = true;
-		int num = this.restraintControllers[0].order;
+		bool allClosed = true;
+		int groupOrder = this.restraintControllers[0].order;
 		for (int i = 0; i < this.restraintControllers.Length; i++)
 		{
 			RestraintController restraintController = this.restraintControllers[i];
-			if (!flag && restraintController.order != num)
+			if (!allClosed && restraintController.order != groupOrder)
 			{
-				return flag;
+				return allClosed;
 			}
 			if (!restraintController.isClosed())
 			{
-				flag = false;
+				allClosed = false;
 			}
-			num = restraintController.order;
+			groupOrder = restraintController.order;
 		}
-		return flag;
+		return allClosed;
 	}
 
 		public virtual bool guestsAreOut(StationController stationController)
@@ -1171,14 +1171,14 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 	{
 		int xsizeReal = this.getXSizeReal(forward);
 		int zsizeReal = this.getZSizeReal(forward);
-		int num = xsizeReal / 2;
-		int num2 = zsizeReal / 2;
+		int halfX = xsizeReal / 2;
+		int halfZ = zsizeReal / 2;
 		// Centres the footprint on position. For an odd size such as 3 the offset is 0, so tiles
 		// sit at -1, 0 and +1. For an even size such as 4 it is 0.5, so tiles sit at -1.5, -0.5,
 		// 0.5 and 1.5.
-		float x2 = 0.5f - ((float)xsizeReal / 2f - (float)Mathf.FloorToInt((float)xsizeReal / 2f));
-		float z2 = 0.5f - ((float)zsizeReal / 2f - (float)Mathf.FloorToInt((float)zsizeReal / 2f));
-		return new Vector3((float)(x - num) + x2, 0f, (float)(z - num2) + z2) + position;
+		float centerOffsetX = 0.5f - ((float)xsizeReal / 2f - (float)Mathf.FloorToInt((float)xsizeReal / 2f));
+		float centerOffsetZ = 0.5f - ((float)zsizeReal / 2f - (float)Mathf.FloorToInt((float)zsizeReal / 2f));
+		return new Vector3((float)(x - halfX) + centerOffsetX, 0f, (float)(z - halfZ) + centerOffsetZ) + position;
 	}
 
 		public Vector3 getBottomLeft(Vector3 position, Vector3 forward)
@@ -1318,17 +1318,17 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 
 		public override void addHappyBots()
 	{
-		foreach (object obj in this.seats)
+		foreach (object seat in this.seats)
 		{
-			HappyBotSeatExtensions.addHappyBot((Seat)obj);
+			HappyBotSeatExtensions.addHappyBot((Seat)seat);
 		}
 	}
 
 		public override void removeHappyBots()
 	{
-		foreach (object obj in this.seats)
+		foreach (object seat in this.seats)
 		{
-			HappyBotSeatExtensions.removeHappyBot((Seat)obj);
+			HappyBotSeatExtensions.removeHappyBot((Seat)seat);
 		}
 	}
 
@@ -1396,8 +1396,8 @@ public abstract class FlatRide : Attraction, IUpdateEvent, IEventedObject, ITile
 			int i = 0;
 			// Only the overlapping entries are copied, so lightColors keeps its length. The
 			// sequences receive newColors as given.
-			int num = Mathf.Min(newColors.Length, this.lightColors.Length);
-			while (i < num)
+			int copyCount = Mathf.Min(newColors.Length, this.lightColors.Length);
+			while (i < copyCount)
 			{
 				this.lightColors[i] = newColors[i];
 				i++;
