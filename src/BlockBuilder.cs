@@ -137,7 +137,7 @@ public class BlockBuilder : Builder
 		Block closestPath = null;
 		// The ghost is moved to the snapped position for the adjacency test and moved back
 		// afterwards. Its visual position stays as it was.
-		Vector3 position = ghost.transform.position;
+		Vector3 ghostPosition = ghost.transform.position;
 		ghost.transform.position = ghostPos;
 		ghostBlock.onPositionedForPreview();
 		foreach (BlockNeighbour neighbour in ghostBlock.findAdjacent(ghostPos, gameController.park.blockData))
@@ -154,7 +154,7 @@ public class BlockBuilder : Builder
 				}
 			}
 		}
-		ghost.transform.position = position;
+		ghost.transform.position = ghostPosition;
 		// Flattening makes the facing horizontal. A zero vector stays zero after Normalize.
 		result.y = 0f;
 		result.Normalize();

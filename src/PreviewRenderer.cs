@@ -258,10 +258,10 @@ public class PreviewRenderer : MonoBehaviour
 			}
 			float shadowDistance = QualitySettings.shadowDistance;
 			Vector3 size = bounds.size;
-			float magnitude = size.magnitude;
+			float diagonal = size.magnitude;
 			// Radius of the bounding sphere, which is half the box diagonal. Example: a 2x2x1 box
 			// has diagonal 3, so the radius is 1.5.
-			float radius = magnitude / 2f;
+			float radius = diagonal / 2f;
 			float largestExtent = Mathf.Max(bounds.extents.x, bounds.extents.y);
 			if (largestExtent < renderQueueEntry.downscaleBelowSize)
 			{
