@@ -57,21 +57,21 @@ public class AlpineCoasterMeshGenerator : MeshGenerator
 	{
 		base.prepare(trackSegment, putMeshOnGO);
 		putMeshOnGO.GetComponent<Renderer>().sharedMaterial = material;
-		leftOuterTubeExtruder = new TubeExtruder(0.01537f, 6);
+		leftOuterTubeExtruder = new TubeExtruder(outerTubesRadius, outerTubesVertCount);
 		leftOuterTubeExtruder.setUV(15, 14);
-		rightOuterTubeExtruder = new TubeExtruder(0.01537f, 6);
+		rightOuterTubeExtruder = new TubeExtruder(outerTubesRadius, outerTubesVertCount);
 		rightOuterTubeExtruder.setUV(15, 14);
-		leftInnerTubeExtruder = new TubeExtruder(0.00645f, 5);
+		leftInnerTubeExtruder = new TubeExtruder(innerTubesRadius, innerTubesVertCount);
 		// The inner tubes use the swapped UV cell (14, 15) from the other tubes.
 		leftInnerTubeExtruder.setUV(14, 15);
-		rightInnerTubeExtruder = new TubeExtruder(0.00645f, 5);
+		rightInnerTubeExtruder = new TubeExtruder(innerTubesRadius, innerTubesVertCount);
 		rightInnerTubeExtruder.setUV(14, 15);
-		leftBottomTubeExtruder = new TubeExtruder(0.00494f, 5);
+		leftBottomTubeExtruder = new TubeExtruder(bottomTubesRadius, bottomTubesVertCount);
 		leftBottomTubeExtruder.setUV(15, 14);
-		rightBottomTubeExtruder = new TubeExtruder(0.00494f, 5);
+		rightBottomTubeExtruder = new TubeExtruder(bottomTubesRadius, bottomTubesVertCount);
 		rightBottomTubeExtruder.setUV(15, 14);
 		collisionMeshExtruder = new PlaneExtruder(trackWidth);
-		buildVolumeMeshExtruder = new BoxExtruder(0.25f, 0.6f);
+		buildVolumeMeshExtruder = new BoxExtruder(buildVolumeWidth, buildVolumeHeight);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(leftOuterTubeExtruder, rightOuterTubeExtruder, leftInnerTubeExtruder, rightInnerTubeExtruder, leftBottomTubeExtruder, rightBottomTubeExtruder);
 	}
@@ -81,20 +81,20 @@ public class AlpineCoasterMeshGenerator : MeshGenerator
 		base.sampleAt(trackSegment, t);
 		Vector3 normal = trackSegment.getNormal(t);
 		Vector3 position = getTrackPivot(trackSegment.getPoint(t, 0), normal);
-		Vector3 vector = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(normal, vector).normalized;
-		leftOuterTubeExtruder.extrude(position + normalized * 0.09202f, vector, normal);
-		rightOuterTubeExtruder.extrude(position - normalized * 0.09202f, vector, normal);
-		leftInnerTubeExtruder.extrude(position + normalized * 0.05272f, vector, normal);
-		rightInnerTubeExtruder.extrude(position - normalized * 0.05272f, vector, normal);
+		Vector3 tangent = trackSegment.getTangentPoint(t);
+		Vector3 binormal = Vector3.Cross(normal, tangent).normalized;
+		leftOuterTubeExtruder.extrude(position + binormal * outerTubesHorizontalDistance, tangent, normal);
+		rightOuterTubeExtruder.extrude(position - binormal * outerTubesHorizontalDistance, tangent, normal);
+		leftInnerTubeExtruder.extrude(position + binormal * innerTubesHorizontalDistance, tangent, normal);
+		rightInnerTubeExtruder.extrude(position - binormal * innerTubesHorizontalDistance, tangent, normal);
 		// The bottom tubes sit 0.02848 along the normal, 0.02568 each side of the centre.
-		leftBottomTubeExtruder.extrude(position + normal * 0.02848f + normalized * 0.02568f, vector, normal);
-		rightBottomTubeExtruder.extrude(position + normal * 0.02848f - normalized * 0.02568f, vector, normal);
-		collisionMeshExtruder.extrude(position, vector, normal);
+		leftBottomTubeExtruder.extrude(position + normal * bottomTubesVerticalDistance + binormal * bottomTubesHorizontalDistance, tangent, normal);
+		rightBottomTubeExtruder.extrude(position + normal * bottomTubesVerticalDistance - binormal * bottomTubesHorizontalDistance, tangent, normal);
+		collisionMeshExtruder.extrude(position, tangent, normal);
 		foreach (Extruder liftExtruder in liftExtruders)
 		{
 			// Unlike the other types, the lift chain is placed right at the pivot with no offset.
-			liftExtruder.extrude(position, vector, normal);
+			liftExtruder.extrude(position, tangent, normal);
 		}
 	}
 

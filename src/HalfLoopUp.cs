@@ -16,32 +16,32 @@ public class HalfLoopUp : TrackSegment4, ITrackSegmentLoop
 
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
-		int num = 1 + size;
+		int loopSize = 1 + size;
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection(0f);
-		Vector3 a = (Vector3.Cross(Vector3.up, horizontalDirection).normalized * offset) * track.TrackedRide.halfLoopHorizontalSize;
+		Vector3 sideShift = (Vector3.Cross(Vector3.up, horizontalDirection).normalized * offset) * track.TrackedRide.halfLoopHorizontalSize;
 		// Unlike the down version, the first quarter uses the full radius and the second the
-		// ceil(num/2) one.
-		float num2 = (float)num * lengthMultiplicatorHorizontal;
-		float num3 = (float)Mathf.RoundToInt(num2 * 4f) / 4f;
-		float num4 = Mathf.CeilToInt((float)num / 2f) * lengthMultiplicatorHorizontal;
-		float num5 = (float)Mathf.RoundToInt(num4 * 4f) / 4f;
+		// ceil(loopSize/2) one.
+		float firstRadius = (float)loopSize * lengthMultiplicatorHorizontal;
+		float firstRadiusSnapped = (float)Mathf.RoundToInt(firstRadius * 4f) / 4f;
+		float secondRadius = Mathf.CeilToInt((float)loopSize / 2f) * lengthMultiplicatorHorizontal;
+		float secondRadiusSnapped = (float)Mathf.RoundToInt(secondRadius * 4f) / 4f;
 		// Sum of both snapped radii; each quarter's shift is its radius divided by this.
-		float num6 = num3 + num5;
-		CubicBezier quarterCircle = getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * num2, Vector3.up * num3);
+		float snappedRadiiSum = firstRadiusSnapped + secondRadiusSnapped;
+		CubicBezier quarterCircle = getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * firstRadius, Vector3.up * firstRadiusSnapped);
 		// Snap the start so the piece joins the grid exactly at the previous endpoint.
 		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
-		quarterCircle.p3 += (a * lengthMultiplicatorHorizontal) * (num3 / num6);
-		quarterCircle.p2 += ((a * lengthMultiplicatorHorizontal) * (num3 / num6)) * 0.5f;
-		CubicBezier quarterCircle2 = getQuarterCircle(quarterCircle.p3, Vector3.up * num5, -horizontalDirection * num4);
-		quarterCircle2.p1 += ((a * lengthMultiplicatorHorizontal) * (num5 / num6)) * 0.5f;
-		quarterCircle2.p3 += (a * lengthMultiplicatorHorizontal) * (num5 / num6);
-		quarterCircle2.p2 += (a * lengthMultiplicatorHorizontal) * (num5 / num6);
+		quarterCircle.p3 += (sideShift * lengthMultiplicatorHorizontal) * (firstRadiusSnapped / snappedRadiiSum);
+		quarterCircle.p2 += ((sideShift * lengthMultiplicatorHorizontal) * (firstRadiusSnapped / snappedRadiiSum)) * 0.5f;
+		CubicBezier quarterCircle2 = getQuarterCircle(quarterCircle.p3, Vector3.up * secondRadiusSnapped, -horizontalDirection * secondRadius);
+		quarterCircle2.p1 += ((sideShift * lengthMultiplicatorHorizontal) * (secondRadiusSnapped / snappedRadiiSum)) * 0.5f;
+		quarterCircle2.p3 += (sideShift * lengthMultiplicatorHorizontal) * (secondRadiusSnapped / snappedRadiiSum);
+		quarterCircle2.p2 += (sideShift * lengthMultiplicatorHorizontal) * (secondRadiusSnapped / snappedRadiiSum);
 		// Keep the end tangent unchanged when snapping the endpoint by moving p2 by the same
 		// delta.
-		Vector3 p = quarterCircle2.p3;
+		Vector3 unsnappedEnd = quarterCircle2.p3;
 		quarterCircle2.p3 = quarterCircle2.p3.RoundToValidTracksegmentEndpointPosition();
-		quarterCircle2.p2 += quarterCircle2.p3 - p;
+		quarterCircle2.p2 += quarterCircle2.p3 - unsnappedEnd;
 		addCurve(quarterCircle);
 		addCurve(quarterCircle2);
 	}
@@ -70,12 +70,12 @@ public class HalfLoopUp : TrackSegment4, ITrackSegmentLoop
 	{
 		CubicBezier cubicBezier = new CubicBezier();
 		cubicBezier.p0 = start;
-		Vector3 p = cubicBezier.p0 + firstDirection;
+		Vector3 corner = cubicBezier.p0 + firstDirection;
 		// 0.55191505 is the handle ratio that makes a cubic Bezier closely follow a quarter
 		// circle.
-		cubicBezier.p1 = cubicBezier.p0 + (p - cubicBezier.p0) * 0.55191505f;
-		cubicBezier.p3 = p + secondDirection;
-		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - p) * 0.55191505f;
+		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * 0.55191505f;
+		cubicBezier.p3 = corner + secondDirection;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * 0.55191505f;
 		return cubicBezier;
 	}
 
@@ -86,24 +86,24 @@ public class HalfLoopUp : TrackSegment4, ITrackSegmentLoop
 		// along the loop.
 		normalPoint = ((Vector3.Dot(normalPoint, Vector3.down) <= 0f) ? Vector3.up : Vector3.down);
 		Vector3 tangentPoint = getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(getHorizontalDirection(0f), normalPoint).normalized;
-		return Vector3.Cross(tangentPoint, normalized).normalized;
+		Vector3 binormal = Vector3.Cross(getHorizontalDirection(0f), normalPoint).normalized;
+		return Vector3.Cross(tangentPoint, binormal).normalized;
 	}
 
 	public override TrackOptionAvailability checkValidBuildOption(TrackSegment4 previousSegment)
 	{
-		TrackOptionAvailability a = default(TrackOptionAvailability);
+		TrackOptionAvailability availability = default(TrackOptionAvailability);
 		if (Mathf.Abs(previousSegment.getDeltaHeight()) > 0.05f)
 		{
-			a.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES);
+			availability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES);
 		}
-		float num = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
+		float angleToDown = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
 		// Upright entry is always allowed; an inverted entry only on rides that can pretzel loop.
-		if (Mathf.Abs(Mathf.DeltaAngle(num, 0f)) > 1f && (!previousSegment.track.TrackedRide.canPretzelLoop || Mathf.Abs(Mathf.DeltaAngle(num, 180f)) > 1f))
+		if (Mathf.Abs(Mathf.DeltaAngle(angleToDown, 0f)) > 1f && (!previousSegment.track.TrackedRide.canPretzelLoop || Mathf.Abs(Mathf.DeltaAngle(angleToDown, 180f)) > 1f))
 		{
-			a.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
+			availability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
 		}
-		return base.checkValidBuildOption(previousSegment).merge(a);
+		return base.checkValidBuildOption(previousSegment).merge(availability);
 	}
 
 	public override IEnumerable<SegmentSettingsUI> instantiateSettingsUI()

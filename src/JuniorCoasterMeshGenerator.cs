@@ -34,11 +34,9 @@ public class JuniorCoasterMeshGenerator : MeshGenerator
 		base.prepare(trackSegment, putMeshOnGO);
 		putMeshOnGO.GetComponent<Renderer>().sharedMaterial = this.material;
 
-		// Radius and side count repeat sideTubesRadius and sideTubesVertCount; railHalfHeight
-		// reads the constant, so changing only the literal makes the two disagree.
-		this.leftTubeExtruder = new TubeExtruder(0.02296f, 8);
+		this.leftTubeExtruder = new TubeExtruder(JuniorCoasterMeshGenerator.sideTubesRadius, JuniorCoasterMeshGenerator.sideTubesVertCount);
 		this.leftTubeExtruder.setUV(15, 14);
-		this.rightTubeExtruder = new TubeExtruder(0.02296f, 8);
+		this.rightTubeExtruder = new TubeExtruder(JuniorCoasterMeshGenerator.sideTubesRadius, JuniorCoasterMeshGenerator.sideTubesVertCount);
 		this.rightTubeExtruder.setUV(15, 14);
 		// The plane is never added to the visual mesh; getCollisionMesh alone reads it.
 		this.collisionMeshExtruder = new PlaneExtruder(this.trackWidth, false);
@@ -58,17 +56,17 @@ public class JuniorCoasterMeshGenerator : MeshGenerator
 		base.sampleAt(trackSegment, t);
 
 		Vector3 up = trackSegment.getNormal(t);
-		Vector3 vector = this.getTrackPivot(trackSegment.getPoint(t, 0), up);
+		Vector3 trackPivot = this.getTrackPivot(trackSegment.getPoint(t, 0), up);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(up, tangentPoint).normalized;
+		Vector3 binormal = Vector3.Cross(up, tangentPoint).normalized;
 		// Tube centres sit half a track width either side of the pivot, 0.16198 each way for width
 		// 0.32396.
-		Vector3 position = vector + normalized * this.trackWidth / 2f;
-		Vector3 position2 = vector - normalized * this.trackWidth / 2f;
+		Vector3 leftTubePosition = trackPivot + binormal * this.trackWidth / 2f;
+		Vector3 rightTubePosition = trackPivot - binormal * this.trackWidth / 2f;
 
-		this.leftTubeExtruder.extrude(position, tangentPoint, up);
-		this.rightTubeExtruder.extrude(position2, tangentPoint, up);
-		this.collisionMeshExtruder.extrude(vector, tangentPoint, up);
+		this.leftTubeExtruder.extrude(leftTubePosition, tangentPoint, up);
+		this.rightTubeExtruder.extrude(rightTubePosition, tangentPoint, up);
+		this.collisionMeshExtruder.extrude(trackPivot, tangentPoint, up);
 	}
 
 	public override void afterExtrusion(TrackSegment4 trackSegment, GameObject putMeshOnGO)

@@ -18,21 +18,21 @@ public class LeftCurve4 : TrackSegment4, ITracksegmentCurve
 	{
 		CubicBezier cubicBezier = new CubicBezier();
 		// A ride's minimum curve size widens the radius, except on steep height changes above 2.
-		int num = size + (track.TrackedRide.min90CurveSize - 1);
+		int curveSize = size + (track.TrackedRide.min90CurveSize - 1);
 		if (Mathf.Abs(deltaHeight) > 2f)
 		{
-			num = size;
+			curveSize = size;
 		}
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
-		Vector3 a = previousSegment.getDirection();
-		a *= previousSegment.getLengthMultiplicator() * ((float)num - 0.5f);
-		Vector3 vector = cubicBezier.p0 + a;
-		cubicBezier.p1 = cubicBezier.p0 + (vector - cubicBezier.p0) * 0.55191505f;
+		Vector3 toCorner = previousSegment.getDirection();
+		toCorner *= previousSegment.getLengthMultiplicator() * ((float)curveSize - 0.5f);
+		Vector3 corner = cubicBezier.p0 + toCorner;
+		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * 0.55191505f;
 		// Cross of up with forward points right, so subtracting it turns the curve left.
-		cubicBezier.p3 = vector - Vector3.Cross(Vector3.up, cubicBezier.p1 - cubicBezier.p0).normalized * ((float)num - 0.5f);
-		cubicBezier.p3.y += deltaHeight * ((float)num - 0.5f);
+		cubicBezier.p3 = corner - Vector3.Cross(Vector3.up, cubicBezier.p1 - cubicBezier.p0).normalized * ((float)curveSize - 0.5f);
+		cubicBezier.p3.y += deltaHeight * ((float)curveSize - 0.5f);
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
-		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - vector) * 0.55191505f;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * 0.55191505f;
 		// Flattening the last handle makes a level curve end exactly horizontal.
 		if (deltaHeight == 0f)
 		{

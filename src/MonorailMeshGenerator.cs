@@ -49,12 +49,10 @@ public class MonorailMeshGenerator : MeshGenerator
 			new Vector3(-0.12534f, -0.01815f, 0f)
 		});
 		beamExtruder.setUV(15, 14);
-		// The four-sided tube gives a square cross-section. The radius literal must stay equal to
-		// powerRailTubeRadius.
-		powerRailTubeExtruder = new TubeExtruder(0.02666f, 4);
+		// The four-sided tube gives a square cross-section.
+		powerRailTubeExtruder = new TubeExtruder(powerRailTubeRadius, powerRailTubeVertCount);
 		powerRailTubeExtruder.setUV(14, 14);
-		// The literals must stay equal to buildVolumeWidth and buildVolumeHeight.
-		buildVolumeMeshExtruder = new BoxExtruder(0.95f, 0.8f);
+		buildVolumeMeshExtruder = new BoxExtruder(buildVolumeWidth, buildVolumeHeight);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(beamExtruder, powerRailTubeExtruder);
 	}
@@ -65,20 +63,19 @@ public class MonorailMeshGenerator : MeshGenerator
 		Vector3 normal = trackSegment.getNormal(t);
 		Vector3 trackPivot = getTrackPivot(trackSegment.getPoint(t), normal);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
+		Vector3 binormal = Vector3.Cross(normal, tangentPoint).normalized;
 		// The power rail is offset 0.10158 along the cross product of normal and tangent, which
 		// puts it on one fixed side. Reversing the cross order would move it to the other side.
-		Vector3 point = trackPivot + normalized * 0.10158f;
-		Vector3 vector = trackPivot + normal * getCenterPointOffsetY();
-		beamExtruder.extrude(vector, tangentPoint, normal);
+		Vector3 powerRailPoint = trackPivot + binormal * powerRailTubeOffsetLeft;
+		Vector3 centerPoint = trackPivot + normal * getCenterPointOffsetY();
+		beamExtruder.extrude(centerPoint, tangentPoint, normal);
 		// The rail is also raised 0.11156 along the normal, which places it about mid-height on
 		// the beam's side.
-		powerRailTubeExtruder.extrude(point + normal * 0.11156f, tangentPoint, normal);
-		var array = liftExtruders;
-		foreach (Extruder obj in array)
+		powerRailTubeExtruder.extrude(powerRailPoint + normal * powerRailTubeOffsetNormal, tangentPoint, normal);
+		foreach (Extruder extruder in liftExtruders)
 		{
-			Vector3 point2 = vector - normal * (chainLiftHeight / 2f);
-			obj.extrude(point2, tangentPoint, normal);
+			Vector3 liftPoint = centerPoint - normal * (chainLiftHeight / 2f);
+			extruder.extrude(liftPoint, tangentPoint, normal);
 		}
 	}
 

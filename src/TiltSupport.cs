@@ -22,18 +22,18 @@ public class TiltSupport : MonoBehaviour
 
 	public void setSize(float size)
 	{
-		float num = size / 2f;
+		float halfSize = size / 2f;
 		float y = supportMiddle.transform.localPosition.y;
 		// Middle piece scale: half the size plus its own height, minus the bottom piece, plus the
 		// extra cross beam length.
-		float num2 = num + y - bottomSizeY + additionalCrossBeamLength * additionalCrossBeamMultiplier;
-		supportMiddle.transform.localScale = new Vector3(1f, num2, 1f);
-		supportBottom.transform.localPosition = new Vector3(0f, y - num2, 0f);
+		float middleScaleY = halfSize + y - bottomSizeY + additionalCrossBeamLength * additionalCrossBeamMultiplier;
+		supportMiddle.transform.localScale = new Vector3(1f, middleScaleY, 1f);
+		supportBottom.transform.localPosition = new Vector3(0f, y - middleScaleY, 0f);
 		// The cross beam is made once and only moved on later calls.
 		if (connectionCrossBeam == null)
 		{
 			connectionCrossBeam = Object.Instantiate(connectionCrossBeamGO, base.transform);
 		}
-		connectionCrossBeam.transform.localPosition = new Vector3(0f, y - num2 - bottomSizeY + additionalCrossBeamLength * 0.5f, 0f);
+		connectionCrossBeam.transform.localPosition = new Vector3(0f, y - middleScaleY - bottomSizeY + additionalCrossBeamLength * 0.5f, 0f);
 	}
 }
