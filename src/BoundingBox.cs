@@ -73,16 +73,16 @@ public class BoundingBox : BoundingVolume
 	{
 		// Only the two corners are rotated, so under rotation the box can shrink instead of
 		// covering the rotated box.
-		Vector3 vector = base.rotation * bounds.min;
-		vector.x *= base.scale.x;
-		vector.y *= base.scale.y;
-		vector.z *= base.scale.z;
-		Vector3 vector2 = base.rotation * bounds.max;
-		vector2.x *= base.scale.x;
-		vector2.y *= base.scale.y;
-		vector2.z *= base.scale.z;
-		bounds.min = Vector3.Min(vector, vector2) + base.position;
-		bounds.max = Vector3.Max(vector, vector2) + base.position;
+		Vector3 rotatedMin = base.rotation * bounds.min;
+		rotatedMin.x *= base.scale.x;
+		rotatedMin.y *= base.scale.y;
+		rotatedMin.z *= base.scale.z;
+		Vector3 rotatedMax = base.rotation * bounds.max;
+		rotatedMax.x *= base.scale.x;
+		rotatedMax.y *= base.scale.y;
+		rotatedMax.z *= base.scale.z;
+		bounds.min = Vector3.Min(rotatedMin, rotatedMax) + base.position;
+		bounds.max = Vector3.Max(rotatedMin, rotatedMax) + base.position;
 		if (hasMask(Layers.Buildvolume))
 		{
 			// Build volumes shrink by 0.01 on each axis, so boxes that just touch do not count as

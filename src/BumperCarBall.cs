@@ -30,10 +30,10 @@ public class BumperCarBall : MonoBehaviour, IFixedUpdateEvent, IEventedObject
     {
         // A tiny horizontal pull toward the arena centre each fixed step keeps the ball drifting
         // back into play.
-        Vector3 vector = bumperCars.transform.position - base.transform.position;
-        vector.y = 0f;
-        vector.Normalize();
-        rigidBody.velocity += (vector * 0.001f);
+        Vector3 towardCenter = bumperCars.transform.position - base.transform.position;
+        towardCenter.y = 0f;
+        towardCenter.Normalize();
+        rigidBody.velocity += (towardCenter * 0.001f);
     }
 
     protected void LateUpdate ()

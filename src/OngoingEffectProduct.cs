@@ -26,20 +26,19 @@ public abstract class OngoingEffectProduct : Product, ITickedWhileIdleItem
 		{
 			productSettings = (boughtFrom.getSettings() as ProductShopSettings).getProductSettings(this);
 		}
-		Ingredient[] array = ingredients;
-		foreach (Ingredient ingredient in array)
+		foreach (Ingredient ingredient in ingredients)
 		{
-			float num = 1f;
+			float percentage = 1f;
 			if (productSettings != null)
 			{
-				num = productSettings.getResourceSetting(ingredient.resource).percentage;
+				percentage = productSettings.getResourceSetting(ingredient.resource).percentage;
 			}
 			ConsumableEffect[] effects = ingredient.resource.effects;
 			foreach (ConsumableEffect consumableEffect in effects)
 			{
 				// Over the full duration the deltaTime/duration shares add up to the whole
 				// ingredient amount; duration must not be zero.
-				consumableEffect.applyTo(person, num * ingredient.defaultAmount * deltaTime / (float)duration);
+				consumableEffect.applyTo(person, percentage * ingredient.defaultAmount * deltaTime / (float)duration);
 			}
 		}
 	}

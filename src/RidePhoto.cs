@@ -15,18 +15,17 @@ public class RidePhoto : Item
 
 	public virtual float calculateInterestFor(Person person, Attraction attraction, float attractionRating)
 	{
-		float num = attractionRating;
-		int num2 = 0;
+		int ownedCount = 0;
 		foreach (var fromInventory in person.getFromInventory<RidePhoto>())
 		{
 			if (!(fromInventory.attraction != attraction))
 			{
-				num2++;
+				ownedCount++;
 			}
 		}
 		// Each photo already held of the same ride cuts interest, e.g. rating 1 with one owned
 		// gives 0.15.
-		return num / (float)(num2 + 1) * 0.3f;
+		return attractionRating / (float)(ownedCount + 1) * 0.3f;
 	}
 
 	public override string getDescription()

@@ -76,16 +76,16 @@ public class SpiralSlide : FlatRide
 	protected override bool startCycle()
 	{
 		// Rain makes the slide faster, by up to 1.25x.
-		float num = RandomGenerator.Instance().Range(0.25f, 0.5f);
+		float slidingSpeed = RandomGenerator.Instance().Range(0.25f, 0.5f);
 		if (GameController.Instance.park.weatherController.IsRaining)
 		{
-			num *= 1.25f;
+			slidingSpeed *= 1.25f;
 		}
-		animator.SetFloat(animationParamSlidingSpeed, num);
+		animator.SetFloat(animationParamSlidingSpeed, slidingSpeed);
 		animator.Play(animationSlide);
 		// The run time in seconds is the baked length divided by the playback speed. For a speed
 		// of 0.25, the run takes four times the baked length.
-		slideAnimationTimer = ScriptableSingleton<AssetManager>.Instance.spiralSlideBakedDurations.getDuration(animationSlide, 1f) / num;
+		slideAnimationTimer = ScriptableSingleton<AssetManager>.Instance.spiralSlideBakedDurations.getDuration(animationSlide, 1f) / slidingSpeed;
 		return true;
 	}
 
@@ -133,12 +133,12 @@ public class SpiralSlide : FlatRide
 
 	public override bool letGuestsOut(StationController stationController)
 	{
-		bool num = base.letGuestsOut(stationController);
-		if (num)
+		bool hasLetOut = base.letGuestsOut(stationController);
+		if (hasLetOut)
 		{
 			StartCoroutine(resetToIdle());
 		}
-		return num;
+		return hasLetOut;
 	}
 
 	/// <summary>

@@ -197,9 +197,8 @@ public class Tourbillon : FlatRide
 	private void changeRotationDirections()
 	{
 		directionChangeCountdown -= Time.deltaTime;
-		int num = 0;
-		Rotator[] array = rotators;
-		foreach (Rotator rotator in array)
+		int pausingCount = 0;
+		foreach (Rotator rotator in rotators)
 		{
 			if (rotator.getState() == Rotator.State.PAUSING)
 			{
@@ -208,18 +207,18 @@ public class Tourbillon : FlatRide
 					rotator.setDirection(rotator.getDirection() * -1);
 					rotator.start();
 				}
-				num++;
+				pausingCount++;
 			}
 		}
 		if (directionChangeCountdown <= 0f)
 		{
-			if (runningForSeconds < runDuration * 0.8f && num == 0)
+			if (runningForSeconds < runDuration * 0.8f && pausingCount == 0)
 			{
 				// Range excludes its upper bound here, so the index falls within 0 to 2.
-				Rotator rotator2 = rotators[RandomGenerator.Instance().Range(0, rotators.Length)];
-				if (rotator2.getState() == Rotator.State.RUNNING)
+				Rotator randomRotator = rotators[RandomGenerator.Instance().Range(0, rotators.Length)];
+				if (randomRotator.getState() == Rotator.State.RUNNING)
 				{
-					rotator2.pause();
+					randomRotator.pause();
 				}
 			}
 			resetDirectionChangeCountdown();
