@@ -32,25 +32,25 @@ public class BusDropoffIntensityEvent : BusDropoffEvent
 		{
 			Guest guest = GameController.Instance.park.spawnGuest();
 			// Half-width of 0.075 to 0.2, so each window spans 0.15 to 0.4.
-			float num = RandomGenerator.Instance().Range(0.15f, 0.4f) / 2f;
-			float num2 = intensityBracketBaseline - num;
-			if (num2 < 0f)
+			float halfWidth = RandomGenerator.Instance().Range(0.15f, 0.4f) / 2f;
+			float minIntensity = intensityBracketBaseline - halfWidth;
+			if (minIntensity < 0f)
 			{
 				// Raises the shared baseline itself, so later guests in the loop see the shifted
 				// value and the notification's tier reflects it too.
-				intensityBracketBaseline += 0f - num2;
+				intensityBracketBaseline += 0f - minIntensity;
 			}
-			float num3 = intensityBracketBaseline + num;
-			if (num3 > 1f)
+			float maxIntensity = intensityBracketBaseline + halfWidth;
+			if (maxIntensity > 1f)
 			{
 				// When the window overflows above 1, its lower edge moves down by the overflow;
 				// the upper edge is then clamped.
-				num2 -= num3 - 1f;
+				minIntensity -= maxIntensity - 1f;
 			}
-			num2 = Mathf.Clamp01(num2);
-			num3 = Mathf.Clamp01(num3);
-			guest.MinIntensity = num2;
-			guest.MaxIntensity = num3;
+			minIntensity = Mathf.Clamp01(minIntensity);
+			maxIntensity = Mathf.Clamp01(maxIntensity);
+			guest.MinIntensity = minIntensity;
+			guest.MaxIntensity = maxIntensity;
 		}
 		once = true;
 	}
@@ -71,8 +71,8 @@ public class BusDropoffIntensityEvent : BusDropoffEvent
 
 	public override void notifyStart()
 	{
-		string arg = TextUtility.getIntensityRatingTier(intensityBracketBaseline).ToLower();
-		NotificationBar.Instance.addNotification(new Parkitect.UI.Notification(I18N.GetString(message, guestCount, arg)));
+		string intensityTier = TextUtility.getIntensityRatingTier(intensityBracketBaseline).ToLower();
+		NotificationBar.Instance.addNotification(new Parkitect.UI.Notification(I18N.GetString(message, guestCount, intensityTier)));
 	}
 
 	public override void tick()

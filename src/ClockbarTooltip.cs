@@ -23,8 +23,8 @@ public class ClockbarTooltip : MonoBehaviour
 	{
 		// 300 is treated as the length of a month in seconds. For example, progress 0.5 gives 150,
 		// which is shown as the time left.
-		int num = Mathf.FloorToInt(300f * (1f - Calendar.getMonthProgress()));
-		tooltipText.text = I18N.GetString("Time until next month: {0}", TextUtility.formatTimeMinutes(num));
+		int secondsLeft = Mathf.FloorToInt(300f * (1f - Calendar.getMonthProgress()));
+		tooltipText.text = I18N.GetString("Time until next month: {0}", TextUtility.formatTimeMinutes(secondsLeft));
 	}
 
 	public void show()

@@ -46,7 +46,7 @@ public class ConsumableProduct : Product, CarriedItem
 
 	private void resetConsumptionCooldown()
 	{
-		consumptionCooldown = RandomGenerator.Instance().Range(6f, 10f);
+		consumptionCooldown = RandomGenerator.Instance().Range(minConsumptionCooldown, maxConsumptionCooldown);
 	}
 
 	public override void onPutInHand(Hand hand)
@@ -101,19 +101,19 @@ public class ConsumableProduct : Product, CarriedItem
 		{
 			foreach (Ingredient ingredient in ingredients)
 			{
-				float num = 1f;
+				float percentage = 1f;
 				if (productSettings != null)
 				{
 					// The shop's ingredient percentage scales the effect, so a shop that skimps
 					// gives weaker food.
-					num = productSettings.getResourceSetting(ingredient.resource).percentage;
+					percentage = productSettings.getResourceSetting(ingredient.resource).percentage;
 				}
 				ConsumableEffect[] effects = ingredient.resource.effects;
 				for (int j = 0; j < effects.Length; j++)
 				{
 					// Each bite gives 1/portions of the ingredient's amount, e.g. 5 portions give
 					// 20% per bite.
-					effects[j].applyTo(person, num * ingredient.defaultAmount / (float)portions);
+					effects[j].applyTo(person, percentage * ingredient.defaultAmount / (float)portions);
 				}
 			}
 		}
@@ -141,15 +141,15 @@ public class ConsumableProduct : Product, CarriedItem
 
 	public override float calculateInterestFor(Person person)
 	{
-		float num = base.calculateInterestFor(person);
+		float interest = base.calculateInterestFor(person);
 		// Temperature only matters when neither hungry nor thirsty past 0.75; the cubed fit scales
 		// interest from 0.25x to 1.75x.
 		if (person.Thirst < 0.75f && person.Hunger < 0.75f)
 		{
 			float temperaturePreferenceFit = Utility.getTemperaturePreferenceFit(temperaturePreference);
-			num *= UnityEngine.Mathf.Lerp(0.25f, 1.75f, temperaturePreferenceFit * temperaturePreferenceFit * temperaturePreferenceFit);
+			interest *= UnityEngine.Mathf.Lerp(0.25f, 1.75f, temperaturePreferenceFit * temperaturePreferenceFit * temperaturePreferenceFit);
 		}
-		return UnityEngine.Mathf.Clamp01(num);
+		return UnityEngine.Mathf.Clamp01(interest);
 	}
 
 	public bool isDrink()
@@ -163,25 +163,24 @@ public class ConsumableProduct : Product, CarriedItem
 	/// </summary>
 	public bool isFood()
 	{
-		float num = 0f;
-		float num2 = 0f;
-		Ingredient[] array = ingredients;
-		foreach (Ingredient ingredient in array)
+		float hungerAmount = 0f;
+		float thirstAmount = 0f;
+		foreach (Ingredient ingredient in ingredients)
 		{
 			ConsumableEffect[] effects = ingredient.resource.effects;
 			foreach (ConsumableEffect consumableEffect in effects)
 			{
 				if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.HUNGER)
 				{
-					num += consumableEffect.amount;
+					hungerAmount += consumableEffect.amount;
 				}
 				if (consumableEffect.affectedStat == ConsumableEffect.AffectedStat.THIRST)
 				{
-					num2 += consumableEffect.amount;
+					thirstAmount += consumableEffect.amount;
 				}
 			}
 		}
-		if (0f - num > 0f - num2)
+		if (0f - hungerAmount > 0f - thirstAmount)
 		{
 			return true;
 		}

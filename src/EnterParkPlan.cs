@@ -10,12 +10,12 @@ public class EnterParkPlan : GoToPlan
         // Starts at a random index and steps by a random prime modulo the count, so entrances are
         // tried in a shuffled order. Every entrance is visited only when the count is not a
         // multiple of that prime.
-        int num = RandomGenerator.Instance().Range(0, parkEntrances.Count);
+        int entranceIndex = RandomGenerator.Instance().Range(0, parkEntrances.Count);
         int randomListTraversalPrime = Utility.getRandomListTraversalPrime();
         for (int j = 0; j < parkEntrances.Count; j++)
         {
-            num = (num + randomListTraversalPrime) % parkEntrances.Count;
-            Path randomPathTileInsidePark = parkEntrances[num].getRandomPathTileInsidePark();
+            entranceIndex = (entranceIndex + randomListTraversalPrime) % parkEntrances.Count;
+            Path randomPathTileInsidePark = parkEntrances[entranceIndex].getRandomPathTileInsidePark();
             if (SerializedMonoBehaviour.exists(randomPathTileInsidePark) && ConnectivityMapper.Instance.canReach(person, person.currentPosition, randomPathTileInsidePark.centerPosition))
             {
                 path = randomPathTileInsidePark;

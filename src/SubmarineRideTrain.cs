@@ -26,8 +26,8 @@ public class SubmarineRideTrain : Train {
 		
 		if (isVisible) { //only calculate stuff when the submarine can actually be seen
 			bool newSubmerged = false;
-			Transform transform1 = cars[0].backAxisMarker;
-			Vector3 position = transform1.position;
+			Transform backAxisMarker = cars[0].backAxisMarker;
+			Vector3 position = backAxisMarker.position;
 			LandPatch terrain = gameController.park.getTerrain(position);
 			if (terrain != null) {
 				// Counted as submerged once water is more than 0.4 above the back axis; with no
@@ -39,9 +39,9 @@ public class SubmarineRideTrain : Train {
 			if (submerged != newSubmerged) {
 				submerged = newSubmerged;
 				if (submerged) {
-					submergeSound.playFlat(transform1, false);
+					submergeSound.playFlat(backAxisMarker, false);
 				} else {
-					surfaceSound.playFlat(transform1, false);
+					surfaceSound.playFlat(backAxisMarker, false);
 				}
 				updateSubmergedState();
 			}

@@ -21,27 +21,27 @@ public class VehicleRideChangeVehicleTypeCommand : OrderedCommand
 
 	public override void run()
 	{
-		VehicleRide serializedObject = GameController.Instance.getSerializedObject<VehicleRide>(this.vehicleRideID);
-		if (serializedObject == null)
+		VehicleRide vehicleRide = GameController.Instance.getSerializedObject<VehicleRide>(this.vehicleRideID);
+		if (vehicleRide == null)
 		{
 			Debug.LogWarning("Dropped command. Could not find object by id: " + this.vehicleRideID);
 			return;
 		}
-		List<CoasterCarInstantiator> carsPrefabsForCoaster = new List<CoasterCarInstantiator>(ScriptableSingleton<AssetManager>.Instance.getCoasterCarInstantiatorsFor(serializedObject.getReferenceName()));
-		bool flag = false;
+		List<CoasterCarInstantiator> carsPrefabsForCoaster = new List<CoasterCarInstantiator>(ScriptableSingleton<AssetManager>.Instance.getCoasterCarInstantiatorsFor(vehicleRide.getReferenceName()));
+		bool isValidType = false;
 		foreach (CoasterCarInstantiator coasterCarInstantiator in carsPrefabsForCoaster)
 		{
-			flag |= (coasterCarInstantiator.getReferenceName() == this.vehicleTypeReferenceName);
-			if (flag)
+			isValidType |= (coasterCarInstantiator.getReferenceName() == this.vehicleTypeReferenceName);
+			if (isValidType)
 			{
 				break;
 			}
 		}
-		if (!flag)
+		if (!isValidType)
 		{
 			Debug.LogWarning("Dropped command. Invalid vehicle type: " + this.vehicleTypeReferenceName);
 			return;
 		}
-		serializedObject.setCarType(this.vehicleTypeReferenceName);
+		vehicleRide.setCarType(this.vehicleTypeReferenceName);
 	}
 }
