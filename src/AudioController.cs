@@ -147,12 +147,12 @@ public class AudioController : MonoBehaviour
 
 	private void updateAudioMix()
 	{
-		bool num = shouldEnforceMusic();
+		bool shouldEnforce = shouldEnforceMusic();
 		// A transition starts only when the forced state flips; while one runs, zoom changes are
 		// left to it, since it reads zoomLevel each frame.
-		if (num != musicEnforced)
+		if (shouldEnforce != musicEnforced)
 		{
-			musicEnforced = num;
+			musicEnforced = shouldEnforce;
 			isInTransition = true;
 			if (transitionCoroutine != null)
 			{

@@ -71,7 +71,7 @@ public class GhostTrainControl : MonoBehaviour
 		if (Mathf.Sign(train.velocity) != Mathf.Sign(previousVelocity) && !(train is RiverRapidsTrain))
 		{
 			directionChanges++;
-			if (directionChanges > 1)
+			if (directionChanges > allowedDirectionChanges)
 			{
 				reset();
 			}
@@ -79,9 +79,9 @@ public class GhostTrainControl : MonoBehaviour
 		previousVelocity = train.velocity;
 		if (statsTooltip != null && train.statsTracker != null)
 		{
-			string text = I18N.GetString("Time: {0}", TextUtility.formatTime(Mathf.FloorToInt(train.statsTracker.time)));
-			text = text + "\n" + I18N.GetString("Velocity: {0}", TextUtility.formatVelocity(train.velocity, 2));
-			statsTooltip.setData(train.cars[0].renderedWorldPosition + ((Component)train.cars[0]).transform.up * 0.5f, text);
+			string statsText = I18N.GetString("Time: {0}", TextUtility.formatTime(Mathf.FloorToInt(train.statsTracker.time)));
+			statsText = statsText + "\n" + I18N.GetString("Velocity: {0}", TextUtility.formatVelocity(train.velocity, 2));
+			statsTooltip.setData(train.cars[0].renderedWorldPosition + ((Component)train.cars[0]).transform.up * 0.5f, statsText);
 		}
 		// While paused, the preview advances on unscaled time in fixed physics steps; leftover
 		// time carries into the next frame.
@@ -90,12 +90,12 @@ public class GhostTrainControl : MonoBehaviour
 			accumulatedTime += Time.unscaledDeltaTime;
 			totalTime += Time.unscaledDeltaTime;
 			train.track.setTime(totalTime);
-			float num = Time.fixedDeltaTime * train.track.TrackedRide.physicsFixedUpdateTicksInterval;
-			while (accumulatedTime >= num)
+			float tickDuration = Time.fixedDeltaTime * train.track.TrackedRide.physicsFixedUpdateTicksInterval;
+			while (accumulatedTime >= tickDuration)
 			{
-				accumulatedTime -= num;
+				accumulatedTime -= tickDuration;
 				train.track.setLastPhysicsTickTime(totalTime);
-				train.tick(num);
+				train.tick(tickDuration);
 			}
 		}
 	}
@@ -158,12 +158,12 @@ public class GhostTrainControl : MonoBehaviour
 	private void updateTrainLength()
 	{
 		train.setTrainLength(getTrainLength());
-		foreach (Car current in train.cars)
+		foreach (Car car in train.cars)
 		{
-			current.dontSerialize = true;
+			car.dontSerialize = true;
 			// Each car is excluded from saving and loses custom colours, so the ghost material
 			// applies uniformly.
-			UnityEngine.Object.Destroy(((Component)current).GetComponent<CustomColors>());
+			UnityEngine.Object.Destroy(((Component)car).GetComponent<CustomColors>());
 		}
 		Utility.turnIntoMaterial(((Component)this).transform, ghostMaterial);
 	}

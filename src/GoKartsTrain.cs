@@ -57,10 +57,10 @@ public class GoKartsTrain : Train
 		{
 			setDrivingSkills();
 		}
-		NumberPlate componentInChildren = GetComponentInChildren<NumberPlate>();
-		if (componentInChildren != null)
+		NumberPlate numberPlate = GetComponentInChildren<NumberPlate>();
+		if (numberPlate != null)
 		{
-			componentInChildren.setNumber(trainNumber + 1);
+			numberPlate.setNumber(trainNumber + 1);
 		}
 	}
 
@@ -72,28 +72,28 @@ public class GoKartsTrain : Train
 
 	private void setDrivingSkills()
 	{
-		Person componentInChildren = GetComponentInChildren<Person>();
-		float value = randomGenerator.value;
-		if (componentInChildren != null)
+		Person driver = GetComponentInChildren<Person>();
+		float skill = randomGenerator.value;
+		if (driver != null)
 		{
 			// Tiredness cuts skill by up to 25%.
-			value = track.TrackedRide.calculateIntensityBracketMatch(componentInChildren) * Mathf.Lerp(1f, 0.75f, componentInChildren.Tiredness);
+			skill = track.TrackedRide.calculateIntensityBracketMatch(driver) * Mathf.Lerp(1f, 0.75f, driver.Tiredness);
 			// Two specific guest names get fixed high skill.
-			if (componentInChildren.hasName("Sebastian", "Vettel"))
+			if (driver.hasName("Sebastian", "Vettel"))
 			{
-				value = 1f;
+				skill = 1f;
 			}
-			else if (componentInChildren.hasName("Lewis", "Hamilton"))
+			else if (driver.hasName("Lewis", "Hamilton"))
 			{
-				value = 0.95f;
+				skill = 0.95f;
 			}
 		}
 		// Skill 1 gives the sharpest driver: look-ahead 3, curveBrake 200, acceleration 1, gap
 		// 0.5. Skill 0 widens these to 3–10, 140–200, 0.3–1 and 0.5–1.2.
-		lookAheadDist = randomGenerator.Range(3f, 3f + 7f * (1f - value));
-		curveBrake = randomGenerator.Range(200f - 60f * (1f - value), 200f);
-		acceleration = randomGenerator.Range(1f - 0.7f * (1f - value), 1f);
-		keepDistance = randomGenerator.Range(0.5f, 0.5f + 0.7f * (1f - value));
+		lookAheadDist = randomGenerator.Range(3f, 3f + 7f * (1f - skill));
+		curveBrake = randomGenerator.Range(200f - 60f * (1f - skill), 200f);
+		acceleration = randomGenerator.Range(1f - 0.7f * (1f - skill), 1f);
+		keepDistance = randomGenerator.Range(0.5f, 0.5f + 0.7f * (1f - skill));
 		updateChangeLaneCountdown();
 		changeVelocity();
 	}
@@ -102,52 +102,52 @@ public class GoKartsTrain : Train
 	{
 		base.tick(deltaTime);
 		Vector3 tangentPoint = track.getTangentPoint(track.getTForDistance(currentTrackPosition, velocity / lookAheadDist, lane));
-		float num = Vector3.Angle(cars[0].currentRotation * Vector3.forward, tangentPoint);
+		float curveAngle = Vector3.Angle(cars[0].currentRotation * Vector3.forward, tangentPoint);
 		// The angle toward the look-ahead tangent slows the kart, e.g. 90° with curveBrake 180
 		// halves speed. Speed never drops below 10% of the target.
-		targetVelocity = track.TrackedRide.targetVelocity * Mathf.Max(0.1f, 1f - num / curveBrake) * maxVelocity;
+		targetVelocity = track.TrackedRide.targetVelocity * Mathf.Max(0.1f, 1f - curveAngle / curveBrake) * maxVelocity;
 		// Lane changes are only allowed when the road ahead bends less than 10°.
-		canChangeLane = num < 10f;
-		Train train = null;
-		float num2 = 3.40282347E+38f;
+		canChangeLane = curveAngle < 10f;
+		Train trainAhead = null;
+		float closestGap = float.MaxValue;
 		for (int i = 0; i < track.trains.Count; i++)
 		{
-			Train train2 = track.trains[i];
-			if (!(train2 == this) && train2.lane == lane)
+			Train otherTrain = track.trains[i];
+			if (!(otherTrain == this) && otherTrain.lane == lane)
 			{
-				float num3 = train2.currentTrackPosition;
-				float num4 = currentTrackPosition;
+				float otherPosition = otherTrain.currentTrackPosition;
+				float ownPosition = currentTrackPosition;
 				// Track positions wrap at the segment count, so karts behind are shifted one lap
 				// ahead to measure the forward gap.
-				if (num3 < num4)
+				if (otherPosition < ownPosition)
 				{
-					num3 += (float)track.trackSegments.Count;
+					otherPosition += (float)track.trackSegments.Count;
 				}
-				float num5 = num3 - num4;
-				if (num5 < num2)
+				float gap = otherPosition - ownPosition;
+				if (gap < closestGap)
 				{
-					num2 = num5;
-					train = train2;
+					closestGap = gap;
+					trainAhead = otherTrain;
 				}
 			}
 		}
-		if (train != null)
+		if (trainAhead != null)
 		{
-			float num6 = track.getTForDistance(currentTrackPosition, cars[0].offsetFront + keepDistance, lane);
-			if (num6 < currentTrackPosition)
+			float desiredGapEnd = track.getTForDistance(currentTrackPosition, cars[0].offsetFront + keepDistance, lane);
+			if (desiredGapEnd < currentTrackPosition)
 			{
-				num6 += (float)track.trackSegments.Count;
+				desiredGapEnd += (float)track.trackSegments.Count;
 			}
-			float num7 = train.currentBackFramePosition;
-			if (num7 < currentTrackPosition)
+			float aheadBackPosition = trainAhead.currentBackFramePosition;
+			if (aheadBackPosition < currentTrackPosition)
 			{
-				num7 += (float)track.trackSegments.Count;
+				aheadBackPosition += (float)track.trackSegments.Count;
 			}
 			// If the desired gap would reach past the kart ahead's back, the kart matches that
 			// kart's speed.
-			if (num6 > num7)
+			if (desiredGapEnd > aheadBackPosition)
 			{
-				targetVelocity = Mathf.Min(targetVelocity, train.velocity);
+				targetVelocity = Mathf.Min(targetVelocity, trainAhead.velocity);
 			}
 		}
 		if (changingLane)
@@ -187,10 +187,10 @@ public class GoKartsTrain : Train
 		if (!(newSegment is Station) || track.TrackedRide.finishedRacers <= 0)
 		{
 			// Toggles between lanes 1 and 2.
-			int num = lane % 2 + 1;
-			if (canChangeLane && !changingLane && changeLaneCountdown < 0f && randomGenerator.Range(0, 3) == 0 && newSegment is Straight4 && getCollidingTrain(num, 0.75f) == null)
+			int otherLane = lane % 2 + 1;
+			if (canChangeLane && !changingLane && changeLaneCountdown < 0f && randomGenerator.Range(0, 3) == 0 && newSegment is Straight4 && getCollidingTrain(otherLane, laneChangeSafetyDistance) == null)
 			{
-				lane = num;
+				lane = otherLane;
 				previousChangeLaneProgress = (changeLaneProgress = 0f);
 				changingLane = true;
 			}

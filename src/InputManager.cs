@@ -266,16 +266,16 @@ public class InputManager : ScriptableSingleton<InputManager>,IExtractString
 	/// </summary>
 	public static int getAxisRaw(string negativeAxisKeyIdentifier, string positiveAxisKeyIdentifier)
 	{
-		int num = 0;
+		int axis = 0;
 		if (getKey(negativeAxisKeyIdentifier))
 		{
-			num--;
+			axis--;
 		}
 		if (getKey(positiveAxisKeyIdentifier))
 		{
-			num++;
+			axis++;
 		}
-		return num;
+		return axis;
 	}
 
 	//editor

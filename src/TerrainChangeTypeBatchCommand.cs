@@ -82,8 +82,7 @@ public class TerrainChangeTypeBatchCommand : OrderedBufferedCommand {
             get {
                 int rawData = 0;
                 rawData |= xAndData & 0x3FF;
-                float x = rawData / 2f;
-                return x;
+                return rawData / 2f;
             }
         }
 
@@ -91,8 +90,7 @@ public class TerrainChangeTypeBatchCommand : OrderedBufferedCommand {
             get {
                 int rawData = 0;
                 rawData |= zAndData & 0x3FF;
-                float z = rawData / 2f;
-                return z;
+                return rawData / 2f;
             }
         }
 
@@ -101,9 +99,7 @@ public class TerrainChangeTypeBatchCommand : OrderedBufferedCommand {
                 int rawData = 0;
 
                 rawData = xAndData & 0xC00; // aka. (x & 110000000000) >> 10
-                int triangleIndex = (rawData) >> 10;
-
-                return triangleIndex;
+                return (rawData) >> 10;
             }
         }
 

@@ -25,9 +25,9 @@ public class StepBuildCoaster : TutorialStep
 		base.onStart();
 		InternalEventManager.Instance.OnWindowOpened += onWindowOpened;
 		// Centre of the tile at (x, z).
-		Vector3 vector = position + new Vector3(0.5f, 0f, 0.5f);
+		Vector3 tileCenter = position + new Vector3(0.5f, 0f, 0.5f);
 		TrackedRide trackedRide = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<TrackedRide>(Prefabs.JuniorCoaster);
-		trackedRide.transform.position = vector;
+		trackedRide.transform.position = tileCenter;
 		Track4 track = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<Track4>(Prefabs.Track);
 		// The ride gets its track before either is initialized.
 		trackedRide.Track = track;
@@ -37,12 +37,11 @@ public class StepBuildCoaster : TutorialStep
 		CubicBezier cubicBezier = new CubicBezier();
 		// All four control points lie on one line through the tile centre, from -0.5 to +0.5 along
 		// the rotated x axis. The station piece is therefore straight and one unit long.
-		cubicBezier.p0 = vector + Quaternion.LookRotation(forward) * new Vector3(-0.5f, 0f, 0f);
-		cubicBezier.p1 = vector + Quaternion.LookRotation(forward) * new Vector3(-0.25f, 0f, 0f);
-		cubicBezier.p2 = vector + Quaternion.LookRotation(forward) * new Vector3(0.25f, 0f, 0f);
-		cubicBezier.p3 = vector + Quaternion.LookRotation(forward) * new Vector3(0.5f, 0f, 0f);
-		CubicBezier curve = cubicBezier;
-		segment.addCurve(curve);
+		cubicBezier.p0 = tileCenter + Quaternion.LookRotation(forward) * new Vector3(-0.5f, 0f, 0f);
+		cubicBezier.p1 = tileCenter + Quaternion.LookRotation(forward) * new Vector3(-0.25f, 0f, 0f);
+		cubicBezier.p2 = tileCenter + Quaternion.LookRotation(forward) * new Vector3(0.25f, 0f, 0f);
+		cubicBezier.p3 = tileCenter + Quaternion.LookRotation(forward) * new Vector3(0.5f, 0f, 0f);
+		segment.addCurve(cubicBezier);
 		track.addSegment(segment, 0);
 		// The segment is initialized only after it has its curve and belongs to the track.
 		segment.Initialize();
