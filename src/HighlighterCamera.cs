@@ -100,11 +100,11 @@ public class HighlighterCamera : PostEffectsBase {
 
 		// Each mesh is drawn scaled up by 1.1 in its own colour, then the true-size meshes are
 		// drawn in black on top. This leaves only a rim that the blur spreads into a glow.
-		foreach (var obj in highlightedObjects)
+		foreach (var highlightedObject in highlightedObjects)
 		{
-			flat.SetColor("_Color",obj.color);
+			flat.SetColor("_Color",highlightedObject.color);
 			flat.SetPass(0);
-			foreach (var f in obj.meshFilters)
+			foreach (var f in highlightedObject.meshFilters)
 			{
 				var scale = f.transform.lossyScale;
 				var pos = f.transform.position;
@@ -116,9 +116,9 @@ public class HighlighterCamera : PostEffectsBase {
 
 		flat.SetColor("_Color", Color.black);
 		flat.SetPass(0);
-		foreach (var obj in highlightedObjects)
+		foreach (var highlightedObject in highlightedObjects)
 		{
-			foreach (var f in obj.meshFilters)
+			foreach (var f in highlightedObject.meshFilters)
 			{
 				var scale = f.transform.lossyScale;
 				var pos = f.transform.position;

@@ -140,10 +140,10 @@ public class LoadingScreenAnimator : MonoBehaviour
 
 	private IEnumerator animateRaptor()
 	{
-		float i = raptorAnimationDelay;
-		while (i > 0f)
+		float remainingDelay = raptorAnimationDelay;
+		while (remainingDelay > 0f)
 		{
-			i -= Time.unscaledDeltaTime;
+			remainingDelay -= Time.unscaledDeltaTime;
 			yield return null;
 		}
 		raptorImageTransform.gameObject.SetActive(value: true);
@@ -153,8 +153,8 @@ public class LoadingScreenAnimator : MonoBehaviour
 			// Ease-out: at t = 0.5 the raptor is 75% of the way there while its scale is 0.5. A
 			// duration of zero skips straight to t = 1.
 			t = Mathf.Clamp01(t + Time.unscaledDeltaTime / raptorAnimationDuration);
-			float num = 1f - (1f - t) * (1f - t);
-			raptorImageTransform.localPosition = Vector3.Lerp(startPosition, endPosition, num);
+			float easedT = 1f - (1f - t) * (1f - t);
+			raptorImageTransform.localPosition = Vector3.Lerp(startPosition, endPosition, easedT);
 			raptorImageTransform.localScale = Vector3.one * t;
 			yield return null;
 		}

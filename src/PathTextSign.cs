@@ -68,10 +68,10 @@ public class PathTextSign : PathAttachment
 	{
 		// True only when every staff group is barred; one open staff group gives a mixed
 		// restriction.
-		bool flag = isNoEntryForJanitors && isNoEntryForHaulers && isNoEntryForMechanics && isNoEntryForSecurity && isNoEntryForEntertainers;
+		bool allStaffBarred = isNoEntryForJanitors && isNoEntryForHaulers && isNoEntryForMechanics && isNoEntryForSecurity && isNoEntryForEntertainers;
 		// Order matters: barring everyone must be checked before guests-only or staff-only, or "No
 		// Entry" would never be shown.
-		if (isNoEntryForGuests && flag)
+		if (isNoEntryForGuests && allStaffBarred)
 		{
 			setText("✕" + I18N.GetString("No Entry") + "✕");
 		}
@@ -79,7 +79,7 @@ public class PathTextSign : PathAttachment
 		{
 			setText("✕" + I18N.GetString("Staff Only") + "✕");
 		}
-		else if (flag)
+		else if (allStaffBarred)
 		{
 			setText("✕" + I18N.GetString("Guests Only") + "✕");
 		}
@@ -220,12 +220,12 @@ public class PathTextSign : PathAttachment
 		// flags so the restriction carries over. Guests keep their own stored flag.
 		if (context.header.savegameVersion < 23 && values.ContainsKey("isNoEntryForEmployees"))
 		{
-			bool flag = (bool)values["isNoEntryForEmployees"];
-			isNoEntryForJanitors = flag;
-			isNoEntryForHaulers = flag;
-			isNoEntryForMechanics = flag;
-			isNoEntryForSecurity = flag;
-			isNoEntryForEntertainers = flag;
+			bool noEntryForEmployees = (bool)values["isNoEntryForEmployees"];
+			isNoEntryForJanitors = noEntryForEmployees;
+			isNoEntryForHaulers = noEntryForEmployees;
+			isNoEntryForMechanics = noEntryForEmployees;
+			isNoEntryForSecurity = noEntryForEmployees;
+			isNoEntryForEntertainers = noEntryForEmployees;
 		}
 	}
 }

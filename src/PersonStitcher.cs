@@ -36,90 +36,90 @@ public abstract class PersonStitcher
 		// one mesh, bones and material.
 		if (!StitchedPersonMeshCache.Instance.contains(headGO, torsoGO, legsGO))
 		{
-			List<SkinnedMeshRenderer> list = new List<SkinnedMeshRenderer>();
+			List<SkinnedMeshRenderer> renderers = new List<SkinnedMeshRenderer>();
 			if ((UnityEngine.Object)headGO != (UnityEngine.Object)null)
 			{
-				list.AddRange(headGO.GetComponentsInChildren<SkinnedMeshRenderer>(true));
+				renderers.AddRange(headGO.GetComponentsInChildren<SkinnedMeshRenderer>(true));
 			}
 			if ((UnityEngine.Object)torsoGO != (UnityEngine.Object)null)
 			{
-				list.AddRange(torsoGO.GetComponentsInChildren<SkinnedMeshRenderer>(true));
+				renderers.AddRange(torsoGO.GetComponentsInChildren<SkinnedMeshRenderer>(true));
 			}
 			if ((UnityEngine.Object)legsGO != (UnityEngine.Object)null)
 			{
-				list.AddRange(legsGO.GetComponentsInChildren<SkinnedMeshRenderer>(true));
+				renderers.AddRange(legsGO.GetComponentsInChildren<SkinnedMeshRenderer>(true));
 			}
-			var list2 = new List<Transform>();
-			var list3 = new List<CombineInstance>();
-			for (int i = 0; i < list.Count; i++)
+			var rootBoneList = new List<Transform>();
+			var combineInstances = new List<CombineInstance>();
+			for (int i = 0; i < renderers.Count; i++)
 			{
-				SkinnedMeshRenderer skinnedMeshRenderer = list[i];
+				SkinnedMeshRenderer skinnedMeshRenderer = renderers[i];
 				Transform[] bones = skinnedMeshRenderer.bones;
-				foreach (Transform transform in bones)
+				foreach (Transform partBone in bones)
 				{
 					// Bones are matched by name on the root; a missing one is logged and skipped,
 					// so the renderer gets fewer bones.
-					Transform transform2 = rootGO.transform.FindRecursive(transform.name);
-					if ((UnityEngine.Object)transform2 == (UnityEngine.Object)null)
+					Transform rootBone = rootGO.transform.FindRecursive(partBone.name);
+					if ((UnityEngine.Object)rootBone == (UnityEngine.Object)null)
 					{
-						Debug.LogError("Bone doesn't exist on root! " + transform.name);
+						Debug.LogError("Bone doesn't exist on root! " + partBone.name);
 						continue;
 					}
 					// The root bone takes the part's local pose so the combined mesh binds to the
 					// same rest pose.
-					transform2.localPosition = transform.localPosition;
-					transform2.localRotation = transform.localRotation;
-					list2.Add(transform2);
+					rootBone.localPosition = partBone.localPosition;
+					rootBone.localRotation = partBone.localRotation;
+					rootBoneList.Add(rootBone);
 				}
-				CombineInstance item2 = default(CombineInstance);
-				item2.mesh = skinnedMeshRenderer.sharedMesh;
-				item2.transform = skinnedMeshRenderer.transform.localToWorldMatrix;
-				list3.Add(item2);
+				CombineInstance combineInstance = default(CombineInstance);
+				combineInstance.mesh = skinnedMeshRenderer.sharedMesh;
+				combineInstance.transform = skinnedMeshRenderer.transform.localToWorldMatrix;
+				combineInstances.Add(combineInstance);
 			}
-			Transform[] bones2 = list2.ToArray();
-			SkinnedMeshRenderer skinnedMeshRenderer2 = rootGO.GetComponent<SkinnedMeshRenderer>();
-			if ((UnityEngine.Object)skinnedMeshRenderer2 == (UnityEngine.Object)null)
+			Transform[] rootBones = rootBoneList.ToArray();
+			SkinnedMeshRenderer rootRenderer = rootGO.GetComponent<SkinnedMeshRenderer>();
+			if ((UnityEngine.Object)rootRenderer == (UnityEngine.Object)null)
 			{
-				skinnedMeshRenderer2 = rootGO.AddComponent<SkinnedMeshRenderer>();
+				rootRenderer = rootGO.AddComponent<SkinnedMeshRenderer>();
 			}
-			skinnedMeshRenderer2.bones = bones2;
+			rootRenderer.bones = rootBones;
 			// Material is taken from the last renderer found, the legs when present; with no
 			// renderers at all this index throws.
-			skinnedMeshRenderer2.sharedMaterial = list[list.Count - 1].sharedMaterial;
+			rootRenderer.sharedMaterial = renderers[renderers.Count - 1].sharedMaterial;
 			Mesh mesh = new Mesh();
 			mesh.name = "StitchedPeep " + StitchedPersonMeshCache.Instance.getHash(headGO, torsoGO, legsGO);
 			// Submeshes are merged into one, which is why a single material is enough.
-			mesh.CombineMeshes(list3.ToArray(), mergeSubMeshes: true, useMatrices: true);
+			mesh.CombineMeshes(combineInstances.ToArray(), mergeSubMeshes: true, useMatrices: true);
 			mesh.RecalculateBounds();
-			skinnedMeshRenderer2.sharedMesh = mesh;
+			rootRenderer.sharedMesh = mesh;
 			
 			// The cache entry is filled after add with the mesh and material the first renderer
 			// uses, and the bone names, as this root's bones may be flattened away or destroyed.
 			var entry = StitchedPersonMeshCache.Instance.add(mesh, headGO, torsoGO, legsGO);
-			entry.boneNames = Array.ConvertAll(bones2, bone => bone.name);
-			entry.sharedMaterial = skinnedMeshRenderer2.sharedMaterial;
+			entry.boneNames = Array.ConvertAll(rootBones, bone => bone.name);
+			entry.sharedMaterial = rootRenderer.sharedMaterial;
 			entry.sharedMesh = mesh;
 		}
 		else
 		{
 			var entry = StitchedPersonMeshCache.Instance.get(headGO, torsoGO, legsGO);
-			SkinnedMeshRenderer skinnedMeshRenderer3 = rootGO.GetComponent<SkinnedMeshRenderer>();
-			if ((UnityEngine.Object)skinnedMeshRenderer3 == (UnityEngine.Object)null)
+			SkinnedMeshRenderer rootRenderer = rootGO.GetComponent<SkinnedMeshRenderer>();
+			if ((UnityEngine.Object)rootRenderer == (UnityEngine.Object)null)
 			{
-				skinnedMeshRenderer3 = rootGO.AddComponent<SkinnedMeshRenderer>();
+				rootRenderer = rootGO.AddComponent<SkinnedMeshRenderer>();
 			}
 			// Each cached bone name is matched on this root, so the renderer follows its own skeleton.
-			Transform[] bones3 = new Transform[entry.boneNames.Length];
-			for (int j = 0; j < bones3.Length; j++)
+			Transform[] rootBones = new Transform[entry.boneNames.Length];
+			for (int j = 0; j < rootBones.Length; j++)
 			{
-				bones3[j] = rootGO.transform.FindRecursive(entry.boneNames[j]);
+				rootBones[j] = rootGO.transform.FindRecursive(entry.boneNames[j]);
 			}
-			skinnedMeshRenderer3.bones = bones3;
-			skinnedMeshRenderer3.sharedMaterial = entry.sharedMaterial;
-			skinnedMeshRenderer3.sharedMesh = entry.sharedMesh;
+			rootRenderer.bones = rootBones;
+			rootRenderer.sharedMaterial = entry.sharedMaterial;
+			rootRenderer.sharedMesh = entry.sharedMesh;
 		}
 		// Bounds come from the mesh so culling matches the stitched shape on both paths.
-		SkinnedMeshRenderer obj = rootGO.GetComponent<SkinnedMeshRenderer>();
-		obj.localBounds = obj.sharedMesh.bounds;
+		SkinnedMeshRenderer stitchedRenderer = rootGO.GetComponent<SkinnedMeshRenderer>();
+		stitchedRenderer.localBounds = stitchedRenderer.sharedMesh.bounds;
 	}
 }

@@ -31,41 +31,41 @@ namespace Parkitect.UI
 
 		private void Update()
 		{
-			int num = 0;
+			int shownCount = 0;
 			foreach (string key in this.highlights)
 			{
 				UITag uitag = null;
 				if (this.tags.TryGetValue(key, out uitag) && uitag.gameObject.activeInHierarchy)
 				{
-					// Highlight objects are pooled and grow on demand. Entries past num are hidden
+					// Highlight objects are pooled and grow on demand. Entries past shownCount are hidden
 					// at the end of the frame.
-					if (num >= this.highlightObjects.Count)
+					if (shownCount >= this.highlightObjects.Count)
 					{
-						RectTransform item = UnityEngine.Object.Instantiate<RectTransform>(ScriptableSingleton<UIAssetManager>.Instance.highlightGO);
-						this.highlightObjects.Add(item);
+						RectTransform newHighlight = UnityEngine.Object.Instantiate<RectTransform>(ScriptableSingleton<UIAssetManager>.Instance.highlightGO);
+						this.highlightObjects.Add(newHighlight);
 					}
-					Canvas componentInParent = uitag.GetComponentInParent<Canvas>();
+					Canvas canvas = uitag.GetComponentInParent<Canvas>();
 					// Skips tags with no canvas or inside a minimized window. Their pooled object
 					// is not used, so it gets hidden below.
-					if (!(componentInParent == null) && !uitag.gameObject.FindParentWithTag("WindowMinimizer"))
+					if (!(canvas == null) && !uitag.gameObject.FindParentWithTag("WindowMinimizer"))
 					{
-						RectTransform rectTransform = this.highlightObjects[num];
+						RectTransform rectTransform = this.highlightObjects[shownCount];
 						rectTransform.gameObject.SetActive(true);
-						rectTransform.SetParent(componentInParent.transform);
+						rectTransform.SetParent(canvas.transform);
 						rectTransform.SetAsLastSibling();
-						Vector3[] array = new Vector3[4];
-						uitag.rectTransform.GetWorldCorners(array);
+						Vector3[] corners = new Vector3[4];
+						uitag.rectTransform.GetWorldCorners(corners);
 						// Diagonal from bottom-left to top-right corner. It is padded by 4 on each
 						// axis, and the highlight is centred at the midpoint in canvas space.
-						Vector3 a = array[2] - array[0];
-						rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, Mathf.Abs(a.x) + 4f);
-						rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Mathf.Abs(a.y) + 4f);
-						rectTransform.anchoredPosition = componentInParent.transform.InverseTransformPoint(array[0] + a / 2f);
-						num++;
+						Vector3 diagonal = corners[2] - corners[0];
+						rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, Mathf.Abs(diagonal.x) + 4f);
+						rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Mathf.Abs(diagonal.y) + 4f);
+						rectTransform.anchoredPosition = canvas.transform.InverseTransformPoint(corners[0] + diagonal / 2f);
+						shownCount++;
 					}
 				}
 			}
-			for (int i = num; i < this.highlightObjects.Count; i++)
+			for (int i = shownCount; i < this.highlightObjects.Count; i++)
 			{
 				this.highlightObjects[i].gameObject.SetActive(false);
 			}
