@@ -94,28 +94,28 @@ namespace Parkitect.UI
 			gridLineIntensitySlider.value = Settings.Instance.gridLineIntensity * 10f;
 			sandboxMoney.isOn = Settings.Instance.sandboxMoney;
 			colorBlindnessModeToggle.isOn = Settings.Instance.colorBlindnessMode;
-			int num;
+			int autosaveOptionIndex;
 			// Any stored interval that is not one of the listed values shows as "Off". It stays
 			// stored until the user picks another option.
 			switch (Settings.Instance.autosaveInterval)
 			{
 			case 300:
-				num = 1;
+				autosaveOptionIndex = 1;
 				break;
 			case 900:
-				num = 2;
+				autosaveOptionIndex = 2;
 				break;
 			case 1800:
-				num = 3;
+				autosaveOptionIndex = 3;
 				break;
 			case 3600:
-				num = 4;
+				autosaveOptionIndex = 4;
 				break;
 			default:
-				num = 0;
+				autosaveOptionIndex = 0;
 				break;
 			}
-			autosaveIntervalDropdown.value = num;
+			autosaveIntervalDropdown.value = autosaveOptionIndex;
 			// Loads the volumes without firing the handlers, then refreshes all labels once.
 			masterVolumeSlider.SetValueWithoutNotify(Settings.Instance.audioMasterVolume);
 			globalSfxSlider.SetValueWithoutNotify(Settings.Instance.audioGlobalSfxVolume);

@@ -140,30 +140,30 @@ namespace Parkitect.UI
         public override void CalculateLayoutInputHorizontal()
         {
             base.CalculateLayoutInputHorizontal();
-            int num1 = 0;
-            int num2 = 0;
+            int minColumns = 0;
+            int preferredColumns = 0;
             if (m_Constraint == Constraint.FixedColumnCount)
             {
-                num1 = num2 = m_ConstraintCount;
+                minColumns = preferredColumns = m_ConstraintCount;
             }
             else if (m_Constraint == Constraint.FixedRowCount)
             {
                 // The 0.001 keeps a float result that is just over a whole number from rounding up
                 // a column: 10 entries over 5 rows gives 2 columns, and 11 gives 3.
-                num1 = num2 = Mathf.CeilToInt(listPanel.getEntryCount() / (float) m_ConstraintCount - 0.001f);
+                minColumns = preferredColumns = Mathf.CeilToInt(listPanel.getEntryCount() / (float) m_ConstraintCount - 0.001f);
             }
             else
             {
-                num1 = 1;
+                minColumns = 1;
                 // Flexible: the minimum width is one column and the preferred width is a
                 // near-square grid, e.g. 10 entries give ceil(sqrt(10)) = 4 columns.
-                num2 = Mathf.CeilToInt(Mathf.Sqrt(listPanel.getEntryCount()));
+                preferredColumns = Mathf.CeilToInt(Mathf.Sqrt(listPanel.getEntryCount()));
             }
 
             // Width is padding plus n cells plus n-1 gaps, e.g. 2 columns of 100 with spacing 10
             // and no padding give 210.
-            SetLayoutInputForAxis(padding.horizontal + (cellSize.x + spacing.x) * num1 - spacing.x,
-                padding.horizontal + (cellSize.x + spacing.x) * num2 - spacing.x,
+            SetLayoutInputForAxis(padding.horizontal + (cellSize.x + spacing.x) * minColumns - spacing.x,
+                padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x,
                 -1f, 0);
         }
 
@@ -173,29 +173,29 @@ namespace Parkitect.UI
         /// </summary>
         public override void CalculateLayoutInputVertical()
         {
-            int num = 0;
+            int rows = 0;
             if (m_Constraint == Constraint.FixedColumnCount)
             {
                 // Height covers every entry, not just the pooled ones, so the scroll range matches
                 // the whole list, e.g. 7 entries in 2 columns give 4 rows.
-                num = Mathf.CeilToInt(listPanel.getEntryCount() / (float) m_ConstraintCount - 0.001f);
+                rows = Mathf.CeilToInt(listPanel.getEntryCount() / (float) m_ConstraintCount - 0.001f);
             }
             else if (m_Constraint == Constraint.FixedRowCount)
             {
-                num = m_ConstraintCount;
+                rows = m_ConstraintCount;
             }
             else
             {
-                float x = rectTransform.rect.size.x;
+                float width = rectTransform.rect.size.x;
                 // Columns that fit the current width; adding one spacing back accounts for there
                 // being no gap after the last column.
-                int val1 = Mathf.Max(1,
-                    Mathf.FloorToInt((x - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
-                num = Mathf.CeilToInt(listPanel.getEntryCount() / (float) val1);
+                int columns = Mathf.Max(1,
+                    Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+                rows = Mathf.CeilToInt(listPanel.getEntryCount() / (float) columns);
             }
 
-            var num2 = padding.vertical + (cellSize.y + spacing.y) * num - spacing.y;
-            SetLayoutInputForAxis(num2, num2, -1f, 1);
+            var totalHeight = padding.vertical + (cellSize.y + spacing.y) * rows - spacing.y;
+            SetLayoutInputForAxis(totalHeight, totalHeight, -1f, 1);
         }
 
         /// <summary>
@@ -236,65 +236,65 @@ namespace Parkitect.UI
             }
             else
             {
-                var x = rectTransform.rect.size.x;
-                var y = rectTransform.rect.size.y;
-                var num = 1;
-                var num2 = 1;
+                var width = rectTransform.rect.size.x;
+                var height = rectTransform.rect.size.y;
+                var columnCount = 1;
+                var rowCount = 1;
                 if (m_Constraint == Constraint.FixedColumnCount)
                 {
-                    num = m_ConstraintCount;
-                    num2 = Mathf.CeilToInt(listPanel.getEntryCount() / (float) num - 0.001f);
+                    columnCount = m_ConstraintCount;
+                    rowCount = Mathf.CeilToInt(listPanel.getEntryCount() / (float) columnCount - 0.001f);
                 }
                 else if (m_Constraint == Constraint.FixedRowCount)
                 {
-                    num2 = m_ConstraintCount;
-                    num = Mathf.CeilToInt(listPanel.getEntryCount() / (float) num2 - 0.001f);
+                    rowCount = m_ConstraintCount;
+                    columnCount = Mathf.CeilToInt(listPanel.getEntryCount() / (float) rowCount - 0.001f);
                 }
                 else
                 {
                     // A zero or negative stride would break the division, so the count is treated
                     // as unlimited and clamped later.
                     if (cellSize.x + spacing.x <= 0f)
-                        num = int.MaxValue;
+                        columnCount = int.MaxValue;
                     else
-                        num = Mathf.Max(1,
-                            Mathf.FloorToInt((x - padding.horizontal + spacing.x + 0.001f) /
+                        columnCount = Mathf.Max(1,
+                            Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) /
                                              (cellSize.x + spacing.x)));
                     if (cellSize.y + spacing.y <= 0f)
-                        num2 = int.MaxValue;
+                        rowCount = int.MaxValue;
                     else
-                        num2 = Mathf.Max(1,
-                            Mathf.FloorToInt((y - padding.vertical + spacing.y + 0.001f) /
+                        rowCount = Mathf.Max(1,
+                            Mathf.FloorToInt((height - padding.vertical + spacing.y + 0.001f) /
                                              (cellSize.y + spacing.y)));
                 }
 
-                // The Corner values put "right" in bit 0 and "lower" in bit 1, so num3 is 1 for
-                // right corners and num4 is 1 for lower corners.
-                var num3 = (int) startCorner % 2;
-                var num4 = (int) startCorner / 2;
-                int num5, num6, num7;
-                if ((int) startAxis == 0)
+                // The Corner values put "right" in bit 0 and "lower" in bit 1, so cornerX is 1 for
+                // right corners and cornerY is 1 for lower corners.
+                var cornerX = (int) startCorner % 2;
+                var cornerY = (int) startCorner / 2;
+                int cellsPerMainAxis, usedColumns, usedRows;
+                if (startAxis == Axis.Horizontal)
                 {
-                    num5 = num;
+                    cellsPerMainAxis = columnCount;
                     // Limits the used extent to the entries that exist, so a 5-column grid with 3
                     // entries is only 3 cells wide.
-                    num6 = Mathf.Clamp(num, 1, listPanel.getEntryCount());
-                    num7 = Mathf.Clamp(num2, 1,
-                        Mathf.CeilToInt(listPanel.getEntryCount() / (float) num5));
+                    usedColumns = Mathf.Clamp(columnCount, 1, listPanel.getEntryCount());
+                    usedRows = Mathf.Clamp(rowCount, 1,
+                        Mathf.CeilToInt(listPanel.getEntryCount() / (float) cellsPerMainAxis));
                 }
                 else
                 {
-                    num5 = num2;
-                    num7 = Mathf.Clamp(num2, 1, listPanel.getEntryCount());
-                    num6 = Mathf.Clamp(num, 1,
-                        Mathf.CeilToInt(listPanel.getEntryCount() / (float) num5));
+                    cellsPerMainAxis = rowCount;
+                    usedRows = Mathf.Clamp(rowCount, 1, listPanel.getEntryCount());
+                    usedColumns = Mathf.Clamp(columnCount, 1,
+                        Mathf.CeilToInt(listPanel.getEntryCount() / (float) cellsPerMainAxis));
                 }
 
-                var vector2 = new Vector2(
-                    num6 * cellSize.x + (num6 - 1) * spacing.x,
-                    num7 * cellSize.y + (num7 - 1) * spacing.y);
-                var vector2_2 = new Vector2(GetStartOffsetOverride(0, vector2.x),
-                    GetStartOffsetOverride(1, vector2.y));
+                var requiredSpace = new Vector2(
+                    usedColumns * cellSize.x + (usedColumns - 1) * spacing.x,
+                    usedRows * cellSize.y + (usedRows - 1) * spacing.y);
+                var startOffset = new Vector2(GetStartOffsetOverride(0, requiredSpace.x),
+                    GetStartOffsetOverride(1, requiredSpace.y));
                 // One-shot request: it is reset to -1 once applied. The entry's row times the row
                 // stride, over the scrollable height, gives the position, e.g. entry 10 in 2
                 // columns with stride 110, content 1000 and viewport 400 gives 5 * 110 / 600 ≈
@@ -302,7 +302,7 @@ namespace Parkitect.UI
                 // above.
                 if (listPanel.scrollToEntryIndex >= 0)
                 {
-                    var viewPos = ((float)listPanel.scrollToEntryIndex / num6) * (cellSize.y + spacing.y) / (y - scrollRect.viewport.rect.size.y);
+                    var viewPos = ((float)listPanel.scrollToEntryIndex / usedColumns) * (cellSize.y + spacing.y) / (height - scrollRect.viewport.rect.size.y);
                     scrollRect.verticalNormalizedPosition = 1 - viewPos;
                     listPanel.scrollToEntryIndex = -1;
                 }
@@ -312,27 +312,27 @@ namespace Parkitect.UI
                 // offset 4.
                 var scrollOffset =
                     Mathf.Max(0,
-                        Mathf.FloorToInt(rectTransform.localPosition.y / (cellSize.y + spacing.y))) * num;
+                        Mathf.FloorToInt(rectTransform.localPosition.y / (cellSize.y + spacing.y))) * columnCount;
 
                 for (var index = 0; index < panelEntries.Count; ++index)
                 {
-                    int num8, num9;
-                    if ((int) startAxis == 0)
+                    int column, row;
+                    if (startAxis == Axis.Horizontal)
                     {
-                        num8 = index % num5;
-                        num9 = index / num5;
+                        column = index % cellsPerMainAxis;
+                        row = index / cellsPerMainAxis;
                     }
                     else
                     {
-                        num8 = index / num5;
-                        num9 = index % num5;
+                        column = index / cellsPerMainAxis;
+                        row = index % cellsPerMainAxis;
                     }
 
                     // Mirrors the column or row for right or lower start corners.
-                    if (num3 == 1)
-                        num8 = num6 - 1 - num8;
-                    if (num4 == 1)
-                        num9 = num7 - 1 - num9;
+                    if (cornerX == 1)
+                        column = usedColumns - 1 - column;
+                    if (cornerY == 1)
+                        row = usedRows - 1 - row;
 
                     // Taking the data index modulo the pool size keeps each data index on the same
                     // pool slot, so an entry that stays on screen keeps its slot while scrolling.
@@ -344,16 +344,16 @@ namespace Parkitect.UI
                         offsetIndex = 1000;
 
                     SetChildAlongAxis(panelEntries[realIndex].rectTransform, 0,
-                        vector2_2.x + (cellSize[0] + spacing[0]) * num8, cellSize[0]);
+                        startOffset.x + (cellSize[0] + spacing[0]) * column, cellSize[0]);
                     SetChildAlongAxis(panelEntries[realIndex].rectTransform, 1,
-                        vector2_2.y + (cellSize[1] + spacing[1]) * num9 + offsetIndex, cellSize[1]);
+                        startOffset.y + (cellSize[1] + spacing[1]) * row + offsetIndex, cellSize[1]);
 
                     // assigning right content
                     listPanel.setEntryToContent(realIndex, index + scrollOffset);
                 }
 
                 // preprocess some lines around screen
-                var viewportHeight = (bool) scrollRect ? scrollRect.viewport.rect.size.y : y;
+                var viewportHeight = (bool) scrollRect ? scrollRect.viewport.rect.size.y : height;
                 var visibleLineCount = Mathf.Max(1, Mathf.CeilToInt((
                                                                         viewportHeight -
                                                                         padding.vertical + spacing.y +
@@ -362,7 +362,7 @@ namespace Parkitect.UI
 
                 // One row beyond the visible rows. The loop runs only when the pool holds fewer
                 // entries than that, and passes the extra indices to setEntryToContent.
-                var visibleEntryCount = num5 * (visibleLineCount + 1);
+                var visibleEntryCount = cellsPerMainAxis * (visibleLineCount + 1);
                 for (var index = panelEntries.Count; index < Mathf.Min(visibleEntryCount, listPanel.getEntryCount());++index)
                 {
                     listPanel.setEntryToContent(index, index + scrollOffset);

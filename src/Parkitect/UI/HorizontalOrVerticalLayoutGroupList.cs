@@ -67,10 +67,10 @@ namespace Parkitect.UI
 
         protected void CalcAlongAxis(int axis, bool isVertical)
         {
-            float num1 = (axis == 0 ? (float) padding.horizontal : (float) padding.vertical);
-            float b = num1;
-            float num2 = num1;
-            float num3 = 0.0f;
+            float combinedPadding = (axis == 0 ? (float) padding.horizontal : (float) padding.vertical);
+            float totalMin = combinedPadding;
+            float totalPreferred = combinedPadding;
+            float totalFlexible = 0.0f;
             // The first pooled entry's sizes stand in for every entry in getEntryCount, so the
             // list can be longer than the pool. With an empty pool all sizes stay 0.
             var panelEntries = listPanel.getListPanelEntries();
@@ -94,15 +94,15 @@ namespace Parkitect.UI
 
                 if (vertical)
                 {
-                    b = Mathf.Max(min + num1, b);
-                    num2 = Mathf.Max(max + num1, num2);
-                    num3 = Mathf.Max(flex, num3);
+                    totalMin = Mathf.Max(min + combinedPadding, totalMin);
+                    totalPreferred = Mathf.Max(max + combinedPadding, totalPreferred);
+                    totalFlexible = Mathf.Max(flex, totalFlexible);
                 }
                 else
                 {
-                    b += min + this.spacing;
-                    num2 += max + this.spacing;
-                    num3 += flex;
+                    totalMin += min + this.spacing;
+                    totalPreferred += max + this.spacing;
+                    totalFlexible += flex;
                 }
             }
 
@@ -110,13 +110,13 @@ namespace Parkitect.UI
             {
                 // Removes the spacing after the last entry, e.g. 3 entries of 40 with spacing 5
                 // give 130.
-                b -= this.spacing;
-                num2 -= this.spacing;
+                totalMin -= this.spacing;
+                totalPreferred -= this.spacing;
             }
 
             // Preferred size is kept at least as large as min.
-            num2 = Mathf.Max(b, num2);
-            this.SetLayoutInputForAxis(b, num2, num3, axis);
+            totalPreferred = Mathf.Max(totalMin, totalPreferred);
+            this.SetLayoutInputForAxis(totalMin, totalPreferred, totalFlexible, axis);
         }
 
         protected void SetChildrenAlongAxis(int axis, bool isVertical)
@@ -138,10 +138,10 @@ namespace Parkitect.UI
                         flexible = Mathf.Max(flexible, 1f);
                     // Cross axis: inner size clamped between min and the full size (if flexible)
                     // or preferred.
-                    var num1 = Mathf.Clamp(innerSize, min,
+                    var childSize = Mathf.Clamp(innerSize, min,
                         flexible > 0.0 ? size : preferred);
-                    var startOffset = this.GetStartOffset(axis, num1);
-                    this.SetChildAlongAxis(rectChild, axis, startOffset, num1);
+                    var startOffset = this.GetStartOffset(axis, childSize);
+                    this.SetChildAlongAxis(rectChild, axis, startOffset, childSize);
                 }
             }
             else
@@ -151,17 +151,17 @@ namespace Parkitect.UI
                     pos = this.GetStartOffset(axis,
                         this.GetTotalPreferredSize(axis) -
                         (axis == 0 ? this.padding.horizontal : this.padding.vertical));
-                var num1 = 0.0f;
+                var preferredLerp = 0.0f;
                 if (this.GetTotalMinSize(axis) != this.GetTotalPreferredSize(axis))
-                    num1 = Mathf.Clamp01((size - this.GetTotalMinSize(axis)) / (this.GetTotalPreferredSize(axis) -
+                    preferredLerp = Mathf.Clamp01((size - this.GetTotalMinSize(axis)) / (this.GetTotalPreferredSize(axis) -
                                                                                 this.GetTotalMinSize(axis)));
-                var num2 = 0.0f;
+                var flexibleMultiplier = 0.0f;
                 if (size > this.GetTotalPreferredSize(axis) && this.GetTotalFlexibleSize(axis) > 0.0)
-                    num2 = (size - this.GetTotalPreferredSize(axis)) / this.GetTotalFlexibleSize(axis);
+                    flexibleMultiplier = (size - this.GetTotalPreferredSize(axis)) / this.GetTotalFlexibleSize(axis);
                 var min = 0.0f;
                 var max = 0.0f;
                 var flex = 0.0f;
-                var spacing = 0.0f;
+                var entrySize = 0.0f;
                 var startIndex = 0;
                 
                 if (panelEntries.Count > 0)
@@ -173,14 +173,14 @@ namespace Parkitect.UI
                     if (axis == 0 ? this.childForceExpandWidth : this.childForceExpandHeight)
                         flex = Mathf.Max(flex, 1f);
                     
-                    // Despite its name, this holds each entry's main-axis size, e.g. min 30,
-                    // preferred 40 with num1 = 1 and no flex gives 40.
-                    spacing = Mathf.Lerp(min, max, num1);
-                    spacing += flex * num2;
+                    // Each entry's main-axis size, e.g. min 30, preferred 40 with preferredLerp = 1
+                    // and no flex gives 40.
+                    entrySize = Mathf.Lerp(min, max, preferredLerp);
+                    entrySize += flex * flexibleMultiplier;
                     // First data index at the top of the viewport, e.g. localPosition.y 230 with
                     // size 40 and spacing 5 gives 5.
                     startIndex = Mathf.Max(0,
-                        Mathf.FloorToInt(rectTransform.localPosition.y / (spacing + this.spacing)));
+                        Mathf.FloorToInt(rectTransform.localPosition.y / (entrySize + this.spacing)));
                 }
 
                 for (var i = 0; i < panelEntries.Count; ++i)
@@ -196,8 +196,8 @@ namespace Parkitect.UI
 
                     // Positions are absolute within the content (data index × stride + pos), so
                     // slots move down as the list scrolls.
-                    this.SetChildAlongAxis(rectChild, axis, (i + startIndex) * (spacing + this.spacing) + pos + offsetIndex,
-                        spacing);
+                    this.SetChildAlongAxis(rectChild, axis, (i + startIndex) * (entrySize + this.spacing) + pos + offsetIndex,
+                        entrySize);
                     
                     // assigning right content
                     listPanel.setEntryToContent(realIndex, i + startIndex);
@@ -205,9 +205,9 @@ namespace Parkitect.UI
 
                 // preprocess some lines around screen
                 var visibleEntryCount = Mathf.Max(1, Mathf.CeilToInt((scrollRect.viewport.rect.size.y -
-                                                            padding.vertical + spacing +
+                                                            padding.vertical + entrySize +
                                                             0.001f) /
-                                                        (spacing + this.spacing)));
+                                                        (entrySize + this.spacing)));
                 // With an empty pool the stride can be zero, so the count is forced to 0.
                 if (panelEntries.Count == 0)
                     visibleEntryCount = 0;

@@ -111,8 +111,8 @@ namespace Parkitect.UI
 		/// </summary>
 		private void updateProductOptionsUI()
 		{
-			CustomColors component = productSettings.product.GetComponent<CustomColors>();
-			if (component == null || !component.canPickColor)
+			CustomColors customColors = productSettings.product.GetComponent<CustomColors>();
+			if (customColors == null || !customColors.canPickColor)
 			{
 				productOptionsRect.gameObject.SetActive(false);
 				return;
@@ -120,7 +120,7 @@ namespace Parkitect.UI
 			customColorsToggle.isOn = productSettings.colors != null;
 			// Null colors means no custom colours; the palette then shows a copy of the defaults
 			// so picking cannot change the prefab's array.
-			colorPickerButton.setPalette(productSettings.colors ?? (Color[])component.getColors().Clone());
+			colorPickerButton.setPalette(productSettings.colors ?? (Color[])customColors.getColors().Clone());
 		}
 
 		private void updatePriceUI()
@@ -187,15 +187,15 @@ namespace Parkitect.UI
 		/// </summary>
 		public void onCustomColorsToggleChanged(bool enabled)
 		{
-			bool flag = productSettings.colors != null;
-			if (enabled == flag)
+			bool hasCustomColors = productSettings.colors != null;
+			if (enabled == hasCustomColors)
 			{
 				return;
 			}
 			if (enabled)
 			{
-				CustomColors component = productSettings.product.GetComponent<CustomColors>();
-				CommandController.Instance.addCommand(new ShopChangeProductColorsCommand(shop, productSettings.product, (Color[])component.getColors().Clone()), null, true);
+				CustomColors customColors = productSettings.product.GetComponent<CustomColors>();
+				CommandController.Instance.addCommand(new ShopChangeProductColorsCommand(shop, productSettings.product, (Color[])customColors.getColors().Clone()), null, true);
 				return;
 			}
 			CommandController.Instance.addCommand(new ShopChangeProductColorsCommand(shop, productSettings.product, null), null, true);
