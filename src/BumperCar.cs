@@ -68,9 +68,9 @@ public class BumperCar : MonoBehaviour
 
 		public void applyForceAtPoint(Vector2 point, Vector2 normal, float strength)
 		{
-			float num = Vector2.Dot(Vector2.right.Rotate(0f - angle), normal);
-			float num2 = Vector2.Dot(forward, normal);
-			angularVelocity += (-num * num2 * strength);
+			float rightDot = Vector2.Dot(Vector2.right.Rotate(0f - angle), normal);
+			float forwardDot = Vector2.Dot(forward, normal);
+			angularVelocity += (-rightDot * forwardDot * strength);
 		}
 
 		public bool getIsDeserialized()
@@ -194,24 +194,24 @@ public class BumperCar : MonoBehaviour
 
 	public void onStartRide()
 	{
-		Person componentInChildren = GetComponentInChildren<Person>();
-		float num = 3f;
+		Person rider = GetComponentInChildren<Person>();
+		float mass = defaultMass;
 
-		if (componentInChildren != null)
+		if (rider != null)
 		{
-			if (componentInChildren.hasName("Jason", "Statham"))
+			if (rider.hasName("Jason", "Statham"))
 			{
-				num = 300f;
+				mass = stathamMass;
 			}
 			else
 			{
 				// Weight from 0.25 to 2 adds 0 to 1 to the base mass of 3, so mass ranges from 3
 				// to 4; the named guest gets 300.
-				num += Mathf.InverseLerp(0.25f, 2f, componentInChildren.Weight);
+				mass += Mathf.InverseLerp(0.25f, 2f, rider.Weight);
 			}
 		}
 
-		capsule.mass = num;
+		capsule.mass = mass;
 	}
 
 	public void tick()
@@ -242,24 +242,24 @@ public class BumperCar : MonoBehaviour
 		else
 		{
 			capsule.velocity += 5.4f / 5.832f * Time.deltaTime;
-			Vector2 vector = capsule.targetPosition - capsule.center;
-			float f = Mathf.Atan2(vector.y, vector.x);
-			Vector2 vector2 = capsule.forward;
+			Vector2 toTarget = capsule.targetPosition - capsule.center;
+			float targetAngle = Mathf.Atan2(toTarget.y, toTarget.x);
+			Vector2 heading = capsule.forward;
 			// Steering is the heading error divided by 45 degrees minus current spin, clamped to
 			// plus or minus 0.8, then divided by mass; the 300 mass case is scaled by 20 so it
 			// still steers.
-			float num = Mathf.Clamp(Mathf.DeltaAngle(f * 57.29578f, Mathf.Atan2(vector2.y, vector2.x) * 57.29578f) / 45f - capsule.angularVelocity, -0.8f, 0.8f);
+			float steering = Mathf.Clamp(Mathf.DeltaAngle(targetAngle * 57.29578f, Mathf.Atan2(heading.y, heading.x) * 57.29578f) / 45f - capsule.angularVelocity, -0.8f, 0.8f);
 
-			if (capsule.mass == 300f)
+			if (capsule.mass == stathamMass)
 			{
-				num *= 20f;
+				steering *= 20f;
 			}
 
-			capsule.angularVelocity += num / capsule.mass;
-			Vector2 vector3 = capsule.center - capsule.previousCenter;
+			capsule.angularVelocity += steering / capsule.mass;
+			Vector2 movement = capsule.center - capsule.previousCenter;
 			// Counts as stuck when driving forward but moving backward or less than 0.01 in a
 			// tick; after backupStart seconds it reverses for 0.25 to 1 seconds.
-			if (capsule.velocity > 0f && (Vector2.Dot(vector3, capsule.forward) < 0f || vector3.sqrMagnitude < Mathf.Pow(0.01f, 2f)))
+			if (capsule.velocity > 0f && (Vector2.Dot(movement, capsule.forward) < 0f || movement.sqrMagnitude < Mathf.Pow(0.01f, 2f)))
 			{
 				capsule.stuckTime += Time.deltaTime;
 				if (capsule.stuckTime > capsule.backupStart)
@@ -274,7 +274,7 @@ public class BumperCar : MonoBehaviour
 				if (capsule.velocity > maxForwardVelocity * 0.5f && meshRenderer.isVisible && sparker != null && sparkCooldown < 0f)
 				{
 					sparks.Play();
-					if (capsule.mass == 300f)
+					if (capsule.mass == stathamMass)
 					{
 						sparkCooldown = UnityEngine.Random.Range(0.3f, 3f);
 					}
@@ -287,13 +287,13 @@ public class BumperCar : MonoBehaviour
 				}
 				capsule.stuckTime = 0f;
 				// A new target is picked on arrival within 0.75 or when the target time runs out.
-				if (vector.magnitude < 0.75f || capsule.targetTime < 0f)
+				if (toTarget.magnitude < 0.75f || capsule.targetTime < 0f)
 				{
 					newTarget();
 				}
 			}
 		}
-		capsule.velocity = Mathf.Clamp(capsule.velocity, -4.32f / 5.832f, 5.4f / 5.832f);
+		capsule.velocity = Mathf.Clamp(capsule.velocity, -maxBackwardVelocity, maxForwardVelocity);
 		capsule.previousCenter = capsule.center;
 	}
 
@@ -323,23 +323,23 @@ public class BumperCar : MonoBehaviour
 	{
 		// The offset is rotated with the car so the capsule centre, not the transform pivot,
 		// follows the simulated position.
-		Quaternion val = quaternion.Euler(0f, capsule.angle * 0.0174532924f, 0f);
-		Vector3 vector = bumperCars.transform.TransformPoint(new Vector3(capsule.center.x, 0f, capsule.center.y) - val * capsuleTransformOffset);
-		Quaternion rotation = bumperCars.transform.rotation * val;
+		Quaternion capsuleRotation = quaternion.Euler(0f, capsule.angle * Mathf.Deg2Rad, 0f);
+		Vector3 worldPosition = bumperCars.transform.TransformPoint(new Vector3(capsule.center.x, 0f, capsule.center.y) - capsuleRotation * capsuleTransformOffset);
+		Quaternion rotation = bumperCars.transform.rotation * capsuleRotation;
 
 		// A hard update teleports both transform and rigidbody, used at initialisation so the car
 		// does not sweep from its old pose.
 		if (hard)
 		{
-			base.transform.SetPositionAndRotation(vector, rotation);
-			rigidBody.position = vector;
+			base.transform.SetPositionAndRotation(worldPosition, rotation);
+			rigidBody.position = worldPosition;
 			rigidBody.rotation = rotation;
-			rigidBody.MovePosition(vector);
+			rigidBody.MovePosition(worldPosition);
 			rigidBody.MoveRotation(rotation);
 		}
 		else
 		{
-			rigidBody.MovePosition(vector);
+			rigidBody.MovePosition(worldPosition);
 			rigidBody.MoveRotation(rotation);
 		}
 	}
@@ -351,11 +351,11 @@ public class BumperCar : MonoBehaviour
 
 	public void collisionStay()
 	{
-		Vector2 vector = capsule.center - capsule.previousCenter;
+		Vector2 movement = capsule.center - capsule.previousCenter;
 		// Limits speed to 1.4 times the actually achieved speed, so a car pushing against another
 		// does not build up velocity.
-		float num = vector.magnitude / Time.fixedDeltaTime * 1.4f;
-		capsule.velocity = Mathf.Clamp(capsule.velocity, -0f - num, num);
+		float maxSpeed = movement.magnitude / Time.fixedDeltaTime * 1.4f;
+		capsule.velocity = Mathf.Clamp(capsule.velocity, -0f - maxSpeed, maxSpeed);
 	}
 
 	private void OnCollisionEnter(Collision collision)

@@ -109,14 +109,14 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 				this.lightningTimer -= Time.deltaTime;
 				if (this.lightningTimer < 0f)
 				{
-					bool flag;
-					float num;
+					bool distant;
+					float lightningDuration;
 					Attraction attraction;
 					Guest guest;
-					this.lightningHitPoint = this.triggerLightningAnimation(out flag, out num, out attraction, out guest);
+					this.lightningHitPoint = this.triggerLightningAnimation(out distant, out lightningDuration, out attraction, out guest);
 					// Distant strikes only flash and thunder. Their targets are dropped and the
 					// next wait starts in this same tick.
-					if (flag)
+					if (distant)
 					{
 						this.hitAttraction = null;
 						this.hitGuest = null;
@@ -127,7 +127,7 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 						this.hitAttraction = attraction;
 						this.hitGuest = guest;
 						this.lightningState = RainController.LIGHTNING_STATE.ANIMATING;
-						this.lightningTimer = num;
+						this.lightningTimer = lightningDuration;
 					}
 				}
 			}
@@ -144,12 +144,12 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 		/// </summary>
 		private Vector3 triggerLightningAnimation(out bool distant, out float lightningDuration, out Attraction hitAttraction, out Guest hitGuest)
 		{
-			float[] array = new float[RandomGenerator.Instance().Range(3, 6)];
+			float[] strikes = new float[RandomGenerator.Instance().Range(3, 6)];
 			lightningDuration = 0f;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < strikes.Length; i++)
 			{
-				array[i] = RandomGenerator.Instance().Range(0.05f, 0.25f);
-				lightningDuration += array[i];
+				strikes[i] = RandomGenerator.Instance().Range(0.05f, 0.25f);
+				lightningDuration += strikes[i];
 			}
 			distant = (RandomGenerator.Instance().value > 0.7f);
 			hitAttraction = null;
@@ -161,15 +161,15 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 				ReadOnlyCollection<Attraction> attractions = GameController.Instance.park.getAttractions();
 				if (attractions.Count > 0)
 				{
-					int num = RandomGenerator.Instance().Range(0, attractions.Count);
+					int startIndex = RandomGenerator.Instance().Range(0, attractions.Count);
 					for (int j = 0; j < attractions.Count; j++)
 					{
 						// Wraps around from a random start so each ride is checked once. The first
 						// ride that can be struck wins, and if none can, there is no ride target.
-						int num2 = (j + num) % attractions.Count;
-						if (attractions[num2].canBeStruckByLightning())
+						int attractionIndex = (j + startIndex) % attractions.Count;
+						if (attractions[attractionIndex].canBeStruckByLightning())
 						{
-							hitAttraction = attractions[num2];
+							hitAttraction = attractions[attractionIndex];
 							break;
 						}
 					}
@@ -189,7 +189,7 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 			// The y value is 0. spawnLightning raycasts down from 1000 above to find the real
 			// surface.
 			Vector3 result = new Vector3(RandomGenerator.Instance().Range(0f, (float)GameController.Instance.park.xSize), 0f, RandomGenerator.Instance().Range(0f, (float)GameController.Instance.park.zSize));
-			base.StartCoroutine(this.animateLightning(array, distant, result));
+			base.StartCoroutine(this.animateLightning(strikes, distant, result));
 			return result;
 		}
 
@@ -362,9 +362,9 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 			}
 			ScriptableSingleton<SoundAssetManager>.Instance.thunder.play2D(-1f);
 			ScriptableSingleton<SoundAssetManager>.Instance.lightning.play2D(-1f);
-			Component component = UnityEngine.Object.Instantiate<ParticleSystem>(ScriptableSingleton<AssetManager>.Instance.lightningStrikeGO);
-			component.transform.position = endPoint;
-			UnityEngine.Object.Destroy(component.gameObject, 30f);
+			Component lightningStrike = UnityEngine.Object.Instantiate<ParticleSystem>(ScriptableSingleton<AssetManager>.Instance.lightningStrikeGO);
+			lightningStrike.transform.position = endPoint;
+			UnityEngine.Object.Destroy(lightningStrike.gameObject, 30f);
 			ShockwaveController.Instance.addShockwave(endPoint, 0.5f, false);
 		}
 

@@ -139,8 +139,8 @@ public abstract class StationController : SerializedRawObject
 				changeState(State.CLOSING_RESTRAINTS);
 				return;
 			}
-			bool flag = canLetMoreGuestsIn();
-			if (flag)
+			bool canTakeMoreGuests = canLetMoreGuestsIn();
+			if (canTakeMoreGuests)
 			{
 				if (!getEntrance().attractionGate.opened)
 				{
@@ -151,7 +151,7 @@ public abstract class StationController : SerializedRawObject
 			{
 				closeEntranceGate();
 			}
-			if (flag && queueingPeople.Count > 0)
+			if (canTakeMoreGuests && queueingPeople.Count > 0)
 			{
 				Person person = queueingPeople[0];
 				// Drops a bad head entry and returns, so at most one entry is dropped per tick.
@@ -174,7 +174,7 @@ public abstract class StationController : SerializedRawObject
 				// Only the guest already standing on the entrance block is charged and let in.
 				if (person.currentBlock == getEntrance())
 				{
-					float num = attraction.entranceFee;
+					float entranceFee = attraction.entranceFee;
 					AttractionVoucher attractionVoucher = null;
 					// A voucher for this attraction wins over paying, even when the guest could
 					// not afford the fee.
@@ -186,34 +186,34 @@ public abstract class StationController : SerializedRawObject
 							break;
 						}
 					}
-					bool flag2 = false;
+					bool admitted = false;
 					if (attractionVoucher != null)
 					{
 						person.removeFromInventory(attractionVoucher, true);
 						attractionVoucher.Kill();
 						attraction.incrementVouchersRedeemed();
-						flag2 = true;
+						admitted = true;
 					}
-					else if (person.calculatePriceStatisfaction(num, attraction.calculateValueFor(person)) < 0.1f)
+					else if (person.calculatePriceStatisfaction(entranceFee, attraction.calculateValueFor(person)) < 0.1f)
 					{
 						person.addNotPayingThatMuchThought(attraction);
 						person.instantlyChangeBehaviour<RoamingBehaviour>();
 					}
-					else if (person.Money >= num)
+					else if (person.Money >= entranceFee)
 					{
-						person.makePurchase(MonthlyTransactions.Transaction.RIDE_ADMISSION, num);
-						attraction.addTransaction(num);
-						flag2 = true;
+						person.makePurchase(MonthlyTransactions.Transaction.RIDE_ADMISSION, entranceFee);
+						attraction.addTransaction(entranceFee);
+						admitted = true;
 					}
 					else
 					{
 						person.addCantAffordThought(attraction);
 						person.instantlyChangeBehaviour<RoamingBehaviour>();
 					}
-					if (flag2)
+					if (admitted)
 					{
 						// The full fee is recorded even when a voucher was used.
-						person.entranceFeePaidWhenEnteringAttraction = num;
+						person.entranceFeePaidWhenEnteringAttraction = entranceFee;
 						letGuestIn(person as Guest);
 						timeSinceLastGuestEntered = 0f;
 					}
@@ -223,7 +223,7 @@ public abstract class StationController : SerializedRawObject
 			timeSinceLastGuestEntered += Time.deltaTime;
 			// Ride begins once any minimum wait has passed and either no more guests fit, the ride
 			// is not open, or an early start is due.
-			if ((!attraction.canHaveMinimumWaitTime || waitTimer >= attraction.minimumWaitTime) && (!flag || attraction.state != Attraction.State.OPENED || shouldStartRideEarly()))
+			if ((!attraction.canHaveMinimumWaitTime || waitTimer >= attraction.minimumWaitTime) && (!canTakeMoreGuests || attraction.state != Attraction.State.OPENED || shouldStartRideEarly()))
 			{
 				changeState(State.WAITING_FOR_GUESTS_SITTING);
 			}
@@ -282,7 +282,7 @@ public abstract class StationController : SerializedRawObject
 		}
 		else if (state == State.OPENING_RESTRAINTS && !attraction.isBroken(Attraction.BreakReason.RESTRAINTS_STUCK_CLOSED))
 		{
-			bool flag3 = true;
+			bool allGuestsLetOut = true;
 			if (restraintsOpened())
 			{
 				if (getExit() != null)
@@ -290,15 +290,15 @@ public abstract class StationController : SerializedRawObject
 					IList<Guest> guestsOnRide = attraction.getGuestsOnRide();
 					// Backwards so removing guests does not skip entries; guests not walking to a
 					// seat, riding or walking to the exit leave the ride list.
-					for (int num2 = guestsOnRide.Count - 1; num2 >= 0; num2--)
+					for (int guestIndex = guestsOnRide.Count - 1; guestIndex >= 0; guestIndex--)
 					{
-						Guest guest = guestsOnRide[num2];
+						Guest guest = guestsOnRide[guestIndex];
 						if (!(guest.currentBehaviour is WalkToSeatBehaviour) && !(guest.currentBehaviour is OnAttractionBehaviour) && !(guest.currentBehaviour is WalkToAttractionExitBehaviour))
 						{
 							attraction.removeGuestOnRide(guest);
 						}
 					}
-					flag3 = letGuestsOut();
+					allGuestsLetOut = letGuestsOut();
 					if (attraction.state == Attraction.State.OPENED && !guestsAreOut())
 					{
 						getExit().attractionGate.openWhileGuestsAreLeaving(this);
@@ -306,7 +306,7 @@ public abstract class StationController : SerializedRawObject
 				}
 				// Only moves on once letGuestsOut reports it is done; otherwise it is called again
 				// next tick.
-				if (flag3)
+				if (allGuestsLetOut)
 				{
 					changeState(State.WAITING_FOR_LEAVING_GUESTS);
 				}
@@ -337,16 +337,16 @@ public abstract class StationController : SerializedRawObject
 		// point half a tile along the path, so it does not close on them.
 		if (!(getEntrance() == null) && getEntrance().attractionGate.opened)
 		{
-			bool flag = false;
-			foreach (Guest guestsOnRide in attraction.getGuestsOnRide())
+			bool guestNearGate = false;
+			foreach (Guest guest in attraction.getGuestsOnRide())
 			{
-				if (guestsOnRide.currentBehaviour is WalkToSeatBehaviour && guestsOnRide.isVisible && guestsOnRide.currentBlock == entrance && Vector3.Distance(guestsOnRide.interpolatedPosition, getEntrance().centerPosition + getEntrance().getPathDirection() * 0.5f) < 0.2f)
+				if (guest.currentBehaviour is WalkToSeatBehaviour && guest.isVisible && guest.currentBlock == entrance && Vector3.Distance(guest.interpolatedPosition, getEntrance().centerPosition + getEntrance().getPathDirection() * 0.5f) < 0.2f)
 				{
-					flag = true;
+					guestNearGate = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!guestNearGate)
 			{
 				getEntrance().attractionGate.close();
 			}
@@ -397,15 +397,15 @@ public abstract class StationController : SerializedRawObject
 	protected bool areDependenciesSynchronised(List<StationController> stationControllers)
 	{
 		stationControllers.Add(this);
-		bool flag = isReadyToContinueWithSynchronisation();
-		for (int i = 0; i < synchronizedStations.Count && flag; i++)
+		bool allSynchronised = isReadyToContinueWithSynchronisation();
+		for (int i = 0; i < synchronizedStations.Count && allSynchronised; i++)
 		{
 			if (!stationControllers.Contains(synchronizedStations[i]))
 			{
-				flag = flag && synchronizedStations[i].areDependenciesSynchronised(stationControllers);
+				allSynchronised = allSynchronised && synchronizedStations[i].areDependenciesSynchronised(stationControllers);
 			}
 		}
-		return flag;
+		return allSynchronised;
 	}
 
 	protected virtual bool isReadyToContinueWithSynchronisation()
@@ -479,9 +479,9 @@ public abstract class StationController : SerializedRawObject
 	/// </summary>
 	public void removeAllSynchronizedStations()
 	{
-		for (int num = synchronizedStations.Count - 1; num >= 0; num--)
+		for (int i = synchronizedStations.Count - 1; i >= 0; i--)
 		{
-			synchronizedStations[num].removeSynchronizedStation(this);
+			synchronizedStations[i].removeSynchronizedStation(this);
 		}
 	}
 
