@@ -348,19 +348,19 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 		return gameController.isInScenarioEditor || Global.CAN_BUILD_OUTSIDE_PARKBOUNDS || isValidBuildPosition();
 	}
 
-	public void DestroyPart(GameObject gameObject)
+	public void DestroyPart(GameObject part)
 	{
-		if (gameObject is not null)
+		if (part is not null)
 		{
-			MouseCollisions.Instance.removeColliders(this, gameObject);
+			MouseCollisions.Instance.removeColliders(this, part);
 		}
 
 		// The object is detached from its parent after Destroy, because Destroy only takes effect
 		// at the end of the frame. Until then it would still show up as a child.
-		Destroy(gameObject);
-		if (gameObject != null)
+		Destroy(part);
+		if (part != null)
 		{
-			gameObject.transform.parent = null;
+			part.transform.parent = null;
 		}
 	}
 
@@ -422,10 +422,10 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 
 				for (int i = 0; i < boundingVolumeColliding.Count; i++)
 				{
-					var gameObject = boundingVolumeColliding[i];
-					if (gameObject != null && !collidingObjectsResultList.Contains(gameObject))
+					var collidingObject = boundingVolumeColliding[i];
+					if (collidingObject != null && !collidingObjectsResultList.Contains(collidingObject))
 					{
-						collidingObjectsResultList.Add(gameObject);
+						collidingObjectsResultList.Add(collidingObject);
 					}
 				}
 			}
@@ -437,12 +437,12 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 	public List<BuildableObject> getCollidingBuildableObjects(bool updateColliderPositions = false)
 	{
 		collidingBuildableObjectsResultList.Clear();
-		foreach (var t in getCollidingObjects(updateColliderPositions))
+		foreach (var collidingObject in getCollidingObjects(updateColliderPositions))
 		{
-			var component = t.GetComponent<BuildableObject>();
-			if (component != null && !collidingBuildableObjectsResultList.Contains(component))
+			var buildableObject = collidingObject.GetComponent<BuildableObject>();
+			if (buildableObject != null && !collidingBuildableObjectsResultList.Contains(buildableObject))
 			{
-				collidingBuildableObjectsResultList.Add(component);
+				collidingBuildableObjectsResultList.Add(buildableObject);
 			}
 		}
 
@@ -477,8 +477,8 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 
 		for (var i = 0; i < collidingObjects.Count; i++)
 		{
-			var component = collidingObjects[i].GetComponent<BuildableObject>();
-			if (component != null && component.canAutoRemove && !component.isMarkedIndestructible)
+			var collidingBuildable = collidingObjects[i].GetComponent<BuildableObject>();
+			if (collidingBuildable != null && collidingBuildable.canAutoRemove && !collidingBuildable.isMarkedIndestructible)
 			{
 				result.removesObjects = true;
 			}
@@ -604,14 +604,14 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 
 	public virtual float getBasePrice()
 	{
-		var num = price;
+		var basePrice = price;
 		var customSize = lazyLoadedCustomSizeBehaviour;
 		if (customSize != null)
 		{
-			num *= customSize.getValue();
+			basePrice *= customSize.getValue();
 		}
 
-		return num;
+		return basePrice;
 	}
 
 	public virtual float getRealPrice()
@@ -622,11 +622,11 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 	public float getRemainingValue()
 	{
 		var realPrice = getRealPrice();
-		var num = ParkInfo.ParkTime - spawnedAtTime;
+		var secondsSinceSpawn = ParkInfo.ParkTime - spawnedAtTime;
 		// The full price is kept for the first 5 minutes, then falls linearly to 20% over the next
 		// 40 minutes and is rounded to cents. Lerp clamps, so for example a price of 100 is 60
 		// after 25 minutes.
-		return Mathf.RoundToInt(Mathf.Lerp(realPrice, realPrice * 0.2f, (num - 5 * 60) / (40f * 60f)) * 100f) / 100f;
+		return Mathf.RoundToInt(Mathf.Lerp(realPrice, realPrice * 0.2f, (secondsSinceSpawn - 5 * 60) / (40f * 60f)) * 100f) / 100f;
 	}
 
 	public virtual float getTotalRealPrice()
@@ -699,10 +699,10 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 
 			for (var i = 0; i < collidingSupportsList.Count; i++)
 			{
-				var component = collidingSupportsList[i].GetComponentInParent<Support>(true);
-				if (component != null && notifiedSupportsSet.Add(component))
+				var support = collidingSupportsList[i].GetComponentInParent<Support>(true);
+				if (support != null && notifiedSupportsSet.Add(support))
 				{
-					component.onNewPossiblyCollidingObjectBuilt();
+					support.onNewPossiblyCollidingObjectBuilt();
 				}
 			}
 		}
@@ -789,13 +789,13 @@ public class BuildableObject : SerializedMonoBehaviour, IFixedStartEvent, IEvent
 
 	public Vector3 getTilePos(int x, int z, int xSize, int zSize, Vector3 position)
 	{
-		var num = xSize / 2;
-		var num2 = zSize / 2;
-		var x2 = 0.5f - (xSize / 2f - Mathf.FloorToInt(xSize / 2f));
-		var z2 = 0.5f - (zSize / 2f - Mathf.FloorToInt(zSize / 2f));
+		var halfXSize = xSize / 2;
+		var halfZSize = zSize / 2;
+		var tileOffsetX = 0.5f - (xSize / 2f - Mathf.FloorToInt(xSize / 2f));
+		var tileOffsetZ = 0.5f - (zSize / 2f - Mathf.FloorToInt(zSize / 2f));
 
 
-		return new Vector3(x - num + x2, 0f, z - num2 + z2) + position;
+		return new Vector3(x - halfXSize + tileOffsetX, 0f, z - halfZSize + tileOffsetZ) + position;
 	}
 
 	public override void deserialize(SerializationContext context, Dictionary<string, object> values)

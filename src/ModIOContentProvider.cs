@@ -44,9 +44,9 @@ public class ModIOContentProvider : IContentProvider
 		// Starts from every id known so far. Any id not reported as installed below is treated as
 		// uninstalled and its content is removed.
 		HashSet<int> uninstalledModIds = new HashSet<int>(this.knownModIDs);
-		ModIO.ModManager.QueryInstalledMods(null, delegate(IList<KeyValuePair<ModfileIdPair, string>> list)
+		ModIO.ModManager.QueryInstalledMods(null, delegate(IList<KeyValuePair<ModfileIdPair, string>> installedMods)
 		{
-			foreach (KeyValuePair<ModfileIdPair, string> keyValuePair in list)
+			foreach (KeyValuePair<ModfileIdPair, string> keyValuePair in installedMods)
 			{
 				// Install notifications are raised only for mod ids not seen before, so a rescan
 				// does not re-announce mods already registered.
@@ -209,7 +209,7 @@ public class ModIOContentProvider : IContentProvider
 				Texture2D previewImage = this.contentProviderItem.gameContent.getPreviewImage();
 				if (previewImage != null)
 				{
-					byte[] array = null;
+					byte[] pngBytes = null;
 					Texture2D modIOBorderBackground = ScriptableSingleton<UIAssetManager>.Instance.modIOBorderBackground;
 					Texture2D modIOBorderForeground = ScriptableSingleton<UIAssetManager>.Instance.modIOBorderForeground;
 					// Framing only happens when the preview is smaller than the background in at
@@ -217,23 +217,23 @@ public class ModIOContentProvider : IContentProvider
 					// border is drawn.
 					if (previewImage.width < modIOBorderBackground.width || previewImage.height < modIOBorderBackground.height)
 					{
-						Texture2D texture2D = new Texture2D(modIOBorderBackground.width, modIOBorderBackground.height);
-						texture2D.SetPixels(modIOBorderBackground.GetPixels());
+						Texture2D framedPreview = new Texture2D(modIOBorderBackground.width, modIOBorderBackground.height);
+						framedPreview.SetPixels(modIOBorderBackground.GetPixels());
 						// These are the offsets that center the preview on the background. For a
 						// 640x360 background and a 320x180 preview they are 160 and 90. A preview
 						// wider or taller than the background gives a negative value, which is
 						// clamped to 0.
-						int num = Mathf.Max(0, modIOBorderBackground.width / 2 - previewImage.width / 2);
-						int num2 = Mathf.Max(0, modIOBorderBackground.height / 2 - previewImage.height / 2);
-						Color color = new Color(0.49019608f, 0.5568628f, 0.69411767f);
+						int offsetX = Mathf.Max(0, modIOBorderBackground.width / 2 - previewImage.width / 2);
+						int offsetY = Mathf.Max(0, modIOBorderBackground.height / 2 - previewImage.height / 2);
+						Color frameColor = new Color(0.49019608f, 0.5568628f, 0.69411767f);
 						// Fills a rectangle 2 pixels larger on every side than the preview with a
 						// solid color, leaving a 2-pixel frame once the preview is drawn over it.
 						// The bounds are clamped to the texture.
-						for (int i = Mathf.Max(0, num - 2); i < Mathf.Min(texture2D.width, num + previewImage.width + 2); i++)
+						for (int i = Mathf.Max(0, offsetX - 2); i < Mathf.Min(framedPreview.width, offsetX + previewImage.width + 2); i++)
 						{
-							for (int j = Mathf.Max(0, num2 - 2); j < Mathf.Min(texture2D.height, num2 + previewImage.height + 2); j++)
+							for (int j = Mathf.Max(0, offsetY - 2); j < Mathf.Min(framedPreview.height, offsetY + previewImage.height + 2); j++)
 							{
-								texture2D.SetPixel(i, j, color);
+								framedPreview.SetPixel(i, j, frameColor);
 							}
 						}
 						// Pixels that would fall past the background's right or top edge are
@@ -241,43 +241,43 @@ public class ModIOContentProvider : IContentProvider
 						// out of range.
 						for (int k = 0; k < previewImage.width; k++)
 						{
-							int num3 = num + k;
-							if (num3 < modIOBorderBackground.width)
+							int pixelX = offsetX + k;
+							if (pixelX < modIOBorderBackground.width)
 							{
 								for (int l = 0; l < previewImage.height; l++)
 								{
-									int num4 = num2 + l;
-									if (num4 >= modIOBorderBackground.height)
+									int pixelY = offsetY + l;
+									if (pixelY >= modIOBorderBackground.height)
 									{
 										break;
 									}
-									texture2D.SetPixel(num3, num4, previewImage.GetPixel(k, l));
+									framedPreview.SetPixel(pixelX, pixelY, previewImage.GetPixel(k, l));
 								}
 							}
 						}
 						// Blends the foreground over the result by its own alpha. Transparent
 						// foreground pixels leave the framed preview visible, and opaque ones
 						// replace it.
-						for (int m = 0; m < texture2D.width; m++)
+						for (int m = 0; m < framedPreview.width; m++)
 						{
-							for (int n = 0; n < texture2D.height; n++)
+							for (int n = 0; n < framedPreview.height; n++)
 							{
 								Color pixel = modIOBorderForeground.GetPixel(m, n);
-								texture2D.SetPixel(m, n, Color.Lerp(texture2D.GetPixel(m, n), pixel, pixel.a));
+								framedPreview.SetPixel(m, n, Color.Lerp(framedPreview.GetPixel(m, n), pixel, pixel.a));
 							}
 						}
-						array = texture2D.EncodeToPNG();
+						pngBytes = framedPreview.EncodeToPNG();
 						// The composed texture is only needed for encoding, so it is destroyed
 						// right away.
-						UnityEngine.Object.Destroy(texture2D);
+						UnityEngine.Object.Destroy(framedPreview);
 					}
 					else
 					{
-						array = previewImage.EncodeToPNG();
+						pngBytes = previewImage.EncodeToPNG();
 					}
-					if (array != null)
+					if (pngBytes != null)
 					{
-						File.WriteAllBytes(path, array);
+						File.WriteAllBytes(path, pngBytes);
 					}
 				}
 			}
@@ -310,18 +310,18 @@ public class ModIOContentProvider : IContentProvider
 			editableModProfile.logoLocator.isDirty = true;
 			editableModProfile.tags.value = ContentProviderHelper.getTags(this.contentProviderItem).ToArray<string>();
 			editableModProfile.tags.isDirty = true;
-			List<MetadataKVP> list = new List<MetadataKVP>();
+			List<MetadataKVP> metadata = new List<MetadataKVP>();
 			foreach (ValueTuple<string, string> valueTuple in ContentProviderHelper.getKeyValueTags(this.contentProviderItem))
 			{
-				string item = valueTuple.Item1;
-				string item2 = valueTuple.Item2;
-				list.Add(new MetadataKVP
+				string tagKey = valueTuple.Item1;
+				string tagValue = valueTuple.Item2;
+				metadata.Add(new MetadataKVP
 				{
-					key = item,
-					value = item2
+					key = tagKey,
+					value = tagValue
 				});
 			}
-			editableModProfile.metadataKVPs.value = list.ToArray();
+			editableModProfile.metadataKVPs.value = metadata.ToArray();
 			editableModProfile.metadataKVPs.isDirty = true;
 			this.modDependencies = new List<int>();
 			// Only savegames and blueprints carry a file header listing the mods they use. Other
@@ -345,10 +345,10 @@ public class ModIOContentProvider : IContentProvider
 						// dependencies. Mods from other providers are ignored.
 						if (activeModEntry.contentProviderIds.ContainsKey(this.contentProvider.getProviderIdentifier()))
 						{
-							ulong num5 = activeModEntry.contentProviderIds[this.contentProvider.getProviderIdentifier()];
+							ulong providerModId = activeModEntry.contentProviderIds[this.contentProvider.getProviderIdentifier()];
 							// Provider ids are stored as ulong while the service API takes int, so
 							// the value is narrowed here.
-							this.modDependencies.Add((int)num5);
+							this.modDependencies.Add((int)providerModId);
 						}
 					}
 				}
