@@ -847,11 +847,11 @@ public class GameController : MonoBehaviour
 
         // The header records every serializable object before the data lines, so the header line
         // is always the first line of the file.
-        foreach (var obj in serializedObjects)
+        foreach (var serializedObject in serializedObjects)
         {
-            if (obj.canBeSerialized())
+            if (serializedObject.canBeSerialized())
             {
-                savegameHeader.addSerializedObject(obj);
+                savegameHeader.addSerializedObject(serializedObject);
             }
         }
 
@@ -946,9 +946,9 @@ public class GameController : MonoBehaviour
 
                 using (StreamWriter streamWriter = new StreamWriter(theStream))
                 {
-                    foreach (var obj in data)
+                    foreach (var objectData in data)
                     {
-                        string serialized = MiniJSON.Json.Serialize(obj);
+                        string serialized = MiniJSON.Json.Serialize(objectData);
                         streamWriter.WriteLine(serialized);
                     }
 
@@ -1097,18 +1097,18 @@ public class GameController : MonoBehaviour
 
             using (savegameDeserializer)
             {
-                foreach (var obj in savegameDeserializer.loadNextObject())
+                foreach (var loadedObject in savegameDeserializer.loadNextObject())
                 {
-                    if (obj is SavegameHeader)
+                    if (loadedObject is SavegameHeader)
                     {
                         // only use savegame setting if there's no other settings (used in Trailer mod)
                         if (settings == null)
                         {
-                            var header = obj as SavegameHeader;
+                            var header = loadedObject as SavegameHeader;
                             settings = header.parkSettings;
                         }
                     }
-                    else if (obj is Park)
+                    else if (loadedObject is Park)
                     {
                         // This reads settings.isSandboxMode, so settings must be non-null here:
                         // either passed in or taken from the header, which the file must list
@@ -1134,7 +1134,7 @@ public class GameController : MonoBehaviour
                         }
                     }
 
-                    SerializedMonoBehaviour serializedMonoBehaviour = obj as SerializedMonoBehaviour;
+                    SerializedMonoBehaviour serializedMonoBehaviour = loadedObject as SerializedMonoBehaviour;
 
                     if (serializedMonoBehaviour != null)
                     {
@@ -1171,13 +1171,13 @@ public class GameController : MonoBehaviour
             bool errorsLoadingGame = false;
             // Objects are activated before any of them is initialised so Initialize can rely on
             // all other loaded objects being active.
-            foreach (var c in objectsFromSavegame)
+            foreach (var savegameObject in objectsFromSavegame)
             {
                 try
                 {
-                    if (c != null)
+                    if (savegameObject != null)
                     {
-                        c.gameObject.SetActive(true);
+                        savegameObject.gameObject.SetActive(true);
                     }
                 }
                 catch (Exception e)
@@ -1190,14 +1190,14 @@ public class GameController : MonoBehaviour
                         {
                             spawnErrorMessageFor(
                                 I18N.GetString("There were problems loading this savegame."),
-                                c,
+                                savegameObject,
                                 e);
                         }
 
                         errorsLoadingGame = true;
                     }
 
-                    Debug.LogError("Problem activating savegame entry (" + c.getDebugData() + "): " + e);
+                    Debug.LogError("Problem activating savegame entry (" + savegameObject.getDebugData() + "): " + e);
                 }
             }
 

@@ -429,10 +429,10 @@ public class LandPatch : ISurface
 		{
 			for (int i = 0; i < 4; i++)
 			{
-				float num = this.h[i];
-				if (this.__lowestHeight < 0f || num < this.__lowestHeight)
+				float height = this.h[i];
+				if (this.__lowestHeight < 0f || height < this.__lowestHeight)
 				{
-					this.__lowestHeight = num;
+					this.__lowestHeight = height;
 				}
 			}
 		}
@@ -445,10 +445,10 @@ public class LandPatch : ISurface
 		{
 			for (int i = 0; i < 4; i++)
 			{
-				float num = this.h[i];
-				if (num > this.__highestHeight)
+				float height = this.h[i];
+				if (height > this.__highestHeight)
 				{
-					this.__highestHeight = num;
+					this.__highestHeight = height;
 				}
 			}
 		}
@@ -470,24 +470,24 @@ public class LandPatch : ISurface
 
 	private void updateDecoratorsVisibility()
 	{
-		bool flag = this.hasWater();
+		bool isWet = this.hasWater();
 		for (int i = 0; i < this.tileSideDecoratorsBottom.Count; i++)
 		{
-			bool flag2 = !flag;
+			bool bottomVisible = !isWet;
 			// The chunk is marked dirty only when a decorator's visibility actually changes.
-			this.landChunk.sideDecoratorsDirty |= (this.tileSideDecoratorsBottom[i].active != flag2);
-			this.tileSideDecoratorsBottom[i].active = flag2;
+			this.landChunk.sideDecoratorsDirty |= (this.tileSideDecoratorsBottom[i].active != bottomVisible);
+			this.tileSideDecoratorsBottom[i].active = bottomVisible;
 		}
-		LandPatchNeighbour[] array = this.getAdjacent();
-		for (int j = 0; j < array.Length; j++)
+		LandPatchNeighbour[] neighbours = this.getAdjacent();
+		for (int j = 0; j < neighbours.Length; j++)
 		{
 			// Bottom decorators on a side that faces a wet neighbour are hidden, even if this
 			// patch is dry.
-			if (array[j].landPatch.hasWater())
+			if (neighbours[j].landPatch.hasWater())
 			{
 				for (int k = 0; k < this.tileSideDecoratorsBottom.Count; k++)
 				{
-					if (this.tileSideDecoratorsBottom[k].side == array[j].side)
+					if (this.tileSideDecoratorsBottom[k].side == neighbours[j].side)
 					{
 						bool active = false;
 						this.landChunk.sideDecoratorsDirty |= (this.tileSideDecoratorsBottom[k].active != active);
@@ -517,16 +517,16 @@ public class LandPatch : ISurface
 
 	public void renderWater(bool forceRender = false)
 	{
-		bool flag = this.hasWater();
-		if (flag != this.__previousHasWater || forceRender)
+		bool isWet = this.hasWater();
+		if (isWet != this.__previousHasWater || forceRender)
 		{
-			this.__previousHasWater = flag;
+			this.__previousHasWater = isWet;
 			this.updateDecoratorsVisibility();
 			foreach (LandPatchNeighbour landPatchNeighbour in this.getAdjacent())
 			{
 				landPatchNeighbour.landPatch.updateDecoratorsVisibility();
 			}
-			if (flag)
+			if (isWet)
 			{
 				this.landChunk.getWaterChunk(this.WaterBody).addLandPatch(this);
 				this.removeGroundDecorators();
@@ -562,48 +562,48 @@ public class LandPatch : ISurface
 	{
 		if (this.__adjacent == null)
 		{
-			List<LandPatchNeighbour> list = new List<LandPatchNeighbour>(4);
+			List<LandPatchNeighbour> neighbours = new List<LandPatchNeighbour>(4);
 			LandPatch terrain = this.gameController.park.getTerrain(this.x, this.z - 1);
 			if (terrain != null)
 			{
-				LandPatchNeighbour item = new LandPatchNeighbour
+				LandPatchNeighbour neighbour = new LandPatchNeighbour
 				{
 					landPatch = terrain,
 					side = 0
 				};
-				list.Add(item);
+				neighbours.Add(neighbour);
 			}
 			terrain = this.gameController.park.getTerrain(this.x + 1, this.z);
 			if (terrain != null)
 			{
-				LandPatchNeighbour item2 = new LandPatchNeighbour
+				LandPatchNeighbour neighbour = new LandPatchNeighbour
 				{
 					landPatch = terrain,
 					side = 1
 				};
-				list.Add(item2);
+				neighbours.Add(neighbour);
 			}
 			terrain = this.gameController.park.getTerrain(this.x, this.z + 1);
 			if (terrain != null)
 			{
-				LandPatchNeighbour item3 = new LandPatchNeighbour
+				LandPatchNeighbour neighbour = new LandPatchNeighbour
 				{
 					landPatch = terrain,
 					side = 2
 				};
-				list.Add(item3);
+				neighbours.Add(neighbour);
 			}
 			terrain = this.gameController.park.getTerrain(this.x - 1, this.z);
 			if (terrain != null)
 			{
-				LandPatchNeighbour item4 = new LandPatchNeighbour
+				LandPatchNeighbour neighbour = new LandPatchNeighbour
 				{
 					landPatch = terrain,
 					side = 3
 				};
-				list.Add(item4);
+				neighbours.Add(neighbour);
 			}
-			this.__adjacent = list.ToArray();
+			this.__adjacent = neighbours.ToArray();
 		}
 		return this.__adjacent;
 	}
@@ -615,47 +615,47 @@ public class LandPatch : ISurface
 	/// </summary>
 	public Vector3 getSideSlopeDirection(int side)
 	{
-		int num = side % 4;
-		int num2 = (num + 1) % 4;
+		int startCorner = side % 4;
+		int endCorner = (startCorner + 1) % 4;
 		Vector3 result = Vector3.up;
-		if (this.h[num] > this.h[num2])
+		if (this.h[startCorner] > this.h[endCorner])
 		{
-			result = (this.BaseCornerPoints[num2] - this.BaseCornerPoints[num]).normalized;
+			result = (this.BaseCornerPoints[endCorner] - this.BaseCornerPoints[startCorner]).normalized;
 		}
-		else if (this.h[num] < this.h[num2])
+		else if (this.h[startCorner] < this.h[endCorner])
 		{
-			result = (this.BaseCornerPoints[num] - this.BaseCornerPoints[num2]).normalized;
+			result = (this.BaseCornerPoints[startCorner] - this.BaseCornerPoints[endCorner]).normalized;
 		}
 		return result;
 	}
 
 	public bool isSideSloped(int side)
 	{
-		int num = side % 4;
-		int num2 = (num + 1) % 4;
-		return this.h[num] != this.h[num2];
+		int startCorner = side % 4;
+		int endCorner = (startCorner + 1) % 4;
+		return this.h[startCorner] != this.h[endCorner];
 	}
 
 	public float getSideLowestHeight(int side)
 	{
-		int num = side % 4;
-		int num2 = (num + 1) % 4;
-		if (this.h[num] <= this.h[num2])
+		int startCorner = side % 4;
+		int endCorner = (startCorner + 1) % 4;
+		if (this.h[startCorner] <= this.h[endCorner])
 		{
-			return this.h[num];
+			return this.h[startCorner];
 		}
-		return this.h[num2];
+		return this.h[endCorner];
 	}
 
 	public float getSideHighestHeight(int side)
 	{
-		int num = side % 4;
-		int num2 = (num + 1) % 4;
-		if (this.h[num] >= this.h[num2])
+		int startCorner = side % 4;
+		int endCorner = (startCorner + 1) % 4;
+		if (this.h[startCorner] >= this.h[endCorner])
 		{
-			return this.h[num];
+			return this.h[startCorner];
 		}
-		return this.h[num2];
+		return this.h[endCorner];
 	}
 
 	public bool isFlat()
@@ -665,9 +665,9 @@ public class LandPatch : ISurface
 
 	public Vector3 getSideCenterPosition(int side)
 	{
-		int num = side % 4;
-		int num2 = (num + 1) % 4;
-		return this.CornerPoints[num] + (this.CornerPoints[num2] - this.CornerPoints[num]) / 2f;
+		int startCorner = side % 4;
+		int endCorner = (startCorner + 1) % 4;
+		return this.CornerPoints[startCorner] + (this.CornerPoints[endCorner] - this.CornerPoints[startCorner]) / 2f;
 	}
 
 	/// <summary>
@@ -677,20 +677,20 @@ public class LandPatch : ISurface
 	/// </summary>
 	public Vector3 getSideSlopePosition(int side, Vector3 worldPosition)
 	{
-		int num = side;
-		int num2 = (num + 1) % 4;
-		Vector3 vector = worldPosition - this.CenterPosition;
-		float num3 = vector.x;
+		int startCorner = side;
+		int endCorner = (startCorner + 1) % 4;
+		Vector3 offset = worldPosition - this.CenterPosition;
+		float alongSide = offset.x;
 		if (side == 1 || side == 3)
 		{
-			num3 = vector.z;
+			alongSide = offset.z;
 		}
 		if (side == 2 || side == 3)
 		{
-			num3 = -num3;
+			alongSide = -alongSide;
 		}
-		num3 += 0.5f;
-		return this.CornerPoints[num] + (this.CornerPoints[num2] - this.CornerPoints[num]) * num3;
+		alongSide += 0.5f;
+		return this.CornerPoints[startCorner] + (this.CornerPoints[endCorner] - this.CornerPoints[startCorner]) * alongSide;
 	}
 
 	public void removeTileSideDecorators()
@@ -707,49 +707,49 @@ public class LandPatch : ISurface
 
 	public void addTileSideDecorator(int side, Vector3 p1, Vector3 p2, Vector3 p1b, Vector3 p2b, LandChunk landChunk, bool cornerOverhang, bool p2CornerOverhang)
 	{
-		Vector3 a = p1 - p2;
+		Vector3 edge = p1 - p2;
 		TerrainType terrainType = AssetManager.Instance.terrainTypes[(int)this.TerrainType];
-		GameObject gameObject;
+		GameObject overhang;
 		// The model is chosen by the height drop along the edge. More than 0.6 gives a full slope,
 		// more than 0.1 gives a half slope, and anything smaller is treated as flat.
-		if (a.y > 0.6f)
+		if (edge.y > 0.6f)
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeLeftGO);
+			overhang = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeLeftGO);
 		}
-		else if (a.y > 0.1f)
+		else if (edge.y > 0.1f)
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeLeftHalfGO);
+			overhang = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeLeftHalfGO);
 		}
-		else if (a.y < -0.6f)
+		else if (edge.y < -0.6f)
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeRightGO);
+			overhang = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeRightGO);
 		}
-		else if (a.y < -0.1f)
+		else if (edge.y < -0.1f)
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeRightHalfGO);
+			overhang = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangSlopeRightHalfGO);
 		}
 		else
 		{
-			gameObject = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangFlatGOs[UnityEngine.Random.Range(0, AssetManager.Instance.overhangFlatGOs.Length)]);
+			overhang = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangFlatGOs[UnityEngine.Random.Range(0, AssetManager.Instance.overhangFlatGOs.Length)]);
 		}
 		MaterialPropertyBlock materialPropertyBlock = new MaterialPropertyBlock();
 		materialPropertyBlock.SetFloat("_TextureIndex", (float)this.TerrainType);
-		gameObject.GetComponent<MeshRenderer>().SetPropertyBlock(materialPropertyBlock);
-		gameObject.transform.parent = landChunk.transform;
-		gameObject.transform.position = p2 + a / 2f;
-		a.y = 0f;
-		gameObject.transform.forward = a;
-		this.tileSideDecoratorsTop.Add(new LandPatch.SideDecorator(gameObject, side));
+		overhang.GetComponent<MeshRenderer>().SetPropertyBlock(materialPropertyBlock);
+		overhang.transform.parent = landChunk.transform;
+		overhang.transform.position = p2 + edge / 2f;
+		edge.y = 0f;
+		overhang.transform.forward = edge;
+		this.tileSideDecoratorsTop.Add(new LandPatch.SideDecorator(overhang, side));
 		if (terrainType.sideDecoratorGOs.Length != 0)
 		{
-			Vector3 vector = p1b - p2b;
+			Vector3 bottomEdge = p1b - p2b;
 			// About five bottom decorators per unit of edge length, each centred in its own slot.
 			// Example: a length of 1 gives 5 items at 0.1, 0.3, ... of the edge.
-			int num = (int)(vector.magnitude * 5f);
-			for (int i = 0; i < num; i++)
+			int decoratorCount = (int)(bottomEdge.magnitude * 5f);
+			for (int i = 0; i < decoratorCount; i++)
 			{
 				GameObject original = terrainType.sideDecoratorGOs[UnityEngine.Random.Range(0, terrainType.sideDecoratorGOs.Length)];
-				Matrix4x4 localToWorldMatrix = Matrix4x4.TRS(p2b + vector * ((float)i + 0.5f) / (float)num, Quaternion.LookRotation(vector, Vector3.up), Vector3.one);
+				Matrix4x4 localToWorldMatrix = Matrix4x4.TRS(p2b + bottomEdge * ((float)i + 0.5f) / (float)decoratorCount, Quaternion.LookRotation(bottomEdge, Vector3.up), Vector3.one);
 				LandChunk.SideDecoratorsManager.SideDecoratorEntry sideDecoratorEntry = landChunk.sideDecoratorsManager.add(original.GetComponent<MeshFilter>().sharedMesh, original.GetComponent<MeshRenderer>().sharedMaterial, localToWorldMatrix);
 				sideDecoratorEntry.side = side;
 				this.tileSideDecoratorsBottom.Add(sideDecoratorEntry);
@@ -757,21 +757,21 @@ public class LandPatch : ISurface
 		}
 		if (cornerOverhang)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangCornerGO);
-			gameObject2.GetComponent<MeshRenderer>().SetPropertyBlock(materialPropertyBlock);
-			gameObject2.transform.parent = landChunk.transform;
-			gameObject2.transform.position = p1;
-			gameObject2.transform.right = -a;
-			this.tileSideDecoratorsTop.Add(new LandPatch.SideDecorator(gameObject2, side));
+			GameObject p1CornerObject = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangCornerGO);
+			p1CornerObject.GetComponent<MeshRenderer>().SetPropertyBlock(materialPropertyBlock);
+			p1CornerObject.transform.parent = landChunk.transform;
+			p1CornerObject.transform.position = p1;
+			p1CornerObject.transform.right = -edge;
+			this.tileSideDecoratorsTop.Add(new LandPatch.SideDecorator(p1CornerObject, side));
 		}
 		if (p2CornerOverhang)
 		{
-			GameObject gameObject3 = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangCornerGO);
-			gameObject3.GetComponent<MeshRenderer>().SetPropertyBlock(materialPropertyBlock);
-			gameObject3.transform.parent = landChunk.transform;
-			gameObject3.transform.position = p2;
-			gameObject3.transform.forward = a;
-			this.tileSideDecoratorsTop.Add(new LandPatch.SideDecorator(gameObject3, side));
+			GameObject p2CornerObject = UnityEngine.Object.Instantiate<GameObject>(AssetManager.Instance.overhangCornerGO);
+			p2CornerObject.GetComponent<MeshRenderer>().SetPropertyBlock(materialPropertyBlock);
+			p2CornerObject.transform.parent = landChunk.transform;
+			p2CornerObject.transform.position = p2;
+			p2CornerObject.transform.forward = edge;
+			this.tileSideDecoratorsTop.Add(new LandPatch.SideDecorator(p2CornerObject, side));
 		}
 	}
 
@@ -787,35 +787,35 @@ public class LandPatch : ISurface
 		if (terrainType.groundDecoratorSprinkledGOs.Length != 0)
 		{
 			// The integer Range excludes its upper bound, so this gives 1 to 4 sprinkled items.
-			int num = UnityEngine.Random.Range(1, 5);
-			for (int i = 0; i < num; i++)
+			int sprinkledCount = UnityEngine.Random.Range(1, 5);
+			for (int i = 0; i < sprinkledCount; i++)
 			{
-				Vector3 vector = new Vector3((float)this.x + UnityEngine.Random.value, 0f, (float)this.z + UnityEngine.Random.value);
+				Vector3 position = new Vector3((float)this.x + UnityEngine.Random.value, 0f, (float)this.z + UnityEngine.Random.value);
 				// Decorators are placed only where the normal is exactly straight down. With this
 				// triangle winding, that means a level triangle, so sloped spots are skipped
 				// without a retry.
-				if (!(-this.getNormal(vector) != Vector3.up))
+				if (!(-this.getNormal(position) != Vector3.up))
 				{
-					GameObject gameObject = terrainType.groundDecoratorSprinkledGOs[UnityEngine.Random.Range(0, terrainType.groundDecoratorSprinkledGOs.Length)];
-					MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
-					MeshFilter component2 = gameObject.GetComponent<MeshFilter>();
-					this.landChunk.groundDecoratorsManager.addMesh(this, component2.sharedMesh, component.sharedMaterial, Matrix4x4.TRS(this.getPoint(vector), Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), Vector3.one));
+					GameObject prefab = terrainType.groundDecoratorSprinkledGOs[UnityEngine.Random.Range(0, terrainType.groundDecoratorSprinkledGOs.Length)];
+					MeshRenderer meshRenderer = prefab.GetComponent<MeshRenderer>();
+					MeshFilter meshFilter = prefab.GetComponent<MeshFilter>();
+					this.landChunk.groundDecoratorsManager.addMesh(this, meshFilter.sharedMesh, meshRenderer.sharedMaterial, Matrix4x4.TRS(this.getPoint(position), Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), Vector3.one));
 				}
 			}
 		}
 		if (terrainType.groundDecoratorGOs.Length != 0)
 		{
 			// Range(1, 2) always returns 1.
-			int num2 = UnityEngine.Random.Range(1, 2);
-			for (int j = 0; j < num2; j++)
+			int decoratorCount = UnityEngine.Random.Range(1, 2);
+			for (int j = 0; j < decoratorCount; j++)
 			{
-				Vector3 vector2 = new Vector3((float)this.x + UnityEngine.Random.value, 0f, (float)this.z + UnityEngine.Random.value);
-				if (!(-this.getNormal(vector2) != Vector3.up))
+				Vector3 position = new Vector3((float)this.x + UnityEngine.Random.value, 0f, (float)this.z + UnityEngine.Random.value);
+				if (!(-this.getNormal(position) != Vector3.up))
 				{
-					GameObject gameObject2 = terrainType.groundDecoratorGOs[UnityEngine.Random.Range(0, terrainType.groundDecoratorGOs.Length)];
-					MeshRenderer component3 = gameObject2.GetComponent<MeshRenderer>();
-					MeshFilter component4 = gameObject2.GetComponent<MeshFilter>();
-					this.landChunk.groundDecoratorsManager.addMesh(this, component4.sharedMesh, component3.sharedMaterial, Matrix4x4.TRS(this.getPoint(vector2), Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), Vector3.one));
+					GameObject prefab = terrainType.groundDecoratorGOs[UnityEngine.Random.Range(0, terrainType.groundDecoratorGOs.Length)];
+					MeshRenderer meshRenderer = prefab.GetComponent<MeshRenderer>();
+					MeshFilter meshFilter = prefab.GetComponent<MeshFilter>();
+					this.landChunk.groundDecoratorsManager.addMesh(this, meshFilter.sharedMesh, meshRenderer.sharedMaterial, Matrix4x4.TRS(this.getPoint(position), Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f), Vector3.one));
 				}
 			}
 		}
@@ -839,15 +839,15 @@ public class LandPatch : ISurface
 	{
 		// Building costs 10% extra per unit above the lowest corner and 20% per unit below it.
 		// Example: 2 above gives 1.2, and 1 below also gives 1.2.
-		float num = MathUtility.roundToTileY(buildPosition.y) - this.getLowestHeight();
+		float heightAboveLowest = MathUtility.roundToTileY(buildPosition.y) - this.getLowestHeight();
 		float result = 1f;
-		if (num > 0f)
+		if (heightAboveLowest > 0f)
 		{
-			result = 1f + num * 10f / 100f;
+			result = 1f + heightAboveLowest * 10f / 100f;
 		}
-		else if (num < 0f)
+		else if (heightAboveLowest < 0f)
 		{
-			result = 1f + Mathf.Abs(num) * 20f / 100f;
+			result = 1f + Mathf.Abs(heightAboveLowest) * 20f / 100f;
 		}
 		return result;
 	}
@@ -871,50 +871,50 @@ public class LandPatch : ISurface
 						if (landPatchNeighbour.landPatch.Ownership != this.Ownership)
 						{
 							Vector3 sideCenterPosition = this.getSideCenterPosition(landPatchNeighbour.side);
-							Deco original = AssetManager.Instance.parkFenceGO;
-							bool flag = this.hasWater() && sideCenterPosition.y < this.WaterHeight;
-							if (flag)
+							Deco fencePrefab = AssetManager.Instance.parkFenceGO;
+							bool fenceInWater = this.hasWater() && sideCenterPosition.y < this.WaterHeight;
+							if (fenceInWater)
 							{
 								// If the neighbour's matching edge is higher, the fence is lifted
 								// to it, and a buoy is used only if it is still under water.
-								Vector3 sideCenterPosition2 = landPatchNeighbour.landPatch.getSideCenterPosition((landPatchNeighbour.side + 2) % 4);
-								if (sideCenterPosition2.y > sideCenterPosition.y)
+								Vector3 neighbourSideCenter = landPatchNeighbour.landPatch.getSideCenterPosition((landPatchNeighbour.side + 2) % 4);
+								if (neighbourSideCenter.y > sideCenterPosition.y)
 								{
-									sideCenterPosition.y = sideCenterPosition2.y;
-									flag = (sideCenterPosition.y < this.WaterHeight);
+									sideCenterPosition.y = neighbourSideCenter.y;
+									fenceInWater = (sideCenterPosition.y < this.WaterHeight);
 								}
 							}
 							if (this.Ownership == OwnershipState.OWNED)
 							{
-								if (flag)
+								if (fenceInWater)
 								{
-									original = AssetManager.Instance.parkFenceBuoyGO;
+									fencePrefab = AssetManager.Instance.parkFenceBuoyGO;
 									sideCenterPosition.y = this.WaterHeight;
 								}
 							}
 							else if (this.Ownership == OwnershipState.FOR_SALE)
 							{
-								if (flag)
+								if (fenceInWater)
 								{
-									original = AssetManager.Instance.parkFenceBuoyBuyLandGOs[0];
+									fencePrefab = AssetManager.Instance.parkFenceBuoyBuyLandGOs[0];
 									// Alternates between the two buy-land fence models in a
 									// checkerboard pattern.
 									if ((this.x + this.z) % 2 == 0)
 									{
-										original = AssetManager.Instance.parkFenceBuoyBuyLandGOs[1];
+										fencePrefab = AssetManager.Instance.parkFenceBuoyBuyLandGOs[1];
 									}
 									sideCenterPosition.y = this.WaterHeight;
 								}
 								else
 								{
-									original = AssetManager.Instance.parkFenceBuyLandGOs[0];
+									fencePrefab = AssetManager.Instance.parkFenceBuyLandGOs[0];
 									if ((this.x + this.z) % 2 == 0)
 									{
-										original = AssetManager.Instance.parkFenceBuyLandGOs[1];
+										fencePrefab = AssetManager.Instance.parkFenceBuyLandGOs[1];
 									}
 								}
 							}
-							Deco deco = UnityEngine.Object.Instantiate<Deco>(original);
+							Deco deco = UnityEngine.Object.Instantiate<Deco>(fencePrefab);
 							deco.transform.parent = this.gameController.park.fencesParent.transform;
 							deco.transform.position = sideCenterPosition;
 							deco.transform.forward = LandPatch.attachmentForwards[landPatchNeighbour.side];
@@ -925,10 +925,10 @@ public class LandPatch : ISurface
 							deco.registerTileListeners = false;
 							deco.Initialize();
 							this.fences.Add(deco);
-							CustomColors component = deco.GetComponent<CustomColors>();
-							if (component != null)
+							CustomColors customColors = deco.GetComponent<CustomColors>();
+							if (customColors != null)
 							{
-								component.canDrawColor = false;
+								customColors.canDrawColor = false;
 							}
 							RuntimeBatcher.Instance.addToBatchQueue(deco.gameObject);
 						}
@@ -1024,80 +1024,80 @@ public class LandPatch : ISurface
 		LandPatch.newHeights[3] = this.h[3];
 		// Heights are always clamped to 0..16 (maxTerrainHeight). The -1 "not cached" markers for
 		// the lowest and highest height depend on heights never going below zero.
-		LandPatch.newHeights[cornerIndex] = Mathf.Clamp(LandPatch.newHeights[cornerIndex] + delta, 0f, 16f);
-		int num = LandPatch.makeValidIndex(cornerIndex + 1);
-		int num2 = LandPatch.makeValidIndex(cornerIndex - 1);
-		int num3 = LandPatch.makeValidIndex(cornerIndex + 2);
-		float num4 = Mathf.Abs(delta);
+		LandPatch.newHeights[cornerIndex] = Mathf.Clamp(LandPatch.newHeights[cornerIndex] + delta, 0f, maxTerrainHeight);
+		int nextCorner = LandPatch.makeValidIndex(cornerIndex + 1);
+		int previousCorner = LandPatch.makeValidIndex(cornerIndex - 1);
+		int oppositeCorner = LandPatch.makeValidIndex(cornerIndex + 2);
+		float maxSideGap = Mathf.Abs(delta);
 		// The two corners next to the moved one follow only when the gap to them would exceed
 		// |delta|. Example: on flat ground at 0 with delta 0.5, the first raise makes a 0.5 gap
 		// and only corner 0 moves. A second raise would make a 1.0 gap, so both neighbours rise to
 		// 0.5.
-		if (Mathf.Abs(LandPatch.newHeights[cornerIndex] - LandPatch.newHeights[num]) > num4)
+		if (Mathf.Abs(LandPatch.newHeights[cornerIndex] - LandPatch.newHeights[nextCorner]) > maxSideGap)
 		{
-			LandPatch.newHeights[num] = Mathf.Clamp(LandPatch.newHeights[num] + delta, 0f, 16f);
+			LandPatch.newHeights[nextCorner] = Mathf.Clamp(LandPatch.newHeights[nextCorner] + delta, 0f, maxTerrainHeight);
 		}
-		if (Mathf.Abs(LandPatch.newHeights[cornerIndex] - LandPatch.newHeights[num2]) > num4)
+		if (Mathf.Abs(LandPatch.newHeights[cornerIndex] - LandPatch.newHeights[previousCorner]) > maxSideGap)
 		{
-			LandPatch.newHeights[num2] = Mathf.Clamp(LandPatch.newHeights[num2] + delta, 0f, 16f);
+			LandPatch.newHeights[previousCorner] = Mathf.Clamp(LandPatch.newHeights[previousCorner] + delta, 0f, maxTerrainHeight);
 		}
 		// The opposite corner moves only when it is too far from a side corner, and only if moving
 		// it by delta brings both side gaps within |delta|.
-		if (Mathf.Abs(LandPatch.newHeights[num2] - LandPatch.newHeights[num3]) > num4 || Mathf.Abs(LandPatch.newHeights[num] - LandPatch.newHeights[num3]) > num4)
+		if (Mathf.Abs(LandPatch.newHeights[previousCorner] - LandPatch.newHeights[oppositeCorner]) > maxSideGap || Mathf.Abs(LandPatch.newHeights[nextCorner] - LandPatch.newHeights[oppositeCorner]) > maxSideGap)
 		{
-			if (Mathf.Abs(LandPatch.newHeights[num2] - LandPatch.newHeights[num3] - delta) <= num4 && Mathf.Abs(LandPatch.newHeights[num] - LandPatch.newHeights[num3] - delta) <= num4)
+			if (Mathf.Abs(LandPatch.newHeights[previousCorner] - LandPatch.newHeights[oppositeCorner] - delta) <= maxSideGap && Mathf.Abs(LandPatch.newHeights[nextCorner] - LandPatch.newHeights[oppositeCorner] - delta) <= maxSideGap)
 			{
-				LandPatch.newHeights[num3] = Mathf.Clamp(LandPatch.newHeights[num3] + delta, 0f, 16f);
+				LandPatch.newHeights[oppositeCorner] = Mathf.Clamp(LandPatch.newHeights[oppositeCorner] + delta, 0f, maxTerrainHeight);
 			}
 		}
 		if (checkCollisions)
 		{
-			bool flag = false;
+			bool blocked = false;
 			// Tests the four new corners plus one point a quarter of the way into each half, on
 			// the side of the moved corner and on the side of the opposite corner.
 			LandPatch.collisionTestPoints[0] = this.BaseCornerPoints[cornerIndex];
 			LandPatch.collisionTestPoints[0].y = LandPatch.newHeights[cornerIndex];
-			LandPatch.collisionTestPoints[1] = this.BaseCornerPoints[num];
-			LandPatch.collisionTestPoints[1].y = LandPatch.newHeights[num];
-			LandPatch.collisionTestPoints[2] = this.BaseCornerPoints[num2];
-			LandPatch.collisionTestPoints[2].y = LandPatch.newHeights[num2];
-			LandPatch.collisionTestPoints[3] = this.BaseCornerPoints[num3];
-			LandPatch.collisionTestPoints[3].y = LandPatch.newHeights[num3];
-			LandPatch.collisionTestPoints[4] = this.BaseCornerPoints[cornerIndex] + (this.BaseCornerPoints[num] - this.BaseCornerPoints[cornerIndex]) / 4f + (this.BaseCornerPoints[num2] - this.BaseCornerPoints[cornerIndex]) / 4f;
-			LandPatch.collisionTestPoints[4].y = LandPatch.newHeights[cornerIndex] + (LandPatch.newHeights[num] - LandPatch.newHeights[cornerIndex]) / 4f + (LandPatch.newHeights[num2] - LandPatch.newHeights[cornerIndex]) / 4f;
-			LandPatch.collisionTestPoints[5] = this.BaseCornerPoints[num3] + (this.BaseCornerPoints[num] - this.BaseCornerPoints[num3]) / 4f + (this.BaseCornerPoints[num2] - this.BaseCornerPoints[num3]) / 4f;
-			LandPatch.collisionTestPoints[5].y = LandPatch.newHeights[num3] + (LandPatch.newHeights[num] - LandPatch.newHeights[num3]) / 4f + (LandPatch.newHeights[num2] - LandPatch.newHeights[num3]) / 4f;
+			LandPatch.collisionTestPoints[1] = this.BaseCornerPoints[nextCorner];
+			LandPatch.collisionTestPoints[1].y = LandPatch.newHeights[nextCorner];
+			LandPatch.collisionTestPoints[2] = this.BaseCornerPoints[previousCorner];
+			LandPatch.collisionTestPoints[2].y = LandPatch.newHeights[previousCorner];
+			LandPatch.collisionTestPoints[3] = this.BaseCornerPoints[oppositeCorner];
+			LandPatch.collisionTestPoints[3].y = LandPatch.newHeights[oppositeCorner];
+			LandPatch.collisionTestPoints[4] = this.BaseCornerPoints[cornerIndex] + (this.BaseCornerPoints[nextCorner] - this.BaseCornerPoints[cornerIndex]) / 4f + (this.BaseCornerPoints[previousCorner] - this.BaseCornerPoints[cornerIndex]) / 4f;
+			LandPatch.collisionTestPoints[4].y = LandPatch.newHeights[cornerIndex] + (LandPatch.newHeights[nextCorner] - LandPatch.newHeights[cornerIndex]) / 4f + (LandPatch.newHeights[previousCorner] - LandPatch.newHeights[cornerIndex]) / 4f;
+			LandPatch.collisionTestPoints[5] = this.BaseCornerPoints[oppositeCorner] + (this.BaseCornerPoints[nextCorner] - this.BaseCornerPoints[oppositeCorner]) / 4f + (this.BaseCornerPoints[previousCorner] - this.BaseCornerPoints[oppositeCorner]) / 4f;
+			LandPatch.collisionTestPoints[5].y = LandPatch.newHeights[oppositeCorner] + (LandPatch.newHeights[nextCorner] - LandPatch.newHeights[oppositeCorner]) / 4f + (LandPatch.newHeights[previousCorner] - LandPatch.newHeights[oppositeCorner]) / 4f;
 			Collisions.Instance.getColliding(LandPatch.collisionList, LandPatch.collisionTestPoints, BoundingVolume.Layers.Buildvolume);
-			foreach (GameObject obj in LandPatch.collisionList)
+			foreach (GameObject collidingObject in LandPatch.collisionList)
 			{
-				BuildableObject component = obj.gameObject.GetComponent<BuildableObject>();
-				if (component != null && (component.collidesWith & BoundingVolume.Layers.Terrain) > 0)
+				BuildableObject buildableObject = collidingObject.gameObject.GetComponent<BuildableObject>();
+				if (buildableObject != null && (buildableObject.collidesWith & BoundingVolume.Layers.Terrain) > 0)
 				{
-					flag = true;
+					blocked = true;
 					break;
 				}
 			}
-			if (flag)
+			if (blocked)
 			{
 				return 0;
 			}
 		}
-		int num5 = 0;
+		int changedCorners = 0;
 		if (this.h[0] != LandPatch.newHeights[0])
 		{
-			num5++;
+			changedCorners++;
 		}
 		if (this.h[1] != LandPatch.newHeights[1])
 		{
-			num5++;
+			changedCorners++;
 		}
 		if (this.h[2] != LandPatch.newHeights[2])
 		{
-			num5++;
+			changedCorners++;
 		}
 		if (this.h[3] != LandPatch.newHeights[3])
 		{
-			num5++;
+			changedCorners++;
 		}
 		// All four heights are written only after the collision check passes, so a blocked change
 		// leaves the patch untouched.
@@ -1112,7 +1112,7 @@ public class LandPatch : ISurface
 		{
 			landPatchNeighbour.landPatch.HeightDirty = true;
 		}
-		return num5;
+		return changedCorners;
 	}
 
 	/// <summary>
@@ -1122,89 +1122,89 @@ public class LandPatch : ISurface
 	/// </summary>
 	public static int smoothChangeHeight(Park landscape, LandPatch landPatch, int cornerIndex, float delta, bool checkCollisions = true)
 	{
-		float[] array = new float[4];
-		float num = Mathf.Abs(delta) / 2f;
-		Vector3[] array2 = new Vector3[]
+		float[] oldHeights = new float[4];
+		float halfStep = Mathf.Abs(delta) / 2f;
+		Vector3[] cornerOffsets = new Vector3[]
 		{
 			new Vector3(0f, 0f, 0f),
 			new Vector3(1f, 0f, 0f),
 			new Vector3(1f, 0f, 1f),
 			new Vector3(0f, 0f, 1f)
 		};
-		int num2 = 0;
-		List<LandPatch.HeightChangeData> list = new List<LandPatch.HeightChangeData>();
-		list.Add(new LandPatch.HeightChangeData(landPatch, cornerIndex, landPatch.h[cornerIndex]));
+		int totalChanged = 0;
+		List<LandPatch.HeightChangeData> pending = new List<LandPatch.HeightChangeData>();
+		pending.Add(new LandPatch.HeightChangeData(landPatch, cornerIndex, landPatch.h[cornerIndex]));
 		// Work items are inserted at the front of the list, so the spread runs depth-first from
 		// the corner most recently changed.
-		while (list.Count > 0)
+		while (pending.Count > 0)
 		{
-			LandPatch.HeightChangeData heightChangeData = list[0];
-			list.RemoveAt(0);
+			LandPatch.HeightChangeData heightChangeData = pending[0];
+			pending.RemoveAt(0);
 			// An item is skipped if its corner no longer has the height it had when queued. This
 			// stops a corner that was already moved by another path from being moved twice.
 			if (heightChangeData.landPatch.h[heightChangeData.cornerIndex] == heightChangeData.cornerHeight)
 			{
-				array[0] = heightChangeData.landPatch.h[0];
-				array[1] = heightChangeData.landPatch.h[1];
-				array[2] = heightChangeData.landPatch.h[2];
-				array[3] = heightChangeData.landPatch.h[3];
-				int num3 = heightChangeData.landPatch.changeHeight(heightChangeData.cornerIndex, delta, checkCollisions);
+				oldHeights[0] = heightChangeData.landPatch.h[0];
+				oldHeights[1] = heightChangeData.landPatch.h[1];
+				oldHeights[2] = heightChangeData.landPatch.h[2];
+				oldHeights[3] = heightChangeData.landPatch.h[3];
+				int changed = heightChangeData.landPatch.changeHeight(heightChangeData.cornerIndex, delta, checkCollisions);
 				// A delta of zero still walks the neighbours. Otherwise a call that changed
 				// nothing ends the spread at this patch.
-				if (delta == 0f || num3 != 0)
+				if (delta == 0f || changed != 0)
 				{
-					num2 += num3;
-					int num4 = cornerIndex;
+					totalChanged += changed;
+					int currentCorner = cornerIndex;
 					// Visits all four corners, starting at cornerIndex. Only corners whose height
 					// actually changed are spread further.
 					for (int i = 0; i < 4; i++)
 					{
-						if (heightChangeData.landPatch.h[num4] != array[num4])
+						if (heightChangeData.landPatch.h[currentCorner] != oldHeights[currentCorner])
 						{
-							Vector3 vector = array2[num4];
-							int index = LandPatch.makeValidIndex(num4 + 1);
-							Vector3 vector2 = array2[index];
-							Vector3 a = vector - vector2;
-							// For the edge from corner num4 to num4+1, this cross product points
-							// outward across that edge. Example: for corner 0, a is (-1,0,0), the
+							Vector3 cornerOffset = cornerOffsets[currentCorner];
+							int index = LandPatch.makeValidIndex(currentCorner + 1);
+							Vector3 nextCornerOffset = cornerOffsets[index];
+							Vector3 edge = cornerOffset - nextCornerOffset;
+							// For the edge from corner currentCorner to currentCorner+1, this cross product points
+							// outward across that edge. Example: for corner 0, edge is (-1,0,0), the
 							// result is (0,0,-1), and the patch at z-1 is chosen. That patch's
-							// corner num4+3 (its corner 3) lies at the same point as this corner
+							// corner currentCorner+3 (its corner 3) lies at the same point as this corner
 							// 0.
-							Vector3 normalized = Vector3.Cross(a, Vector3.up).normalized;
-							LandPatch terrain = landscape.getTerrain(heightChangeData.landPatch.x + Mathf.RoundToInt(normalized.x), heightChangeData.landPatch.z + Mathf.RoundToInt(normalized.z));
+							Vector3 outward = Vector3.Cross(edge, Vector3.up).normalized;
+							LandPatch terrain = landscape.getTerrain(heightChangeData.landPatch.x + Mathf.RoundToInt(outward.x), heightChangeData.landPatch.z + Mathf.RoundToInt(outward.z));
 							if (terrain != null)
 							{
-								int num5 = LandPatch.makeValidIndex(num4 + 3);
-								float num6 = (heightChangeData.landPatch.h[num4] - terrain.h[num5]) * Mathf.Sign(delta);
+								int neighbourCorner = LandPatch.makeValidIndex(currentCorner + 3);
+								float gap = (heightChangeData.landPatch.h[currentCorner] - terrain.h[neighbourCorner]) * Mathf.Sign(delta);
 								// Follows only when this corner now sits past the neighbour's
 								// corner, in the direction of the change, by more than half the
 								// step, and the gap is no more than TERRAIN_STEP_HEIGHT. Larger
 								// gaps are left as cliffs.
-								if (num6 > num && Mathf.Abs(num6) <= LandPatch.TERRAIN_STEP_HEIGHT)
+								if (gap > halfStep && Mathf.Abs(gap) <= LandPatch.TERRAIN_STEP_HEIGHT)
 								{
-									list.Insert(0, new LandPatch.HeightChangeData(terrain, num5, terrain.h[num5]));
+									pending.Insert(0, new LandPatch.HeightChangeData(terrain, neighbourCorner, terrain.h[neighbourCorner]));
 								}
 							}
 							// The second neighbour sits along the edge direction itself. Example:
 							// for corner 0 this is x-1, and that patch's corner 1 shares the
 							// point.
-							LandPatch terrain2 = landscape.getTerrain(heightChangeData.landPatch.x + Mathf.RoundToInt(a.x), heightChangeData.landPatch.z + Mathf.RoundToInt(a.z));
-							if (terrain2 != null)
+							LandPatch edgeTerrain = landscape.getTerrain(heightChangeData.landPatch.x + Mathf.RoundToInt(edge.x), heightChangeData.landPatch.z + Mathf.RoundToInt(edge.z));
+							if (edgeTerrain != null)
 							{
-								int num7 = LandPatch.makeValidIndex(num4 + 1);
-								float num8 = (heightChangeData.landPatch.h[num4] - terrain2.h[num7]) * Mathf.Sign(delta);
-								if (num8 > num && Mathf.Abs(num8) <= LandPatch.TERRAIN_STEP_HEIGHT)
+								int edgeNeighbourCorner = LandPatch.makeValidIndex(currentCorner + 1);
+								float edgeGap = (heightChangeData.landPatch.h[currentCorner] - edgeTerrain.h[edgeNeighbourCorner]) * Mathf.Sign(delta);
+								if (edgeGap > halfStep && Mathf.Abs(edgeGap) <= LandPatch.TERRAIN_STEP_HEIGHT)
 								{
-									list.Insert(0, new LandPatch.HeightChangeData(terrain2, num7, terrain2.h[num7]));
+									pending.Insert(0, new LandPatch.HeightChangeData(edgeTerrain, edgeNeighbourCorner, edgeTerrain.h[edgeNeighbourCorner]));
 								}
 							}
 						}
-						num4 = LandPatch.makeValidIndex(num4 + 1);
+						currentCorner = LandPatch.makeValidIndex(currentCorner + 1);
 					}
 				}
 			}
 		}
-		return num2;
+		return totalChanged;
 	}
 
 	public static float TERRAIN_STEP_HEIGHT = 0.5f;
@@ -1258,53 +1258,53 @@ public class LandPatch : ISurface
 
 		public bool containsPoint(Vector3 p)
 		{
-			int num = (this.A < 0f) ? -1 : 1;
+			int windingSign = (this.A < 0f) ? -1 : 1;
 			// These are signed barycentric terms, multiplied by the sign of A so that the test
 			// works for either winding. The comparisons are strict, so points exactly on an edge
 			// are not contained.
-			float num2 = (this.vertex0.z * this.vertex2.x - this.vertex0.x * this.vertex2.z + (this.vertex2.z - this.vertex0.z) * p.x + (this.vertex0.x - this.vertex2.x) * p.z) * (float)num;
-			float num3 = (this.vertex0.x * this.vertex1.z - this.vertex0.z * this.vertex1.x + (this.vertex0.z - this.vertex1.z) * p.x + (this.vertex1.x - this.vertex0.x) * p.z) * (float)num;
-			return num2 > 0f && num3 > 0f && num2 + num3 < 2f * this.A * (float)num;
+			float barycentricS = (this.vertex0.z * this.vertex2.x - this.vertex0.x * this.vertex2.z + (this.vertex2.z - this.vertex0.z) * p.x + (this.vertex0.x - this.vertex2.x) * p.z) * (float)windingSign;
+			float barycentricT = (this.vertex0.x * this.vertex1.z - this.vertex0.z * this.vertex1.x + (this.vertex0.z - this.vertex1.z) * p.x + (this.vertex1.x - this.vertex0.x) * p.z) * (float)windingSign;
+			return barycentricS > 0f && barycentricT > 0f && barycentricS + barycentricT < 2f * this.A * (float)windingSign;
 		}
 
 		public float getY(Vector3 p)
 		{
 			// Barycentric interpolation of y over the xz projection. det is zero for a triangle
 			// with no area in xz, which the four distinct base corners of a patch rule out.
-			float num = ((this.vertex1.z - this.vertex2.z) * (p.x - this.vertex2.x) + (this.vertex2.x - this.vertex1.x) * (p.z - this.vertex2.z)) / this.det;
-			float num2 = ((this.vertex2.z - this.vertex0.z) * (p.x - this.vertex2.x) + (this.vertex0.x - this.vertex2.x) * (p.z - this.vertex2.z)) / this.det;
-			float num3 = 1f - num2 - num;
-			return num * this.vertex0.y + num2 * this.vertex1.y + num3 * this.vertex2.y;
+			float weight0 = ((this.vertex1.z - this.vertex2.z) * (p.x - this.vertex2.x) + (this.vertex2.x - this.vertex1.x) * (p.z - this.vertex2.z)) / this.det;
+			float weight1 = ((this.vertex2.z - this.vertex0.z) * (p.x - this.vertex2.x) + (this.vertex0.x - this.vertex2.x) * (p.z - this.vertex2.z)) / this.det;
+			float weight2 = 1f - weight1 - weight0;
+			return weight0 * this.vertex0.y + weight1 * this.vertex1.y + weight2 * this.vertex2.y;
 		}
 
 		public void recalculateNormal()
 		{
 			this.normal = Vector3.Cross(this.vertex0 - this.vertex1, this.vertex2 - this.vertex1).normalized;
 			this.det = (this.vertex1.z - this.vertex2.z) * (this.vertex0.x - this.vertex2.x) + (this.vertex2.x - this.vertex1.x) * (this.vertex0.z - this.vertex2.z);
-			Vector2 a = new Vector2(this.vertex0.x, this.vertex0.z);
-			Vector2 b = new Vector2(this.vertex1.x, this.vertex1.z);
-			Vector2 b2 = new Vector2(this.vertex2.x, this.vertex2.z);
-			Vector2 lhs = b - a;
-			Vector2 rhs = b2 - a;
-			this.denInverse = 1f / (lhs.x * rhs.y - rhs.x * lhs.y);
+			Vector2 point0 = new Vector2(this.vertex0.x, this.vertex0.z);
+			Vector2 point1 = new Vector2(this.vertex1.x, this.vertex1.z);
+			Vector2 point2 = new Vector2(this.vertex2.x, this.vertex2.z);
+			Vector2 edge01 = point1 - point0;
+			Vector2 edge02 = point2 - point0;
+			this.denInverse = 1f / (edge01.x * edge02.y - edge02.x * edge01.y);
 			this.A = 0.5f * (-this.vertex1.z * this.vertex2.x + this.vertex0.z * (-this.vertex1.x + this.vertex2.x) + this.vertex0.x * (this.vertex1.z - this.vertex2.z) + this.vertex1.x * this.vertex2.z);
 		}
 
 		public float distance2DToPointSqr(Vector3 point)
 		{
-			Vector2 lhs = new Vector2(this.vertex0.x, this.vertex0.z);
-			Vector2 rhs = new Vector2(this.vertex1.x, this.vertex1.z);
-			Vector2 rhs2 = new Vector2(this.vertex2.x, this.vertex2.z);
-			Vector2 rhs3 = new Vector2(point.x, point.z);
-			Vector2 lhs2 = rhs - lhs;
-			Vector2 lhs3 = rhs2 - lhs;
-			Vector2 rhs4 = rhs3 - lhs;
+			Vector2 point0 = new Vector2(this.vertex0.x, this.vertex0.z);
+			Vector2 point1 = new Vector2(this.vertex1.x, this.vertex1.z);
+			Vector2 point2 = new Vector2(this.vertex2.x, this.vertex2.z);
+			Vector2 point2D = new Vector2(point.x, point.z);
+			Vector2 edge01 = point1 - point0;
+			Vector2 edge02 = point2 - point0;
+			Vector2 toPoint = point2D - point0;
 			// The barycentric weights are clamped to 0..1, so this gives the squared distance to
 			// the nearest point of the triangle. A point inside gives 0.
-			float num = Mathf.Clamp01((rhs4.x * lhs3.y - lhs3.x * rhs4.y) * this.denInverse);
-			float num2 = Mathf.Clamp01((lhs2.x * rhs4.y - rhs4.x * lhs2.y) * this.denInverse);
-			float d = Mathf.Clamp01(1f - num - num2);
-			return (d * lhs + num * rhs + num2 * rhs2 - rhs3).sqrMagnitude;
+			float weight1 = Mathf.Clamp01((toPoint.x * edge02.y - edge02.x * toPoint.y) * this.denInverse);
+			float weight2 = Mathf.Clamp01((edge01.x * toPoint.y - toPoint.x * edge01.y) * this.denInverse);
+			float weight0 = Mathf.Clamp01(1f - weight1 - weight2);
+			return (weight0 * point0 + weight1 * point1 + weight2 * point2 - point2D).sqrMagnitude;
 		}
 	}
 
