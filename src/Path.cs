@@ -319,13 +319,13 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		{
 			return result;
 		}
-		float num = base.transform.position.y + getLocalTopSideY(Vector3.zero);
-		float num2 = base.transform.position.y + getLocalTopSideY(Vector3.right);
-		float num3 = base.transform.position.y + getLocalTopSideY(Vector3.right + Vector3.forward);
-		float num4 = base.transform.position.y + getLocalTopSideY(Vector3.forward);
+		float corner0Y = base.transform.position.y + getLocalTopSideY(Vector3.zero);
+		float corner1Y = base.transform.position.y + getLocalTopSideY(Vector3.right);
+		float corner2Y = base.transform.position.y + getLocalTopSideY(Vector3.right + Vector3.forward);
+		float corner3Y = base.transform.position.y + getLocalTopSideY(Vector3.forward);
 		// A flat tile needs the underground view only when all four corners lie below the terrain
 		// corner heights.
-		return num < terrain.h[0] && num2 < terrain.h[1] && num3 < terrain.h[2] && num4 < terrain.h[3];
+		return corner0Y < terrain.h[0] && corner1Y < terrain.h[1] && corner2Y < terrain.h[2] && corner3Y < terrain.h[3];
 	}
 
 	public void onTileSolidCoverChanged()
@@ -478,8 +478,7 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 				value.Kill();
 			}
 		}
-		PathAttachment[] array = attachments;
-		foreach (PathAttachment pathAttachment in array)
+		foreach (PathAttachment pathAttachment in attachments)
 		{
 			if (pathAttachment != null)
 			{
@@ -502,31 +501,31 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 	{
 		// Tiles in a placed run start 0.04 seconds apart by index, which gives a ripple along the
 		// run.
-		float num = (float)i * 0.04f;
-		Vector3 scale2 = Vector3.zero;
+		float delay = (float)i * 0.04f;
+		Vector3 currentScale = Vector3.zero;
 		if (tile != null)
 		{
-			tile.transform.localScale = scale2;
+			tile.transform.localScale = currentScale;
 		}
 		if (platform != null)
 		{
-			platform.transform.localScale = scale2;
+			platform.transform.localScale = currentScale;
 		}
 		if (handrails != null)
 		{
 			foreach (GameObject handrail in handrails)
 			{
-				handrail.transform.localScale = scale2;
+				handrail.transform.localScale = currentScale;
 			}
 		}
 		if (supports != null)
 		{
 			foreach (Support support in supports)
 			{
-				support.animateSpawn(num);
+				support.animateSpawn(delay);
 			}
 		}
-		yield return new WaitForSecondsRealtime(num);
+		yield return new WaitForSecondsRealtime(delay);
 		Vector3 tilePos = Vector3.zero;
 		if (tile != null)
 		{
@@ -543,30 +542,30 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		}
 		float tileTargetY = tilePos.y;
 		tilePos.y += 0.2f;
-		float t2 = 0f;
-		while (t2 < 1f)
+		float progress = 0f;
+		while (progress < 1f)
 		{
 			// At 15 per second the animation finishes in about a fifteenth of a second. The last
 			// tile of the run plays the finishing sound.
-			t2 = Mathf.Clamp01(t2 + Time.unscaledDeltaTime * 15f);
-			scale2 = Vector3.Lerp(scale2, Vector3.one, t2 * 2f);
+			progress = Mathf.Clamp01(progress + Time.unscaledDeltaTime * 15f);
+			currentScale = Vector3.Lerp(currentScale, Vector3.one, progress * 2f);
 			if (tile != null)
 			{
-				tilePos.y = Mathf.Lerp(tilePos.y, tileTargetY, t2);
+				tilePos.y = Mathf.Lerp(tilePos.y, tileTargetY, progress);
 				tile.transform.position = tilePos;
-				tile.transform.localScale = scale2;
+				tile.transform.localScale = currentScale;
 			}
 			if (platform != null)
 			{
-				platform.transform.localScale = scale2;
-				platformPos.y = Mathf.Lerp(platformPos.y, platformTargetY, t2);
+				platform.transform.localScale = currentScale;
+				platformPos.y = Mathf.Lerp(platformPos.y, platformTargetY, progress);
 				platform.transform.position = platformPos;
 			}
 			if (handrails != null)
 			{
-				foreach (GameObject handrail2 in handrails)
+				foreach (GameObject handrail in handrails)
 				{
-					handrail2.transform.localScale = scale2;
+					handrail.transform.localScale = currentScale;
 				}
 			}
 			yield return null;
@@ -621,47 +620,47 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 
 	public virtual List<PathAttachmentPoint> getAttachmentPoints(PathAttachment forPathAttachment)
 	{
-		List<PathAttachmentPoint> list = new List<PathAttachmentPoint>();
+		List<PathAttachmentPoint> attachmentPoints = new List<PathAttachmentPoint>();
 		if (slopeHeight > 0f && !forPathAttachment.canBuildOnSlopes)
 		{
-			return list;
+			return attachmentPoints;
 		}
 		// Bits 1, 2, 4 and 8 mark a connected neighbour on sides 0 to 3. A side that has a
 		// connection is offered only to attachments that may sit across paths.
-		int num = getTileMappingBitmask();
-		if ((num & 1) <= 0 || forPathAttachment.canBuildAcrossPaths)
+		int tileBitmask = getTileMappingBitmask();
+		if ((tileBitmask & 1) <= 0 || forPathAttachment.canBuildAcrossPaths)
 		{
-			list.Add(new PathAttachmentPoint
+			attachmentPoints.Add(new PathAttachmentPoint
 			{
 				path = this,
 				side = 0
 			});
 		}
-		if ((num & 2) <= 0 || forPathAttachment.canBuildAcrossPaths)
+		if ((tileBitmask & 2) <= 0 || forPathAttachment.canBuildAcrossPaths)
 		{
-			list.Add(new PathAttachmentPoint
+			attachmentPoints.Add(new PathAttachmentPoint
 			{
 				path = this,
 				side = 1
 			});
 		}
-		if ((num & 4) <= 0 || forPathAttachment.canBuildAcrossPaths)
+		if ((tileBitmask & 4) <= 0 || forPathAttachment.canBuildAcrossPaths)
 		{
-			list.Add(new PathAttachmentPoint
+			attachmentPoints.Add(new PathAttachmentPoint
 			{
 				path = this,
 				side = 2
 			});
 		}
-		if ((num & 8) <= 0 || forPathAttachment.canBuildAcrossPaths)
+		if ((tileBitmask & 8) <= 0 || forPathAttachment.canBuildAcrossPaths)
 		{
-			list.Add(new PathAttachmentPoint
+			attachmentPoints.Add(new PathAttachmentPoint
 			{
 				path = this,
 				side = 3
 			});
 		}
-		return list;
+		return attachmentPoints;
 	}
 
 	public override Vector3 makeValidWalkToPosition(Vector3 walkFrom, Vector3 walkTo)
@@ -670,23 +669,23 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		// centre on x and z, keeping walkers away from the attachments at the 0.34 edge offset.
 		if (__hasSeatings || __hasTrashBins)
 		{
-			float num = 0.16f;
-			Vector3 vector = walkTo - centerPosition;
-			if (vector.x < 0f - num)
+			float maxOffset = 0.16f;
+			Vector3 offset = walkTo - centerPosition;
+			if (offset.x < 0f - maxOffset)
 			{
-				walkTo.x += (0f - num) - vector.x;
+				walkTo.x += (0f - maxOffset) - offset.x;
 			}
-			else if (vector.x > num)
+			else if (offset.x > maxOffset)
 			{
-				walkTo.x += num - vector.x;
+				walkTo.x += maxOffset - offset.x;
 			}
-			if (vector.z < 0f - num)
+			if (offset.z < 0f - maxOffset)
 			{
-				walkTo.z += (0f - num) - vector.z;
+				walkTo.z += (0f - maxOffset) - offset.z;
 			}
-			else if (vector.z > num)
+			else if (offset.z > maxOffset)
 			{
-				walkTo.z += num - vector.z;
+				walkTo.z += maxOffset - offset.z;
 			}
 		}
 		return base.makeValidWalkToPosition(walkFrom, walkTo);
@@ -706,38 +705,37 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		}
 		else
 		{
-			bool flag = true;
+			bool tileExisted = true;
 			if (tile == null)
 			{
 				tile = new GameObject("Tile");
 				tileMeshRenderer = tile.AddComponent<MeshRenderer>();
 				tileMeshFilter = tile.AddComponent<MeshFilter>();
-				tile.SetLayerRecursively(9, -1);
+				tile.SetLayerRecursively(LayerMasks.ID_PATHS, -1);
 				tile.transform.parent = base.transform;
-				flag = false;
+				tileExisted = false;
 			}
-			int num = getTileMappingBitmask();
-			num |= previewConnectedTileMappingBitmask;
-			GameObject original;
+			int tileBitmask = getTileMappingBitmask();
+			tileBitmask |= previewConnectedTileMappingBitmask;
+			GameObject tilePrefab;
 			// A slope above 0.5 uses the full ramp model and any smaller positive slope uses the
 			// half ramp. Only flat tiles pick a model by connection bits and are turned to match.
 			if (slopeHeight > 0.5f)
 			{
-				original = getTileMapper().tileRamp;
+				tilePrefab = getTileMapper().tileRamp;
 			}
 			else if (slopeHeight > 0f)
 			{
-				original = getTileMapper().tileRampHalf;
+				tilePrefab = getTileMapper().tileRampHalf;
 			}
 			else
 			{
-				int bitmask = num;
-				original = getTileMapper().getTileFor(bitmask);
+				tilePrefab = getTileMapper().getTileFor(tileBitmask);
 			}
-			tileMeshFilter.sharedMesh = original.GetComponent<MeshFilter>().sharedMesh;
-			MeshRenderer component = original.GetComponent<MeshRenderer>();
-			tileMeshRenderer.shadowCastingMode = component.shadowCastingMode;
-			tileMeshRenderer.sharedMaterials = component.sharedMaterials;
+			tileMeshFilter.sharedMesh = tilePrefab.GetComponent<MeshFilter>().sharedMesh;
+			MeshRenderer prefabRenderer = tilePrefab.GetComponent<MeshRenderer>();
+			tileMeshRenderer.shadowCastingMode = prefabRenderer.shadowCastingMode;
+			tileMeshRenderer.sharedMaterials = prefabRenderer.sharedMaterials;
 			// The small lift of 0.004 keeps the tile from z-fighting with the ground or the
 			// platform under it.
 			tile.transform.localPosition = new Vector3(0f, 0.004f, 0f);
@@ -747,7 +745,7 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 			}
 			else
 			{
-				tile.transform.forward = getTileMapper().getTileForwardFor(num);
+				tile.transform.forward = getTileMapper().getTileForwardFor(tileBitmask);
 			}
 			tileMeshRenderer.sharedMaterial = pathStyle.material;
 			// Colliders and batching are registered only for a placed tile that no preview
@@ -761,14 +759,14 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 				}
 				RuntimeBatcher.Instance.addToBatchQueue(base.gameObject);
 			}
-			// flag is true only when the tile already existed. A reused tile needs its material
+			// tileExisted is true only when the tile already existed. A reused tile needs its material
 			// replacements reapplied after its materials were swapped above.
-			if (flag)
+			if (tileExisted)
 			{
-				MaterialReplacementManager component2 = tile.GetComponent<MaterialReplacementManager>();
-				if (component2 != null)
+				MaterialReplacementManager materialReplacementManager = tile.GetComponent<MaterialReplacementManager>();
+				if (materialReplacementManager != null)
 				{
-					component2.reapplyWithChangedOriginalMaterials();
+					materialReplacementManager.reapplyWithChangedOriginalMaterials();
 				}
 			}
 		}
@@ -804,14 +802,14 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 	{
 		if (slopeHeight > 0f)
 		{
-			GameObject gameObject = getPlatformTileMapper().tileRampHalf;
+			GameObject platformPrefab = getPlatformTileMapper().tileRampHalf;
 			if (slopeHeight > 0.5f)
 			{
-				gameObject = getPlatformTileMapper().tileRamp;
+				platformPrefab = getPlatformTileMapper().tileRamp;
 			}
-			if (!(gameObject == null))
+			if (!(platformPrefab == null))
 			{
-				platform = UnityEngine.Object.Instantiate(gameObject, base.transform);
+				platform = UnityEngine.Object.Instantiate(platformPrefab, base.transform);
 				platform.transform.localPosition = Vector3.zero;
 				platform.transform.localRotation = Quaternion.identity;
 			}
@@ -826,12 +824,12 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 	{
 		if (slopeHeight > 0f)
 		{
-			GameObject gameObject = tileMapper.tileRampHalf;
+			GameObject tunnelPrefab = tileMapper.tileRampHalf;
 			if (slopeHeight > 0.5f)
 			{
-				gameObject = tileMapper.tileRamp;
+				tunnelPrefab = tileMapper.tileRamp;
 			}
-			tunnel = UnityEngine.Object.Instantiate(gameObject, base.transform);
+			tunnel = UnityEngine.Object.Instantiate(tunnelPrefab, base.transform);
 			tunnel.transform.localPosition = Vector3.zero;
 			tunnel.transform.localRotation = Quaternion.identity;
 		}
@@ -848,29 +846,29 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 	/// </summary>
 	private void destructInvalidAttachments()
 	{
-		bool flag = false;
-		int num = getTileMappingBitmask();
-		if ((num & 1) != 0 && attachments[0] != null && !attachments[0].canBuildAcrossPaths)
+		bool removedAny = false;
+		int tileBitmask = getTileMappingBitmask();
+		if ((tileBitmask & 1) != 0 && attachments[0] != null && !attachments[0].canBuildAcrossPaths)
 		{
 			attachments[0].destruct();
-			flag = true;
+			removedAny = true;
 		}
-		if ((num & 2) != 0 && attachments[1] != null && !attachments[1].canBuildAcrossPaths)
+		if ((tileBitmask & 2) != 0 && attachments[1] != null && !attachments[1].canBuildAcrossPaths)
 		{
 			attachments[1].destruct();
-			flag = true;
+			removedAny = true;
 		}
-		if ((num & 4) != 0 && attachments[2] != null && !attachments[2].canBuildAcrossPaths)
+		if ((tileBitmask & 4) != 0 && attachments[2] != null && !attachments[2].canBuildAcrossPaths)
 		{
 			attachments[2].destruct();
-			flag = true;
+			removedAny = true;
 		}
-		if ((num & 8) != 0 && attachments[3] != null && !attachments[3].canBuildAcrossPaths)
+		if ((tileBitmask & 8) != 0 && attachments[3] != null && !attachments[3].canBuildAcrossPaths)
 		{
 			attachments[3].destruct();
-			flag = true;
+			removedAny = true;
 		}
-		if (flag)
+		if (removedAny)
 		{
 			onAttachmentsChanged();
 		}
@@ -896,22 +894,22 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		}
 		// The preview connection bits are included so that a side about to be connected by the
 		// build preview gets no railing.
-		int num = getTileMappingBitmask() | previewConnectedTileMappingBitmask;
+		int tileBitmask = getTileMappingBitmask() | previewConnectedTileMappingBitmask;
 		// Each offset (dx, dz) is the neighbour in the direction of that side: side 0 is -z, 1 is
 		// +x, 2 is +z and 3 is -x. spawnHandrailAt depends on this pairing.
-		if ((num & 1) <= 0)
+		if ((tileBitmask & 1) <= 0)
 		{
 			spawnHandrailAt(0, -1, 0);
 		}
-		if ((num & 2) <= 0)
+		if ((tileBitmask & 2) <= 0)
 		{
 			spawnHandrailAt(1, 0, 1);
 		}
-		if ((num & 4) <= 0)
+		if ((tileBitmask & 4) <= 0)
 		{
 			spawnHandrailAt(0, 1, 2);
 		}
-		if ((num & 8) <= 0)
+		if ((tileBitmask & 8) <= 0)
 		{
 			spawnHandrailAt(-1, 0, 3);
 		}
@@ -926,12 +924,12 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		}
 		// A flat tile needs a railing only where the neighbour's ground is strictly lower. On a
 		// ramp, ground at equal height also counts, because the ramp rises above it.
-		bool flag = ((!(slopeHeight > 0f)) ? ((float)terrain.getLowestHeight() < (float)tilePosition.y) : (terrain.getLowestHeight() <= (float)tilePosition.y));
-		if (flag && isHandrailReplacedByWall(side))
+		bool needsHandrail = ((!(slopeHeight > 0f)) ? (terrain.getLowestHeight() < tilePosition.y) : (terrain.getLowestHeight() <= tilePosition.y));
+		if (needsHandrail && isHandrailReplacedByWall(side))
 		{
 			return false;
 		}
-		return flag;
+		return needsHandrail;
 	}
 
 	protected bool isHandrailReplacedByWall(int side)
@@ -940,9 +938,9 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		if (wallsForSide.Count > 0)
 		{
 			float y = getSideCenterPosition(side).y;
-			foreach (Wall item in wallsForSide)
+			foreach (Wall wall in wallsForSide)
 			{
-				if (item.removeAdjacentHandrails && item.mightBlockAtHeight(y))
+				if (wall.removeAdjacentHandrails && wall.mightBlockAtHeight(y))
 				{
 					return true;
 				}
@@ -957,34 +955,34 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		{
 			return;
 		}
-		GameObject original = null;
+		GameObject handrailPrefab = null;
 		if (slopeHeight > 0f)
 		{
-			original = pathStyle.handRailRampHalfGO;
+			handrailPrefab = pathStyle.handRailRampHalfGO;
 			if (slopeHeight > 0.5f)
 			{
-				original = pathStyle.handRailRampGO;
+				handrailPrefab = pathStyle.handRailRampGO;
 			}
-			Vector3 rhs = new Vector3(dx, 0f, dz);
+			Vector3 sideDirection = new Vector3(dx, 0f, dz);
 			// On a ramp, the sides along the slope direction take the straight railing. The ramp
 			// models are only used for the two sides that run alongside the slope.
-			if (Mathf.Abs(Vector3.Dot(base.transform.forward, rhs)) > 0.5f)
+			if (Mathf.Abs(Vector3.Dot(base.transform.forward, sideDirection)) > 0.5f)
 			{
-				original = pathStyle.handRailGO;
+				handrailPrefab = pathStyle.handRailGO;
 			}
 		}
 		else
 		{
-			original = pathStyle.handRailGO;
+			handrailPrefab = pathStyle.handRailGO;
 		}
-		if (!(original == null))
+		if (!(handrailPrefab == null))
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(original);
-			setTopSidePosition(gameObject, 0.485f, side);
-			handrails.Add(gameObject);
+			GameObject handrail = UnityEngine.Object.Instantiate(handrailPrefab);
+			setTopSidePosition(handrail, 0.485f, side);
+			handrails.Add(handrail);
 			if (slopeHeight > 0f)
 			{
-				gameObject.transform.localRotation = Quaternion.identity;
+				handrail.transform.localRotation = Quaternion.identity;
 			}
 		}
 	}
@@ -994,23 +992,23 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		// The side is the first attachment direction within about 37 degrees (dot product above
 		// 0.8) of the attachment's facing. With no match it falls back to side 0. An existing
 		// attachment on that side is destructed and replaced.
-		int num = 0;
+		int side = 0;
 		for (int i = 0; i < Block.attachmentForwards.Length; i++)
 		{
 			if (Vector3.Dot(attachment.transform.forward * attachment.getFacingDirection(), Block.attachmentForwards[i]) > 0.8f)
 			{
-				num = i;
+				side = i;
 				break;
 			}
 		}
-		setTopSidePosition(attachment.gameObject, 0.34f, num);
-		attachment.transform.forward = getAttachmentForward(num) * attachment.getFacingDirection();
+		setTopSidePosition(attachment.gameObject, 0.34f, side);
+		attachment.transform.forward = getAttachmentForward(side) * attachment.getFacingDirection();
 		attachment.onPositionedOnPath();
-		if (attachments[num] != null)
+		if (attachments[side] != null)
 		{
-			attachments[num].destruct();
+			attachments[side].destruct();
 		}
-		attachments[num] = attachment;
+		attachments[side] = attachment;
 		onAttachmentsChanged();
 	}
 
@@ -1043,8 +1041,7 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		__hasSigns = false;
 		__hasPhotoSpots = false;
 		attachmentsCount = 0;
-		PathAttachment[] array = attachments;
-		foreach (PathAttachment pathAttachment in array)
+		foreach (PathAttachment pathAttachment in attachments)
 		{
 			if (pathAttachment == null)
 			{
@@ -1100,10 +1097,10 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 	{
 		// Each lookup starts at a random side and wraps around with modulo 4, so every slot is
 		// tried once and no side is favoured when several qualify.
-		int num = RandomGenerator.Instance().Range(0, 4);
+		int startSide = RandomGenerator.Instance().Range(0, 4);
 		for (int i = 0; i < 4; i++)
 		{
-			PathAttachment pathAttachment = attachments[(num + i) % 4];
+			PathAttachment pathAttachment = attachments[(startSide + i) % 4];
 			if (pathAttachment != null && pathAttachment.canBeUsed() && pathAttachment is Seating)
 			{
 				Seat freeSeat = (pathAttachment as Seating).getFreeSeat();
@@ -1124,10 +1121,10 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		{
 			return null;
 		}
-		int num = RandomGenerator.Instance().Range(0, 4);
+		int startSide = RandomGenerator.Instance().Range(0, 4);
 		for (int i = 0; i < 4; i++)
 		{
-			PathAttachment pathAttachment = attachments[(num + i) % 4];
+			PathAttachment pathAttachment = attachments[(startSide + i) % 4];
 			if (pathAttachment != null && pathAttachment.canBeUsed() && pathAttachment is TrashBin)
 			{
 				TrashBin trashBin = pathAttachment as TrashBin;
@@ -1146,10 +1143,10 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		{
 			return null;
 		}
-		int num = RandomGenerator.Instance().Range(0, 4);
+		int startSide = RandomGenerator.Instance().Range(0, 4);
 		for (int i = 0; i < 4; i++)
 		{
-			PathAttachment pathAttachment = attachments[(num + i) % 4];
+			PathAttachment pathAttachment = attachments[(startSide + i) % 4];
 			if (pathAttachment != null && pathAttachment.canBeUsed() && pathAttachment is TrashBin)
 			{
 				TrashBin trashBin = pathAttachment as TrashBin;
@@ -1168,10 +1165,10 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		{
 			return null;
 		}
-		int num = RandomGenerator.Instance().Range(0, 4);
+		int startSide = RandomGenerator.Instance().Range(0, 4);
 		for (int i = 0; i < 4; i++)
 		{
-			PathAttachment pathAttachment = attachments[(num + i) % 4];
+			PathAttachment pathAttachment = attachments[(startSide + i) % 4];
 			if (pathAttachment != null && pathAttachment.canBeUsed() && pathAttachment is PhotoSpot)
 			{
 				return pathAttachment as PhotoSpot;
@@ -1186,10 +1183,10 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		{
 			return null;
 		}
-		int num = RandomGenerator.Instance().Range(0, 4);
+		int startSide = RandomGenerator.Instance().Range(0, 4);
 		for (int i = 0; i < 4; i++)
 		{
-			PathAttachment pathAttachment = attachments[(num + i) % 4];
+			PathAttachment pathAttachment = attachments[(startSide + i) % 4];
 			if (pathAttachment != null && pathAttachment.hasBeenVandalized)
 			{
 				return pathAttachment;
@@ -1204,10 +1201,10 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 		{
 			return null;
 		}
-		int num = RandomGenerator.Instance().Range(0, 4);
+		int startSide = RandomGenerator.Instance().Range(0, 4);
 		for (int i = 0; i < 4; i++)
 		{
-			PathAttachment pathAttachment = attachments[(num + i) % 4];
+			PathAttachment pathAttachment = attachments[(startSide + i) % 4];
 			if (pathAttachment != null && pathAttachment.canBeVandalized())
 			{
 				return pathAttachment;
@@ -1219,8 +1216,7 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 	public void updatedVandalizedObjectsCount()
 	{
 		vandalizedObjectsCount = 0;
-		PathAttachment[] array = attachments;
-		foreach (PathAttachment pathAttachment in array)
+		foreach (PathAttachment pathAttachment in attachments)
 		{
 			if (pathAttachment != null && pathAttachment.hasBeenVandalized)
 			{
@@ -1241,18 +1237,18 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 
 	public override string getDebugInfo()
 	{
-		string text = base.getDebugInfo();
-		text = text + "\nTrash: " + trashCount;
-		text = text + "\nVandalism: " + vandalizedObjectsCount;
-		text = text + "\nDirt: " + dirtCount;
+		string debugInfo = base.getDebugInfo();
+		debugInfo = debugInfo + "\nTrash: " + trashCount;
+		debugInfo = debugInfo + "\nVandalism: " + vandalizedObjectsCount;
+		debugInfo = debugInfo + "\nDirt: " + dirtCount;
 		if (dirt != null)
 		{
-			text = text + "\nDirt Objects: " + dirt.Count;
+			debugInfo = debugInfo + "\nDirt Objects: " + dirt.Count;
 		}
-		text = text + "\nPersons: " + PeopleOnBlock;
-		text = text + "\nDeco score: " + decoResultScore;
-		text = text + "\nHas solid cover: " + gameController.park.hasSolidCover((Vector3)(tilePosition + new TileVector3(0, slopeHeight, 0)), 15, 1f);
-		return text;
+		debugInfo = debugInfo + "\nPersons: " + PeopleOnBlock;
+		debugInfo = debugInfo + "\nDeco score: " + decoResultScore;
+		debugInfo = debugInfo + "\nHas solid cover: " + gameController.park.hasSolidCover((Vector3)(tilePosition + new TileVector3(0, slopeHeight, 0)), 15, 1f);
+		return debugInfo;
 	}
 
 	/// <summary>
@@ -1280,11 +1276,11 @@ public class Path : ConnectedBlock, ITileSolidCoverChange, IVisibilityTrackingOb
 			// attachToPath.
 			Deserializer.Instance.addAfterDeserializationHandler(delegate
 			{
-				foreach (object item in (List<object>)values["attachments"])
+				foreach (object attachmentReference in (List<object>)values["attachments"])
 				{
-					if (item != null)
+					if (attachmentReference != null)
 					{
-						PathAttachment pathAttachment = Deserializer.Instance.resolveReference<PathAttachment>((string)item);
+						PathAttachment pathAttachment = Deserializer.Instance.resolveReference<PathAttachment>((string)attachmentReference);
 						if (pathAttachment != null)
 						{
 							pathAttachment.attachToPath(this);

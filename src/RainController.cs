@@ -323,9 +323,9 @@ public class RainController : SerializedMonoBehaviour, IFixedUpdateEvent, IEvent
 			Ray ray = new Ray(endPoint + Vector3.up * 1000f, Vector3.down);
 			result = MouseCollisions.Instance.raycast(ray, float.MaxValue);
 			RaycastHit raycastHit;
-			// The second raycast uses mask 4096 and is capped at the first hit's distance. It
+			// The second raycast uses the terrain mask and is capped at the first hit's distance. It
 			// replaces the result only when it is strictly closer.
-			if (Physics.Raycast(ray, out raycastHit, result.hitDistance, 4096) && raycastHit.distance < result.hitDistance)
+			if (Physics.Raycast(ray, out raycastHit, result.hitDistance, LayerMasks.TERRAIN) && raycastHit.distance < result.hitDistance)
 			{
 				result.hitDistance = raycastHit.distance;
 				result.hitNormal = raycastHit.normal;
