@@ -180,13 +180,13 @@ public class VisibilityGrid : SerializedRawObject
         }
     }
     
-    public void add(IVisibilityGridEntry obj)
+    public void add(IVisibilityGridEntry entry)
     {
-        if(!isWithinParkVisibilityRange(obj))
+        if(!isWithinParkVisibilityRange(entry))
             return;
-        if(obj is IVisibilityGridEntryPrepareUse prepareUse)
+        if(entry is IVisibilityGridEntryPrepareUse prepareUse)
             prepareUse.onBeforeUseInVisibilityGrid();
-        addRequests.Add(obj);
+        addRequests.Add(entry);
     }
     private void triggerAdd()
     {
@@ -215,18 +215,18 @@ public class VisibilityGrid : SerializedRawObject
         addRequests.Clear();
     }
 
-    public void update(IVisibilityGridEntry obj)
+    public void update(IVisibilityGridEntry entry)
     {
-        if(!isWithinParkVisibilityRange(obj))
+        if(!isWithinParkVisibilityRange(entry))
             return;
         
         //don't update if it was just added
-        if (addRequests.Contains(obj))
+        if (addRequests.Contains(entry))
             return;
         
-        if(obj is IVisibilityGridEntryPrepareUse prepareUse)
+        if(entry is IVisibilityGridEntryPrepareUse prepareUse)
             prepareUse.onBeforeUseInVisibilityGrid();
-        updateRequests.Add(obj);
+        updateRequests.Add(entry);
     }
     private void triggerUpdate()
     {
@@ -243,16 +243,16 @@ public class VisibilityGrid : SerializedRawObject
         updateRequests.Clear();
     }
 
-    public void remove(IVisibilityGridEntry obj)
+    public void remove(IVisibilityGridEntry entry)
     {
-        if(!isWithinParkVisibilityRange(obj))
+        if(!isWithinParkVisibilityRange(entry))
             return;
         
-        if(obj is IVisibilityGridEntryPrepareUse prepareUse)
+        if(entry is IVisibilityGridEntryPrepareUse prepareUse)
             prepareUse.onBeforeUseInVisibilityGrid();
         // A pending update is dropped once the object is queued for removal.
-        if (removeRequests.Add(obj))
-            updateRequests.Remove(obj);
+        if (removeRequests.Add(entry))
+            updateRequests.Remove(entry);
     }
     private void triggerRemove()
     {
@@ -274,9 +274,9 @@ public class VisibilityGrid : SerializedRawObject
     /**
      * <returns>True, if the tile is visible OR in the scenario editor, false otherwise</returns>
      */
-    private bool isWithinParkVisibilityRange(IVisibilityGridEntry obj)
+    private bool isWithinParkVisibilityRange(IVisibilityGridEntry entry)
     {
-        VoxelizeInstruction instruction = obj.getVoxelizeInstruction();
+        VoxelizeInstruction instruction = entry.getVoxelizeInstruction();
         Vector3 position = instruction.localToWorldMatrix.MultiplyPoint3x4(Vector3.zero);
         var originX = Mathf.FloorToInt(position.x);
         var originZ = Mathf.FloorToInt(position.z);
@@ -429,9 +429,9 @@ public class VisibilityGrid : SerializedRawObject
         {
             if ((cell.visibleObjects[i].cells & position.cell) == position.cell)
             {
-                var obj = getObject(cell.visibleObjects[i]);
-                if (obj != null)
-                    result.Add(obj);
+                var visibleObject = getObject(cell.visibleObjects[i]);
+                if (visibleObject != null)
+                    result.Add(visibleObject);
                 else
                 {
                     cell.visibleObjects.RemoveAt(i);
@@ -533,7 +533,7 @@ public class VisibilityGrid : SerializedRawObject
     {
         entries.Remove(handle);
     }
-    private uint retain(IVisibilityGridEntry obj)
+    private uint retain(IVisibilityGridEntry entry)
     {
         // Handles wrap past OBJECTS_LIMIT so the id stays within the range that fits the octree id
         // layout.
@@ -564,10 +564,10 @@ public class VisibilityGrid : SerializedRawObject
         else if (nextHandle >= OBJECTS_LIMIT)
         {
             reusingIds = true;
-            return retain(obj);
+            return retain(entry);
         }
 
-        entries[result] = obj;
+        entries[result] = entry;
         
         return result;
     }
@@ -674,9 +674,9 @@ public class VisibilityGrid : SerializedRawObject
             // The pooled dictionary is shared between the seen pass and the nearby pass, so it is
             // cleared before each.
             visualCounts.Clear();
-            foreach (var obj in visibleObjects)
+            foreach (var visibleObject in visibleObjects)
             {
-                var visualScore = obj.getVisualScore();
+                var visualScore = visibleObject.getVisualScore();
                 if (visualScore.type == null)
                 {
                     score += visualScore.score;
@@ -881,31 +881,31 @@ public class VisibilityGrid : SerializedRawObject
         markAreaDirtyCube(from, to, dirtyCellPositionMainThreadRequests);
     }
 
-    private ulong buildOctreeObjectIdAndCellIndex(IVisibilityGridEntry obj, int cellIndex)
+    private ulong buildOctreeObjectIdAndCellIndex(IVisibilityGridEntry entry, int cellIndex)
     {
         // Packs the octree id and the voxel index into one key; the index is taken modulo
         // OBJECT_ID_OFFSET, so objects with 10000 or more voxels share keys, e.g. id 5, index 12
         // gives 50012.
-        return obj.getVisibilityGridOctreeID() * OBJECT_ID_OFFSET + (ulong)cellIndex % OBJECT_ID_OFFSET;
+        return entry.getVisibilityGridOctreeID() * OBJECT_ID_OFFSET + (ulong)cellIndex % OBJECT_ID_OFFSET;
     }
-    private VisibilityGridOctreeNodeData buildOctreeNodeData(IVisibilityGridEntry obj, int cellIndex)
+    private VisibilityGridOctreeNodeData buildOctreeNodeData(IVisibilityGridEntry entry, int cellIndex)
     {
         return new VisibilityGridOctreeNodeData()
         {
-            objectIdAndCellIndex = buildOctreeObjectIdAndCellIndex(obj, cellIndex),
-            visibilityGridEntry = obj
+            objectIdAndCellIndex = buildOctreeObjectIdAndCellIndex(entry, cellIndex),
+            visibilityGridEntry = entry
         };
     }
-    public void handleRemove(IVisibilityGridEntry obj)
+    public void handleRemove(IVisibilityGridEntry entry)
     {
-        handleRemoveImpl(obj);
+        handleRemoveImpl(entry);
         // Resets the entry data, so a later add gets a new handle and new cells.
-        obj.visibilityGridData = new VisibilityGridEntryData();
+        entry.visibilityGridData = new VisibilityGridEntryData();
     }
 
-    private void handleRemoveImpl(IVisibilityGridEntry obj)
+    private void handleRemoveImpl(IVisibilityGridEntry entry)
     {
-        var data = obj.visibilityGridData;
+        var data = entry.visibilityGridData;
         if (data.cells != null)
         {
             // Grid contents and octree nodes are removed before dirty marking, so recomputed cells
@@ -913,7 +913,7 @@ public class VisibilityGrid : SerializedRawObject
             foreach (var cell in data.cells)
                 getCell(cell.position)?.remove(new VisibilityGridCellEntry(data.handle, data.flags, cell.cell));
             for (var i = 0; i < data.cells.Length; i++)
-                octree.Remove(buildOctreeObjectIdAndCellIndex(obj, i));
+                octree.Remove(buildOctreeObjectIdAndCellIndex(entry, i));
 
             for (var i = 0; i < data.cells.Length; i++)
             {
@@ -938,9 +938,9 @@ public class VisibilityGrid : SerializedRawObject
         }
     }
 
-    public void handleAdd(IVisibilityGridEntry obj, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
+    public void handleAdd(IVisibilityGridEntry entry, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
     {
-        VisibilityGridEntryData entryData = obj.visibilityGridData;
+        VisibilityGridEntryData entryData = entry.visibilityGridData;
         // Precomputed cells are kept; a new voxelize runs only when the entry holds none.
         if (entryData.cells == null)
             entryData.cells = instruction.precalculated ?? voxelize(instruction, meta);
@@ -952,7 +952,7 @@ public class VisibilityGrid : SerializedRawObject
             if (target != null)
             {
                 target.add(new VisibilityGridCellEntry(entryData.handle, instruction.flags, cell.cell));
-                octree.Add(buildOctreeNodeData(obj, i), cell.origin);
+                octree.Add(buildOctreeNodeData(entry, i), cell.origin);
                 
                 // schedule updates
                 markAreaDirtySphere(cell.position, dirtyCellPositionRequests);
@@ -971,18 +971,18 @@ public class VisibilityGrid : SerializedRawObject
         }
         
         entryData.flags = instruction.flags;
-        obj.visibilityGridData = entryData;
+        entry.visibilityGridData = entryData;
     }
-    public void handleUpdate(IVisibilityGridEntry obj, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
+    public void handleUpdate(IVisibilityGridEntry entry, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
     {
-        handleRemoveImpl(obj);
+        handleRemoveImpl(entry);
 
-        var data = obj.visibilityGridData;
+        var data = entry.visibilityGridData;
         // Clearing cells forces handleAdd to voxelize again at the new transform.
         data.cells = null;
-        obj.visibilityGridData = data;
+        entry.visibilityGridData = data;
         
-        handleAdd(obj, instruction, meta);
+        handleAdd(entry, instruction, meta);
     }
     public void handleUpdateVisibility(IntVector3 originPosition)
     {
@@ -1001,12 +1001,12 @@ public class VisibilityGrid : SerializedRawObject
             
         cell.visibleObjects?.Clear();
 
-        var r = octreeCollisionsPool.spawn();
-        octree.GetColliding(r, (Vector3)originPosition + Vector3.one * 0.5f, VISION_DISTANCE);
+        var candidates = octreeCollisionsPool.spawn();
+        octree.GetColliding(candidates, (Vector3)originPosition + Vector3.one * 0.5f, VISION_DISTANCE);
             
-        foreach(IVisibilityGridEntry obj in r)
+        foreach(IVisibilityGridEntry entry in candidates)
         {
-            if (obj == null)
+            if (entry == null)
                 continue;
             byte visibilityFlags = 0;
 
@@ -1018,15 +1018,15 @@ public class VisibilityGrid : SerializedRawObject
                 if (trackInfos[visibilityCell.cellIndex]?.listeners > 0)
                 {
                     Vector3 origin = visibilityCell.origin;
-                    for (int i = 0; i < obj.visibilityGridData.cells.Length; i++)
+                    for (int i = 0; i < entry.visibilityGridData.cells.Length; i++)
                     {
-                        if (isVisible(visibilityCell, origin ,obj.visibilityGridData.cells[i], obj))
+                        if (isVisible(visibilityCell, origin ,entry.visibilityGridData.cells[i], entry))
                         {
                             // A negative-score object is not counted from a sub-cell that also
                             // holds an opaque positive-score object.
-                            if (obj.getVisualScore().score < 0)
+                            if (entry.getVisualScore().score < 0)
                             {
-                                var check = getCell(obj.visibilityGridData.cells[i].position);
+                                var check = getCell(entry.visibilityGridData.cells[i].position);
                                 if (check != null)
                                 {
                                     var visualBlockers = check.contents;
@@ -1034,7 +1034,7 @@ public class VisibilityGrid : SerializedRawObject
                                     for (int j = 0; j < visualBlockers.Count; j++)
                                     {
                                         var visualBlocker = visualBlockers[j];
-                                        if ((visualBlocker.cells & obj.visibilityGridData.cells[i].cell) != 0)
+                                        if ((visualBlocker.cells & entry.visibilityGridData.cells[i].cell) != 0)
                                         {
                                             var visualBlockerObj = getObject(visualBlocker);
                                             if (visualBlockerObj != null &&
@@ -1066,10 +1066,10 @@ public class VisibilityGrid : SerializedRawObject
             }
 
             if (visibilityFlags != 0)
-                cell.visibleObjects?.Add(new VisibilityGridCellEntry(obj.visibilityGridData.handle, obj.visibilityGridData.flags, visibilityFlags));
+                cell.visibleObjects?.Add(new VisibilityGridCellEntry(entry.visibilityGridData.handle, entry.visibilityGridData.flags, visibilityFlags));
         }
-        r.Clear();
-        octreeCollisionsPool.recycle(r);
+        candidates.Clear();
+        octreeCollisionsPool.recycle(candidates);
         
         calculateScore(originPosition, cell);
 
