@@ -21,12 +21,12 @@ public class BrakeSettingsUI : SegmentSettingsUI
 		maxSpeedInput.setValue(maxSpeed);
 		maxSpeedInput.inputField.onValueChanged.AddListener(delegate
 		{
-			float val = maxSpeedInput.getValue();
+			float enteredSpeed = maxSpeedInput.getValue();
 			// Exact comparison skips the rebuild when the text changes but the parsed speed stays
 			// the same.
-			if (val != maxSpeed)
+			if (enteredSpeed != maxSpeed)
 			{
-				maxSpeed = val;
+				maxSpeed = enteredSpeed;
 				trackBuilder.applySettingsFromUI(this);
 			}
 		});
