@@ -60,8 +60,8 @@ public class AlpineCoasterTrain : Train
 				{
 					// Braking chance per tick grows with speed and the rider's MaxIntensity. At
 					// full speed with MaxIntensity 1 it is 0.5.
-					float num = Mathf.InverseLerp(0f, track.TrackedRide.maximumVelocity, velocity) * person.MaxIntensity * 0.5f;
-					if ((velocity > track.TrackedRide.maximumVelocity * 0.5f && randomGenerator.value < num) || (velocity > track.TrackedRide.maximumVelocity * 0.25f && track.trains.Count > 0 && collidesWith(track.getTrainAhead(trainNumber), lane, 2.5f)))
+					float brakeChance = Mathf.InverseLerp(0f, track.TrackedRide.maximumVelocity, velocity) * person.MaxIntensity * 0.5f;
+					if ((velocity > track.TrackedRide.maximumVelocity * 0.5f && randomGenerator.value < brakeChance) || (velocity > track.TrackedRide.maximumVelocity * 0.25f && track.trains.Count > 0 && collidesWith(track.getTrainAhead(trainNumber), lane, 2.5f)))
 					{
 						isBraking = true;
 						// The target is never below a quarter of the ride's maximum velocity. The

@@ -31,10 +31,10 @@ public class ChangeTrainTargetVelocitySettingsUI : SegmentSettingsUI
 	{
 		if (!updatingSpeedInput)
 		{
-			float val = speedInput.getValue();
-			if (val != targetVelocity)
+			float enteredVelocity = speedInput.getValue();
+			if (enteredVelocity != targetVelocity)
 			{
-				targetVelocity = val;
+				targetVelocity = enteredVelocity;
 				trackBuilder.applySettingsFromUI(this);
 			}
 		}
@@ -42,12 +42,12 @@ public class ChangeTrainTargetVelocitySettingsUI : SegmentSettingsUI
 
 	public override void loadSettingsFromSegment(TrackSegment4 trackSegment)
 	{
-		float val = trackSegment.specialValueTrainTargetVelocity;
+		float velocity = trackSegment.specialValueTrainTargetVelocity;
 		// A negative value means unset, so the ride's default target velocity is used.
-		if (val < 0f)
+		if (velocity < 0f)
 		{
-			val = trackSegment.track.TrackedRide.targetVelocity;
+			velocity = trackSegment.track.TrackedRide.targetVelocity;
 		}
-		targetVelocity = Mathf.Clamp(val, trackSegment.track.TrackedRide.minPerSegmentVelocity, trackSegment.track.TrackedRide.maxPerSegmentVelocity);
+		targetVelocity = Mathf.Clamp(velocity, trackSegment.track.TrackedRide.minPerSegmentVelocity, trackSegment.track.TrackedRide.maxPerSegmentVelocity);
 	}
 }

@@ -48,8 +48,8 @@ public class ConnectionsVisualization : MonoBehaviour
 	/// </summary>
 	private void cleanup()
 	{
-		foreach (GameObject obj in objectsNeedingCleanup)
-			obj.Recycle();
+		foreach (GameObject marker in objectsNeedingCleanup)
+			marker.Recycle();
         objectsNeedingCleanup.Clear();
 	}
 	

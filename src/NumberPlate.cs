@@ -38,9 +38,9 @@ public class NumberPlate : MonoBehaviour
 
         // Atlas of 3 columns, rows one sixth high. Example: 7 → row 2, column 1 → offset (0.333,
         // 0.667).
-        int num1 = digit / 3;
-        int num2 = digit - num1 * 3;
-        materialPropertyBlock.SetVector(mainTexOffsetPropertyID, new Vector4(1f, 1f, (float) num2 / 3f, 1f - (float) num1 / 6f));
+        int row = digit / 3;
+        int column = digit - row * 3;
+        materialPropertyBlock.SetVector(mainTexOffsetPropertyID, new Vector4(1f, 1f, (float) column / 3f, 1f - (float) row / 6f));
 
         digits[index].SetPropertyBlock(materialPropertyBlock);
     }

@@ -27,10 +27,10 @@ public class PopPositionFromWaypointPath : BehaviourTree.Node
 	{
 		if (path != null && path.Count > 0)
 		{
-			Vector3 vector = path[path.Count - 1];
+			Vector3 position = path[path.Count - 1];
 			path.RemoveAt(path.Count - 1);
 
-			dataContext.set(outPosition, vector);
+			dataContext.set(outPosition, position);
 
 			return Result.SUCCESS;
 		}

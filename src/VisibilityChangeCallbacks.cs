@@ -10,8 +10,8 @@ public class VisibilityChangeCallbacks : MonoBehaviour
 
 	private void OnBecameVisible()
 	{
-		bool flag = this.OnVisibilityChanged != null;
-		if (flag)
+		bool hasListeners = this.OnVisibilityChanged != null;
+		if (hasListeners)
 		{
 			this.OnVisibilityChanged(true);
 		}
@@ -19,8 +19,8 @@ public class VisibilityChangeCallbacks : MonoBehaviour
 
 	private void OnBecameInvisible()
 	{
-		bool flag = this.OnVisibilityChanged != null;
-		if (flag)
+		bool hasListeners = this.OnVisibilityChanged != null;
+		if (hasListeners)
 		{
 			this.OnVisibilityChanged(false);
 		}
