@@ -47,17 +47,17 @@ public class AxisCoasterMeshGenerator : MeshGenerator
 	{
 		base.prepare(trackSegment, putMeshOnGO);
 		putMeshOnGO.GetComponent<Renderer>().sharedMaterial = material;
-		centerTubeExtruder = new TubeExtruder(0.066127f, 8);
+		centerTubeExtruder = new TubeExtruder(centerTubeRadius, centerTubeVertCount);
 		centerTubeExtruder.setUV(15, 14);
 		centerTubeExtruder.closeEnds = true;
-		leftTubeExtruder = new TubeExtruder(0.02666f, 6);
+		leftTubeExtruder = new TubeExtruder(sideTubesRadius, sideTubesVertCount);
 		leftTubeExtruder.setUV(15, 14);
 		leftTubeExtruder.closeEnds = true;
-		rightTubeExtruder = new TubeExtruder(0.02666f, 6);
+		rightTubeExtruder = new TubeExtruder(sideTubesRadius, sideTubesVertCount);
 		rightTubeExtruder.setUV(15, 14);
 		rightTubeExtruder.closeEnds = true;
 		collisionMeshExtruder = new PlaneExtruder(trackWidth);
-		buildVolumeMeshExtruder = new BoxExtruder(0.8f, -1f);
+		buildVolumeMeshExtruder = new BoxExtruder(buildVolumeWidth, buildVolumeHeight);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(centerTubeExtruder, leftTubeExtruder, rightTubeExtruder);
 	}
@@ -67,22 +67,22 @@ public class AxisCoasterMeshGenerator : MeshGenerator
 		base.sampleAt(trackSegment, t);
 		Vector3 normal = trackSegment.getNormal(t);
 		Vector3 position = getTrackPivot(trackSegment.getPoint(t, 0), normal);
-		Vector3 vector = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(normal, vector).normalized;
-		Vector3 position2 = position + normalized * trackWidth / 2f;
-		Vector3 position3 = position - normalized * trackWidth / 2f;
+		Vector3 tangent = trackSegment.getTangentPoint(t);
+		Vector3 binormal = Vector3.Cross(normal, tangent).normalized;
+		Vector3 leftPosition = position + binormal * trackWidth / 2f;
+		Vector3 rightPosition = position - binormal * trackWidth / 2f;
 		// The centre tube offset is negative (-0.13674), so the thick tube sits on the opposite
 		// side of the pivot from the side rails.
-		Vector3 position4 = position + normal * getCenterPointOffsetY();
-		centerTubeExtruder.extrude(position4, vector, normal);
-		leftTubeExtruder.extrude(position2, vector, normal);
-		rightTubeExtruder.extrude(position3, vector, normal);
-		collisionMeshExtruder.extrude(position, vector, normal);
+		Vector3 centerPosition = position + normal * getCenterPointOffsetY();
+		centerTubeExtruder.extrude(centerPosition, tangent, normal);
+		leftTubeExtruder.extrude(leftPosition, tangent, normal);
+		rightTubeExtruder.extrude(rightPosition, tangent, normal);
+		collisionMeshExtruder.extrude(position, tangent, normal);
 		foreach (Extruder liftExtruder in liftExtruders)
 		{
 			// The normal is multiplied by getInverted (-1), so the chain sits 0.12 plus
 			// chainLiftHeight past the centre tube, with the chain's up vector flipped to match.
-			liftExtruder.extrude(position4 - normal * (0.12f + chainLiftHeight) * getInverted(), vector, normal * getInverted());
+			liftExtruder.extrude(centerPosition - normal * (liftOffset + chainLiftHeight) * getInverted(), tangent, normal * getInverted());
 		}
 	}
 

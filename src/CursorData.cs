@@ -94,9 +94,9 @@ public class CursorData
 			this.interpolationTime = 0f;
 			return;
 		}
-		float num = (float)this.positions.Count - this.interpolationTime;
-		float num2 = Mathf.Lerp(0.25f, 1.25f, num / 2f);
-		this.interpolationTime += Time.unscaledDeltaTime / 0.1f * num2;
+		float backlog = (float)this.positions.Count - this.interpolationTime;
+		float speedFactor = Mathf.Lerp(0.25f, 1.25f, backlog / 2f);
+		this.interpolationTime += Time.unscaledDeltaTime / 0.1f * speedFactor;
 		while (this.interpolationTime > 1f)
 		{
 			this.interpolationTime -= 1f;
@@ -118,10 +118,10 @@ public class CursorData
 
 	public static Vector3 getCatmullRomPosition(float t, Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
 	{
-		Vector3 vector = 2f * p1;
-		Vector3 vector2 = p2 - p0;
-		Vector3 vector3 = 2f * p0 - 5f * p1 + 4f * p2 - p3;
-		Vector3 vector4 = -p0 + 3f * p1 - 3f * p2 + p3;
-		return 0.5f * (vector + vector2 * t + vector3 * t * t + vector4 * t * t * t);
+		Vector3 constantTerm = 2f * p1;
+		Vector3 linearTerm = p2 - p0;
+		Vector3 quadraticTerm = 2f * p0 - 5f * p1 + 4f * p2 - p3;
+		Vector3 cubicTerm = -p0 + 3f * p1 - 3f * p2 + p3;
+		return 0.5f * (constantTerm + linearTerm * t + quadraticTerm * t * t + cubicTerm * t * t * t);
 	}
 }

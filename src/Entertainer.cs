@@ -49,8 +49,8 @@ public class Entertainer : Employee
             }
             else
             {
-                Vector3 vector = guest.currentPosition - currentPosition;
-                if (Mathf.Abs(vector.y) > 0.5f || vector.sqrMagnitude > 9f)
+                Vector3 offset = guest.currentPosition - currentPosition;
+                if (Mathf.Abs(offset.y) > 0.5f || offset.sqrMagnitude > 9f)
                 {
                     guestsWithinEntertainRangeList.RemoveAt(i);
                 }

@@ -67,9 +67,9 @@ public class ParkBoostEvent : SerializedRawObject, IRandomEvent
 	{
 		if (GameController.Instance.park.getGuestCount() > 0 && GameController.Instance.park.isOpen())
 		{
-			int num = GameController.Instance.park.getGuestCount() / 3;
-			// With 90 guests, num is 30, so the increase is Range(10, 30).
-			increase = RandomGenerator.Instance().Range(num / 3, num);
+			int maxIncrease = GameController.Instance.park.getGuestCount() / 3;
+			// With 90 guests, maxIncrease is 30, so the increase is Range(10, 30).
+			increase = RandomGenerator.Instance().Range(maxIncrease / 3, maxIncrease);
 			startTime = ParkInfo.ParkTime;
 			// 300 to 900 ticks, in steps of 300.
 			endTime = ParkInfo.ParkTime + 300 * RandomGenerator.Instance().Range(1, 4);

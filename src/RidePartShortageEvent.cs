@@ -46,14 +46,14 @@ public class RidePartShortageEvent : SerializedRawObject, IRandomEvent
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float totalSafety = 0f;
 		foreach (Attraction attraction in GameController.Instance.park.getAttractions())
 		{
-			num += attraction.getSafety();
+			totalSafety += attraction.getSafety();
 		}
 		// The inverse square of average safety: an average of 0.5 gives 4 and 1.0 gives 1. Zero
 		// rides gives 0.
-		return Mathf.Pow(1f / (num / GameController.Instance.park.getAttractions().Count), 2);
+		return Mathf.Pow(1f / (totalSafety / GameController.Instance.park.getAttractions().Count), 2);
 	}
 
 	public void trigger()

@@ -34,12 +34,12 @@ public class ScreamController
 	{
 		// Walks backwards so RemoveAt does not skip entries; finished sounds go back to the pool
 		// and free their people.
-		for (int num = screamInstances.Count - 1; num >= 0; num--)
+		for (int i = screamInstances.Count - 1; i >= 0; i--)
 		{
-			ScreamInstance screamInstance = screamInstances[num];
+			ScreamInstance screamInstance = screamInstances[i];
 			if (screamInstance.handle == null || !screamInstance.handle.HasInstance)
 			{
-				screamInstances.RemoveAt(num);
+				screamInstances.RemoveAt(i);
 				screamInstancesInactive.Push(screamInstance);
 				screamingPeople -= screamInstance.peopleCount;
 			}
@@ -47,36 +47,36 @@ public class ScreamController
 		screamCooldown -= deltaTime;
 		// Riders not yet covered by a playing sound; stays at zero or below while enough sounds
 		// play.
-		int num2 = people - screamingPeople;
-		if (screamCooldown < 0f && shouldBeScreaming && num2 > 0)
+		int uncoveredPeople = people - screamingPeople;
+		if (screamCooldown < 0f && shouldBeScreaming && uncoveredPeople > 0)
 		{
-			ScreamInstance screamInstance2;
+			ScreamInstance newScreamInstance;
 			if (screamInstancesInactive.Count > 0)
 			{
-				screamInstance2 = screamInstancesInactive.Pop();
+				newScreamInstance = screamInstancesInactive.Pop();
 			}
 			else
 			{
-				screamInstance2 = new ScreamInstance();
+				newScreamInstance = new ScreamInstance();
 			}
 			// Four or more uncovered riders get one group scream counted as four, so a full car of
 			// 8 needs only two sounds.
-			if (num2 >= 4)
+			if (uncoveredPeople >= 4)
 			{
-				screamInstance2.handle = ScriptableSingleton<SoundAssetManager>.Instance.personRideScreamGroup.playFlat(transform, false);
-				screamInstance2.peopleCount = 4;
+				newScreamInstance.handle = ScriptableSingleton<SoundAssetManager>.Instance.personRideScreamGroup.playFlat(transform, false);
+				newScreamInstance.peopleCount = 4;
 			}
 			else
 			{
-				screamInstance2.handle = ScriptableSingleton<SoundAssetManager>.Instance.personRideScream.playFlat(transform, false);
-				screamInstance2.peopleCount = 1;
+				newScreamInstance.handle = ScriptableSingleton<SoundAssetManager>.Instance.personRideScream.playFlat(transform, false);
+				newScreamInstance.peopleCount = 1;
 			}
-			if (screamInstance2.handle != null)
+			if (newScreamInstance.handle != null)
 			{
-				screamInstance2.handle.SetVolume(volume);
+				newScreamInstance.handle.SetVolume(volume);
 			}
-			screamInstances.Add(screamInstance2);
-			screamingPeople += screamInstance2.peopleCount;
+			screamInstances.Add(newScreamInstance);
+			screamingPeople += newScreamInstance.peopleCount;
 			// Random gap between new screams so they do not all start in the same tick.
 			screamCooldown = Random.Range(0.25f, 1.5f);
 		}
