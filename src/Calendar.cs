@@ -51,8 +51,8 @@ public abstract class Calendar
 	{
 		// This is the fraction of the current month that has passed: time 450 gives 1.5, so the
 		// progress is 0.5.
-		float num = (float)(time % 3600) / 300f;
-		return num - (float)Mathf.FloorToInt(num);
+		float monthsIntoYear = (float)(time % 3600) / 300f;
+		return monthsIntoYear - (float)Mathf.FloorToInt(monthsIntoYear);
 	}
 
 	public static Calendar.Season getSeason()
@@ -85,37 +85,37 @@ public abstract class Calendar
 
 	public static float getSeasonProgress(int time)
 	{
-		int num = (int)Calendar.getSeason(time);
-		float num2 = (float)Calendar.getMonth(time) + Calendar.getMonthProgress(time);
+		int seasonIndex = (int)Calendar.getSeason(time);
+		float fractionalMonth = (float)Calendar.getMonth(time) + Calendar.getMonthProgress(time);
 		// Winter runs from December into February, so January and February are moved to 13 and 14;
 		// mid-January gives (13.5 - 12) / 3 = 0.5.
-		if (num == 0)
+		if (seasonIndex == (int)Calendar.Season.WINTER)
 		{
-			if (num2 < 12f)
+			if (fractionalMonth < 12f)
 			{
-				num2 += 12f;
+				fractionalMonth += 12f;
 			}
-			return (num2 - 12f) / 3f;
+			return (fractionalMonth - 12f) / 3f;
 		}
-		if (num == 1)
+		if (seasonIndex == (int)Calendar.Season.SPRING)
 		{
-			return (num2 - 3f) / 3f;
+			return (fractionalMonth - 3f) / 3f;
 		}
-		if (num == 2)
+		if (seasonIndex == (int)Calendar.Season.SUMMER)
 		{
-			return (num2 - 6f) / 3f;
+			return (fractionalMonth - 6f) / 3f;
 		}
-		return (num2 - 9f) / 3f;
+		return (fractionalMonth - 9f) / 3f;
 	}
 
 	public static List<string> getMonthNames()
 	{
-		List<string> list = new List<string>();
+		List<string> monthNames = new List<string>();
 		for (int i = 1; i < 13; i++)
 		{
-			list.Add(Calendar.getMonthName(i));
+			monthNames.Add(Calendar.getMonthName(i));
 		}
-		return list;
+		return monthNames;
 	}
 
 	public static string getMonthName(int month)

@@ -26,7 +26,7 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 	public void init()
 	{
 		updateShops();
-		if (poisonedShops.Count >= 3)
+		if (poisonedShops.Count >= showNotificationAt)
 		{
 			showNotification(silent: true);
 		}
@@ -44,28 +44,28 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 		{
 			// Range has an exclusive upper bound here too, so subtracting one makes the last
 			// contagious shop unpickable, and with a single shop the result is index 0.
-			ProductShop productShop = contagiousShops[RandomGenerator.Instance().Range(0, contagiousShops.Count - 1)];
-			float num = float.MaxValue;
-			ProductShop productShop2 = null;
+			ProductShop sourceShop = contagiousShops[RandomGenerator.Instance().Range(0, contagiousShops.Count - 1)];
+			float nearestDistance = float.MaxValue;
+			ProductShop nearestShop = null;
 			foreach (ProductShop eligibleShop in eligibleShops)
 			{
 				if (!poisonedShops.Contains(eligibleShop))
 				{
-					float num2 = Vector3.Distance(eligibleShop.transform.position, productShop.transform.position);
-					if (num2 < num)
+					float distance = Vector3.Distance(eligibleShop.transform.position, sourceShop.transform.position);
+					if (distance < nearestDistance)
 					{
-						num = num2;
-						productShop2 = eligibleShop;
+						nearestDistance = distance;
+						nearestShop = eligibleShop;
 					}
 				}
 			}
-			if (productShop2 != null)
+			if (nearestShop != null)
 			{
-				startServingBadFood(productShop2);
+				startServingBadFood(nearestShop);
 			}
 		}
 		// Checking entry keeps the notification from being added a second time.
-		if (entry == null && poisonedShops.Count >= 3)
+		if (entry == null && poisonedShops.Count >= showNotificationAt)
 		{
 			showNotification();
 		}
@@ -88,10 +88,10 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 
 	public void trigger()
 	{
-		List<ProductShop> list = getEligibleShops();
-		if (list.Count > 0)
+		List<ProductShop> candidateShops = getEligibleShops();
+		if (candidateShops.Count > 0)
 		{
-			ProductShop shop = list[RandomGenerator.Instance().Range(0, list.Count - 1)];
+			ProductShop shop = candidateShops[RandomGenerator.Instance().Range(0, candidateShops.Count - 1)];
 			startServingBadFood(shop);
 		}
 	}
@@ -116,12 +116,12 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 		eligibleShops.Clear();
 		for (int i = 0; i < GameController.Instance.park.shops.Count; i++)
 		{
-			ProductShop item = GameController.Instance.park.shops[i] as ProductShop;
+			ProductShop productShop = GameController.Instance.park.shops[i] as ProductShop;
 			// Only food shops that can be cleaned and have dirtiness above 0.2 qualify, so a
 			// cleaned shop drops out of every list.
-			if (item != null && item.sellsFood && item.canBeCleaned && item.dirtiness > 0.2)
+			if (productShop != null && productShop.sellsFood && productShop.canBeCleaned && productShop.dirtiness > 0.2)
 			{
-				eligibleShops.Add(item);
+				eligibleShops.Add(productShop);
 			}
 		}
 		return eligibleShops;
@@ -181,15 +181,15 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float totalDirtiness = 0f;
 		foreach (ProductShop eligibleShop in eligibleShops)
 		{
-			num += eligibleShop.dirtiness;
+			totalDirtiness += eligibleShop.dirtiness;
 		}
-		float num2 = num / eligibleShops.Count;
+		float averageDirtiness = totalDirtiness / eligibleShops.Count;
 		// The inverse square of the average dirtiness, halved: an average of 0.5 gives 2 and 1.0
 		// gives 0.5.
-		return Mathf.Pow(1f / num2, 2f) / 2f;
+		return Mathf.Pow(1f / averageDirtiness, 2f) / 2f;
 	}
 
 	public void notifyStart()

@@ -16,35 +16,35 @@ public class HalfLoopDown : TrackSegment4, ITrackSegmentLoop
 
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
-		int num = 1 + size;
+		int radiusUnits = 1 + size;
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection(0f);
-		Vector3 a = (Vector3.Cross(Vector3.up, horizontalDirection).normalized * offset) * track.TrackedRide.halfLoopHorizontalSize;
-		// First radius is ceil(num/2) units, so the first quarter is tighter; e.g. size 2 gives
-		// num 3, horizontal 2 and vertical 3 at multiplier 1.
-		float num2 = Mathf.CeilToInt((float)num / 2f) * lengthMultiplicatorHorizontal;
-		// Snaps to quarter units; num6 sums both snapped radii so the sideways shift can be split
+		Vector3 sideShift = (Vector3.Cross(Vector3.up, horizontalDirection).normalized * offset) * track.TrackedRide.halfLoopHorizontalSize;
+		// First radius is ceil(radiusUnits/2) units, so the first quarter is tighter; e.g. size 2 gives
+		// radiusUnits 3, horizontal 2 and vertical 3 at multiplier 1.
+		float firstRadius = Mathf.CeilToInt((float)radiusUnits / 2f) * lengthMultiplicatorHorizontal;
+		// Snaps to quarter units; snappedRadiiSum sums both snapped radii so the sideways shift can be split
 		// by each quarter's share.
-		float num3 = (float)Mathf.RoundToInt(num2 * 4f) / 4f;
-		float num4 = (float)num * lengthMultiplicatorHorizontal;
-		float num5 = (float)Mathf.RoundToInt(num4 * 4f) / 4f;
-		float num6 = num3 + num5;
-		CubicBezier quarterCircle = getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * num2, Vector3.down * num3);
+		float firstRadiusSnapped = (float)Mathf.RoundToInt(firstRadius * 4f) / 4f;
+		float secondRadius = (float)radiusUnits * lengthMultiplicatorHorizontal;
+		float secondRadiusSnapped = (float)Mathf.RoundToInt(secondRadius * 4f) / 4f;
+		float snappedRadiiSum = firstRadiusSnapped + secondRadiusSnapped;
+		CubicBezier quarterCircle = getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * firstRadius, Vector3.down * firstRadiusSnapped);
 		// Snap the start so the piece joins the grid exactly at the previous endpoint.
 		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
 		// Each quarter takes its share of the total offset, so the two ends together shift by
-		// exactly a times the multiplier.
-		quarterCircle.p3 += (a * lengthMultiplicatorHorizontal) * (num3 / num6);
-		quarterCircle.p2 += ((a * lengthMultiplicatorHorizontal) * (num3 / num6)) * 0.5f;
-		CubicBezier quarterCircle2 = getQuarterCircle(quarterCircle.p3, Vector3.down * num5, -horizontalDirection * num4);
-		quarterCircle2.p1 += ((a * lengthMultiplicatorHorizontal) * (num5 / num6)) * 0.5f;
-		quarterCircle2.p3 += (a * lengthMultiplicatorHorizontal) * (num5 / num6);
-		quarterCircle2.p2 += (a * lengthMultiplicatorHorizontal) * (num5 / num6);
+		// exactly sideShift times the multiplier.
+		quarterCircle.p3 += (sideShift * lengthMultiplicatorHorizontal) * (firstRadiusSnapped / snappedRadiiSum);
+		quarterCircle.p2 += ((sideShift * lengthMultiplicatorHorizontal) * (firstRadiusSnapped / snappedRadiiSum)) * 0.5f;
+		CubicBezier quarterCircle2 = getQuarterCircle(quarterCircle.p3, Vector3.down * secondRadiusSnapped, -horizontalDirection * secondRadius);
+		quarterCircle2.p1 += ((sideShift * lengthMultiplicatorHorizontal) * (secondRadiusSnapped / snappedRadiiSum)) * 0.5f;
+		quarterCircle2.p3 += (sideShift * lengthMultiplicatorHorizontal) * (secondRadiusSnapped / snappedRadiiSum);
+		quarterCircle2.p2 += (sideShift * lengthMultiplicatorHorizontal) * (secondRadiusSnapped / snappedRadiiSum);
 		// Snapping the end moves it; p2 is shifted by the same delta so the end tangent keeps its
 		// direction.
-		Vector3 p = quarterCircle2.p3;
+		Vector3 unsnappedEnd = quarterCircle2.p3;
 		quarterCircle2.p3 = quarterCircle2.p3.RoundToValidTracksegmentEndpointPosition();
-		quarterCircle2.p2 += quarterCircle2.p3 - p;
+		quarterCircle2.p2 += quarterCircle2.p3 - unsnappedEnd;
 		addCurve(quarterCircle);
 		addCurve(quarterCircle2);
 	}
@@ -74,12 +74,12 @@ public class HalfLoopDown : TrackSegment4, ITrackSegmentLoop
 	{
 		CubicBezier cubicBezier = new CubicBezier();
 		cubicBezier.p0 = start;
-		Vector3 p = cubicBezier.p0 + firstDirection;
+		Vector3 corner = cubicBezier.p0 + firstDirection;
 		// 0.55191505 is the handle ratio that makes a cubic Bezier closely follow a quarter
 		// circle.
-		cubicBezier.p1 = cubicBezier.p0 + (p - cubicBezier.p0) * 0.55191505f;
-		cubicBezier.p3 = p + secondDirection;
-		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - p) * 0.55191505f;
+		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * 0.55191505f;
+		cubicBezier.p3 = corner + secondDirection;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * 0.55191505f;
 		return cubicBezier;
 	}
 
@@ -90,25 +90,25 @@ public class HalfLoopDown : TrackSegment4, ITrackSegmentLoop
 		// inverted.
 		normalPoint = ((Vector3.Dot(normalPoint, Vector3.down) <= 0f) ? Vector3.up : Vector3.down);
 		Vector3 tangentPoint = getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(getHorizontalDirection(0f), normalPoint).normalized;
-		return Vector3.Cross(tangentPoint, normalized).normalized;
+		Vector3 sideways = Vector3.Cross(getHorizontalDirection(0f), normalPoint).normalized;
+		return Vector3.Cross(tangentPoint, sideways).normalized;
 	}
 
 	public override TrackOptionAvailability checkValidBuildOption(TrackSegment4 previousSegment)
 	{
-		TrackOptionAvailability a = default(TrackOptionAvailability);
+		TrackOptionAvailability availability = default(TrackOptionAvailability);
 		if (Mathf.Abs(previousSegment.getDeltaHeight()) > 0.05f)
 		{
-			a.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES);
+			availability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES);
 		}
-		float num = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
+		float entryAngle = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
 		// Only an upright entry (normal pointing down at 0°) is allowed, or an inverted one at
 		// 180° when the ride can pretzel loop.
-		if ((!previousSegment.track.TrackedRide.canPretzelLoop || Mathf.Abs(Mathf.DeltaAngle(num, 0f)) > 1f) && Mathf.Abs(Mathf.DeltaAngle(num, 180f)) > 1f)
+		if ((!previousSegment.track.TrackedRide.canPretzelLoop || Mathf.Abs(Mathf.DeltaAngle(entryAngle, 0f)) > 1f) && Mathf.Abs(Mathf.DeltaAngle(entryAngle, 180f)) > 1f)
 		{
-			a.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
+			availability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
 		}
-		return base.checkValidBuildOption(previousSegment).merge(a);
+		return base.checkValidBuildOption(previousSegment).merge(availability);
 	}
 
 	public override IEnumerable<SegmentSettingsUI> instantiateSettingsUI()

@@ -34,9 +34,9 @@ public class PurchaseLandCommand : OrderedCommand
 	{
 		float landTilePrice = GameController.Instance.park.parkInfo.landTilePrice;
 		// The cost covers only the tiles counted as buyable. Example: 4 tiles at 50 each cost 200.
-		int num = LandOwnershipTools.calculateBoughtTiles(fromX, toX, fromZ, toZ);
-		float money = (float)num * landTilePrice;
-		if (num > 0 && GameController.Instance.park.parkInfo.mayDoPurchase(money))
+		int boughtTiles = LandOwnershipTools.calculateBoughtTiles(fromX, toX, fromZ, toZ);
+		float money = (float)boughtTiles * landTilePrice;
+		if (boughtTiles > 0 && GameController.Instance.park.parkInfo.mayDoPurchase(money))
 		{
 			for (int i = fromX; i <= toX; i++)
 			{
@@ -58,21 +58,21 @@ public class PurchaseLandCommand : OrderedCommand
 			{
 				// The midpoint of the rectangle, projected onto the terrain, is where other
 				// players see the money label.
-				Vector3 vector = new Vector3(fromX + toX, 0f, fromZ + toZ);
-				vector = GameController.Instance.park.getTerrainPointAt(vector / 2f);
-				Vector3 vector2 = Camera.main.WorldToScreenPoint(GameController.Instance.park.getTerrainPointAt(vector));
+				Vector3 labelPosition = new Vector3(fromX + toX, 0f, fromZ + toZ);
+				labelPosition = GameController.Instance.park.getTerrainPointAt(labelPosition / 2f);
+				Vector3 screenPoint = Camera.main.WorldToScreenPoint(GameController.Instance.park.getTerrainPointAt(labelPosition));
 				// The label is only spawned when the point is on screen and in front of the
 				// camera.
-				if (vector2.x >= 0f && vector2.x <= (float)Screen.width && vector2.y >= 0f && vector2.y <= (float)Screen.height && vector2.z >= 0f)
+				if (screenPoint.x >= 0f && screenPoint.x <= (float)Screen.width && screenPoint.y >= 0f && screenPoint.y <= (float)Screen.height && screenPoint.z >= 0f)
 				{
 					MoneyLabel moneyLabel = Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.moneyLabelGO);
 					moneyLabel.setMoney(0f - money);
-					moneyLabel.worldPosition = vector;
+					moneyLabel.worldPosition = labelPosition;
 					moneyLabel.floatAwayFast();
 				}
 			}
 		}
-		else if (num > 0 && isOwnCommand)
+		else if (boughtTiles > 0 && isOwnCommand)
 		{
 			ErrorMessageController.showErrorMessage(GlobalStrings.NOT_ENOUGH_MONEY);
 		}

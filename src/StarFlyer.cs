@@ -86,10 +86,10 @@ public class StarFlyer : TowerRide
 		{
 			interpolatedHeight.set(currentHeight);
 		}
-		addMotor(mainRotator).Initialize(seatSpinner, 2f);
+		addMotor(mainRotator).Initialize(seatSpinner, rotAccelerationSpeed);
 		if (!isDeserialized || !deserializedFromContext.isContext(SerializationContext.Context.Multiplayer))
 		{
-			mainRotator.setMaxSpeed(48f);
+			mainRotator.setMaxSpeed(rotMaxSpeed);
 		}
 	}
 
@@ -125,11 +125,11 @@ public class StarFlyer : TowerRide
 					break;
 				case State.ROTATING:
 				{
-					float num = getHeight() - 4f - currentHeight;
+					float distanceToTop = getHeight() - 4f - currentHeight;
 					// The ascent slows to a stop in the final unit before the top.
-					currentSpeed = Mathf.Lerp(currentSpeed, Mathf.Min(currentSpeed, 2.5f * num + 0.1f), 1f - num);
+					currentSpeed = Mathf.Lerp(currentSpeed, Mathf.Min(currentSpeed, 2.5f * distanceToTop + 0.1f), 1f - distanceToTop);
 					// Descent needs at least 2 full rotations after the car has reached the top.
-					if ((num <= 0f || currentSpeed == 0f) && mainRotator.getRotationsCount() >= 2f && !triggerIsBroken(Attraction.BreakReason.STUCK))
+					if ((distanceToTop <= 0f || currentSpeed == 0f) && mainRotator.getRotationsCount() >= 2f && !triggerIsBroken(Attraction.BreakReason.STUCK))
 					{
 						currentState = State.DESCENDING;
 						liftDescendRunloopSound.playFlat(car.transform);
@@ -151,7 +151,7 @@ public class StarFlyer : TowerRide
 					}
 					break;
 			}
-			currentSpeed = Mathf.Clamp(currentSpeed, -2.5f, 2.5f);
+			currentSpeed = Mathf.Clamp(currentSpeed, -targetSpeed, targetSpeed);
 			// Speed is scaled by 1/3 when applied to height. The car stays between 0 and 4 below
 			// the top.
 			currentHeight += currentSpeed * 1f / 3f * Time.deltaTime;
@@ -187,12 +187,12 @@ public class StarFlyer : TowerRide
 	{
 		// Chair swing-out grows with the square of angular speed and is capped at 90 degrees. For
 		// example, 24 deg/s gives 7.5·(0.838)²·1.125 ≈ 5.9 degrees.
-		float value = Mathf.Min(90f, 7.5f * Mathf.Pow(currentSpeed * 2f * (MathF.PI / 180f), 2f) * 1.125f);
+		float swingAngle = Mathf.Min(90f, radius * Mathf.Pow(currentSpeed * 2f * (MathF.PI / 180f), 2f) * 1.125f);
 		for (int i = 0; i < chairs.Length; i++)
 		{
-			Vector3 vector = initialChairLocalEulerAngles[i];
-			vector.z = value * (MathF.PI / 180f);
-			chairs[i].localRotation = Unity.Mathematics.quaternion.Euler(vector);
+			Vector3 chairEulerAngles = initialChairLocalEulerAngles[i];
+			chairEulerAngles.z = swingAngle * (MathF.PI / 180f);
+			chairs[i].localRotation = Unity.Mathematics.quaternion.Euler(chairEulerAngles);
 		}
 	}
 

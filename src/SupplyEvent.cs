@@ -71,15 +71,15 @@ public abstract class SupplyEvent : SerializedRawObject, IRandomEvent
 			return;
 		}
 		Resource resource = null;
-		float num = float.MaxValue;
+		float lowestStock = float.MaxValue;
 		foreach (KeyValuePair<Resource, float> __resource in __resources)
 		{
 			// Chooses the ingredient with the lowest total stock across shops, skipping ones
 			// either supply event already holds.
-			if (__resource.Value < num && !GameController.Instance.park.randomEventManager.supplyShortageEvent.isResource(__resource.Key) && !GameController.Instance.park.randomEventManager.supplySurplusEvent.isResource(__resource.Key))
+			if (__resource.Value < lowestStock && !GameController.Instance.park.randomEventManager.supplyShortageEvent.isResource(__resource.Key) && !GameController.Instance.park.randomEventManager.supplySurplusEvent.isResource(__resource.Key))
 			{
 				resource = __resource.Key;
-				num = __resource.Value;
+				lowestStock = __resource.Value;
 			}
 		}
 		this.resource = resource;
@@ -132,11 +132,11 @@ public abstract class SupplyEvent : SerializedRawObject, IRandomEvent
 		base.deserialize(context, values);
 		if (values.ContainsKey("resource"))
 		{
-			string text = (string)values["resource"];
-			resource = ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<Resource>(text);
+			string referenceName = (string)values["resource"];
+			resource = ScriptableSingleton<AssetManager>.Instance.getReferenceableScriptableObject<Resource>(referenceName);
 			if (resource == null)
 			{
-				Debug.LogWarning("A resource named \"" + text + "\" doesn't exist. Ending this event");
+				Debug.LogWarning("A resource named \"" + referenceName + "\" doesn't exist. Ending this event");
 				// A missing asset ends the event at load time, so it never stays active without a
 				// resource.
 				end();

@@ -73,12 +73,12 @@ namespace Parkitect.UI
 				// handle of points[k+1].
 				for (int k = 1; k < this.points.Count - 2; k++)
 				{
-					Segment item = default(Segment);
-					item.p0 = this.points[k];
-					item.p1 = controlPoints[2 * k - 1];
-					item.p2 = controlPoints[2 * k];
-					item.p3 = this.points[k + 1];
-					segments.Add(item);
+					Segment newSegment = default(Segment);
+					newSegment.p0 = this.points[k];
+					newSegment.p1 = controlPoints[2 * k - 1];
+					newSegment.p2 = controlPoints[2 * k];
+					newSegment.p3 = this.points[k + 1];
+					segments.Add(newSegment);
 				}
 				// The first span has only one handle, so it is a quadratic curve. Samples stop at
 				// t=0.9 because the next piece starts exactly where this one ends.
@@ -86,15 +86,15 @@ namespace Parkitect.UI
 				{
 					float t = (float)l / 10f;
 					float inverseT = 1f - t;
-					Vector3 v = this.points[0];
-					Vector3 v2 = controlPoints[0];
-					Vector3 v3 = this.points[1];
-					Vector3 vector = inverseT * inverseT * v + 2f * inverseT * t * v2 + t * t * v3;
-					Vector3 vector2 = 2f * inverseT * (v2 - v) + 2f * t * (v3 - v2);
-					planeExtruder.extrude(vector, vector2, Vector3.down);
+					Vector3 start = this.points[0];
+					Vector3 handle = controlPoints[0];
+					Vector3 end = this.points[1];
+					Vector3 curvePoint = inverseT * inverseT * start + 2f * inverseT * t * handle + t * t * end;
+					Vector3 curveTangent = 2f * inverseT * (handle - start) + 2f * t * (end - handle);
+					planeExtruder.extrude(curvePoint, curveTangent, Vector3.down);
 					if (l == 0)
 					{
-						this.addArrow(vector, vector2, Vector3.down);
+						this.addArrow(curvePoint, curveTangent, Vector3.down);
 					}
 				}
 				foreach (Segment segment in segments)
@@ -117,15 +117,15 @@ namespace Parkitect.UI
 				{
 					float t3 = (float)n / 10f;
 					float inverseT3 = 1f - t3;
-					Vector3 v4 = this.points[this.points.Count - 2];
-					Vector3 v5 = controlPoints[controlPoints.Count - 1];
-					Vector3 v6 = this.points[this.points.Count - 1];
-					Vector3 vector3 = inverseT3 * inverseT3 * v4 + 2f * inverseT3 * t3 * v5 + t3 * t3 * v6;
-					Vector3 tangent = 2f * inverseT3 * (v5 - v4) + 2f * t3 * (v6 - v5);
-					planeExtruder.extrude(vector3, tangent, Vector3.down);
+					Vector3 lastStart = this.points[this.points.Count - 2];
+					Vector3 lastHandle = controlPoints[controlPoints.Count - 1];
+					Vector3 lastEnd = this.points[this.points.Count - 1];
+					Vector3 lastCurvePoint = inverseT3 * inverseT3 * lastStart + 2f * inverseT3 * t3 * lastHandle + t3 * t3 * lastEnd;
+					Vector3 tangent = 2f * inverseT3 * (lastHandle - lastStart) + 2f * t3 * (lastEnd - lastHandle);
+					planeExtruder.extrude(lastCurvePoint, tangent, Vector3.down);
 					if (n == 0 || n == 10)
 					{
-						this.addArrow(vector3, tangent, Vector3.down);
+						this.addArrow(lastCurvePoint, tangent, Vector3.down);
 					}
 				}
 			}
@@ -141,12 +141,12 @@ namespace Parkitect.UI
 			{
 				return;
 			}
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.arrowSpriteGO);
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.position = position;
-			gameObject.transform.rotation = Quaternion.LookRotation(tangent, normal);
-			gameObject.GetComponentInChildren<SpriteRenderer>().color = this.color;
-			this.arrows.Add(gameObject);
+			GameObject arrow = UnityEngine.Object.Instantiate<GameObject>(this.arrowSpriteGO);
+			arrow.transform.parent = base.transform;
+			arrow.transform.position = position;
+			arrow.transform.rotation = Quaternion.LookRotation(tangent, normal);
+			arrow.GetComponentInChildren<SpriteRenderer>().color = this.color;
+			this.arrows.Add(arrow);
 		}
 
 		public float smoothing = 0.5f;
