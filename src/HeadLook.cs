@@ -171,15 +171,15 @@ public class HeadLook : MonoBehaviour
 
 		// Turn speed is 3.5 when fully rested and 2.5 when fully tired, assuming Tiredness is in
 		// the 0 to 1 range.
-		float num = 2.5f + (1f - person.Tiredness) * 1f;
-		currentRotation = Quaternion.Lerp(currentRotation, toRotation, Time.deltaTime * num);
+		float turnSpeed = 2.5f + (1f - person.Tiredness) * 1f;
+		currentRotation = Quaternion.Lerp(currentRotation, toRotation, Time.deltaTime * turnSpeed);
 
 		// The animator gets signed angles in -180..180, and the yaw value goes to the vertical
 		// parameter.
-		float value = Mathf.DeltaAngle(currentRotation.eulerAngles.y, 0f);
-		float value2 = Mathf.DeltaAngle(currentRotation.eulerAngles.x, 0f);
-		person.animator.SetFloat(Person.animationParamHeadVertical, value);
-		person.animator.SetFloat(Person.animationParamHeadHorizontal, value2);
+		float yaw = Mathf.DeltaAngle(currentRotation.eulerAngles.y, 0f);
+		float pitch = Mathf.DeltaAngle(currentRotation.eulerAngles.x, 0f);
+		person.animator.SetFloat(Person.animationParamHeadVertical, yaw);
+		person.animator.SetFloat(Person.animationParamHeadHorizontal, pitch);
 	}
 
 	private void OnBecameVisible()

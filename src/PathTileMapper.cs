@@ -102,9 +102,9 @@ public class PathTileMapper : ScriptableObject
 
 	protected GameObject getTileInstance(int index)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(getTileFor(index));
-		gameObject.transform.forward = getTileForwardFor(index);
-		return gameObject;
+		GameObject tile = UnityEngine.Object.Instantiate(getTileFor(index));
+		tile.transform.forward = getTileForwardFor(index);
+		return tile;
 	}
 
 	public GameObject instantiateTileFor(bool down, bool right, bool up, bool left)
@@ -127,12 +127,12 @@ public class PathTileMapper : ScriptableObject
 	{
 		tileIndex = sanitizeTileIndex(tileIndex);
 		// An unmapped index falls back to the single tile and logs a warning.
-		if (!tileMap.TryGetValue(tileIndex, out var value))
+		if (!tileMap.TryGetValue(tileIndex, out var tile))
 		{
 			Debug.LogWarning("Tile Mapper has no tile for tile index " + tileIndex);
-			value = tileSingleGO;
+			tile = tileSingleGO;
 		}
-		return value;
+		return tile;
 	}
 
 	public virtual Vector3 getTileForwardFor(int tileIndex)
@@ -145,46 +145,46 @@ public class PathTileMapper : ScriptableObject
 	{
 		// The base mapper keeps only the side bits, so diagonals never change the tile. Example:
 		// 255 & 0xF = 15, the 4-way tile.
-		return tileIndex & 0xF;
+		return tileIndex & AXIS_ALIGNED;
 	}
 
 	protected int getTileIndex(bool down, bool right, bool up, bool left, bool downLeft, bool downRight, bool upLeft, bool upRight)
 	{
-		int num = 0;
+		int tileIndex = 0;
 		if (down)
 		{
-			num |= 1;
+			tileIndex |= BOTTOM;
 		}
 		if (right)
 		{
-			num |= 2;
+			tileIndex |= RIGHT;
 		}
 		if (up)
 		{
-			num |= 4;
+			tileIndex |= UP;
 		}
 		if (left)
 		{
-			num |= 8;
+			tileIndex |= LEFT;
 		}
 		if (downLeft)
 		{
-			num |= 0x10;
+			tileIndex |= BOTTOM_LEFT;
 		}
 		if (downRight)
 		{
-			num |= 0x20;
+			tileIndex |= BOTTOM_RIGHT;
 		}
 		// Up-left is 0x80 and up-right 0x40, matching UP_LEFT and UP_RIGHT; the parameter order
 		// differs from the bit order.
 		if (upLeft)
 		{
-			num |= 0x80;
+			tileIndex |= UP_LEFT;
 		}
 		if (upRight)
 		{
-			num |= 0x40;
+			tileIndex |= UP_RIGHT;
 		}
-		return num;
+		return tileIndex;
 	}
 }

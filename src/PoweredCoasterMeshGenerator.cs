@@ -59,9 +59,9 @@ public class PoweredCoasterMeshGenerator : MeshGenerator
 		// The material order sets the submesh indices: index 0 is the wheel surface and index 1 is
 		// everything else. The combined mesh is assumed to use the same order.
 		putMeshOnGO.GetComponent<Renderer>().sharedMaterials = new Material[2] { wheelSurfaceMaterial, material };
-		leftTubeExtruder = new TubeExtruder(0.022835f, 8);
+		leftTubeExtruder = new TubeExtruder(sideTubesRadius, sideTubesVertCount);
 		leftTubeExtruder.setUV(15, 14);
-		rightTubeExtruder = new TubeExtruder(0.022835f, 8);
+		rightTubeExtruder = new TubeExtruder(sideTubesRadius, sideTubesVertCount);
 		rightTubeExtruder.setUV(15, 14);
 		powerLine1Extruder = new BoxExtruder(0.01251f, 0.01251f);
 		powerLine1Extruder.setUV(0, 4);
@@ -76,7 +76,7 @@ public class PoweredCoasterMeshGenerator : MeshGenerator
 		// The collision plane is as wide as trackWidth, so it must be built after Initialize has
 		// set that value.
 		collisionMeshExtruder = new PlaneExtruder(trackWidth, false);
-		buildVolumeMeshExtruder = new BoxExtruder(0.7f, 0.8f);
+		buildVolumeMeshExtruder = new BoxExtruder(buildVolumeWidth, buildVolumeHeight);
 		buildVolumeMeshExtruder.closeEnds = true;
 		setModelExtruders(leftTubeExtruder, rightTubeExtruder, powerLine1Extruder, powerLine2Extruder, powerLine3Extruder, powerLine4Extruder, wheelSurfaceExtruder);
 	}
@@ -87,29 +87,28 @@ public class PoweredCoasterMeshGenerator : MeshGenerator
 		Vector3 normal = trackSegment.getNormal(t);
 		Vector3 trackPivot = getTrackPivot(trackSegment.getPoint(t), normal);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
+		Vector3 binormal = Vector3.Cross(normal, tangentPoint).normalized;
 		// The tubes sit ±trackWidth/2 = ±0.188 from the pivot along the side vector.
-		Vector3 point = trackPivot + normalized * trackWidth / 2f;
-		Vector3 point2 = trackPivot - normalized * trackWidth / 2f;
-		Vector3 vector = trackPivot + normal * getCenterPointOffsetY();
-		leftTubeExtruder.extrude(point, tangentPoint, normal);
-		rightTubeExtruder.extrude(point2, tangentPoint, normal);
+		Vector3 leftPoint = trackPivot + binormal * trackWidth / 2f;
+		Vector3 rightPoint = trackPivot - binormal * trackWidth / 2f;
+		Vector3 centerPoint = trackPivot + normal * getCenterPointOffsetY();
+		leftTubeExtruder.extrude(leftPoint, tangentPoint, normal);
+		rightTubeExtruder.extrude(rightPoint, tangentPoint, normal);
 		collisionMeshExtruder.extrude(trackPivot, tangentPoint, normal);
 		// The four power lines are spaced 0.023113 apart on the negative side. All are lowered
 		// 0.011023 below the pivot.
-		powerLine1Extruder.extrude(trackPivot + normalized * -0.08552f - normal * 0.011023f, tangentPoint, normal);
-		powerLine2Extruder.extrude(trackPivot + normalized * -0.062407f - normal * 0.011023f, tangentPoint, normal);
-		powerLine3Extruder.extrude(trackPivot + normalized * -0.039294f - normal * 0.011023f, tangentPoint, normal);
-		powerLine4Extruder.extrude(trackPivot + normalized * -0.016181f - normal * 0.011023f, tangentPoint, normal);
+		powerLine1Extruder.extrude(trackPivot + binormal * powerLine1OffsetSide - normal * powerLineOffsetY, tangentPoint, normal);
+		powerLine2Extruder.extrude(trackPivot + binormal * powerLine2OffsetSide - normal * powerLineOffsetY, tangentPoint, normal);
+		powerLine3Extruder.extrude(trackPivot + binormal * powerLine3OffsetSide - normal * powerLineOffsetY, tangentPoint, normal);
+		powerLine4Extruder.extrude(trackPivot + binormal * powerLine4OffsetSide - normal * powerLineOffsetY, tangentPoint, normal);
 		// The wheel surface sits on the positive side, at the same lowered height as the power
 		// lines.
-		wheelSurfaceExtruder.extrude(trackPivot + normalized * 0.043052f - normal * 0.011023f, tangentPoint, normal);
-		var array = liftExtruders;
-		foreach (Extruder obj in array)
+		wheelSurfaceExtruder.extrude(trackPivot + binormal * wheelSurfaceOffsetSide - normal * powerLineOffsetY, tangentPoint, normal);
+		foreach (Extruder extruder in liftExtruders)
 		{
 			// Unlike the other generators, lift parts here sit at the center point with no
 			// chain-lift offset.
-			obj.extrude(vector, tangentPoint, normal);
+			extruder.extrude(centerPoint, tangentPoint, normal);
 		}
 	}
 
@@ -169,6 +168,6 @@ public class PoweredCoasterMeshGenerator : MeshGenerator
 	protected override float railHalfHeight()
 	{
 		// Equals the side tube radius, so rail height offsets are measured to the tube centers.
-		return 0.022835f;
+		return sideTubesRadius;
 	}
 }
