@@ -62,13 +62,13 @@ public class BalloonSpawn : MonoBehaviour
 
 	private void spawnBalloonAtLocation(Balloon balloon, int targetLocationIndex)
 	{
-		Vector3 vector = targetLocations[targetLocationIndex];
+		Vector3 targetLocation = targetLocations[targetLocationIndex];
 		balloon.attachedTo = attachment;
 		balloon.applyAttachmentPhysics = false;
-		balloon.attachmentOriginPosition = vector;
+		balloon.attachmentOriginPosition = targetLocation;
 		balloonsTargetLocationIndexAssoc.Add(targetLocationIndex, balloon);
-		vector.y -= balloonRadius;
-		balloon.transform.position = vector;
+		targetLocation.y -= balloonRadius;
+		balloon.transform.position = targetLocation;
 		balloon.GetComponent<Collider>().isTrigger = true;
 		balloon.OnDetached += onBalloonDetached;
 	}
@@ -98,11 +98,11 @@ public class BalloonSpawn : MonoBehaviour
 		{
 			return null;
 		}
-		for (int num = targetLocations.Count - 1; num >= 0; num--)
+		for (int i = targetLocations.Count - 1; i >= 0; i--)
 		{
-			if (balloonsTargetLocationIndexAssoc.TryGetValue(num, out Balloon value) && detachBalloon(value))
+			if (balloonsTargetLocationIndexAssoc.TryGetValue(i, out Balloon balloon) && detachBalloon(balloon))
 			{
-				return value;
+				return balloon;
 			}
 		}
 		return null;
@@ -124,28 +124,28 @@ public class BalloonSpawn : MonoBehaviour
 
 	private List<Vector3> buildTargetLocations()
 	{
-		List<Vector3> list = new List<Vector3>();
+		List<Vector3> locations = new List<Vector3>();
 		if (attachment == null)
 		{
-			return list;
+			return locations;
 		}
 		// Layers start a third of the way down the height list; e.g. 6 entries gives start 6 - 4 =
 		// 2, filling entries 2..5 downward then 1..0 upward.
-		int num = maxBalloonsPerHeight.Count - Mathf.RoundToInt((float)maxBalloonsPerHeight.Count / 3f * 2f);
-		float num2 = floatingHeight - balloonRadius * 2f * (float)num;
-		for (int i = num; i < maxBalloonsPerHeight.Count; i++)
+		int startLayerIndex = maxBalloonsPerHeight.Count - Mathf.RoundToInt((float)maxBalloonsPerHeight.Count / 3f * 2f);
+		float layerHeight = floatingHeight - balloonRadius * 2f * (float)startLayerIndex;
+		for (int i = startLayerIndex; i < maxBalloonsPerHeight.Count; i++)
 		{
 			// Each layer is capped by the slots still allowed under maxBalloons.
-			buildTargetLocationsOnHeight(list, Mathf.Min(maxBalloonsPerHeight[i], maxBalloons - list.Count), num2);
-			num2 -= balloonRadius * 2f;
+			buildTargetLocationsOnHeight(locations, Mathf.Min(maxBalloonsPerHeight[i], maxBalloons - locations.Count), layerHeight);
+			layerHeight -= balloonRadius * 2f;
 		}
-		num2 = floatingHeight - balloonRadius * 2f * (float)(num - 1);
-		for (int num3 = num - 1; num3 >= 0; num3--)
+		layerHeight = floatingHeight - balloonRadius * 2f * (float)(startLayerIndex - 1);
+		for (int i = startLayerIndex - 1; i >= 0; i--)
 		{
-			buildTargetLocationsOnHeight(list, Mathf.Min(maxBalloonsPerHeight[num3], maxBalloons - list.Count), num2);
-			num2 += balloonRadius * 2f;
+			buildTargetLocationsOnHeight(locations, Mathf.Min(maxBalloonsPerHeight[i], maxBalloons - locations.Count), layerHeight);
+			layerHeight += balloonRadius * 2f;
 		}
-		return list;
+		return locations;
 	}
 
 	private void buildTargetLocationsOnHeight(List<Vector3> locations, int requestedBalloons, float height)
@@ -156,54 +156,54 @@ public class BalloonSpawn : MonoBehaviour
 		}
 		int count = locations.Count;
 		locations.Add(finalizeTargetPosition(new Vector3(0f, 0f, 0f), height));
-		int num = 1;
-		Vector3 position2 = Vector3.zero;
+		int placedBalloons = 1;
+		Vector3 layerStart = Vector3.zero;
 		int layer = 2;
 		// Guard of 1000 iterations stops the loop if layers keep adding nothing.
-		int num2 = 1000;
-		while (num < requestedBalloons && num2-- > 0)
+		int iterationsLeft = 1000;
+		while (placedBalloons < requestedBalloons && iterationsLeft-- > 0)
 		{
-			position2.x += Mathf.Sin(240f * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
-			position2.z += Mathf.Cos(240f * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
+			layerStart.x += Mathf.Sin(240f * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
+			layerStart.z += Mathf.Cos(240f * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
 			// Outer rings drop in y along a cosine curve so the cluster forms a dome.
-			float num3 = position2.magnitude / (height * 2f);
-			position2.y = (Mathf.Cos(num3) - 1f) * (height * 2f);
-			num += buildHexagonLayer(locations, position2, layer, requestedBalloons - (locations.Count - count), height);
+			float domeAngle = layerStart.magnitude / (height * 2f);
+			layerStart.y = (Mathf.Cos(domeAngle) - 1f) * (height * 2f);
+			placedBalloons += buildHexagonLayer(locations, layerStart, layer, requestedBalloons - (locations.Count - count), height);
 			layer++;
 		}
 	}
 
 	private int buildHexagonLayer(List<Vector3> locations, Vector3 currentPosition, int layer, int requestedBalloons, float height)
 	{
-		List<Vector3> list = new List<Vector3>();
+		List<Vector3> ringLocations = new List<Vector3>();
 		// A random spin per ring varies the look between shops.
 		Quaternion rotation = Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f);
-		for (float num = 0f; num < 360f; num += 60f)
+		for (float angle = 0f; angle < 360f; angle += 60f)
 		{
 			for (int i = 0; (float)i < (float)layer - 1f; i++)
 			{
-				if (num == 0f && i == 0)
+				if (angle == 0f && i == 0)
 				{
-					list.Add(finalizeTargetPosition(currentPosition, height, rotation));
+					ringLocations.Add(finalizeTargetPosition(currentPosition, height, rotation));
 				}
-				currentPosition.x += Mathf.Sin(num * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
-				currentPosition.z += Mathf.Cos(num * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
-				if (!(num == 300f && (float)i == (float)layer - 2f))
+				currentPosition.x += Mathf.Sin(angle * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
+				currentPosition.z += Mathf.Cos(angle * ((float)Math.PI / 180f)) * (balloonRadius + layerSpacing) * 2f;
+				if (!(angle == 300f && (float)i == (float)layer - 2f))
 				{
-					list.Add(finalizeTargetPosition(currentPosition, height, rotation));
+					ringLocations.Add(finalizeTargetPosition(currentPosition, height, rotation));
 				}
 			}
 		}
-		int num2 = Mathf.Min(requestedBalloons, list.Count);
+		int placedCount = Mathf.Min(requestedBalloons, ringLocations.Count);
 		// Slots are picked randomly from the ring so a partial ring is scattered rather than
 		// one-sided.
-		for (int num3 = num2; num3 > 0; num3--)
+		for (int remaining = placedCount; remaining > 0; remaining--)
 		{
-			int index = UnityEngine.Random.Range(0, list.Count);
-			locations.Add(list[index]);
-			list.RemoveAt(index);
+			int index = UnityEngine.Random.Range(0, ringLocations.Count);
+			locations.Add(ringLocations[index]);
+			ringLocations.RemoveAt(index);
 		}
-		return num2;
+		return placedCount;
 	}
 
 	private Vector3 finalizeTargetPosition(Vector3 position, float height, Quaternion? rotation = null)

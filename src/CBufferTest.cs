@@ -55,18 +55,18 @@ public class CBufferTest : MonoBehaviour
 		}
 		// A stride of 16 bytes fits one Vector4 per instance.
 		this.positionBuffer = new ComputeBuffer(this.instanceCount, 16);
-		Vector4[] array = new Vector4[this.instanceCount];
+		Vector4[] positions = new Vector4[this.instanceCount];
 		for (int i = 0; i < this.instanceCount; i++)
 		{
 			// Each instance sits at a random angle on a ring of radius 20 to 100, up to 2 units
 			// above or below it, with w holding a scale between 0.05 and 0.25.
-			float f = UnityEngine.Random.Range(0f, 6.2831855f);
-			float num = UnityEngine.Random.Range(20f, 100f);
+			float angle = UnityEngine.Random.Range(0f, 6.2831855f);
+			float radius = UnityEngine.Random.Range(20f, 100f);
 			float y = UnityEngine.Random.Range(-2f, 2f);
 			float w = UnityEngine.Random.Range(0.05f, 0.25f);
-			array[i] = new Vector4(Mathf.Sin(f) * num, y, Mathf.Cos(f) * num, w);
+			positions[i] = new Vector4(Mathf.Sin(angle) * radius, y, Mathf.Cos(angle) * radius, w);
 		}
-		this.positionBuffer.SetData(array);
+		this.positionBuffer.SetData(positions);
 		this.instanceMaterial.SetBuffer("positionBuffer", this.positionBuffer);
 		if (this.colorBuffer1 != null)
 		{
@@ -88,23 +88,23 @@ public class CBufferTest : MonoBehaviour
 		this.colorBuffer2 = new ComputeBuffer(this.instanceCount, 16);
 		this.colorBuffer3 = new ComputeBuffer(this.instanceCount, 16);
 		this.colorBuffer4 = new ComputeBuffer(this.instanceCount, 16);
-		Vector4[] array2 = new Vector4[this.instanceCount];
-		Vector4[] array3 = new Vector4[this.instanceCount];
-		Vector4[] array4 = new Vector4[this.instanceCount];
-		Vector4[] array5 = new Vector4[this.instanceCount];
+		Vector4[] colors1 = new Vector4[this.instanceCount];
+		Vector4[] colors2 = new Vector4[this.instanceCount];
+		Vector4[] colors3 = new Vector4[this.instanceCount];
+		Vector4[] colors4 = new Vector4[this.instanceCount];
 		for (int j = 0; j < this.instanceCount; j++)
 		{
 			// Each colour is a grey value: all four components are the same random number in 0 to
 			// 1.
-			array2[j] = Vector4.one * UnityEngine.Random.value;
-			array3[j] = Vector4.one * UnityEngine.Random.value;
-			array4[j] = Vector4.one * UnityEngine.Random.value;
-			array5[j] = Vector4.one * UnityEngine.Random.value;
+			colors1[j] = Vector4.one * UnityEngine.Random.value;
+			colors2[j] = Vector4.one * UnityEngine.Random.value;
+			colors3[j] = Vector4.one * UnityEngine.Random.value;
+			colors4[j] = Vector4.one * UnityEngine.Random.value;
 		}
-		this.colorBuffer1.SetData(array2);
-		this.colorBuffer2.SetData(array3);
-		this.colorBuffer3.SetData(array4);
-		this.colorBuffer4.SetData(array5);
+		this.colorBuffer1.SetData(colors1);
+		this.colorBuffer2.SetData(colors2);
+		this.colorBuffer3.SetData(colors3);
+		this.colorBuffer4.SetData(colors4);
 		this.instanceMaterial.SetBuffer("customColor1Buffer", this.colorBuffer1);
 		this.instanceMaterial.SetBuffer("customColor2Buffer", this.colorBuffer2);
 		this.instanceMaterial.SetBuffer("customColor3Buffer", this.colorBuffer3);

@@ -124,10 +124,10 @@ public class Item : SerializedMonoBehaviour, IExtractString, IFixedStartEvent, I
 	public void animatedKill(float delay = 0f)
 	{
 		this.isBeingKilled = true;
-		Renderer component = base.gameObject.GetComponent<Renderer>();
+		Renderer itemRenderer = base.gameObject.GetComponent<Renderer>();
 		// If the item is inactive or its renderer is off-screen, it is killed at once, since the
 		// animation would not run or would not be seen.
-		if (!base.gameObject.activeInHierarchy || (!(component == null) && !component.isVisible)) {
+		if (!base.gameObject.activeInHierarchy || (!(itemRenderer == null) && !itemRenderer.isVisible)) {
 			this.Kill();
 		} else {
 			base.StopAllCoroutines();
@@ -330,16 +330,16 @@ public class Item : SerializedMonoBehaviour, IExtractString, IFixedStartEvent, I
 			t = Mathf.Clamp01(t + Time.deltaTime / duration);
 			float x = Mathf.Lerp(this.tossFromPosition.x, this.tossToPosition.x, t);
 			float z = Mathf.Lerp(this.tossFromPosition.z, this.tossToPosition.z, t);
-			float num = Mathf.Lerp(-duration, duration, t);
-			// This adds a parabola on top of the straight line. Its height is dist² − u², where u
+			float arcOffset = Mathf.Lerp(-duration, duration, t);
+			// This adds a parabola on top of the straight line. Its height is dist² − arcOffset², where arcOffset
 			// runs from −duration to duration. For a distance of 0.5, the height peaks at 0.25 at
 			// the midpoint and is 0 at both ends. For a distance of 2, duration is 1 and the ends
 			// sit 3 units above the line.
-			float num2 = Mathf.Lerp(this.tossFromPosition.y, this.tossToPosition.y, t) + (-Mathf.Pow(num, 2f) + Mathf.Pow(dist, 2f));
+			float y = Mathf.Lerp(this.tossFromPosition.y, this.tossToPosition.y, t) + (-Mathf.Pow(arcOffset, 2f) + Mathf.Pow(dist, 2f));
 			// Once the toss has stopped, the position is left alone, so a pickup or drop in the
 			// middle of an arc is not overwritten.
 			if (this.isTossing) {
-				base.transform.position = new Vector3(x, num2, z);
+				base.transform.position = new Vector3(x, y, z);
 			}
 			base.transform.Rotate(rotation * Time.deltaTime);
 			yield return null;

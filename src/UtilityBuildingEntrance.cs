@@ -21,11 +21,11 @@ public class UtilityBuildingEntrance : UtilityBuildingPlatform
 		base.Initialize();
 		// Door logic hooks up only if a RestraintController exists on this object or a parent.
 		this.doorController = base.GetComponentInParent<RestraintController>();
-		bool flag = this.doorController != null;
-		if (flag)
+		bool hasDoor = this.doorController != null;
+		if (hasDoor)
 		{
-			bool flag2 = this.doorControllerState == null;
-			if (flag2)
+			bool needsNewState = this.doorControllerState == null;
+			if (needsNewState)
 			{
 				this.doorControllerState = new RestraintControllerState();
 				this.doorControllerState.currentState = RestraintControllerState.State.CLOSED;
@@ -37,8 +37,8 @@ public class UtilityBuildingEntrance : UtilityBuildingPlatform
 
 	private void onPeopleOnBlockChanged(Block block)
 	{
-		bool flag = this.PeopleOnBlock > 0;
-		if (flag)
+		bool isOccupied = this.PeopleOnBlock > 0;
+		if (isOccupied)
 		{
 			this.doorController.isOpen();
 		}
@@ -60,8 +60,8 @@ public class UtilityBuildingEntrance : UtilityBuildingPlatform
 	/// </summary>
 	protected override void spawnCorrectTile()
 	{
-		bool flag = this.tile != null;
-		if (flag)
+		bool hasTile = this.tile != null;
+		if (hasTile)
 		{
 			base.DestroyPart(this.tile);
 			this.tile = null;
@@ -71,43 +71,43 @@ public class UtilityBuildingEntrance : UtilityBuildingPlatform
 		while (i < connected.Length)
 		{
 			BlockNeighbour blockNeighbour = connected[i];
-			bool flag2 = blockNeighbour.block is Path;
-			if (flag2)
+			bool isPathNeighbour = blockNeighbour.block is Path;
+			if (isPathNeighbour)
 			{
 				Path path = (Path)blockNeighbour.block;
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(ScriptableSingleton<AssetManager>.Instance.pathTileMapper.tileShopConnectorGO);
-				MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
-				component.sharedMaterial = path.getPathStyleContainer().getPathStyle(path.pathStyleID).material;
-				bool flag3 = this.tile == null;
-				if (flag3)
+				GameObject connector = UnityEngine.Object.Instantiate<GameObject>(ScriptableSingleton<AssetManager>.Instance.pathTileMapper.tileShopConnectorGO);
+				MeshRenderer connectorRenderer = connector.GetComponent<MeshRenderer>();
+				connectorRenderer.sharedMaterial = path.getPathStyleContainer().getPathStyle(path.pathStyleID).material;
+				bool isFirstConnector = this.tile == null;
+				if (isFirstConnector)
 				{
-					this.tile = gameObject;
+					this.tile = connector;
 					this.tile.transform.parent = base.transform;
 					// Small lift above the floor keeps the connector from z-fighting.
 					this.tile.transform.localPosition = new Vector3(0f, 0.004f, 0f);
 				}
 				else
 				{
-					gameObject.transform.parent = this.tile.transform;
-					gameObject.transform.localPosition = Vector3.zero;
+					connector.transform.parent = this.tile.transform;
+					connector.transform.localPosition = Vector3.zero;
 				}
-				gameObject.transform.forward = blockNeighbour.block.centerPosition - this.centerPosition;
+				connector.transform.forward = blockNeighbour.block.centerPosition - this.centerPosition;
 				// Copies the path's property block where present, otherwise its custom colours, so
 				// the connector matches the path.
-				bool flag4 = component != null && path.tileMeshRenderer != null;
-				if (flag4)
+				bool canCopyPropertyBlock = connectorRenderer != null && path.tileMeshRenderer != null;
+				if (canCopyPropertyBlock)
 				{
 					MaterialPropertyBlock materialPropertyBlock = new MaterialPropertyBlock();
 					path.tileMeshRenderer.GetPropertyBlock(materialPropertyBlock);
-					component.SetPropertyBlock(materialPropertyBlock);
+					connectorRenderer.SetPropertyBlock(materialPropertyBlock);
 				}
 				else
 				{
-					CustomColors component2 = path.GetComponent<CustomColors>();
-					bool flag5 = component2 != null;
-					if (flag5)
+					CustomColors pathColors = path.GetComponent<CustomColors>();
+					bool hasPathColors = pathColors != null;
+					if (hasPathColors)
 					{
-						gameObject.AddComponent<CustomColors>().setColors(component2.getColors(), false);
+						connector.AddComponent<CustomColors>().setColors(pathColors.getColors(), false);
 					}
 				}
 			}
@@ -122,38 +122,38 @@ public class UtilityBuildingEntrance : UtilityBuildingPlatform
 	public override Vector3 makeValidWalkToPosition(Vector3 walkFrom, Vector3 walkTo)
 	{
 		walkTo = this.getClosestBorderPoint(walkFrom, 0.499f);
-		Vector3 a = walkTo - (Vector3)this.tilePosition;
+		Vector3 offset = walkTo - (Vector3)this.tilePosition;
 		// A source beyond the tile in z means entry across a z edge, so x is clamped; otherwise z.
-		bool flag = walkFrom.z < this.tilePosition.z || walkFrom.z > this.tilePosition.z + 1f;
-		if (flag)
+		bool entersAcrossZEdge = walkFrom.z < this.tilePosition.z || walkFrom.z > this.tilePosition.z + 1f;
+		if (entersAcrossZEdge)
 		{
-			bool flag2 = a.x < this.getMinWalkRange();
-			if (flag2)
+			bool xBelowMin = offset.x < this.getMinWalkRange();
+			if (xBelowMin)
 			{
-				walkTo.x += this.getMinWalkRange() - a.x;
+				walkTo.x += this.getMinWalkRange() - offset.x;
 			}
 			else
 			{
-				bool flag3 = a.x > this.getMaxWalkRange();
-				if (flag3)
+				bool xAboveMax = offset.x > this.getMaxWalkRange();
+				if (xAboveMax)
 				{
-					walkTo.x += this.getMaxWalkRange() - a.x;
+					walkTo.x += this.getMaxWalkRange() - offset.x;
 				}
 			}
 		}
 		else
 		{
-			bool flag4 = a.z < this.getMinWalkRange();
-			if (flag4)
+			bool zBelowMin = offset.z < this.getMinWalkRange();
+			if (zBelowMin)
 			{
-				walkTo.z += this.getMinWalkRange() - a.z;
+				walkTo.z += this.getMinWalkRange() - offset.z;
 			}
 			else
 			{
-				bool flag5 = a.z > this.getMaxWalkRange();
-				if (flag5)
+				bool zAboveMax = offset.z > this.getMaxWalkRange();
+				if (zAboveMax)
 				{
-					walkTo.z += this.getMaxWalkRange() - a.z;
+					walkTo.z += this.getMaxWalkRange() - offset.z;
 				}
 			}
 		}
@@ -171,14 +171,14 @@ public class UtilityBuildingEntrance : UtilityBuildingPlatform
 	/// </summary>
 	protected override bool canMoveFromThisTo(Block otherBlock, Vector3 forward)
 	{
-		bool flag = otherBlock is UtilityBuildingPlatform && !this.isInDirection(otherBlock, forward);
-		return !flag && base.canMoveFromThisTo(otherBlock, forward);
+		bool isBlockedInside = otherBlock is UtilityBuildingPlatform && !this.isInDirection(otherBlock, forward);
+		return !isBlockedInside && base.canMoveFromThisTo(otherBlock, forward);
 	}
 
 	private bool isInDirection(Block otherBlock, Vector3 forward)
 	{
-		Vector3 normalized = (otherBlock.cachedTransform.position - base.cachedTransform.position).normalized;
-		return Mathf.Abs(Vector3.Dot(forward, normalized)) > 0.5f;
+		Vector3 direction = (otherBlock.cachedTransform.position - base.cachedTransform.position).normalized;
+		return Mathf.Abs(Vector3.Dot(forward, direction)) > 0.5f;
 	}
 
 	public override float getMinWalkRange()

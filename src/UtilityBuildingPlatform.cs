@@ -18,8 +18,8 @@ public class UtilityBuildingPlatform : Block, IEmployeeOnlyBlock
 	public override void Initialize()
 	{
 		base.Initialize();
-		bool flag = !this.isPreview;
-		if (flag)
+		bool isBuilt = !this.isPreview;
+		if (isBuilt)
 		{
 			// Adding or removing a tile changes walkable connections, so non-preview tiles request
 			// a connectivity remap.
@@ -30,8 +30,8 @@ public class UtilityBuildingPlatform : Block, IEmployeeOnlyBlock
 	protected override void onKill()
 	{
 		base.onKill();
-		bool flag = !this.isPreview;
-		if (flag)
+		bool isBuilt = !this.isPreview;
+		if (isBuilt)
 		{
 			ConnectivityMapper.Instance.triggerRemapping();
 		}
@@ -60,8 +60,8 @@ public class UtilityBuildingPlatform : Block, IEmployeeOnlyBlock
 		bool result;
 		if (!(this is UtilityBuildingEntrance))
 		{
-			bool flag = !(otherBlock is UtilityBuildingPlatform) || (otherBlock as UtilityBuildingPlatform).utilityBuilding != this.utilityBuilding;
-			if (flag)
+			bool leadsOutside = !(otherBlock is UtilityBuildingPlatform) || (otherBlock as UtilityBuildingPlatform).utilityBuilding != this.utilityBuilding;
+			if (leadsOutside)
 			{
 				result = false;
 				return result;
@@ -75,9 +75,9 @@ public class UtilityBuildingPlatform : Block, IEmployeeOnlyBlock
 	{
 		// The entrance of the same building cannot step onto its floor; its own canMoveFromThisTo
 		// gates that route.
-		bool flag = fromBlock is UtilityBuildingEntrance && (fromBlock as UtilityBuildingPlatform).utilityBuilding == this.utilityBuilding;
+		bool isOwnEntrance = fromBlock is UtilityBuildingEntrance && (fromBlock as UtilityBuildingPlatform).utilityBuilding == this.utilityBuilding;
 		bool result;
-		if (flag)
+		if (isOwnEntrance)
 		{
 			result = false;
 		}

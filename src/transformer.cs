@@ -70,29 +70,29 @@ public class Transformer : FlatRide
 
 	public override void Initialize()
 	{
-		Vector3 localPosition = liftAxis.transform.localPosition;
-		Vector3 localPosition2 = localPosition;
-		localPosition2.y = liftAxisTopY;
+		Vector3 liftBottom = liftAxis.transform.localPosition;
+		Vector3 liftTop = liftBottom;
+		liftTop.y = liftAxisTopY;
 		// The speed is chosen so the lift covers the full distance in 0.07 time units; for example
 		// a 0.5 rise gives a speed of about 7.14.
-		float animationSpeed = (localPosition2.y - localPosition.y) / 0.07f;
-		addMotor(liftMover).Initialize(liftAxis, localPosition, localPosition2, animationSpeed);
-		addMotor(platformRotator).Initialize(platformAxis, 5f, Vector3.up);
+		float animationSpeed = (liftTop.y - liftBottom.y) / 0.07f;
+		addMotor(liftMover).Initialize(liftAxis, liftBottom, liftTop, animationSpeed);
+		addMotor(platformRotator).Initialize(platformAxis, accelerationSpeed, Vector3.up);
 		if (!isDeserialized || !deserializedFromContext.isContext(SerializationContext.Context.Multiplayer))
 		{
-			platformRotator.setMaxSpeed(25f);
+			platformRotator.setMaxSpeed(maxSpeed);
 		}
 		addMotor(spinRotator).Initialize(spinAxis, 6.5f, Vector3.up);
 		if (!isDeserialized || !deserializedFromContext.isContext(SerializationContext.Context.Multiplayer))
 		{
 			spinRotator.setMaxSpeed(75f);
 		}
-		spinRotator.setDecelerationSpeed(11.5f);
+		spinRotator.setDecelerationSpeed(decelerationSpeed);
 		spinRotator.setDirection(-1);
-		addMotor(flipRotator).Initialize(flipAxis, 5f, Vector3.forward);
+		addMotor(flipRotator).Initialize(flipAxis, flipAccelerationSpeed, Vector3.forward);
 		if (!isDeserialized || !deserializedFromContext.isContext(SerializationContext.Context.Multiplayer))
 		{
-			flipRotator.setMaxSpeed(24f);
+			flipRotator.setMaxSpeed(flipMaxSpeed);
 		}
 		// Saves older than version 47 restart the cycle unless the ride was already stopping, so
 		// the motors pick up their new setup.
@@ -174,15 +174,15 @@ public class Transformer : FlatRide
 					}
 				}
 				// Spinner positions are 36 degrees apart, giving 10 gondolas.
-				float num = 36f;
-				if (spinRotator.isStopping() && spinRotator.isInAngleRange(num * 2f + 1f, 360f - num - 1f))
+				float slotAngle = 36f;
+				if (spinRotator.isStopping() && spinRotator.isInAngleRange(slotAngle * 2f + 1f, 360f - slotAngle - 1f))
 				{
 					// The spinner's reference moves back by whole slots. For example, at 200
 					// degrees the floor of 200 / 36 is 5, minus 1 gives 4, so the shift is 144
 					// degrees.
-					float num2 = (float)(Mathf.FloorToInt(spinRotator.getAngle() / num) - 1) * num;
-					Quaternion quaternion = spinRotator.initialRotation * Unity.Mathematics.quaternion.Euler(0f, num2 * ((float)Math.PI / 180f), 0f);
-					spinRotator.resetInitialRotation(quaternion);
+					float shiftAngle = (float)(Mathf.FloorToInt(spinRotator.getAngle() / slotAngle) - 1) * slotAngle;
+					Quaternion newInitialRotation = spinRotator.initialRotation * Unity.Mathematics.quaternion.Euler(0f, shiftAngle * ((float)Math.PI / 180f), 0f);
+					spinRotator.resetInitialRotation(newInitialRotation);
 				}
 				break;
 			}
