@@ -60,14 +60,14 @@ public class RandomState : SerializedRawObject
         // This is a splitmix64 step that spreads one seed across both halves. The second half uses
         // the seed plus twice the golden-ratio increment, so the two halves differ even when the
         // seed is 0.
-        ulong num = seed + 11400714819323198485UL;
-        num = (num ^ num >> 30) * 13787848793156543929UL;
-        num = (num ^ num >> 27) * 10723151780598845931UL;
-        this._seed1 = num ^ num >> 31;
-        num = seed + 11400714819323198485UL + 11400714819323198485UL;
-        num = (num ^ num >> 30) * 13787848793156543929UL;
-        num = (num ^ num >> 27) * 10723151780598845931UL;
-        this._seed2 = num ^ num >> 31;
+        ulong mixed = seed + 11400714819323198485UL;
+        mixed = (mixed ^ mixed >> 30) * 13787848793156543929UL;
+        mixed = (mixed ^ mixed >> 27) * 10723151780598845931UL;
+        this._seed1 = mixed ^ mixed >> 31;
+        mixed = seed + 11400714819323198485UL + 11400714819323198485UL;
+        mixed = (mixed ^ mixed >> 30) * 13787848793156543929UL;
+        mixed = (mixed ^ mixed >> 27) * 10723151780598845931UL;
+        this._seed2 = mixed ^ mixed >> 31;
     }
 
     private static ulong rotl(ulong x, int k)
@@ -78,13 +78,13 @@ public class RandomState : SerializedRawObject
 
     private ulong getNextULong()
     {
-        ulong seed = this._seed1;
-        ulong seed2 = this._seed2;
+        ulong state0 = this._seed1;
+        ulong state1 = this._seed2;
         // The output is taken from the state as it was before advancing.
-        ulong result = seed + seed2;
-        seed2 ^= seed;
-        this._seed1 = (RandomState.rotl(seed, 55) ^ seed2 ^ seed2 << 14);
-        this._seed2 = RandomState.rotl(seed2, 36);
+        ulong result = state0 + state1;
+        state1 ^= state0;
+        this._seed1 = (RandomState.rotl(state0, 55) ^ state1 ^ state1 << 14);
+        this._seed2 = RandomState.rotl(state1, 36);
         return result;
     }
 
@@ -94,14 +94,14 @@ public class RandomState : SerializedRawObject
         {
             // Dividing by 2^64 gives a value in [0, 1]. Rounding to float can produce exactly 1.0,
             // which is why the int Range below maps max back to min.
-            float num = (float)((double)this.getNextULong() / 1.8446744073709552E+19);
+            float sample = (float)((double)this.getNextULong() / 1.8446744073709552E+19);
             this.randomMethodCalls++;
             this.addCallersHash(this.randomMethodCalls * 1249172512);
             if (this.logCalls)
             {
-                this.logRandomGeneratorCall("value:" + num.ToString("R", CultureInfo.InvariantCulture));
+                this.logRandomGeneratorCall("value:" + sample.ToString("R", CultureInfo.InvariantCulture));
             }
-            return num;
+            return sample;
         }
     }
 
@@ -112,15 +112,15 @@ public class RandomState : SerializedRawObject
             // Taking the square root of the radius spreads points evenly over the disc's area
             // instead of bunching them at the center. This getter draws value twice, so one call
             // adds three to randomMethodCalls.
-            float num = Mathf.Sqrt(this.value);
-            float f = this.value * 2f * 3.14159274f;
+            float radius = Mathf.Sqrt(this.value);
+            float angle = this.value * 2f * 3.14159274f;
             this.randomMethodCalls++;
             this.addCallersHash(this.randomMethodCalls * 102486861);
             if (this.logCalls)
             {
-                this.logRandomGeneratorCall("insideUnitCircle t:" + f.ToString("R", CultureInfo.InvariantCulture) + " r:" + num.ToString("R", CultureInfo.InvariantCulture));
+                this.logRandomGeneratorCall("insideUnitCircle t:" + angle.ToString("R", CultureInfo.InvariantCulture) + " r:" + radius.ToString("R", CultureInfo.InvariantCulture));
             }
-            return new Vector2(num * Mathf.Cos(f), num * Mathf.Sin(f));
+            return new Vector2(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle));
         }
     }
 
@@ -128,21 +128,21 @@ public class RandomState : SerializedRawObject
     {
         get
         {
-            float value = this.value;
-            float value2 = this.value;
-            float f = value * 2f * 3.14159274f;
+            float azimuthDraw = this.value;
+            float polarDraw = this.value;
+            float azimuth = azimuthDraw * 2f * 3.14159274f;
             // Using acos(2u-1) for the polar angle together with the cube root of the radius gives
             // points spread evenly through the sphere's volume. This getter draws value three
             // times.
-            float num = Mathf.Acos(2f * value2 - 1f);
-            float num2 = Mathf.Pow(Mathf.Abs(this.value), 0.333333343f);
-            float num3 = Mathf.Sin(f);
-            float num4 = Mathf.Cos(f);
-            float f2 = Mathf.Sin(num);
-            float num5 = Mathf.Cos(num);
-            float num6 = num2 * f2 * num4;
-            float num7 = num2 * f2 * num3;
-            float num8 = num2 * num5;
+            float polar = Mathf.Acos(2f * polarDraw - 1f);
+            float radius = Mathf.Pow(Mathf.Abs(this.value), 0.333333343f);
+            float sinAzimuth = Mathf.Sin(azimuth);
+            float cosAzimuth = Mathf.Cos(azimuth);
+            float sinPolar = Mathf.Sin(polar);
+            float cosPolar = Mathf.Cos(polar);
+            float x = radius * sinPolar * cosAzimuth;
+            float y = radius * sinPolar * sinAzimuth;
+            float z = radius * cosPolar;
             this.randomMethodCalls++;
             this.addCallersHash(this.randomMethodCalls * 958125185);
             if (this.logCalls)
@@ -150,21 +150,21 @@ public class RandomState : SerializedRawObject
                 this.logRandomGeneratorCall(string.Concat(new string[]
                 {
                     "insideUnitSphere ",
-                    num6.ToString("R", CultureInfo.InvariantCulture),
+                    x.ToString("R", CultureInfo.InvariantCulture),
                     ":",
-                    num7.ToString("R", CultureInfo.InvariantCulture),
+                    y.ToString("R", CultureInfo.InvariantCulture),
                     ":",
-                    num8.ToString("R", CultureInfo.InvariantCulture)
+                    z.ToString("R", CultureInfo.InvariantCulture)
                 }));
             }
-            return new Vector3(num6, num7, num8);
+            return new Vector3(x, y, z);
         }
     }
 
     public float Range(float min, float max)
     {
-        float num = max - min;
-        float num2 = this.value * num + min;
+        float span = max - min;
+        float result = this.value * span + min;
         this.randomMethodCalls++;
         // The (int) cast truncates, so ranges such as (0.2, 0.4) and (0.1, 0.3) feed the same
         // value into the hash.
@@ -178,10 +178,10 @@ public class RandomState : SerializedRawObject
                 ", ",
                 max.ToString("R", CultureInfo.InvariantCulture),
                 " = ",
-                num2.ToString("R", CultureInfo.InvariantCulture)
+                result.ToString("R", CultureInfo.InvariantCulture)
             }));
         }
-        return num2;
+        return result;
     }
 
     public int Range(int min, int max)
@@ -208,10 +208,10 @@ public class RandomState : SerializedRawObject
         }
         // The result lies in [min, max). A float draw that lands exactly on max is folded back to
         // min. For very large ints the float conversion can lose precision.
-        int num = Mathf.FloorToInt(this.Range((float)min, (float)max));
-        if (num == max)
+        int result = Mathf.FloorToInt(this.Range((float)min, (float)max));
+        if (result == max)
         {
-            num = min;
+            result = min;
         }
         this.randomMethodCalls++;
         this.addCallersHash(this.randomMethodCalls * (12459125 + min + max));
@@ -224,10 +224,10 @@ public class RandomState : SerializedRawObject
                 ", ",
                 max.ToString(),
                 " = ",
-                num.ToString()
+                result.ToString()
             }));
         }
-        return num;
+        return result;
     }
 
     private void logRandomGeneratorCall(string msg)
@@ -237,7 +237,7 @@ public class RandomState : SerializedRawObject
         {
             return;
         }
-        string text = string.Concat(new string[]
+        string logLine = string.Concat(new string[]
         {
             "Logic Tick #",
             CommandController.Instance.logicTickCount().ToString(),
@@ -250,23 +250,23 @@ public class RandomState : SerializedRawObject
         });
         if (this == RandomGenerator.__ai)
         {
-            text = "[RANDOM:AI] " + text;
+            logLine = "[RANDOM:AI] " + logLine;
         }
         else if (this == RandomGenerator.__main)
         {
-            text = "[RANDOM:MAIN] " + text;
+            logLine = "[RANDOM:MAIN] " + logLine;
         }
         else if (this == RandomGenerator.__pathfinding)
         {
-            text = "[RANDOM:PATHFINDING] " + text;
+            logLine = "[RANDOM:PATHFINDING] " + logLine;
         }
         else if (this == RandomGenerator.NonSynchronized)
         {
-            text = "[RANDOM:NONSYNCHRONIZED] " + text;
+            logLine = "[RANDOM:NONSYNCHRONIZED] " + logLine;
         }
         else
         {
-            text = "[RANDOM:UNKNOWN(" + Thread.CurrentThread.Name + ")] " + text;
+            logLine = "[RANDOM:UNKNOWN(" + Thread.CurrentThread.Name + ")] " + logLine;
         }
     }
 

@@ -177,32 +177,32 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 		// Meshes and crossed tiles are built from the untranslated pose, so progress is forced to
 		// 0 and then restored; otherwise a segment saved mid-move would bake its offset into the
 		// geometry.
-		float num = translationProgress;
+		float savedProgress = translationProgress;
 		translationProgress = 0f;
 		interpolatedTranslationProgress.reset(0f);
 		// The base mesh lands on this object's filter; it is then moved onto the child "track"
 		// object so repositionTranslatedSegment can rotate and shift it without moving this
 		// transform.
 		base.generateMesh(meshGenerator);
-		translationProgress = num;
-		interpolatedTranslationProgress.reset(num);
-		MeshFilter component = GetComponent<MeshFilter>();
-		MeshRenderer component2 = GetComponent<MeshRenderer>();
-		trackGameObject.AddComponent<MeshRenderer>().sharedMaterials = component2.sharedMaterials;
-		trackGameObject.AddComponent<MeshFilter>().mesh = component.mesh;
+		translationProgress = savedProgress;
+		interpolatedTranslationProgress.reset(savedProgress);
+		MeshFilter ownMeshFilter = GetComponent<MeshFilter>();
+		MeshRenderer ownMeshRenderer = GetComponent<MeshRenderer>();
+		trackGameObject.AddComponent<MeshRenderer>().sharedMaterials = ownMeshRenderer.sharedMaterials;
+		trackGameObject.AddComponent<MeshFilter>().mesh = ownMeshFilter.mesh;
 		// Only the renderer is destroyed; the original filter stays, so the mesh exists once on
 		// this object and once on the child.
-		UnityEngine.Object.Destroy(component2);
+		UnityEngine.Object.Destroy(ownMeshRenderer);
 	}
 
 	public override CrossedTiles getCrossedTiles()
 	{
-		float num = translationProgress;
+		float savedProgress = translationProgress;
 		translationProgress = 0f;
 		interpolatedTranslationProgress.reset(0f);
 		CrossedTiles crossedTiles = base.getCrossedTiles();
-		translationProgress = num;
-		interpolatedTranslationProgress.reset(num);
+		translationProgress = savedProgress;
+		interpolatedTranslationProgress.reset(savedProgress);
 		return crossedTiles;
 	}
 
@@ -319,10 +319,10 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 			// the same physical spot after reversing.
 			if (!initial && caughtTrain != null && (int)caughtTrain.currentTrackPosition == (int)caughtTrain.currentBackTrackPosition)
 			{
-				int num = (int)caughtTrain.currentTrackPosition;
-				float distanceForT = getDistanceForT(caughtTrain.currentBackTrackPosition - (float)num);
+				int segmentIndex = (int)caughtTrain.currentTrackPosition;
+				float distanceForT = getDistanceForT(caughtTrain.currentBackTrackPosition - (float)segmentIndex);
 				caughtTrain.reverse();
-				caughtTrain.setToPosition((float)num + getTForDistance(getLength() - distanceForT));
+				caughtTrain.setToPosition((float)segmentIndex + getTForDistance(getLength() - distanceForT));
 			}
 		}
 	}
@@ -334,31 +334,31 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 
 	public override Vector3 transformPoint(Vector3 point)
 	{
-		Vector3 vector = base.transformPoint(point);
+		Vector3 transformedPoint = base.transformPoint(point);
 		if (baseInited)
 		{
-			vector = rotateAndTranslatePoint(isReversing(), vector, interpolatedTranslationProgress.getValue());
+			transformedPoint = rotateAndTranslatePoint(isReversing(), transformedPoint, interpolatedTranslationProgress.getValue());
 		}
 		if ((state == State.WAITING_FOR_TRAIN_LEAVE || state == State.RETURNING) && isReversing())
 		{
 			Vector3 pivotPoint = getPivotPoint();
-			return curveRotation * (vector - pivotPoint) + pivotPoint;
+			return curveRotation * (transformedPoint - pivotPoint) + pivotPoint;
 		}
-		return vector;
+		return transformedPoint;
 	}
 
 	public override Vector3 transformDirection(Vector3 direction)
 	{
-		Vector3 vector = direction;
+		Vector3 transformedDirection = direction;
 		if (baseInited)
 		{
-			vector = getTrackRotationOffset(isReversing(), interpolatedTranslationProgress.getValue()) * vector;
+			transformedDirection = getTrackRotationOffset(isReversing(), interpolatedTranslationProgress.getValue()) * transformedDirection;
 		}
 		if ((state == State.WAITING_FOR_TRAIN_LEAVE || state == State.RETURNING) && isReversing())
 		{
-			return base.transformDirection(curveRotation * vector);
+			return base.transformDirection(curveRotation * transformedDirection);
 		}
-		return base.transformDirection(vector);
+		return base.transformDirection(transformedDirection);
 	}
 
 	public override Vector3 getStartpoint()
@@ -446,9 +446,9 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 
 	public Vector3 rotateAndTranslatePoint(bool reversed, Vector3 point, float percentage = 1f)
 	{
-		Vector3 vector = logicTransform.InverseTransformPoint(getPivotPoint());
+		Vector3 localPivot = logicTransform.InverseTransformPoint(getPivotPoint());
 		Quaternion trackRotationOffset = getTrackRotationOffset(reversed, percentage);
-		Vector3 position = logicTransform.TransformPoint(trackRotationOffset * (logicTransform.InverseTransformPoint(point) - vector) + vector);
+		Vector3 position = logicTransform.TransformPoint(trackRotationOffset * (logicTransform.InverseTransformPoint(point) - localPivot) + localPivot);
 		return getTrackPositionOffset(position, percentage);
 	}
 
@@ -565,16 +565,16 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 		{
 			return base.getGravitationAt(t);
 		}
-		// With lengthCount 10 and t = 0.35, num is 3.5 and the result is halfway between entries 3
+		// With lengthCount 10 and t = 0.35, exactIndex is 3.5 and the result is halfway between entries 3
 		// and 4; t = 1 hits index 10, the last of the lengthCount + 1 entries, and is returned
 		// without interpolating.
-		float num = t * (float)lengthCount;
-		int num2 = (int)num;
-		if (num2 == lengthCount)
+		float exactIndex = t * (float)lengthCount;
+		int lowerIndex = (int)exactIndex;
+		if (lowerIndex == lengthCount)
 		{
-			return translatedGravitationValues[num2];
+			return translatedGravitationValues[lowerIndex];
 		}
-		return translatedGravitationValues[num2] + (translatedGravitationValues[num2 + 1] - translatedGravitationValues[num2]) * (num - (float)num2);
+		return translatedGravitationValues[lowerIndex] + (translatedGravitationValues[lowerIndex + 1] - translatedGravitationValues[lowerIndex]) * (exactIndex - (float)lowerIndex);
 	}
 
 	public override void calculateGravitationValues(bool force = false)
@@ -582,7 +582,7 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 		// Two gravity tables are kept: the base one from the resting pose (progress 0) and
 		// translatedGravitationValues from the fully moved pose (progress 1). The saved progress
 		// is restored on both return paths.
-		float num = translationProgress;
+		float savedProgress = translationProgress;
 		translationProgress = 0f;
 		interpolatedTranslationProgress.reset(0f);
 		base.calculateGravitationValues(force);
@@ -590,8 +590,8 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 		// a length change rebuilds it.
 		if (!force && translatedGravitationValues != null)
 		{
-			translationProgress = num;
-			interpolatedTranslationProgress.reset(num);
+			translationProgress = savedProgress;
+			interpolatedTranslationProgress.reset(savedProgress);
 			return;
 		}
 		initBaseValues();
@@ -606,8 +606,8 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 			// is at 90 degrees and gives 0, a straight-down tangent gives full gravity.
 			translatedGravitationValues[i] = gravity * Mathf.Cos(Vector3.Angle(Vector3.down, getTangentPoint(t).normalized) * ((float)Math.PI / 180f));
 		}
-		translationProgress = num;
-		interpolatedTranslationProgress.reset(num);
+		translationProgress = savedProgress;
+		interpolatedTranslationProgress.reset(savedProgress);
 	}
 
 	public override string getDebugInfo()
@@ -688,10 +688,10 @@ public class Turntable : TranslatingStraight4, ITrackSegmentWithSideDirection
 	{
 		// The sign of the yaw comes from sideDirection and flips when reversed; with the default
 		// 90 degrees and sideDirection 1 the target is 90 degrees, or -90 when reversed.
-		Quaternion b = Unity.Mathematics.quaternion.Euler(0f, ((!reversed) ? turntableDegrees : (0f - turntableDegrees)) * (float)sideDirection * ((float)Math.PI / 180f), 0f, Unity.Mathematics.math.RotationOrder.ZXY);
+		Quaternion targetRotation = Unity.Mathematics.quaternion.Euler(0f, ((!reversed) ? turntableDegrees : (0f - turntableDegrees)) * (float)sideDirection * ((float)Math.PI / 180f), 0f, Unity.Mathematics.math.RotationOrder.ZXY);
 		// Hermite easing on top of the caller's eased progress makes the turn start and end
 		// smoothly.
-		return Quaternion.Lerp(Quaternion.identity, b, Mathfx.Hermite(0f, 1f, percentage));
+		return Quaternion.Lerp(Quaternion.identity, targetRotation, Mathfx.Hermite(0f, 1f, percentage));
 	}
 
 	public override IEnumerable<SegmentSettingsUI> instantiateSettingsUI()

@@ -102,13 +102,13 @@ namespace Parkitect.UI
 		{
 			Toggle toggle = Instantiate<Toggle>(this.graphTypeToggleGO);
 			toggle.isOn = false;
-			TextMeshProUGUI componentInChildren = toggle.GetComponentInChildren<TextMeshProUGUI>();
-			componentInChildren.text = label;
+			TextMeshProUGUI toggleLabel = toggle.GetComponentInChildren<TextMeshProUGUI>();
+			toggleLabel.text = label;
 			Color color=Color.white;
 			// A colour index past the array also falls back to white.
 			if (colorIndex>=0 && colorIndex<this.lineColors.Length)
 				color = this.lineColors[colorIndex];
-			componentInChildren.color = color;
+			toggleLabel.color = color;
 
 			var graphToggle = new GraphToggle(graph, toggle, shop, getGraphData,color);
 			toggle.onValueChanged.AddListener(delegate (bool selected)
@@ -162,23 +162,23 @@ namespace Parkitect.UI
 				this.series = this.graph.addSeries();
 				this.series.pointColor = new Color(0f,0f,0f,0f);
 				this.series.lineColor = this.color;
-				List<Vector2> list = new List<Vector2>();
+				List<Vector2> points = new List<Vector2>();
 				// The x labels are shared by all lines; each load rewrites them from the same
 				// histories.
 				this.graph.xAxis.axisLabels.Clear();
 				ReadOnlyCollection<ShopTransactionHistories.HistoryEntry> transactionHistories = this.shop.getTransactionHistories();
-				int num = 0;
+				int pointIndex = 0;
 				// The last entry is skipped and up to 12 earlier months are drawn; with 20 entries
 				// i runs 7 to 18.
 				for (int i= Mathf.Max(0,transactionHistories.Count - 1 - ShopSalesGraphsTab.rangeMonths); i < transactionHistories.Count - 1; i++)
 				{
 					ShopTransactionHistories.HistoryEntry historyEntry = transactionHistories[i];
 					float y = this.getGraphData(historyEntry);
-					list.Add(new Vector2(num, y));
+					points.Add(new Vector2(pointIndex, y));
 					this.graph.xAxis.axisLabels.Add(TextUtility.formatDateShort(historyEntry.month, historyEntry.year));
-					num++;
+					pointIndex++;
 				}
-				this.series.pointValues.SetList(list);
+				this.series.pointValues.SetList(points);
 				this.graph.xAxis.AxisMinValue = 0;
 				// The x axis always spans 12 slots, even when fewer months exist.
 				this.graph.xAxis.AxisMaxValue = ShopSalesGraphsTab.rangeMonths-1;

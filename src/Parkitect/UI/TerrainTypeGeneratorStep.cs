@@ -55,16 +55,16 @@ namespace Parkitect.UI
 		/// </summary>
 		private void loadTerrain(ToggleGroup toggleGroup, RawImage image, RectTransform panel, int defaultTerrain)
 		{
-			int num = 0;
+			int terrainIndex = 0;
 			foreach (TerrainType current in ScriptableSingleton<AssetManager>.Instance.terrainTypes)
 			{
 				TerrainTypeEntry terrainTypeEntry = UnityEngine.Object.Instantiate<TerrainTypeEntry>(this.terrainTypeEntryGO);
 				terrainTypeEntry.toggle.group = toggleGroup;
 				// Exactly one entry per group starts on, so GetActive in terrainTypeSelected finds
 				// an active toggle as long as defaultTerrain is a valid index.
-				terrainTypeEntry.toggle.isOn = (num == defaultTerrain);
-				terrainTypeEntry.terrainType = num;
-				if (num == defaultTerrain)
+				terrainTypeEntry.toggle.isOn = (terrainIndex == defaultTerrain);
+				terrainTypeEntry.terrainType = terrainIndex;
+				if (terrainIndex == defaultTerrain)
 				{
 					image.texture = current.previewTexture;
 					image.uvRect = current.previewTextureRect;
@@ -74,7 +74,7 @@ namespace Parkitect.UI
 				// toggle turning off as well as the one turning on, and it reads both groups'
 				// current state each time.
 				terrainTypeEntry.GetComponent<Toggle>().onValueChanged.AddListener(new UnityEngine.Events.UnityAction<bool>(this.terrainTypeSelected));
-				num++;
+				terrainIndex++;
 			}
 		}
 
@@ -84,14 +84,14 @@ namespace Parkitect.UI
 		/// </summary>
 		private void terrainTypeSelected(bool on)
 		{
-			TerrainTypeEntry component = this.primaryTerrainToggleGroup.GetActive().GetComponent<TerrainTypeEntry>();
-			TerrainTypeEntry component2 = this.secondaryTerrainToggleGroup.GetActive().GetComponent<TerrainTypeEntry>();
-			this.primaryTerrainType = component.terrainType;
-			this.secondaryTerrainType = component2.terrainType;
-			this.lowImage.texture = component.image.texture;
-			this.lowImage.uvRect = component.image.uvRect;
-			this.highImage.texture = component2.image.texture;
-			this.highImage.uvRect = component2.image.uvRect;
+			TerrainTypeEntry primaryEntry = this.primaryTerrainToggleGroup.GetActive().GetComponent<TerrainTypeEntry>();
+			TerrainTypeEntry secondaryEntry = this.secondaryTerrainToggleGroup.GetActive().GetComponent<TerrainTypeEntry>();
+			this.primaryTerrainType = primaryEntry.terrainType;
+			this.secondaryTerrainType = secondaryEntry.terrainType;
+			this.lowImage.texture = primaryEntry.image.texture;
+			this.lowImage.uvRect = primaryEntry.image.uvRect;
+			this.highImage.texture = secondaryEntry.image.texture;
+			this.highImage.uvRect = secondaryEntry.image.uvRect;
 		}
 
 		protected override void load()
@@ -111,19 +111,19 @@ namespace Parkitect.UI
 		public override bool save()
 		{
 			// Inverts back to a threshold, matching load(). A slider value of 0.7 stores 0.3.
-			float num = 1f - this.secondaryTerrainAmountSlider.value;
-			float num2 = this.beachesSlider.value;
-			float num3 = this.beachSizeSlider.value;
-			float num4 = this.terrainTypeDiversitySlider.value;
+			float secondaryThreshold = 1f - this.secondaryTerrainAmountSlider.value;
+			float beachesValue = this.beachesSlider.value;
+			float beachSize = this.beachSizeSlider.value;
+			float terrainTypeScale = this.terrainTypeDiversitySlider.value;
 			// The result is computed before the assignments below, because it has to compare the
 			// new values against the values stored so far. It is true when anything changed.
-			bool result = this.primaryTerrainType != this.generator.primaryTerrainType || this.secondaryTerrainType != this.generator.secondaryTerrainType || !num.Equals(this.generator.secondaryTerrainTypeThreshold) || !num2.Equals(this.generator.beachesValue) || !num3.Equals(this.generator.beachSize) || !num4.Equals(this.generator.terrainTypeScale);
+			bool result = this.primaryTerrainType != this.generator.primaryTerrainType || this.secondaryTerrainType != this.generator.secondaryTerrainType || !secondaryThreshold.Equals(this.generator.secondaryTerrainTypeThreshold) || !beachesValue.Equals(this.generator.beachesValue) || !beachSize.Equals(this.generator.beachSize) || !terrainTypeScale.Equals(this.generator.terrainTypeScale);
 			this.generator.primaryTerrainType = this.primaryTerrainType;
 			this.generator.secondaryTerrainType = this.secondaryTerrainType;
-			this.generator.secondaryTerrainTypeThreshold = num;
-			this.generator.beachesValue = num2;
-			this.generator.beachSize = num3;
-			this.generator.terrainTypeScale = num4;
+			this.generator.secondaryTerrainTypeThreshold = secondaryThreshold;
+			this.generator.beachesValue = beachesValue;
+			this.generator.beachSize = beachSize;
+			this.generator.terrainTypeScale = terrainTypeScale;
 			return result;
 		}
 
@@ -132,17 +132,17 @@ namespace Parkitect.UI
 		/// </summary>
 		public override void setInteractive(bool value)
 		{
-			Toggle[] componentsInChildren = this.primaryTerrainPanel.GetComponentsInChildren<Toggle>();
-			Toggle[] componentsInChildren2 = this.secondaryTerrainPanel.GetComponentsInChildren<Toggle>();
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			Toggle[] primaryToggles = this.primaryTerrainPanel.GetComponentsInChildren<Toggle>();
+			Toggle[] secondaryToggles = this.secondaryTerrainPanel.GetComponentsInChildren<Toggle>();
+			for (int i = 0; i < primaryToggles.Length; i++)
 			{
-				Toggle toggle = componentsInChildren[i];
+				Toggle toggle = primaryToggles[i];
 				toggle.interactable = value;
 			}
-			for (int j = 0; j < componentsInChildren2.Length; j++)
+			for (int j = 0; j < secondaryToggles.Length; j++)
 			{
-				Toggle toggle2 = componentsInChildren2[j];
-				toggle2.interactable = value;
+				Toggle secondaryToggle = secondaryToggles[j];
+				secondaryToggle.interactable = value;
 			}
 			this.secondaryTerrainAmountSlider.interactable = value;
 			this.beachesSlider.interactable = value;
