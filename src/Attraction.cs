@@ -559,14 +559,14 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	public int getFavoritesCount()
 	{
 		IList<Guest> guests = this.gameController.park.getGuests();
-		int num = 0;
+		int favoritesCount = 0;
 		for (int index = 0; index < guests.Count; ++index)
 		{
 			if ((Object) guests[index].favoriteAttraction == (Object) this)
-				++num;
+				++favoritesCount;
 		}
 
-		return num;
+		return favoritesCount;
 	}
 
 	public int getMaxCustomersPerMonth()
@@ -600,7 +600,7 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 		// The last history entry is the month in progress, so the previous month is the second to
 		// last; with fewer than two entries there is no complete month yet.
 		if (histories.Count >= 2)
-			return (double) histories[histories.Count - 2].totalRevenue;
+			return histories[histories.Count - 2].totalRevenue;
 		return 0.0;
 	}
 
@@ -609,7 +609,7 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 		ReadOnlyCollection<AttractionTransactionHistories.HistoryEntry> histories =
 			this.transactionHistories.getHistories();
 		if (histories.Count >= 2)
-			return (double) histories[histories.Count - 2].totalProfit;
+			return histories[histories.Count - 2].totalProfit;
 		return 0.0;
 	}
 
@@ -631,19 +631,19 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public int getAverageWaitingTime()
 	{
-		int num1 = 0;
-		int num2 = 0;
+		int totalWaitingTime = 0;
+		int stationsWithEntrance = 0;
 		for (int index = 0; index < this.stationControllers.Count; ++index)
 		{
 			if (!((Object) this.stationControllers[index].getEntrance() == (Object) null))
 			{
-				num1 += this.stationControllers[index].getAverageWaitingTime();
-				++num2;
+				totalWaitingTime += this.stationControllers[index].getAverageWaitingTime();
+				++stationsWithEntrance;
 			}
 		}
 
 		// Averages only over stations that have an entrance; returns 0 when none do.
-		return num2 <= 0 ? 0 : num1 / num2;
+		return stationsWithEntrance <= 0 ? 0 : totalWaitingTime / stationsWithEntrance;
 	}
 
 	public Entrance getRandomEntrance()
@@ -652,11 +652,11 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			return (Entrance) null;
 		// Starts at a random station and walks round all of them once, so the first station with
 		// an entrance after the random start is returned, or null if none has one.
-		int num = RandomGenerator.Instance().Range(0, this.stationControllers.Count);
+		int stationIndex = RandomGenerator.Instance().Range(0, this.stationControllers.Count);
 		for (int index = 0; index < this.stationControllers.Count; ++index)
 		{
-			num = (num + 1) % this.stationControllers.Count;
-			Entrance entrance = this.stationControllers[num].getEntrance();
+			stationIndex = (stationIndex + 1) % this.stationControllers.Count;
+			Entrance entrance = this.stationControllers[stationIndex].getEntrance();
 			if ((Object) entrance != (Object) null)
 				return entrance;
 		}
@@ -668,11 +668,11 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	{
 		if (this.stationControllers.Count <= 0)
 			return (Exit) null;
-		int num = RandomGenerator.Instance().Range(0, this.stationControllers.Count);
+		int stationIndex = RandomGenerator.Instance().Range(0, this.stationControllers.Count);
 		for (int index = 0; index < this.stationControllers.Count; ++index)
 		{
-			num = (num + 1) % this.stationControllers.Count;
-			Exit exit = this.stationControllers[num].getExit();
+			stationIndex = (stationIndex + 1) % this.stationControllers.Count;
+			Exit exit = this.stationControllers[stationIndex].getExit();
 			if ((Object) exit != (Object) null)
 				return exit;
 		}
@@ -682,8 +682,8 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	private void updateDecoQueueScore()
 	{
-		float num1 = 0.0f;
-		int num2 = 0;
+		float totalDecoScore = 0.0f;
+		int pathCount = 0;
 		for (int index1 = 0; index1 < this.stationControllers.Count; ++index1)
 		{
 			Entrance entrance = this.stationControllers[index1].getEntrance();
@@ -694,15 +694,15 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 					Path path = entrance.pathToAttractionTiles[index2] as Path;
 					if ((Object) path != (Object) null)
 					{
-						num1 += path.decoScore;
-						++num2;
+						totalDecoScore += path.decoScore;
+						++pathCount;
 					}
 				}
 			}
 		}
 
-		if (num2 > 0)
-			this.decoQueueScore = num1 / (float) num2;
+		if (pathCount > 0)
+			this.decoQueueScore = totalDecoScore / (float) pathCount;
 		else
 			this.decoQueueScore = 0.0f;
 	}
@@ -786,15 +786,15 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public virtual float getExcitementBonusMultiplier()
 	{
-		float num = 1f;
-		int a = 0;
+		float multiplier = 1f;
+		int synchronizedStations = 0;
 		for (int index = 0; index < this.stationControllers.Count; ++index)
-			a += this.stationControllers[index].getSynchronizedStationsCount();
-		int x = Mathf.Clamp(a, 0, 4);
+			synchronizedStations += this.stationControllers[index].getSynchronizedStationsCount();
+		int x = Mathf.Clamp(synchronizedStations, 0, 4);
 		// A bonus for synchronized stations, counted over all stations and capped at 4: 0 gives
 		// 1.0, 1 gives 1.05, 2 gives 1.085, 4 gives 1.11. The clamp keeps the result between 1 and
 		// 1.15.
-		return num * Mathf.Clamp(-0.0075f * x * x + 0.0575f * x + 1f, 1f, 1.15f);
+		return multiplier * Mathf.Clamp(-0.0075f * x * x + 0.0575f * x + 1f, 1f, 1.15f);
 	}
 
 	public virtual float getIntensityBonusMultiplier()
@@ -810,25 +810,25 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	public virtual float getAttractedGuests()
 	{
 		// Base draw of 80 guests per excitement point, reduced by up to 20% for low satisfaction.
-		float num1 = this.getExcitementRating() * 80f * Mathf.Lerp(0.8f, 1f, this.satisfactionRate);
-		float num2 = 0.0f;
+		float attractedGuests = this.getExcitementRating() * 80f * Mathf.Lerp(0.8f, 1f, this.satisfactionRate);
+		float sameTypeCount = 0.0f;
 		string referenceName = this.getReferenceName();
 		foreach (Attraction attraction in GameController.Instance.park.getAttractions())
 		{
 			if (attraction.getReferenceName() == referenceName)
-				++num2;
+				++sameTypeCount;
 		}
 
 		// Building more than three rides of the same type makes each one draw fewer guests.
 		// Example: 4 copies give about 0.90, 6 give 0.75, 8 or more give about 0.67.
-		if ((double) num2 > 3.0)
+		if ((double) sameTypeCount > 3.0)
 		{
-			float x = Mathf.Clamp(num2, 3f, 8f);
-			float num3 = Mathf.Clamp01(0.00833333f * x * x - 0.158333f * x + 1.4f);
-			num1 *= num3;
+			float x = Mathf.Clamp(sameTypeCount, 3f, 8f);
+			float duplicatePenalty = Mathf.Clamp01(0.00833333f * x * x - 0.158333f * x + 1.4f);
+			attractedGuests *= duplicatePenalty;
 		}
 
-		return num1;
+		return attractedGuests;
 	}
 
 	public virtual float getBaseMaintenanceCost(bool allowRecalculation)
@@ -904,11 +904,11 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public float getMaintenanceCost(bool allowRecalculation = true)
 	{
-		float num = this.getBaseMaintenanceCost(allowRecalculation) * this.maintenanceBudget;
+		float cost = this.getBaseMaintenanceCost(allowRecalculation) * this.maintenanceBudget;
 		// A closed ride still costs a tenth of its maintenance.
 		if (this.state == State.CLOSED)
-			num *= 0.1f;
-		return num;
+			cost *= 0.1f;
+		return cost;
 	}
 
 	public override bool isAvailable()
@@ -1036,16 +1036,16 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public void repair()
 	{
-		float num = 0.15f;
+		float repairFraction = 0.15f;
 		if (GameController.Instance.park.randomEventManager.ridePartShortageEvent.isActive)
-			num *= GameController.Instance.park.randomEventManager.ridePartShortageEvent
+			repairFraction *= GameController.Instance.park.randomEventManager.ridePartShortageEvent
 				.maintenanceSafetyChangeReducment;
 		// Safety recovers toward 1 by a fraction of the gap: 15% (cut during a part shortage)
 		// times the averaged budget, scaled by how recent the last inspection was. At an
 		// inspection age of the ideal interval or less the full fraction applies; at four times
 		// the ideal or more nothing is gained. Example: safety 0.6, budget 1, fresh inspection
 		// gives 0.6 + 0.4 * 0.15 = 0.66.
-		this.safety += (float) (((1.0 - (double) this.safety) * ((double) num * (double) this.averageMaintenanceBudget)) *
+		this.safety += (float) (((1.0 - (double) this.safety) * ((double) repairFraction * (double) this.averageMaintenanceBudget)) *
 		                        (double) Mathf.InverseLerp((float) ((double) this.idealMaintenanceInterval() * 4.0),
 			                        this.idealMaintenanceInterval(),
 			                        (float) (ParkInfo.ParkTime - this.lastInspectionTime)));
@@ -1141,24 +1141,24 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 		Dictionary<BreakReason, float> randomBreakReasonProbabilities = this.getRandomBreakReasonProbabilities();
 		if (randomBreakReasonProbabilities.Count <= 0)
 			return;
-		float num1 = 0.0f;
+		float totalProbability = 0.0f;
 		foreach (KeyValuePair<BreakReason, float> keyValuePair in randomBreakReasonProbabilities)
 		{
 			if ((this.possibleBreakReasons & keyValuePair.Key) != BreakReason.NONE)
-				num1 += keyValuePair.Value;
+				totalProbability += keyValuePair.Value;
 		}
 
 		// Weighted pick over the reasons allowed by the possibleBreakReasons flags. Example: with
 		// the default table and both restraint flags set, the total is 1 and a draw below 0.5
 		// picks stuck open. If no entry is allowed the total is 0 and nothing is picked.
-		float num2 = RandomGenerator.Instance().Range(0.0f, num1);
-		float num3 = 0.0f;
+		float draw = RandomGenerator.Instance().Range(0.0f, totalProbability);
+		float cumulativeProbability = 0.0f;
 		foreach (KeyValuePair<BreakReason, float> keyValuePair in randomBreakReasonProbabilities)
 		{
 			if ((this.possibleBreakReasons & keyValuePair.Key) != BreakReason.NONE)
 			{
-				num3 += keyValuePair.Value;
-				if ((double) num2 < (double) num3)
+				cumulativeProbability += keyValuePair.Value;
+				if ((double) draw < (double) cumulativeProbability)
 				{
 					this.nextBreakReason = keyValuePair.Key;
 					break;
@@ -1173,22 +1173,22 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 		// times safety, then drawn from an exponential distribution, so a perfectly reliable and
 		// safe ride averages one hour.
 		int seconds = (int)Utility.expovariate(Mathf.Lerp(1800f, 3600f, this.reliability * this.safety));
-		int num = 0;
+		int openedAttractions = 0;
 		foreach (Attraction attraction in this.gameController.park.getAttractions())
 		{
 			if (attraction.isOpened())
-				++num;
+				++openedAttractions;
 		}
 
 		// At least three minutes are added, or half a minute per opened attraction in the park if
 		// larger, so breakdowns spread out as the park grows. Example: 20 opened rides add 600
 		// seconds.
-		int b = seconds + Mathf.Max(180, (int)((float)num / 2.0f * 60f));
+		int delay = seconds + Mathf.Max(180, (int)((float)openedAttractions / 2.0f * 60f));
 		// During its first 15 minutes after spawning a ride never gets a delay shorter than 15
 		// minutes; short draws are pushed out by a further 15 minutes.
-		if (ParkInfo.ParkTime - this.spawnedAtTime < 15 * 60 && b < 15 * 60)
-			b += 15 * 60;
-		this.nextBreakdownTime = ParkInfo.ParkTime + b;
+		if (ParkInfo.ParkTime - this.spawnedAtTime < 15 * 60 && delay < 15 * 60)
+			delay += 15 * 60;
+		this.nextBreakdownTime = ParkInfo.ParkTime + delay;
 	}
 
 	private float idealMaintenanceInterval()
@@ -1306,17 +1306,17 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			// Minutes since the last inspection; the warning is raised once that reaches twice the
 			// maintenance interval, with a cooldown of the interval (minimum 5 minutes) so it does
 			// not repeat every tick.
-			int a = Mathf.RoundToInt((ParkInfo.ParkTime - lastInspectionTime) / 60f);
-			if (a >= maintenanceInterval * 2 / 60)
+			int minutesSinceInspection = Mathf.RoundToInt((ParkInfo.ParkTime - lastInspectionTime) / 60f);
+			if (minutesSinceInspection >= maintenanceInterval * 2 / 60)
 			{
 				string id = GetInstanceID().ToString() + "_attraction_unmaintained";
-				float num = Mathf.Max(maintenanceInterval, 300);
-				if (!NotificationBar.Instance.global.hasCooldownOn(id, num))
+				float cooldown = Mathf.Max(maintenanceInterval, 300);
+				if (!NotificationBar.Instance.global.hasCooldownOn(id, cooldown))
 				{
-					NotificationBar.Instance.global.notify(id, num,
+					NotificationBar.Instance.global.notify(id, cooldown,
 						new Parkitect.UI.Notification(
 							I18N.GetString("{0} has not been maintained for {1} minutes.",
-								getCustomizedColorizedName(), a),
+								getCustomizedColorizedName(), minutesSinceInspection),
 							GlobalStrings.ATTRACTION_MAKE_SURE_MECHANICS_CAN_REACH_EXIT,
 							Parkitect.UI.Notification.Type.DEFAULT,
 							getCameraFocusPoint()));
@@ -1458,13 +1458,13 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			// one for a control failure, matching the end of the breakdown animation.
 			if (!this.isBroken())
 				return;
-			float a = 0.5f;
+			float brokenPitch = 0.5f;
 			if (this.breakReason == Attraction.BreakReason.CONTROL_FAILURE)
-				a = 1.5f;
+				brokenPitch = 1.5f;
 			foreach (Jukebox.ISongInstance rideMusicInstance in this.rideMusicInstances)
 			{
 				if (rideMusicInstance != null)
-					rideMusicInstance.setPitch(a);
+					rideMusicInstance.setPitch(brokenPitch);
 			}
 		}
 	}
@@ -1625,7 +1625,7 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			return;
 		Vector3 position = Vector3.zero;
 		Quaternion rotation = Quaternion.identity;
-		bool flag = false;
+		bool foundExit = false;
 		for (int index = 0; index < this.stationControllers.Count; ++index)
 		{
 			Exit exit = this.stationControllers[index].getExit();
@@ -1636,12 +1636,12 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 				// rotation.
 				position = exit.centerPosition + exit.getPathDirection() * 0.55f;
 				rotation = Quaternion.LookRotation(exit.getPathDirection());
-				flag = true;
+				foundExit = true;
 				break;
 			}
 		}
 
-		if (!flag)
+		if (!foundExit)
 		{
 			Debug.LogWarning((object)"Ride has no exit that the guests on the ride could be teleported to! Teleporting to spawn.");
 			position = this.gameController.park.getSpawns()[0].centerPosition;
@@ -1913,23 +1913,23 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public float calculateMaxQueueingTime(Guest guest, StationController stationController)
 	{
-		float a = this.calculateIntensityBracketMatch(guest);
-		float b = Global.PERSON_MAX_QUEUE_WAIT_TIME;
+		float intensityMatch = this.calculateIntensityBracketMatch(guest);
+		float maxWaitTime = Global.PERSON_MAX_QUEUE_WAIT_TIME;
 		int positionInQueue = stationController.getPositionInQueue(guest);
 		if (positionInQueue >= 0)
 		{
 			// Guests near the front of the queue will wait up to half the maximum extra. The bonus
 			// is full at the front and fades to zero at a quarter of the queue length, scaled by
 			// intensity match.
-			float num = Mathf.Lerp(0.0f, Global.PERSON_MAX_QUEUE_WAIT_TIME / 2f, Mathf.InverseLerp(
-				(float) stationController.getQueueingGuestsCount() / 4f * a, 0.0f,
+			float frontOfQueueBonus = Mathf.Lerp(0.0f, Global.PERSON_MAX_QUEUE_WAIT_TIME / 2f, Mathf.InverseLerp(
+				(float) stationController.getQueueingGuestsCount() / 4f * intensityMatch, 0.0f,
 				(float) positionInQueue));
-			b += num;
+			maxWaitTime += frontOfQueueBonus;
 		}
 
 		// Patience rises up to 25% for guests influenced by an entertainer in the last 60 seconds,
 		// and never falls below the global minimum wait.
-		return Mathf.Max(Global.PERSON_MIN_QUEUE_WAIT_TIME, b * a * guest.getPatienceMultiplicator() *
+		return Mathf.Max(Global.PERSON_MIN_QUEUE_WAIT_TIME, maxWaitTime * intensityMatch * guest.getPatienceMultiplicator() *
 		                                                    Mathf.Lerp(1f, 1.25f,
 			                                                    Mathf.InverseLerp(60f, 0.0f,
 				                                                    (float) (ParkInfo.ParkTime -
@@ -1938,71 +1938,71 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public virtual float gaugeInterest(IAttractionRider attractionRider)
 	{
-		float x = calculateIntensityBracketMatch(attractionRider);
-		float a = Mathf.Max(getExcitementRating(), x / 4f);
+		float intensityMatch = calculateIntensityBracketMatch(attractionRider);
+		float interest = Mathf.Max(getExcitementRating(), intensityMatch / 4f);
 		// Interest grows up to 1.5 times as the time since the rider's last ride visit approaches
 		// 540 seconds, and is boosted up to 1.25 for a ride younger than 15 minutes.
-		a *= Mathf.Lerp(1f, 1.5f, attractionRider.getTimeSinceLastRideVisit() / 540f);
+		interest *= Mathf.Lerp(1f, 1.5f, attractionRider.getTimeSinceLastRideVisit() / 540f);
 		float t = Mathf.InverseLerp(900f, 0.0f,
 			(float)(ParkInfo.ParkTime - spawnedAtTime));
-		a *= Mathf.Lerp(1f, 1.25f, t);
-		float num1 = (double) satisfactionRate > 0.5f
+		interest *= Mathf.Lerp(1f, 1.25f, t);
+		float satisfactionFactor = (double) satisfactionRate > 0.5f
 			? Utility.normalizedSigmoid(0.0f, 1f, satisfactionRate)
 			: Mathf.Lerp(0.2f, 1f, satisfactionRate);
-		float num2 = Mathf.Lerp(0.15f, 1f, safety) * num1;
+		float safetyFactor = Mathf.Lerp(0.15f, 1f, safety) * satisfactionFactor;
 		// Safety and satisfaction only affect established rides; a new ride ignores them through
 		// the age factor t.
-		a *= Mathf.Lerp(num2, 1f, t);
+		interest *= Mathf.Lerp(safetyFactor, 1f, t);
 		int previousVisits;
 		int timeLastVisited;
 		attractionRider.getPreviousVisitsInfo(this, out previousVisits, out timeLastVisited);
 		// Repeat visits dull interest: 0 visits keep 1, 5 visits give about 0.33, 10 or more give
 		// 0.1. A favourite ride counts double.
-		var b = Mathf.Clamp01(0.00833333f * Mathf.Pow(previousVisits, 2) - 0.175f * previousVisits + 1f);
+		var repeatVisitFactor = Mathf.Clamp01(0.00833333f * Mathf.Pow(previousVisits, 2) - 0.175f * previousVisits + 1f);
 		if (previousVisits > 9)
-			b = 0.1f;
+			repeatVisitFactor = 0.1f;
 		if (attractionRider.getFavoriteAttraction() == this)
-			b = Mathf.Clamp01(2f * b);
-		float num3 = (ParkInfo.ParkTime - timeLastVisited) / 60.0f * Mathf.Lerp(0.5f, 1f, a);
+			repeatVisitFactor = Mathf.Clamp01(2f * repeatVisitFactor);
+		float recoveryMinutes = (ParkInfo.ParkTime - timeLastVisited) / 60.0f * Mathf.Lerp(0.5f, 1f, interest);
 		// Interest recovers with minutes since the last visit, scaled by how exciting the ride is;
 		// about 30 minutes restores it fully.
-		float num4 = Mathf.Clamp01(0.000372024f * Mathf.Pow(num3, 2f) + 0.0252976f * num3);
-		a *= Mathf.Max(b, num4);
-		float num5 = Mathf.Clamp01(-0.0833333f * previousVisits * previousVisits -
+		float recoveryFactor = Mathf.Clamp01(0.000372024f * Mathf.Pow(recoveryMinutes, 2f) + 0.0252976f * recoveryMinutes);
+		interest *= Mathf.Max(repeatVisitFactor, recoveryFactor);
+		float firstVisitBonus = Mathf.Clamp01(-0.0833333f * previousVisits * previousVisits -
 		                           0.0833333f * previousVisits + 1f);
 		// First-time riders get up to 1.75 times the interest, fading out after one visit.
-		a *= Mathf.Lerp(1f, 1.75f, num5);
-		var num6 = Mathf.Max(0.1f, a);
+		interest *= Mathf.Lerp(1f, 1.75f, firstVisitBonus);
+		var boostedInterest = Mathf.Max(0.1f, interest);
 		if (rideMusicReferenceName != null)
-			num6 *= 1.05f;
+			boostedInterest *= 1.05f;
 		if (GameController.Instance != null && GameController.Instance.park != null)
 		{
-			num6 *= GameController.Instance.park.getExtraCampaignInterestMultiplier(this,
+			boostedInterest *= GameController.Instance.park.getExtraCampaignInterestMultiplier(this,
 				attractionRider as Person);
 			if (GameController.Instance.park.randomEventManager.attractionBoostEvent.isAttraction(this))
-				num6 *= GameController.Instance.park.randomEventManager.attractionBoostEvent.interestIncrease;
+				boostedInterest *= GameController.Instance.park.randomEventManager.attractionBoostEvent.interestIncrease;
 		}
 
-		var num7 = Mathf.Clamp01(num6);
+		var clampedInterest = Mathf.Clamp01(boostedInterest);
 		// Intensity match then scales interest from a quarter to 1.75 times.
-		float num8 = Mathf.Lerp(0.25f, 1.75f, x);
-		var num9 = num7 * num8;
+		float intensityFactor = Mathf.Lerp(0.25f, 1.75f, intensityMatch);
+		var finalInterest = clampedInterest * intensityFactor;
 		if (GameController.Instance != null && attractionRider.getIsWeatherRelevant())
 		{
-			num9 = Mathf.Clamp01(num9);
+			finalInterest = Mathf.Clamp01(finalInterest);
 			if (GameController.Instance.park.weatherController.IsRaining)
-				num9 *= Mathf.Lerp(0.1f, 3f, getRainProtection());
+				finalInterest *= Mathf.Lerp(0.1f, 3f, getRainProtection());
 			if (temperaturePreference != TemperaturePreference.NONE)
 			{
-				float num10 = temperaturePreferencePenalizeMiss ? 0.4f : 1f;
-				float num11 = temperaturePreferencePenalizeMiss ? 1.6f : 1.25f;
+				float minTemperatureFactor = temperaturePreferencePenalizeMiss ? 0.4f : 1f;
+				float maxTemperatureFactor = temperaturePreferencePenalizeMiss ? 1.6f : 1.25f;
 				float temperaturePreferenceFit = Utility.getTemperaturePreferenceFit(temperaturePreference);
-				num9 *= Mathf.Lerp(num10, num11,
+				finalInterest *= Mathf.Lerp(minTemperatureFactor, maxTemperatureFactor,
 					temperaturePreferenceFit * temperaturePreferenceFit * temperaturePreferenceFit);
 			}
 		}
 
-		return Mathf.Clamp01(num9);
+		return Mathf.Clamp01(finalInterest);
 	}
 
 	public float calculateIntensityBracketMatch(IAttractionRider attractionRider)
@@ -2013,20 +2013,20 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 		if ((double) intensityRating >= (double) attractionRider.getMinIntensity() &&
 		    (double) intensityRating <= (double) attractionRider.getMaxIntensity())
 			return 1f;
-		float a1 = attractionRider.getMinIntensity() - intensityRating;
-		float a2 = intensityRating - attractionRider.getMaxIntensity();
-		float num1 = 0.0f;
-		if ((double) a1 > 0.0)
-			num1 = Mathf.Max(num1, a1);
-		if ((double) a2 > 0.0)
-			num1 = Mathf.Max(num1, a2);
+		float belowMin = attractionRider.getMinIntensity() - intensityRating;
+		float aboveMax = intensityRating - attractionRider.getMaxIntensity();
+		float intensityDistance = 0.0f;
+		if ((double) belowMin > 0.0)
+			intensityDistance = Mathf.Max(intensityDistance, belowMin);
+		if ((double) aboveMax > 0.0)
+			intensityDistance = Mathf.Max(intensityDistance, aboveMax);
 		// Outside the rider's intensity range interest falls off as a Gaussian: 0.2 off gives
 		// about 0.55, 0.5 off about 0.02. Rides with outdated stats are assumed to match at least
 		// 0.6.
-		float num2 = Mathf.Exp(-15f * num1 * num1);
+		float match = Mathf.Exp(-15f * intensityDistance * intensityDistance);
 		if (this.statsAreOutdated)
-			num2 = Mathf.Max(0.6f, num2);
-		return num2;
+			match = Mathf.Max(0.6f, match);
+		return match;
 	}
 
 	public float calculateValueFor(IAttractionRider attractionRider)
@@ -2034,14 +2034,14 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 		float excitementRating = this.getExcitementRating();
 		if (this.statsAreOutdated)
 			excitementRating = Mathf.Max(0.5f, excitementRating);
-		float num = this.gaugeInterest(attractionRider);
-		float a = 1f;
+		float interest = this.gaugeInterest(attractionRider);
+		float interestFactor = 1f;
 		// Interest at or below 0.5 scales value from a quarter up to full; above that it adds up
 		// to a quarter.
-		a = ((double) num <= 0.5
-			? Mathf.Lerp(0.25f, 1f, num * 2f)
-			: Mathf.Lerp(1f, 1.25f, (num - 0.5f) * 2f));
-		return excitementRating * 16f * a * attractionRider.getGenerosityMultiplicator();
+		interestFactor = ((double) interest <= 0.5
+			? Mathf.Lerp(0.25f, 1f, interest * 2f)
+			: Mathf.Lerp(1f, 1.25f, (interest - 0.5f) * 2f));
+		return excitementRating * 16f * interestFactor * attractionRider.getGenerosityMultiplicator();
 	}
 
 	public float calculateValueFor(Person person)
@@ -2068,10 +2068,10 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public int getQueueingGuestsCount()
 	{
-		int num = 0;
+		int queueingGuests = 0;
 		for (int index = 0; index < this.stationControllers.Count; ++index)
-			num += this.stationControllers[index].getQueueingGuestsCount();
-		return num;
+			queueingGuests += this.stationControllers[index].getQueueingGuestsCount();
+		return queueingGuests;
 	}
 
 	public void onGuestEntered(Guest guest)
@@ -2250,8 +2250,8 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			this.totalRevenue = 0.0;
 			foreach (AttractionTransactionHistories.HistoryEntry historiesInternal in this.transactionHistories.getHistoriesINTERNAL())
 			{
-				this.totalExpenses += (double) historiesInternal.totalExpenses;
-				this.totalRevenue += (double) historiesInternal.totalRevenue;
+				this.totalExpenses += historiesInternal.totalExpenses;
+				this.totalRevenue += historiesInternal.totalRevenue;
 			}
 			this.transactionHistories.getCurrentEntry();
 		}
