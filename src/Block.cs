@@ -171,8 +171,8 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 	{
 		if (previewConnected != null)
 		{
-			BlockNeighbour[] array = previewConnected;
-			foreach (BlockNeighbour blockNeighbour in array)
+			BlockNeighbour[] previewNeighbours = previewConnected;
+			foreach (BlockNeighbour blockNeighbour in previewNeighbours)
 			{
 				if (!(blockNeighbour.block == null))
 				{
@@ -196,8 +196,8 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 			// yet and the neighbours' caches must stay valid.
 			previewConnected = getConnected(gameController.park.blockData, cached: false);
 			previewConnectedTileMappingBitmask = getTileMappingBitmask(gameController.park.blockData, cached: false);
-			BlockNeighbour[] array = previewConnected;
-			foreach (BlockNeighbour blockNeighbour in array)
+			BlockNeighbour[] previewNeighbours = previewConnected;
+			foreach (BlockNeighbour blockNeighbour in previewNeighbours)
 			{
 				Block block = blockNeighbour.block;
 				// Each previewed neighbour gets the side bit pointing back at this ghost tile
@@ -330,23 +330,23 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		// World Y of the underside at the tile centre; ground decorators are cleared when it is at
 		// or below the highest terrain point, and platform and supports spawn only when it is
 		// above the lowest point.
-		float num = centerPosition.y + getLocalBottomSideY(Vector3.zero);
-		if (!isPreview && num <= terrain.getHighestHeight())
+		float bottomY = centerPosition.y + getLocalBottomSideY(Vector3.zero);
+		if (!isPreview && bottomY <= terrain.getHighestHeight())
 		{
 			terrain.removeGroundDecorators();
 		}
 		float lowestHeight = terrain.getLowestHeight();
-		if (num > lowestHeight || alwaysSpawnPlatform())
+		if (bottomY > lowestHeight || alwaysSpawnPlatform())
 		{
-			int num2 = getTileMappingBitmask();
-			num2 |= previewConnectedTileMappingBitmask;
+			int bitmask = getTileMappingBitmask();
+			bitmask |= previewConnectedTileMappingBitmask;
 			if (hasPlatform)
 			{
-				instantiatePlatform(num2);
+				instantiatePlatform(bitmask);
 			}
 			if (hasSupports && !isBlueprint)
 			{
-				instantiateSupports(terrain, num2);
+				instantiateSupports(terrain, bitmask);
 			}
 		}
 		if ((hasTunnels || hasTunnelFrames) && !isBlueprint && !isMultiplayerPreview)
@@ -383,35 +383,35 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		{
 			return;
 		}
-		bool flag = isUnderground();
-		bool flag2 = isUnderwater();
-		if (flag || flag2 || alwaysUseTunnel)
+		bool underground = isUnderground();
+		bool underwater = isUnderwater();
+		if (underground || underwater || alwaysUseTunnel)
 		{
-			BlockNeighbour[] array = getConnected();
-			foreach (BlockNeighbour blockNeighbour in array)
+			BlockNeighbour[] connectedNeighbours = getConnected();
+			foreach (BlockNeighbour blockNeighbour in connectedNeighbours)
 			{
-				bool flag3 = false;
-				bool flag4 = false;
-				bool flag5 = false;
+				bool neighbourUnderground = false;
+				bool neighbourUnderwater = false;
+				bool neighbourForcesTunnel = false;
 				if (blockNeighbour.block != null)
 				{
-					flag3 = blockNeighbour.block.isUnderground();
-					flag4 = blockNeighbour.block.isUnderwater();
-					flag5 = blockNeighbour.block.alwaysUseTunnel;
+					neighbourUnderground = blockNeighbour.block.isUnderground();
+					neighbourUnderwater = blockNeighbour.block.isUnderwater();
+					neighbourForcesTunnel = blockNeighbour.block.alwaysUseTunnel;
 				}
 				// A glass or forced tunnel that is not underground gets a transition frame where
 				// it meets an underground neighbour, instead of a plain frame.
-				bool flag6 = (flag2 || alwaysUseTunnel) && !flag && flag3;
+				bool needsTransitionFrame = (underwater || alwaysUseTunnel) && !underground && neighbourUnderground;
 				// Frames close the tunnel only on connected sides whose neighbour has no tunnel of
 				// its own, so two tunnel tiles join without a wall between them.
-				if ((!flag3 && !flag4 && !flag5) || flag6)
+				if ((!neighbourUnderground && !neighbourUnderwater && !neighbourForcesTunnel) || needsTransitionFrame)
 				{
 					GameObject tunnelFrameGO = ScriptableSingleton<AssetManager>.Instance.pathTunnelFrameGO;
-					if (flag2 || alwaysUseTunnel)
+					if (underwater || alwaysUseTunnel)
 					{
 						tunnelFrameGO = ScriptableSingleton<AssetManager>.Instance.glassPathTunnelFrameGO;
 					}
-					if (flag6)
+					if (needsTransitionFrame)
 					{
 						tunnelFrameGO = ScriptableSingleton<AssetManager>.Instance.glassPathTunnelTransitionFrameGO;
 					}
@@ -420,23 +420,23 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 			}
 			// A dead-end glass tunnel gets an end cap on the side opposite its only connection;
 			// (side + 2) % 4 is the opposite side, e.g. side 3 gives 1.
-			if ((flag2 || alwaysUseTunnel) && !flag && getConnected().Length == 1)
+			if ((underwater || alwaysUseTunnel) && !underground && getConnected().Length == 1)
 			{
 				instantiateTunnelFrame(ScriptableSingleton<AssetManager>.Instance.glassPathTunnelEndCapGO, (getConnected()[0].side + 2) % 4);
 			}
 			if (hasTunnels)
 			{
-				int num = getConnectedSidesBitmask();
-				num |= previewConnectedTileMappingBitmask;
+				int bitmask = getConnectedSidesBitmask();
+				bitmask |= previewConnectedTileMappingBitmask;
 				PathTileMapper pathTileMapper = ScriptableSingleton<AssetManager>.Instance.tunnelTileMapper;
-				if ((flag2 || alwaysUseTunnel) && !flag)
+				if ((underwater || alwaysUseTunnel) && !underground)
 				{
 					pathTileMapper = ScriptableSingleton<AssetManager>.Instance.glassTunnelTileMapper;
 				}
-				instantiateTunnel(num, pathTileMapper);
+				instantiateTunnel(bitmask, pathTileMapper);
 				// Layer 9 is set before the non-preview registration so the park and mouse
 				// handling see the tunnel on that layer.
-				tunnel.layer = 9;
+				tunnel.layer = LayerMasks.ID_PATHS;
 				isInsideTunnel = true;
 				if (!isPreview)
 				{
@@ -481,15 +481,15 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
 	private GameObject instantiateTunnelFrame(GameObject frameGO, int side)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(frameGO, base.transform);
-		gameObject.transform.forward = -attachmentDirections[side];
-		gameObject.transform.localPosition = getTopSideLocalPosition(base.transform, 0.5f, side);
+		GameObject frame = UnityEngine.Object.Instantiate(frameGO, base.transform);
+		frame.transform.forward = -attachmentDirections[side];
+		frame.transform.localPosition = getTopSideLocalPosition(base.transform, 0.5f, side);
 		if (tunnelFrames == null)
 		{
 			tunnelFrames = new List<GameObject>();
 		}
-		tunnelFrames.Add(gameObject);
-		return gameObject;
+		tunnelFrames.Add(frame);
+		return frame;
 	}
 
 	protected virtual bool alwaysSpawnPlatform()
@@ -531,27 +531,27 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 				{
 					supports = new List<Support>();
 				}
-				SupportPillar component = UnityEngine.Object.Instantiate(getSupportPrefab()).GetComponent<SupportPillar>();
-				component.serializedMonoBehaviour = this;
-				setBottomSidePosition(component.gameObject, 0.425f, side);
+				SupportPillar pillar = UnityEngine.Object.Instantiate(getSupportPrefab()).GetComponent<SupportPillar>();
+				pillar.serializedMonoBehaviour = this;
+				setBottomSidePosition(pillar.gameObject, 0.425f, side);
 				// Lowered by 0.04 so the pillar top tucks under the platform edge.
-				component.transform.Translate(0f, -0.04f, 0f);
-				component.setBottom(point);
-				component.Initialize();
+				pillar.transform.Translate(0f, -0.04f, 0f);
+				pillar.setBottom(point);
+				pillar.Initialize();
 				if (isPreview)
 				{
-					component.gameObject.SetLayerRecursively(base.gameObject.layer);
+					pillar.gameObject.SetLayerRecursively(base.gameObject.layer);
 				}
 				else
 				{
-					BoundingVolume[] componentsInChildren = component.GetComponentsInChildren<BoundingVolume>();
-					foreach (BoundingVolume boundingVolume in componentsInChildren)
+					BoundingVolume[] boundingVolumes = pillar.GetComponentsInChildren<BoundingVolume>();
+					foreach (BoundingVolume boundingVolume in boundingVolumes)
 					{
 						boundingVolume.setSerializedMonoBehaviour(this);
 						boundingVolume.registerBoundingVolume();
 					}
 				}
-				supports.Add(component);
+				supports.Add(pillar);
 			}
 		}
 	}
@@ -564,9 +564,9 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		{
 			return result;
 		}
-		float num = base.transform.position.y + getLocalTopSideY(Vector3.zero);
+		float topY = base.transform.position.y + getLocalTopSideY(Vector3.zero);
 		float highestHeight = terrain.getHighestHeight();
-		result = num < highestHeight;
+		result = topY < highestHeight;
 		return result;
 	}
 
@@ -672,9 +672,9 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
 	public Vector3 getPoint(Vector3 worldPosition)
 	{
-		Vector3 vector = base.transform.InverseTransformPoint(worldPosition);
-		vector.y = getLocalTopSideY(vector);
-		return base.transform.TransformPoint(vector);
+		Vector3 localPoint = base.transform.InverseTransformPoint(worldPosition);
+		localPoint.y = getLocalTopSideY(localPoint);
+		return base.transform.TransformPoint(localPoint);
 	}
 
 	public Vector3 getCornerPoint(int cornerIndex)
@@ -737,57 +737,57 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 	/// </summary>
 	public Vector3 getClosestBorderPoint(Vector3 toPoint, float borderDistance = 0.499f)
 	{
-		float num = centerPosition.x - borderDistance;
-		float num2 = centerPosition.x + borderDistance;
-		float num3 = centerPosition.z - borderDistance;
-		float num4 = centerPosition.z + borderDistance;
+		float minX = centerPosition.x - borderDistance;
+		float maxX = centerPosition.x + borderDistance;
+		float minZ = centerPosition.z - borderDistance;
+		float maxZ = centerPosition.z + borderDistance;
 		Vector3 result = toPoint;
-		bool flag = false;
-		if (toPoint.x < num)
+		bool coordinateInside = false;
+		if (toPoint.x < minX)
 		{
-			result.x = num;
+			result.x = minX;
 		}
-		else if (toPoint.x > num2)
+		else if (toPoint.x > maxX)
 		{
-			result.x = num2;
-		}
-		else
-		{
-			flag = true;
-		}
-		if (toPoint.z < num3)
-		{
-			result.z = num3;
-		}
-		else if (toPoint.z > num4)
-		{
-			result.z = num4;
+			result.x = maxX;
 		}
 		else
 		{
-			flag = true;
+			coordinateInside = true;
 		}
-		if (flag)
+		if (toPoint.z < minZ)
 		{
-			float num5 = toPoint.x - num;
-			float num6 = num2 - toPoint.x;
-			float num7 = toPoint.z - num3;
-			float num8 = num4 - toPoint.z;
-			if (num5 < num7 && num5 < num8 && num5 < num6)
+			result.z = minZ;
+		}
+		else if (toPoint.z > maxZ)
+		{
+			result.z = maxZ;
+		}
+		else
+		{
+			coordinateInside = true;
+		}
+		if (coordinateInside)
+		{
+			float distanceToMinX = toPoint.x - minX;
+			float distanceToMaxX = maxX - toPoint.x;
+			float distanceToMinZ = toPoint.z - minZ;
+			float distanceToMaxZ = maxZ - toPoint.z;
+			if (distanceToMinX < distanceToMinZ && distanceToMinX < distanceToMaxZ && distanceToMinX < distanceToMaxX)
 			{
-				result.x = num;
+				result.x = minX;
 			}
-			else if (num6 < num7 && num6 < num8 && num6 < num5)
+			else if (distanceToMaxX < distanceToMinZ && distanceToMaxX < distanceToMaxZ && distanceToMaxX < distanceToMinX)
 			{
-				result.x = num2;
+				result.x = maxX;
 			}
-			else if (num7 < num5 && num7 < num8 && num7 < num6)
+			else if (distanceToMinZ < distanceToMinX && distanceToMinZ < distanceToMaxZ && distanceToMinZ < distanceToMaxX)
 			{
-				result.z = num3;
+				result.z = minZ;
 			}
-			else if (num8 < num7 && num8 < num5 && num8 < num6)
+			else if (distanceToMaxZ < distanceToMinZ && distanceToMaxZ < distanceToMinX && distanceToMaxZ < distanceToMaxX)
 			{
-				result.z = num4;
+				result.z = maxZ;
 			}
 		}
 		return result;
@@ -932,15 +932,15 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
 	protected virtual List<BlockNeighbour> findConnected(BlockData blockData, bool cached)
 	{
-		List<BlockNeighbour> list = new List<BlockNeighbour>();
-		foreach (BlockNeighbour item in getAdjacent(blockData, cached))
+		List<BlockNeighbour> connectedNeighbours = new List<BlockNeighbour>();
+		foreach (BlockNeighbour neighbour in getAdjacent(blockData, cached))
 		{
-			if (item.side >= 0 && canCreateConnectionBetweenThisAnd(item.block))
+			if (neighbour.side >= 0 && canCreateConnectionBetweenThisAnd(neighbour.block))
 			{
-				list.Add(item);
+				connectedNeighbours.Add(neighbour);
 			}
 		}
-		return list;
+		return connectedNeighbours;
 	}
 
 	public BlockNeighbour[] getConnected()
@@ -953,20 +953,20 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		// The uncached path returns a fresh array and leaves the stored cache untouched.
 		if (!cached || connected == null)
 		{
-			BlockNeighbour[] array = findConnected(blockData, cached).ToArray();
+			BlockNeighbour[] found = findConnected(blockData, cached).ToArray();
 			if (!cached)
 			{
-				return array;
+				return found;
 			}
-			connected = array;
+			connected = found;
 		}
 		return connected;
 	}
 
 	public bool isConnectedTo(Block block)
 	{
-		BlockNeighbour[] array = getConnected();
-		foreach (BlockNeighbour blockNeighbour in array)
+		BlockNeighbour[] connectedNeighbours = getConnected();
+		foreach (BlockNeighbour blockNeighbour in connectedNeighbours)
 		{
 			if (blockNeighbour.block == block)
 			{
@@ -978,8 +978,8 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
 	public bool isConnectedOnSide(int side)
 	{
-		int num = 1 << side;
-		return (getConnectedSidesBitmask() & num) > 0;
+		int sideBit = 1 << side;
+		return (getConnectedSidesBitmask() & sideBit) > 0;
 	}
 
 	public List<BlockNeighbour> findAdjacent(BlockData blockData, Vector3 relativeToPosition, bool includeDiagonal = true)
@@ -1005,12 +1005,12 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 	{
 		if (!cached || adjacent == null)
 		{
-			BlockNeighbour[] array = findAdjacent(blockData, centerPosition).ToArray();
+			BlockNeighbour[] found = findAdjacent(blockData, centerPosition).ToArray();
 			if (!cached)
 			{
-				return array;
+				return found;
 			}
-			adjacent = array;
+			adjacent = found;
 		}
 		return adjacent;
 	}
@@ -1026,24 +1026,24 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		{
 			return connectedSidesBitmask;
 		}
-		int num = 0;
-		BlockNeighbour[] array = getConnected(blockData, cached);
-		foreach (BlockNeighbour blockNeighbour in array)
+		int bitmask = 0;
+		BlockNeighbour[] connectedNeighbours = getConnected(blockData, cached);
+		foreach (BlockNeighbour blockNeighbour in connectedNeighbours)
 		{
-			num |= blockNeighbour.sideBit;
+			bitmask |= blockNeighbour.sideBit;
 		}
 		if (cached)
 		{
-			connectedSidesBitmask = num;
+			connectedSidesBitmask = bitmask;
 			connectedSidesBitmaskCached = true;
 		}
-		return num;
+		return bitmask;
 	}
 
 	protected int getConnectedSide(Block block)
 	{
-		BlockNeighbour[] array = getConnected(blockData, cached: true);
-		foreach (BlockNeighbour blockNeighbour in array)
+		BlockNeighbour[] connectedNeighbours = getConnected(blockData, cached: true);
+		foreach (BlockNeighbour blockNeighbour in connectedNeighbours)
 		{
 			if (blockNeighbour.block == block)
 			{
@@ -1055,8 +1055,8 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
 	protected int getAdjacentSide(Block block)
 	{
-		BlockNeighbour[] array = getAdjacent(blockData, cached: true);
-		foreach (BlockNeighbour blockNeighbour in array)
+		BlockNeighbour[] adjacentNeighbours = getAdjacent(blockData, cached: true);
+		foreach (BlockNeighbour blockNeighbour in adjacentNeighbours)
 		{
 			if (blockNeighbour.block == block)
 			{
@@ -1068,8 +1068,8 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
 	protected int getAdjacentSideBit(Block block)
 	{
-		BlockNeighbour[] array = getAdjacent(blockData, cached: true);
-		foreach (BlockNeighbour blockNeighbour in array)
+		BlockNeighbour[] adjacentNeighbours = getAdjacent(blockData, cached: true);
+		foreach (BlockNeighbour blockNeighbour in adjacentNeighbours)
 		{
 			if (blockNeighbour.block == block)
 			{
@@ -1088,50 +1088,50 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 	{
 		// With cached false, the neighbour masks below are also recomputed without touching their
 		// caches, so preview placement never pollutes the live blocks' cached state.
-		int num = getConnectedSidesBitmask(blockData, cached);
+		int bitmask = getConnectedSidesBitmask(blockData, cached);
 		if (blockData == null)
 		{
-			return num;
+			return bitmask;
 		}
 		// Tile-mapping bits above the four side bits mark filled corners: when two perpendicular
 		// sides are connected and the diagonal block is connected back on both matching sides, a
 		// corner bit is set so the mapper can pick a tile without a gap. Example: sides 8 and 1
 		// plus a diagonal block with sides 2 and 4 set adds 0x10, giving 0x19.
-		if ((num & 8) != 0 && (num & 1) != 0)
+		if ((bitmask & 8) != 0 && (bitmask & 1) != 0)
 		{
-			Block block = blockData.getBlock(centerPosition, -1, 0f, -1);
-			if (block != null && (block.getConnectedSidesBitmask(blockData, cached) & 2) != 0 && (block.getConnectedSidesBitmask(blockData, cached) & 4) != 0)
+			Block bottomLeftBlock = blockData.getBlock(centerPosition, -1, 0f, -1);
+			if (bottomLeftBlock != null && (bottomLeftBlock.getConnectedSidesBitmask(blockData, cached) & 2) != 0 && (bottomLeftBlock.getConnectedSidesBitmask(blockData, cached) & 4) != 0)
 			{
-				num |= 0x10;
+				bitmask |= 0x10;
 			}
 		}
-		if ((num & 2) != 0 && (num & 1) != 0)
+		if ((bitmask & 2) != 0 && (bitmask & 1) != 0)
 		{
-			Block block2 = blockData.getBlock(centerPosition, 1, 0f, -1);
-			if (block2 != null && (block2.getConnectedSidesBitmask(blockData, cached) & 8) != 0 && (block2.getConnectedSidesBitmask(blockData, cached) & 4) != 0)
+			Block bottomRightBlock = blockData.getBlock(centerPosition, 1, 0f, -1);
+			if (bottomRightBlock != null && (bottomRightBlock.getConnectedSidesBitmask(blockData, cached) & 8) != 0 && (bottomRightBlock.getConnectedSidesBitmask(blockData, cached) & 4) != 0)
 			{
-				num |= 0x20;
+				bitmask |= 0x20;
 			}
 		}
-		if ((num & 8) != 0 && (num & 4) != 0)
+		if ((bitmask & 8) != 0 && (bitmask & 4) != 0)
 		{
-			Block block3 = blockData.getBlock(centerPosition, -1, 0f, 1);
-			if (block3 != null && (block3.getConnectedSidesBitmask(blockData, cached) & 2) != 0 && (block3.getConnectedSidesBitmask(blockData, cached) & 1) != 0)
+			Block upLeftBlock = blockData.getBlock(centerPosition, -1, 0f, 1);
+			if (upLeftBlock != null && (upLeftBlock.getConnectedSidesBitmask(blockData, cached) & 2) != 0 && (upLeftBlock.getConnectedSidesBitmask(blockData, cached) & 1) != 0)
 			{
 				// Corner bit order does not follow the lookup order here: the (-1, 1) diagonal
 				// sets 0x80 and the (1, 1) diagonal sets 0x40.
-				num |= 0x80;
+				bitmask |= 0x80;
 			}
 		}
-		if ((num & 2) != 0 && (num & 4) != 0)
+		if ((bitmask & 2) != 0 && (bitmask & 4) != 0)
 		{
-			Block block4 = blockData.getBlock(centerPosition, 1, 0f, 1);
-			if (block4 != null && (block4.getConnectedSidesBitmask(blockData, cached) & 8) != 0 && (block4.getConnectedSidesBitmask(blockData, cached) & 1) != 0)
+			Block upRightBlock = blockData.getBlock(centerPosition, 1, 0f, 1);
+			if (upRightBlock != null && (upRightBlock.getConnectedSidesBitmask(blockData, cached) & 8) != 0 && (upRightBlock.getConnectedSidesBitmask(blockData, cached) & 1) != 0)
 			{
-				num |= 0x40;
+				bitmask |= 0x40;
 			}
 		}
-		return num;
+		return bitmask;
 	}
 
 	public virtual bool canPathThrough()
@@ -1163,17 +1163,17 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		{
 			return;
 		}
-		BlockNeighbour[] array = getAdjacent();
-		foreach (BlockNeighbour blockNeighbour in array)
+		BlockNeighbour[] adjacentNeighbours = getAdjacent();
+		foreach (BlockNeighbour blockNeighbour in adjacentNeighbours)
 		{
 			// All neighbours clear their caches before any gets the change callback, so a callback
 			// never reads a neighbour's stale connection list.
 			blockNeighbour.block.onConnectivityChanged();
 		}
-		array = getAdjacent();
-		foreach (BlockNeighbour blockNeighbour2 in array)
+		adjacentNeighbours = getAdjacent();
+		foreach (BlockNeighbour adjacentNeighbour in adjacentNeighbours)
 		{
-			blockNeighbour2.block.onNeighbouringBlockChanged(this, removed);
+			adjacentNeighbour.block.onNeighbouringBlockChanged(this, removed);
 		}
 		if (!removed)
 		{
@@ -1291,27 +1291,27 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
 	public virtual string getDebugInfo()
 	{
-		string text = "Adjacent:";
+		string debugInfo = "Adjacent:";
 		foreach (BlockNeighbour blockNeighbour in getAdjacent())
 		{
-			text = text + "\n - " + blockNeighbour.block?.ToString() + " (" + blockNeighbour.side + ")";
+			debugInfo = debugInfo + "\n - " + blockNeighbour.block?.ToString() + " (" + blockNeighbour.side + ")";
 		}
-		text += "\nConnected:";
-		foreach (BlockNeighbour blockNeighbour2 in getConnected())
+		debugInfo += "\nConnected:";
+		foreach (BlockNeighbour connectedNeighbour in getConnected())
 		{
-			text = text + "\n - " + blockNeighbour2.block?.ToString() + " (" + blockNeighbour2.side + ")";
+			debugInfo = debugInfo + "\n - " + connectedNeighbour.block?.ToString() + " (" + connectedNeighbour.side + ")";
 		}
-		text = text + "\nConnectivity ID (Guests): " + connectivityIDGuests;
-		text = text + "\nConnectivity ID (Staff): " + connectivityIDStaff;
+		debugInfo = debugInfo + "\nConnectivity ID (Guests): " + connectivityIDGuests;
+		debugInfo = debugInfo + "\nConnectivity ID (Staff): " + connectivityIDStaff;
 		List<Wall> walls = gameController.park.walls.getWalls(tilePosition.x, tilePosition.z);
 		for (int j = 0; j < walls.Count; j++)
 		{
 			Wall wall = walls[j];
 			if (wall.mightBlockAtHeight(tilePosition.y))
 			{
-				text = text + "\nWall: " + wall.transform.position + ", Side: " + wall.getBuiltOnSide();
+				debugInfo = debugInfo + "\nWall: " + wall.transform.position + ", Side: " + wall.getBuiltOnSide();
 			}
 		}
-		return text;
+		return debugInfo;
 	}
 }
