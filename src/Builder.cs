@@ -516,13 +516,13 @@ public abstract class Builder : BuilderBase
         if (canManuallyRotate() && InputManager.getKeyDown("BuildingRotateObject") && !UIUtility.isInputFieldFocused())
         {
             // Holding the change-height key reverses the rotation direction.
-            int num = 1;
+            int rotationDirection = 1;
             if (InputManager.getKey("BuildingChangeHeight"))
             {
-                num = -1;
+                rotationDirection = -1;
             }
 
-            this.changeRotation(num);
+            this.changeRotation(rotationDirection);
             this.onRotationChanged();
         }
         
@@ -549,22 +549,22 @@ public abstract class Builder : BuilderBase
                     // far-away or edge-on view doesn't make tiny mouse moves cause large height
                     // jumps. E.g. 40 pixels per unit and a 100 pixel upward move give 2.5 units.
                     float pixelHeightMultiplier = Mathf.Max(20f, Vector3.Distance(Camera.main.WorldToScreenPoint(this.changeHeightStartWorldPosition + Vector3.up), screenSpace));
-                    float num2 = (Input.mousePosition.y - screenSpace.y) / pixelHeightMultiplier;
-                    float num3 = this.makeValidPreviewPosition(this.changeHeightStartWorldPosition).y;
-                    float num4 = this.makeValidPreviewPosition(this.changeHeightStartWorldPosition + Vector3.up * num2).y;
+                    float heightDelta = (Input.mousePosition.y - screenSpace.y) / pixelHeightMultiplier;
+                    float startHeight = this.makeValidPreviewPosition(this.changeHeightStartWorldPosition).y;
+                    float newHeight = this.makeValidPreviewPosition(this.changeHeightStartWorldPosition + Vector3.up * heightDelta).y;
                     // Height is fixed once the rounded height differs from the start, or if it was
                     // already fixed, so a small jitter that rounds back to the start does not turn
                     // fixed height on.
-                    if (num4 != num3 || this.useFixedGhostHeight)
+                    if (newHeight != startHeight || this.useFixedGhostHeight)
                     {
                         this.useFixedGhostHeight = true;
-                        Builder.fixedGhostHeight = num4;
+                        Builder.fixedGhostHeight = newHeight;
                         Builder.hasFixedGhostHeight = true;
                     }
                     
                     // Recorded so a key release without any height change toggles fixed height
                     // instead.
-                    this.hasChangedHeight |= num4 != num3;
+                    this.hasChangedHeight |= newHeight != startHeight;
                 }
                 else
                 {
@@ -590,10 +590,10 @@ public abstract class Builder : BuilderBase
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             Plane plane = new Plane(Vector3.up, this.mouseDownWorldPosition);
             
-            float f = 0f;
-            if (plane.Raycast(ray, out f))
+            float distance = 0f;
+            if (plane.Raycast(ray, out distance))
             {
-                Vector3 target = ray.GetPoint(f) - this.mouseDownWorldPosition;
+                Vector3 target = ray.GetPoint(distance) - this.mouseDownWorldPosition;
                 target.y = 0f;
 
                 if (target.magnitude >= this.clickDragThreshold)
@@ -615,9 +615,9 @@ public abstract class Builder : BuilderBase
                     // The drag point is taken on the plane at the ghost's height so raised ghosts
                     // follow the cursor correctly.
                     plane = new Plane(Vector3.up, this.ghostPos);
-                    plane.Raycast(ray, out f);
+                    plane.Raycast(ray, out distance);
 
-                    handleClickDrag(ray.GetPoint(f), target);
+                    handleClickDrag(ray.GetPoint(distance), target);
                 }
             }
         }
@@ -1504,18 +1504,18 @@ public abstract class Builder : BuilderBase
     /// </summary>
     private float calculateTotalBuildingCosts()
     {
-        float num = 0f;
+        float totalCost = 0f;
         for (int i = 0; i < this.actualBuiltObjects.Count; i++)
         {
             if (this.multiObjectBuildType !=
                 MultiObjectBuildType.ONLY_BUILD_NON_FAILING_OBJECTS
                 || this.getBuiltObjectCanBuildCached(this.actualBuiltObjects[i]).result)
             {
-                num += this.actualBuiltObjects[i].getRealPrice();
+                totalCost += this.actualBuiltObjects[i].getRealPrice();
             }
         }
 
-        return num;
+        return totalCost;
     }
 
     protected virtual void onNewGhostTargetPosition(Vector3 worldPosition)
