@@ -1074,8 +1074,8 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 	{
 		// The previous condition is kept so the repaired event and onConditionChanged can tell
 		// which transition happened.
-		Condition condition1 = this.condition;
-		if (condition1 == condition)
+		Condition previousCondition = this.condition;
+		if (previousCondition == condition)
 			return;
 		this.condition = condition;
 		// A crash halves satisfaction and cuts safety by a further quarter on top of the general
@@ -1094,9 +1094,9 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			this.onBreakDown();
 		else
 			this.resetBreakdownTimer();
-		if (condition1 != Condition.OPERATIONAL && condition == Condition.OPERATIONAL)
+		if (previousCondition != Condition.OPERATIONAL && condition == Condition.OPERATIONAL)
 			this.OnRepaired.raise();
-		this.onConditionChanged(condition1);
+		this.onConditionChanged(previousCondition);
 		this.OnConditionChanged.raise();
 		// Called last so the job list matches the new condition: a broken ride gets a repair job
 		// and loses its maintenance job, an operational one loses its repair jobs.
@@ -1874,10 +1874,10 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 
 	public virtual Dictionary<Attraction.PanelGroup, List<RectTransform>> getSettingsUIPanels()
 	{
-		Dictionary<Attraction.PanelGroup, List<RectTransform>> dictionary =
+		Dictionary<Attraction.PanelGroup, List<RectTransform>> panelsByGroup =
 			new Dictionary<Attraction.PanelGroup, List<RectTransform>>();
-		dictionary[Attraction.PanelGroup.UNSORTED] = new List<RectTransform>();
-		dictionary[Attraction.PanelGroup.UNSORTED].Add(
+		panelsByGroup[Attraction.PanelGroup.UNSORTED] = new List<RectTransform>();
+		panelsByGroup[Attraction.PanelGroup.UNSORTED].Add(
 			GameObject.Instantiate<RectTransform>(ScriptableSingleton<UIAssetManager>.Instance
 				.attractionSettingsPanelGO));
 		foreach (AttractionSetting attractionSetting in this.attractionSettings)
@@ -1885,17 +1885,17 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
 			if (attractionSetting.isVisible())
 			{
 				List<RectTransform> rectTransformList;
-				if (!dictionary.TryGetValue(attractionSetting.panelGroup, out rectTransformList))
+				if (!panelsByGroup.TryGetValue(attractionSetting.panelGroup, out rectTransformList))
 				{
 					rectTransformList = new List<RectTransform>();
-					dictionary[attractionSetting.panelGroup] = rectTransformList;
+					panelsByGroup[attractionSetting.panelGroup] = rectTransformList;
 				}
 
 				rectTransformList.Add(attractionSetting.instantiateUI());
 			}
 		}
 
-		return dictionary;
+		return panelsByGroup;
 	}
 
 	public virtual List<RectTransform> getStatsUIPanels()

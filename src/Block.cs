@@ -852,13 +852,13 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 		// forward direction. A dot product above 0.5 means within about 60 degrees.
 		if (walkableFlag == WalkableFlagType.DIRECTIONAL)
 		{
-			Vector3 normalized = (otherBlock.cachedTransform.position - cachedTransform.position).normalized;
-			return Mathf.Abs(Vector3.Dot(forward, normalized)) > 0.5f;
+			Vector3 direction = (otherBlock.cachedTransform.position - cachedTransform.position).normalized;
+			return Mathf.Abs(Vector3.Dot(forward, direction)) > 0.5f;
 		}
 		if (walkableFlag == WalkableFlagType.FORWARD)
 		{
-			Vector3 normalized2 = (otherBlock.cachedTransform.position - cachedTransform.position).normalized;
-			return Vector3.Dot(forward, normalized2) > 0.5f;
+			Vector3 direction = (otherBlock.cachedTransform.position - cachedTransform.position).normalized;
+			return Vector3.Dot(forward, direction) > 0.5f;
 		}
 		return walkableFlag == WalkableFlagType.WALKABLE;
 	}

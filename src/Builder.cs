@@ -629,11 +629,11 @@ public abstract class Builder : BuilderBase
                 setMouseDown(false);
                 return;
             }
-            BuilderMousePositionInfo hitInfo2 = getHitInfo(Input.mousePosition);
-            this.mouseDownWorldPosition = hitInfo2.hitPosition;
+            BuilderMousePositionInfo mouseDownHitInfo = getHitInfo(Input.mousePosition);
+            this.mouseDownWorldPosition = mouseDownHitInfo.hitPosition;
             this.buildStartWorldHitPosition = this.mouseDownWorldPosition;
             // Any hit not on the 4096 layer counts as clicking on a path.
-            this.clickedOnPath = (hitInfo2.hitLayerMask != 4096);
+            this.clickedOnPath = (mouseDownHitInfo.hitLayerMask != LayerMasks.TERRAIN);
 
             setMouseDown(true);
         }
@@ -1051,11 +1051,11 @@ public abstract class Builder : BuilderBase
 
     private void addToMultiplayerBuildPreview(CommandBuffer commandBuffer, Transform transform)
     {
-        MeshFilter[] componentsInChildren = transform.GetComponentsInChildren<MeshFilter>();
-        foreach(MeshFilter meshFilter in componentsInChildren)
+        MeshFilter[] meshFilters = transform.GetComponentsInChildren<MeshFilter>();
+        foreach(MeshFilter meshFilter in meshFilters)
         {
             // Objects on layer 1 are left out of the preview.
-            if(meshFilter.gameObject.layer != 1){
+            if(meshFilter.gameObject.layer != LayerMasks.ID_TRANSPARENTFX){
                 MeshRenderer meshRenderer = meshFilter.GetComponent<MeshRenderer>();
                 if (meshRenderer == null) continue;
                 Material[] materials = meshRenderer.sharedMaterials;

@@ -62,17 +62,17 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 	public virtual float calculateAdditionalBrakingDistance()
 	{
 		CoasterCarInstantiator vehicleInstantiator = track.TrackedRide.getVehicleInstantiator();
-		Vehicle vehicle = vehicleInstantiator.frontVehicleGO;
-		if (vehicle == null)
+		Vehicle frontVehicle = vehicleInstantiator.frontVehicleGO;
+		if (frontVehicle == null)
 		{
-			vehicle = vehicleInstantiator.vehicleGO;
+			frontVehicle = vehicleInstantiator.vehicleGO;
 		}
-		Vehicle vehicle2 = vehicleInstantiator.backVehicleGO;
-		if (vehicle2 == null)
+		Vehicle backVehicle = vehicleInstantiator.backVehicleGO;
+		if (backVehicle == null)
 		{
-			vehicle2 = vehicleInstantiator.vehicleGO;
+			backVehicle = vehicleInstantiator.vehicleGO;
 		}
-		return Mathf.Max(vehicle.offsetFront, vehicle.offsetBack, vehicle2.offsetFront, vehicle2.offsetBack);
+		return Mathf.Max(frontVehicle.offsetFront, frontVehicle.offsetBack, backVehicle.offsetFront, backVehicle.offsetBack);
 	}
 
 	public float calculateAdditionalEmptyDistance()
@@ -529,9 +529,9 @@ public abstract class TranslatingStraight4 : Straight4, IFixedUpdateEvent, IEven
 
 	protected virtual void repositionTranslatedSegment()
 	{
-		float value = interpolatedTranslationProgress.getValue();
-		trackGameObject.transform.localRotation = getTrackRotationOffset(isReversing(), value);
-		trackGameObject.transform.position = rotateAndTranslatePoint(isReversing(), baseStartpoint, value);
+		float currentProgress = interpolatedTranslationProgress.getValue();
+		trackGameObject.transform.localRotation = getTrackRotationOffset(isReversing(), currentProgress);
+		trackGameObject.transform.position = rotateAndTranslatePoint(isReversing(), baseStartpoint, currentProgress);
 	}
 
 	protected virtual float getAnimationDuration()
