@@ -150,9 +150,6 @@ namespace Parkitect.UI
 			}
 			cameraInvertVerticalAxisToggle.isOn = Settings.Instance.cameraVerticalAxisDirection < 0;
 			cameraAccelerationToggle.isOn = Settings.Instance.cameraAcceleration;
-			// Runs in Start, which comes after the first OnEnable, so the rows already exist.
-			// Later enables rebuild the rows and run this again from OnEnable.
-			updateDuplicates();
 		}
 
 		private void addKeyRebindEntry(KeyMapping keyMapping)
