@@ -29,8 +29,8 @@ namespace Parkitect.UI
             // This callback can come before Awake has set the fields.
             if(rectTransform != null)
             {
-                // One spacing per gap between columns is taken off: with 400 width, 10 spacing, 20 padding and 2
-                // columns, cells are 185.
+                // One spacing per gap between columns is taken off: with 400 width, 10 spacing,
+                // 20 padding and 2 columns, cells are 185.
                 float maxWidth = rectTransform.rect.size.x - gridLayout.spacing.x * (columnCount - 1) - gridLayout.padding.horizontal;
                 gridLayout.cellSize = new Vector2(maxWidth / columnCount, maxWidth / columnCount);
             }
