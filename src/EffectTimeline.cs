@@ -60,11 +60,11 @@ public class EffectTimeline : SerializedRawObject {
 
     entry.onDurationChanged += onEntryDurationChanged;
     entries.Add(entry);
+    uuidEntries[entry.uuid] = entry;
     
     onEntryAdded?.Invoke(entry);
     
     markAsDirty();
-    uuidEntries[entry.uuid] = entry;
   }
 
   public void removeEntry(EffectEntry entry) {

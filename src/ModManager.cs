@@ -378,10 +378,10 @@ public class ModManager
 	{
 		var modEntry = new ModEntry(mod, folderPath, source, orderPriority);
 
-		modEntries.Add(modEntry);
 		// Throws on a duplicate folder path; the identifier map instead lets the newer entry
 		// replace an older one.
 		fileAssoc.Add(folderPath, modEntry);
+		modEntries.Add(modEntry);
 		this.modIdentifierEntryAssoc[mod.getIdentifier ()] = modEntry;
 
 		return modEntry;

@@ -146,4 +146,13 @@ public class PlayProgressTests
             haveMoney.deserialize(new SerializationContext(SerializationContext.Context.Savegame), new Dictionary<string, object> { { "completed", false } });
         }
     }
+
+    /// <summary>
+    /// The shopkeeper achievements' stat, counted as shopkeepers are hired, is known to the stats table by its key.
+    /// </summary>
+    [Fact]
+    public void ShopkeeperStatIsKnownByItsKey()
+    {
+        Assert.Equal(Stats.TOTAL_SHOPKEEPERS, Stats.getStat(Stats.TOTAL_SHOPKEEPERS).getName());
+    }
 }
