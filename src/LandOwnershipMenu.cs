@@ -39,16 +39,23 @@ public class LandOwnershipMenu :  DebugWindow
             Vector3 mouseUpVector3 = Vector3.zero;
 
             RaycastHit hit;
-            // Only layer 12 is hit; a ray that misses leaves the point at zero, so the rectangle
-            // then stretches to the world origin.
+            // Only layer 12 is hit; a ray that misses the terrain changes no land.
             if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, 1 << 12))
             {
                 mouseUpVector3 = hit.point;
+            }
+            else
+            {
+                return;
             }
 
             if (Physics.Raycast(Camera.main.ScreenPointToRay(mouseDown), out hit, Mathf.Infinity, 1 << 12))
             {
                mouseDownVector3 = hit.point;
+            }
+            else
+            {
+                return;
             }
 
 

@@ -106,7 +106,7 @@ public class Spawn : BuildableObject
     }
 
     /// <summary>
-    /// Build rules, in order: there must be a path, the terrain must have FOR_SALE ownership, the
+    /// Build rules, in order: there must be a path, the terrain must be unobtainable (NONE), the
     /// path must be flat, and the tile must not already be a spawn tile.
     /// </summary>
     public override BuildableObject.CanBuild canBuild()
@@ -114,7 +114,7 @@ public class Spawn : BuildableObject
         var blockOnSpot = gameController.park.blockData.getBlock(this.transform.position);
         if (blockOnSpot is Path)
         {
-            if (gameController.park.getTerrain(transform.position).Ownership != OwnershipState.FOR_SALE)
+            if (gameController.park.getTerrain(transform.position).Ownership != OwnershipState.NONE)
                 return new BuildableObject.CanBuild
                 {
                     message = I18N.GetString("This has to be placed on unobtainable terrain."), result = false

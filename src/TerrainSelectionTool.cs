@@ -204,6 +204,11 @@ public class TerrainSelectionTool : MonoBehaviour, IMouseTool
                                               new Vector3(0.0001f, 0f,
                                                   0.0001f); // in case of flat terrain
             }
+            else
+            {
+                // A press that misses the terrain starts no drag.
+                this.escapeDrag();
+            }
         }
 
         // Follows the cursor while dragging; if the ray misses, the last hit position is kept.

@@ -252,4 +252,31 @@ public class ParkStepTests
             PathTests.cleanup(park);
         }
     }
+
+    /// <summary>
+    /// A spawn, placed in the scenario editor, goes on a path on unobtainable land outside the park, not on land for
+    /// sale.
+    /// </summary>
+    [Fact]
+    public void SpawnGoesOnAPathOnUnobtainableLand()
+    {
+        GameController controller = BlankAssets.newPark(12);
+        Park park = controller.park;
+        Spawn spawn = new GameObject("Spawn").AddComponent<Spawn>();
+        try
+        {
+            park.getTerrain(3, 2).Ownership = OwnershipState.FOR_SALE;
+            CommandController.Instance.addCommand(new PathBuildCommand("Path", new Vector3(2.5f, 0f, 2.5f), new Vector3(3.5f, 0f, 2.5f), new Color[0], null, false, false, false));
+
+            spawn.transform.position = new Vector3(2.5f, 0f, 2.5f);
+            Assert.True(spawn.canBuild().result);
+            spawn.transform.position = new Vector3(3.5f, 0f, 2.5f);
+            Assert.False(spawn.canBuild().result);
+        }
+        finally
+        {
+            UnityEngine.Object.DestroyImmediate(spawn.gameObject);
+            PathTests.cleanup(park);
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using StandIn;
 using UnityEngine;
 using Xunit;
 
@@ -94,5 +95,35 @@ public class ParkWorldTests
             assets.glassTunnelTileMapper = null;
             BlankAssets.endPark();
         }
+    }
+
+    /// <summary>
+    /// The pointer rests where no terrain is (the stand-in's rays hit nothing): a right-button drag of the debug land
+    /// ownership menu changes no land, and the scenario editor's selection tool reports no rectangle.
+    /// </summary>
+    [Fact]
+    public void DragsMissingTheTerrainSelectNoLand()
+    {
+        SceneryBuilderTests.playInBlankScene((controller, prefabs) =>
+        {
+            controller.park.getTerrain(0, 0).Ownership = OwnershipState.OWNED;
+            new GameObject("LandOwnershipMenu", typeof(LandOwnershipMenu));
+            AssetManager.Instance.terrainAreaHighlightRectangleGO = SceneryBuilderTests.blank<TerrainAreaHighlightRectangle>(prefabs);
+            AssetManager.Instance.terrainAreaHighlightRectangleGO.terrainAreaHighlightChunkGO =
+                SceneryBuilderTests.blank<TerrainAreaHighlightChunk>(prefabs, typeof(MeshFilter), typeof(MeshRenderer));
+            TerrainSelectionTool tool = SceneryBuilderTests.blank<TerrainSelectionTool>(null);
+            tool.ghostMaterial = new Material((Shader)null);
+            int selections = 0;
+            tool.OnSelected += (button, fromX, toX, fromZ, toZ) => selections++;
+            tool.interactable = true;
+
+            Devices.Press(KeyCode.Mouse1);
+            EngineLoop.Run(1);
+            Devices.Release(KeyCode.Mouse1);
+            EngineLoop.Run(1);
+
+            Assert.Equal(OwnershipState.OWNED, controller.park.getTerrain(0, 0).Ownership);
+            Assert.Equal(0, selections);
+        });
     }
 }
