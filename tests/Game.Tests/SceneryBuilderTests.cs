@@ -57,6 +57,39 @@ public class SceneryBuilderTests
     }
 
     /// <summary>
+    /// The build tab's category list: collapsing and expanding a category with its arrow leaves the selection as it is.
+    /// </summary>
+    [Fact]
+    public void ExpandingACategoryLeavesTheSelection()
+    {
+        UICategorizedListPanel panel = blank<UICategorizedListPanel>(null);
+        try
+        {
+            // The entry prefab is a root entry: it has no parent entry.
+            CategoryTagEntry prefab = (CategoryTagEntry)typeof(UICategorizedListPanel).GetField("categoryEntryGO", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+            Object.DestroyImmediate(prefab.parent.gameObject);
+            panel.setCategoryTagsExtractor(entry => new[] { (string)entry });
+            panel.addEntry("Rides/Coasters");
+            panel.addEntry("Shops");
+            StandIn.EngineLoop.Run(1);
+            CategoryTagEntry rides = panel.GetComponentsInChildren<CategoryTagEntry>().Single(entry => entry.entryPath == "Rides");
+            CategoryTagEntry shops = panel.GetComponentsInChildren<CategoryTagEntry>().Single(entry => entry.entryPath == "Shops");
+            shops.toggle.isOn = true;
+
+            // As the arrow's expand toggle calls it.
+            rides.toggleExpand(false);
+            rides.toggleExpand(true);
+
+            Assert.True(shops.toggle.isOn);
+            Assert.False(rides.toggle.isOn);
+        }
+        finally
+        {
+            Object.DestroyImmediate(panel.gameObject);
+        }
+    }
+
+    /// <summary>
     /// Plays a new park (BlankAssets.newPark) in the blank scene, then takes the scene and the park away and gives the
     /// asset managers their values back.
     /// </summary>

@@ -103,11 +103,10 @@ namespace Parkitect.UI
 			}			
 			
 			isExpanded = toggle;
-			// While a sub-entry is added the toggles are not written back, because addSubEntry
-			// sets expandToggle itself.
+			// While a sub-entry is added the expand toggle is not written back, because addSubEntry
+			// sets expandToggle itself. The selection toggle is left as it is.
 			if (!isAddingSubEntry)
 			{
-				this.toggle.isOn = toggle;
 				expandToggle.isOn = toggle;
 			}
 			
