@@ -120,6 +120,22 @@ public class TrainingRoom : UtilityBuilding
         return count;
     }
 
+    /// <summary>
+    /// True while the employee holds one of this room's slots and is training, as getTrainingStaffCount counts them.
+    /// </summary>
+    public bool isTrainingIn(Employee employee)
+    {
+        for (var i = 0; i < trainingSlots.Length; i++)
+        {
+            if (trainingSlots[i].reservedByEmployee == employee && employee.isTraining)
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
     public Vector3 getPositionForTrainingSlot(int index)
     {
         return trainingSlots[index].position;

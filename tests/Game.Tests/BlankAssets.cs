@@ -21,6 +21,8 @@ public static class BlankAssets
         (Prefabs.Buoy, typeof(Buoy)),
         (Prefabs.FlatRidePlatform, typeof(FlatRidePlatform)),
         (Prefabs.Track, typeof(Track4)),
+        (Prefabs.UtilityBuildingEntrance, typeof(UtilityBuildingEntrance)),
+        (Prefabs.UtilityBuildingPlatform, typeof(UtilityBuildingPlatform)),
     };
 
     // Track segments carry the renderer their mesh is put on.

@@ -1,3 +1,5 @@
+using System.Linq;
+using Parkitect.UI;
 using UnityEngine;
 using Xunit;
 
@@ -130,6 +132,53 @@ public class StaffWorkTests
         }
         finally
         {
+            PathTests.cleanup(park);
+        }
+    }
+
+    [Fact]
+    public void TrainingRoomTabListsOnlyTheStaffTrainingInThatRoom()
+    {
+        // Two training rooms of one seat each, built as the player builds them, their entrances on the path.
+        TrainingRoom roomPrefab = new GameObject("BlankTrainingRoom", typeof(Waypoints), typeof(TrainingRoom)).GetComponent<TrainingRoom>();
+        roomPrefab.xSize = roomPrefab.zSize = 1;
+        new GameObject("seat").transform.parent = roomPrefab.transform;
+        roomPrefab.GetComponent<Waypoints>().waypoints.Add(new Waypoint());
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        Park park = makePark((new Vector3(2.5f, 0f, 2.5f), new Vector3(6.5f, 0f, 2.5f)));
+        assets.registerObject(roomPrefab);
+        UIWindowFrame window = SceneryBuilderTests.blank<UIWindowFrame>(null, typeof(CanvasGroup), typeof(UITabGroup));
+        try
+        {
+            CommandController.Instance.addCommand(new UtilityBuildingBuildCommand("BlankTrainingRoom", new Vector3(3.5f, 0f, 3.5f), Vector3.back));
+            CommandController.Instance.addCommand(new UtilityBuildingBuildCommand("BlankTrainingRoom", new Vector3(5.5f, 0f, 3.5f), Vector3.back));
+            StandIn.EngineLoop.Run(2);
+            Janitor[] janitors = { hire<Janitor>(park, Prefabs.Janitor, new Vector3(2.5f, 0f, 2.5f)), hire<Janitor>(park, Prefabs.Janitor, new Vector3(2.5f, 0f, 2.5f)) };
+            // The tab of the room farther from the staff, opened as training begins, and again once it has.
+            TrainingRoom room = park.getUtilityBuildings().OfType<TrainingRoom>().Single(training => training.transform.position.x > 5f);
+            UIListPanel openTab()
+            {
+                TrainingRoomInfoTab tab = SceneryBuilderTests.blank<TrainingRoomInfoTab>(window.transform);
+                tab.setObject(room);
+                return tab.GetComponentInChildren<UIListPanel>();
+            }
+            UIListPanel openedBefore = openTab();
+
+            // The first trains in the nearer room, the second in this one.
+            foreach (Janitor janitor in janitors)
+            {
+                CommandController.Instance.addCommand(new EmployeeChangeTrainingCommand(janitor, true));
+                StandIn.EngineLoop.Run(2);
+            }
+
+            Assert.Equal(1, room.getTrainingStaffCount());
+            Assert.Equal(new object[] { janitors[1] }, openedBefore.getEntries());
+            Assert.Equal(new object[] { janitors[1] }, openTab().getEntries());
+        }
+        finally
+        {
+            Object.DestroyImmediate(window.gameObject);
+            assets.unregisterObject(roomPrefab);
             PathTests.cleanup(park);
         }
     }

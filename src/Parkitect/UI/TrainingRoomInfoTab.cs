@@ -69,9 +69,9 @@ namespace Parkitect.UI
 			employeeListPanel.clear();
 			foreach (Employee employee in GameController.Instance.park.getEmployees())
 			{
-				// Membership depends on isTraining alone. The room an employee trains in is not
-				// checked.
-				if (employee.isTraining)
+				// An employee is listed while training in one of this room's slots, as the room counts
+				// them.
+				if (trainingRoom.isTrainingIn(employee))
 				{
 					employeeListPanel.addEntry(employee);
 				}
@@ -90,7 +90,7 @@ namespace Parkitect.UI
 
 			// Single entries are added or removed instead of rebuilding the list, unlike
 			// updatedEmployees.
-			if (employee.isTraining)
+			if (trainingRoom.isTrainingIn(employee))
 			{
 				employeeListPanel.addEntry(employee);
 			}
