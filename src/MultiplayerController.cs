@@ -1821,7 +1821,7 @@ public class MultiplayerController : MonoBehaviour
         this.adaptiveLogicTicksPerNetworkTick = tickLength;
     }
 
-    private void kickPlayer(AbstractNetworkClient.INetworkPlayer networkPlayer)
+    public void kickPlayer(AbstractNetworkClient.INetworkPlayer networkPlayer)
     {
         if (!this.ownState.player.isMaster())
         {

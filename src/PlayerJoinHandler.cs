@@ -68,7 +68,8 @@ public class PlayerJoinHandler {
 
     private void onGameSaved(string filePath, bool success) {
         if(!success) {
-            // A failed save ends the join with no further command sent.
+            // A failed save ends the join: the joining player is kicked, so it stops waiting.
+            CommandController.Instance.multiplayerController.kickPlayer(networkState.player);
             return;
         }
         CommandController.Instance.multiplayerController.uploadSavegame(filePath, this.onSavegameUploaded, this.onSavegameUploadFailed);
@@ -81,6 +82,6 @@ public class PlayerJoinHandler {
     }
 
     private void onSavegameUploadFailed(string errorMessage) {
-
+        CommandController.Instance.multiplayerController.kickPlayer(networkState.player);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Caldavo;
 using Parkitect.UI;
 using TMPro;
@@ -24,7 +25,59 @@ public class MultiplayerStartTests
     /// the loader loads as the engine would. The other player gets the start commands and downloads the same park.
     /// </summary>
     [Fact]
-    public void TheRoomTabsStartGivesBothPlayersTheHostsPark()
+    public void TheRoomTabsStartGivesBothPlayersTheHostsPark() => playHostsPark(null);
+
+    /// <summary>
+    /// The other player then joins the running game (says hello, registers and says it is ready, as the game's client
+    /// does), but the host can't save the park for it, its temp folder being gone (the save shows its error window):
+    /// the player is kicked, so it stops waiting.
+    /// </summary>
+    [Fact]
+    public void APlayerJoiningTheRunningGameIsKickedWhenItsSavegameFails() => playHostsPark((guest, atGuest) =>
+    {
+        string temp = Environment.GetEnvironmentVariable("TMPDIR");
+        Environment.SetEnvironmentVariable("TMPDIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString()));
+        UIAssetManager ui = UIAssetManager.Instance;
+        Transform prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        ui.uiWindowsControllerGO = SceneryBuilderTests.blank<UIWindowsController>(prefabs);
+        ui.errorUiWindowsControllerGO = SceneryBuilderTests.blank<ErrorUIWindowsController>(prefabs);
+        ui.uiWindowFrameGO = SceneryBuilderTests.blank<UIWindowFrame>(prefabs, typeof(CanvasGroup));
+        SceneryBuilderTests.blank<UIWindowTitlebar>(ui.uiWindowFrameGO.transform);
+        ui.stacktraceErrorWindowGO = SceneryBuilderTests.blank<StacktraceErrorWindow>(prefabs);
+        try
+        {
+            // The handshake the game's client makes with the host, each step answered before the next.
+            Assembly game = typeof(GameController).Assembly;
+            void send(string name, params object[] args) => guest.sendCommand((AbstractCommand)Activator.CreateInstance(game.GetType(name), args), guest.getMasterPlayer());
+            AbstractCommand receive(string name)
+            {
+                for (int frame = 0; frame < 400 && !atGuest.Exists(command => command.GetType().Name == name); frame++)
+                {
+                    StandIn.EngineLoop.Run(1);
+                    guest.update();
+                    Thread.Sleep(5);
+                }
+                return atGuest.Find(command => command.GetType().Name == name);
+            }
+            send("HelloCommand", "guest");
+            AbstractCommand welcome = receive("WelcomeCommand");
+            send("RegisterPlayerCommand", RuntimePlatform.LinuxPlayer, "Guest", "guest", welcome.GetType().GetField("playerID").GetValue(welcome));
+            receive("ConfirmRegisterPlayerCommand");
+            send("ReadyCommand");
+            Assert.NotNull(receive("KickCommand"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TMPDIR", temp);
+            ui.uiWindowsControllerGO = null;
+            ui.errorUiWindowsControllerGO = null;
+            ui.uiWindowFrameGO = null;
+            ui.stacktraceErrorWindowGO = null;
+        }
+    });
+
+    private static void playHostsPark(Action<PhotonNetworkClient, List<AbstractCommand>> then)
     {
         using InstallFolder install = new InstallFolder("multiplayer-start");
         string path = StartTests.writeSavegame(System.IO.Path.Combine(GameController.savegamesPath, "Start Park.park"));
@@ -99,6 +152,7 @@ public class MultiplayerStartTests
             Assert.Equal(File.ReadAllBytes(path), download.downloadHandler.data);
             using SavegameDeserializer downloaded = SavegameHeader.tryDeserialize(download.downloadHandler.data);
             Assert.Equal(controller.park.parkName, ((SavegameHeader)downloaded.serializationContext.header).name);
+            then?.Invoke(guest, atGuest);
         }
         finally
         {
@@ -164,6 +218,9 @@ public class MultiplayerStartTests
             Park park = new GameObject("Park").AddComponent<Park>();
             BlankAssets.giveChunks(park);
             controller.parkGO = park.gameObject;
+            // The light the savegame's screenshot renders with.
+            controller.lightRig = new GameObject("LightRig").AddComponent<LightRig>();
+            controller.lightRig.keyLight = controller.lightRig.gameObject.AddComponent<Light>();
             controller.enabled = false;
             controllerGO.SetActive(true);
         }
