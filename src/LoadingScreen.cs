@@ -130,8 +130,10 @@ public class LoadingScreen : MonoBehaviour
         ObjectEventManager.cleanup();
         yield return SceneManager.LoadSceneAsync(sceneName);
         yield return null; yield return null; yield return null; yield return null; // It seems that some of the events are delayed.
-        // The game controller reference is dropped after the new scene is loaded.
-        GameController.Instance = null;
+        // A reference left to the old scene's destroyed game controller (which compares equal to null) is dropped;
+        // a controller the new scene has registered by now is kept.
+        if (GameController.Instance == null)
+            GameController.Instance = null;
         Kill();
     }
 

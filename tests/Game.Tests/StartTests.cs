@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Caldavo;
 using Caldavo.Unsafe;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class StartTests
@@ -70,6 +75,51 @@ public class StartTests
 
         UnityEngine.Object.DestroyImmediate(speaker.gameObject);
         BlankAssets.endPark();
+    }
+
+    /// <summary>
+    /// A transition through the loading screen to the main scene, whose game controller registers itself as the scene
+    /// loads (the test making the scenes' objects as the engine would): the new controller is kept once it ends.
+    /// </summary>
+    [Fact]
+    public void SceneTransitionKeepsTheNewScenesGameController()
+    {
+        SoundAssetManager sounds = ScriptableSingleton<SoundAssetManager>.Instance;
+        List<FieldInfo> mixerGroups = new List<FieldInfo>(typeof(SoundAssetManager).GetFields()).FindAll(field => field.FieldType == typeof(MMixerGroup) && field.GetValue(sounds) == null);
+        mixerGroups.ForEach(field => field.SetValue(sounds, ScriptableObject.CreateInstance<MMixerGroup>()));
+        string sceneBefore = SceneManager.GetActiveScene().name;
+        GameController controller = null;
+        UnityAction<Scene, LoadSceneMode> makeScene = (scene, mode) =>
+        {
+            if (scene.name == "transitionScreen")
+            {
+                GameObject screen = new GameObject("LoadingScreen", typeof(CanvasGroup)) { tag = "LoadingScreen" };
+                LoadingScreen loadingScreen = screen.AddComponent<LoadingScreen>();
+                loadingScreen.root = screen;
+                loadingScreen.canvasGroup = screen.GetComponent<CanvasGroup>();
+            }
+            else if (scene.name == "main")
+            {
+                controller = BlankAssets.newPark();
+            }
+        };
+        SceneManager.sceneLoaded += makeScene;
+        try
+        {
+            LoadingScreen.transitionToScene("main");
+            StandIn.EngineLoop.Run(20);
+
+            Assert.Null(GameObject.FindGameObjectWithTag("LoadingScreen"));
+            Assert.True(controller != null && GameController.Instance == controller);
+            BlankAssets.endPark();
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= makeScene;
+            mixerGroups.ForEach(field => field.SetValue(sounds, null));
+            SceneManager.LoadScene(sceneBefore);
+            StandIn.EngineLoop.Run(1);
+        }
     }
 
     /// <summary>
