@@ -96,7 +96,7 @@ public class WatchAttractionAction : Node
 		lookAroundCoroutine = person.StartCoroutine(lookAround());
 	}
 
-	private void stopLookAround()
+	public void stopLookAround()
 	{
 		// The guard covers a person who has been destroyed, or a look-around that hasn't started
 		// yet.

@@ -12,14 +12,17 @@ public class WatchAttractionBehaviour : TreeBehaviour {
 	public Vector3 watchedPosition;
 	public TrackSegment4 watchedTrackSegment;
 
+	private WatchAttractionAction watchAttractionAction;
+
 	protected override BehaviourTree.Node setupTree() {
+		watchAttractionAction = new WatchAttractionAction("watchedPosition");
 		// inPosition is set only after walking and turning, so cheering waits until the guest
 		// stands still.
 		return new BehaviourTree.Sequence(
 			new WalkToPositionAction("tilePosition", 0.1f),
 			new RotateToQuaternionAction("rotation"),
 			new SetDataContextValueAction("inPosition", true),
-			new WatchAttractionAction("watchedPosition"));
+			watchAttractionAction);
 	}
 
 	protected override void Initialize(bool isDeserialized, SerializationContext serializationContext) {
@@ -91,7 +94,9 @@ public class WatchAttractionBehaviour : TreeBehaviour {
 		if (attraction.exists())
 			person.experienceLog.addExperience(new WatchedAttractionExperience(person.interpolatedPosition, attraction));
 		
-		// Animator work is queued onto the main thread.
+		// Animator work is queued onto the main thread; the look-around also stops when the watch is
+		// left before it has finished.
+		ExecuteOnMainThread.add(watchAttractionAction.stopLookAround);
 		ExecuteOnMainThread.add(stopTracking);
 	}
 

@@ -98,9 +98,12 @@ public class WatchFireworksAction : Node
         lookAroundCoroutine = person.StartCoroutine(lookAround());
     }
 
-    private void stopLookAround()
+    public void stopLookAround()
     {
-        // Unlike WatchAttractionAction, there is no check for a missing person or coroutine here.
+        // The guard covers a person who has been destroyed, or a look-around that hasn't started
+        // yet.
+        if (!SerializedMonoBehaviour.exists(person) || lookAroundCoroutine == null) return;
+
         person.StopCoroutine(lookAroundCoroutine);
     }
 

@@ -14,12 +14,15 @@ public class WatchFireworksBehaviour : TreeBehaviour {
     
     private float lastCheerTime;
 
+    private WatchFireworksAction watchFireworksAction;
+
     protected override BehaviourTree.Node setupTree() {
+        watchFireworksAction = new WatchFireworksAction("watchedPosition", "effectBox");
         return new BehaviourTree.Sequence(
             new WalkToPositionAction("tilePosition", 0.15f, false),
             new RotateToQuaternionAction("rotation"),
             new SetDataContextValueAction("inPosition", true),
-            new WatchFireworksAction("watchedPosition", "effectBox")
+            watchFireworksAction
         );
     }
 
@@ -112,7 +115,9 @@ public class WatchFireworksBehaviour : TreeBehaviour {
         if (RandomGenerator.Instance().Range(0, 5) == 0)
             person.think(new Thought(I18N.GetString("Wow!"), Thought.Emotion.HAPPY));
         
-        // Deferred because the animator may only be touched on the Unity main thread.
+        // Deferred because the animator may only be touched on the Unity main thread; the
+        // look-around also stops when the watch is left before it has finished.
+        ExecuteOnMainThread.add(watchFireworksAction.stopLookAround);
         ExecuteOnMainThread.add(stopTracking);
     }
     

@@ -71,6 +71,8 @@ public static class BlankAssets
             {
                 objects[(int)prefab] = new GameObject(prefab.ToString(), type);
             }
+            // Guests' voices, which they pick from as they reach a tile.
+            objects[(int)Prefabs.Guest].GetComponent<Guest>().voiceContainer = ScriptableObject.CreateInstance<VOContainer>();
             foreach ((Prefabs prefab, Type type) in trackSegments)
             {
                 objects[(int)prefab] = new GameObject(prefab.ToString(), type, typeof(MeshFilter), typeof(MeshRenderer));

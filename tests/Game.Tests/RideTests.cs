@@ -201,6 +201,39 @@ public class RideTests
     }
 
     [Fact]
+    public void GuestCalledAwayFromWatchingARideStopsLookingAround()
+    {
+        Park park = StaffWorkTests.makePark();
+        Gravitron ride = flatRidePrefab<Gravitron>("BlankFlatRide", (prefab, axis) => prefab.mainAxis = axis);
+        try
+        {
+            FlatRide built = buildAndOpen<FlatRide>(park, "BlankFlatRide");
+            Guest guest = park.spawnGuest();
+            guest.teleportToPosition(new Vector3(5.5f, 0f, 3.5f));
+            guest.animator = guest.gameObject.AddComponent<Animator>();
+            WatchAttractionBehaviour watch = guest.getBehaviour<WatchAttractionBehaviour>();
+            watch.attraction = built;
+            watch.watchedPosition = built.transform.position;
+            guest.changeBehaviour(watch);
+            // Once in place the guest's head turns to the ride; a few frames on, the guest is called away.
+            for (int frame = 0; frame < 60 * 10 && guest.animator.GetLayerWeight(Person.animationHeadLayerIndex) == 0f; frame++)
+            {
+                StandIn.EngineLoop.Run(1);
+            }
+            Assert.True(guest.animator.GetLayerWeight(Person.animationHeadLayerIndex) > 0f);
+            StandIn.EngineLoop.Run(10);
+            guest.changeToRoamingBehaviour();
+            StandIn.EngineLoop.Run(60 * 10);
+            Assert.Equal(0f, guest.animator.GetLayerWeight(Person.animationHeadLayerIndex));
+            Assert.Equal(0f, guest.animator.GetFloat(Person.animationParamHeadVertical));
+        }
+        finally
+        {
+            cleanup(park, ride);
+        }
+    }
+
+    [Fact]
     public void CoastersTrainRunsRoundTheClosedCircuitOnceOpened()
     {
         Park park = StaffWorkTests.makePark();
